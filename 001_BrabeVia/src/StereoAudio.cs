@@ -1,0 +1,147 @@
+using System.IO;
+using System.Text;
+
+namespace BrabeVia
+{
+    /// <summary>
+    /// Stereo samples held in fixed arrays; both arrays are expected to have the same length.
+    /// </summary>
+    public class StereoAudio : PCM
+    {
+        public float[] leftData;
+        public float[] rightData;
+
+        /// <summary>
+        /// Data chunk byte count for two channels: bitsPerSample/4 bytes per frame times Length.
+        /// </summary>
+        int Size => bitsPerSample / 4 * Length;
+        public override int Length => leftData.Length;
+
+
+        public StereoAudio(int samplesPerSec, short bitsPerSample, float[] left, float[] right) : base(samplesPerSec, bitsPerSample)
+        {
+            leftData = left;
+            rightData = right;
+        }
+        /// <summary>
+        /// Both channels are resampled from the current rate to fs; samplesPerSec is not updated
+        /// here.
+        /// </summary>
+        public void ReSample(int fs)
+        {
+            leftData = VSMath.ReSample(leftData, samplesPerSec, fs, 4);
+            rightData = VSMath.ReSample(rightData, samplesPerSec, fs, 4);
+        }
+        public static StereoAudio ReadWAV(string filePath)
+        {
+            try
+            {
+                using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+                {
+                    using (BinaryReader binReader = new BinaryReader(fs, Encoding.UTF8))
+                    {
+                        // Skips the RIFF tag, the file size and the "WAVE" tag.
+                        binReader.ReadBytes(12);
+                        while (!((Encoding.UTF8.GetString(binReader.ReadBytes(1)) == "f") && (Encoding.UTF8.GetString(binReader.ReadBytes(3)) == "mt "))) ;
+                        binReader.ReadBytes(4);
+                        short AudioFormat = binReader.ReadInt16();
+                        // Only two-channel files are accepted.
+                        if (binReader.ReadInt16() != 2) {  return null;  }//不是双通道
+                        int SampleRate = binReader.ReadInt32();
+                        binReader.ReadBytes(6);
+                        short bitsPerSample = binReader.ReadInt16();
+                        while (!((Encoding.UTF8.GetString(binReader.ReadBytes(1)) == "d") && (Encoding.UTF8.GetString(binReader.ReadBytes(3)) == "ata"))) ;
+
+                        // A frame holds both channels, so its size is twice bitsPerSample/8.
+                        int frameBytes = bitsPerSample / 4;
+                        if (frameBytes <= 0) { return null; }
+                        int Size = binReader.ReadInt32() / frameBytes;
+                        // Guards the array allocation against a header length that the file cannot
+                        // back.
+                        if (Size < 0 || Size > (fs.Length - fs.Position) / frameBytes) { return null; }
+                        float[] left = new float[Size], right = new float[Size];
+                        if (bitsPerSample == 8)
+                        {
+                            for (int j = 0; j < Size; j++)
+                            {
+                                // 8-bit data stays unsigned, 0..255.
+                                left[j] = binReader.ReadByte();
+                                right[j] = binReader.ReadByte();
+                            }
+                        }
+                        else if (bitsPerSample == 16)
+                        {
+                            for (int j = 0; j < Size; j++)
+                            {
+                                left[j] = binReader.ReadInt16();
+                                right[j] = binReader.ReadInt16();
+                            }
+                        }
+                        else if (bitsPerSample == 32)
+                        {
+                            if (AudioFormat == 1)
+                            {
+                                for (int j = 0; j < Size; j++)
+                                {
+                                    left[j] = binReader.ReadInt32();
+                                    right[j] = binReader.ReadInt32();
+                                }
+                            }
+                            else
+                            {
+                                for (int j = 0; j < Size; j++)
+                                {
+                                    // Float samples are scaled by 32768 onto the same range as
+                                    // 16-bit input.
+                                    left[j] = binReader.ReadSingle() * 32768f;
+                                    right[j] = binReader.ReadSingle() * 32768f;
+                                }
+                            }
+                        }
+                        return new StereoAudio(SampleRate, bitsPerSample, left, right);
+                    }
+                }
+            }
+            catch { return null; }
+        }
+        public override void WriteWAV(string filePath)
+        {
+            if (filePath == "") { return; }
+            using (FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.Write))
+            {
+                using (BinaryWriter binWriter = new BinaryWriter(fs, Encoding.UTF8))
+                {
+                    binWriter.Write(Encoding.UTF8.GetBytes("RIFF"));//ChunkID
+                    // Header fields after the RIFF size take 36 bytes, added to the data size.
+                    binWriter.Write(Size + 36);//ChunkSize
+                    binWriter.Write(Encoding.UTF8.GetBytes("WAVE"));//Format
+                    binWriter.Write(Encoding.UTF8.GetBytes("fmt "));//Subchunk1ID
+                    binWriter.Write(16);//Subchunk1Size
+                    binWriter.Write((short)1);//AudioFormat
+                    binWriter.Write((short)2);//NumChannels
+                    binWriter.Write(samplesPerSec);//SampleRate
+                    // Byte rate and block align are written as for one channel, although two
+                    // channels follow.
+                    binWriter.Write(samplesPerSec * bitsPerSample / 8);//ByteRate
+                    binWriter.Write((short)(bitsPerSample / 8));//BlockAlign
+                    binWriter.Write(bitsPerSample);//BitsPerSample
+                    binWriter.Write(Encoding.UTF8.GetBytes("data"));//Subchunk2ID
+                    binWriter.Write(Size);//Subchunk2Size
+                    // Samples are interleaved, left first, matching the order ReadWAV expects.
+                    if (bitsPerSample == 16)
+                    {
+                        for (int i = 0; i < Length; i++) { binWriter.Write((short)leftData[i]); binWriter.Write((short)rightData[i]); }
+                    }
+                    else if (bitsPerSample == 32)
+                    {
+                        for (int i = 0; i < Length; i++) { binWriter.Write(leftData[i]); binWriter.Write(rightData[i]); }
+                    }
+                    else if (bitsPerSample == 8)
+                    {
+                        for (int i = 0; i < Length; i++) { binWriter.Write((byte)(leftData[i])); binWriter.Write((byte)(rightData[i])); }
+                    }
+                }
+            }
+        }
+    }
+}
