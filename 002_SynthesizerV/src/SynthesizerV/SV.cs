@@ -39,6 +39,8 @@ namespace SynthesizerV {
   public enum SVParameterMode {
     linear,
     cosine,
-    cubic
+    cubic,
+    step,
+    hermite
   }
 }

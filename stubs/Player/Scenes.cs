@@ -1,0 +1,61 @@
+// Stand-in for the game engine's player: the scenes of the programs (the objects and components each one starts with).
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Player
+{
+    /// <summary>
+    /// One public method per program builds what the engine would load from that program's
+    /// scene; it runs inside Engine.LoadScene, so Awake/OnEnable come after it returns and the
+    /// components it adds get their serialized lists, strings and UnityEvents (wire listeners with
+    /// AddPersistentListener, as the inspector does). To add a program: write its method and add
+    /// one line to All.
+    /// </summary>
+    public static class Scenes
+    {
+        public static readonly Dictionary<string, Action> All = new Dictionary<string, Action>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "empty", Empty },
+        };
+
+        public static IEnumerable<string> Names => All.Keys;
+
+        /// <summary>No objects at all.</summary>
+        public static void Empty()
+        {
+        }
+
+        // ---- helpers for scene builders ----
+
+        /// <summary>A UI object (with a RectTransform) under parent (null: a root), local position kept.</summary>
+        public static GameObject Ui(string name, Transform parent, params Type[] components)
+        {
+            GameObject go = new GameObject(name, typeof(RectTransform));
+            if (parent != null)
+            {
+                go.transform.SetParent(parent, false);
+            }
+            foreach (Type type in components)
+            {
+                go.AddComponent(type);
+            }
+            return go;
+        }
+
+        /// <summary>
+        /// A template object for Instantiate: active itself but kept under the inactive root
+        /// "Prefabs", so it never runs; its copies are active where they are put.
+        /// </summary>
+        public static GameObject Prefab(string name, params Type[] components)
+        {
+            GameObject root = Engine.Find("Prefabs");
+            if (root == null)
+            {
+                root = new GameObject("Prefabs");
+                root.SetActive(false);
+            }
+            return Ui(name, root.transform, components);
+        }
+    }
+}

@@ -1,0 +1,46 @@
+// Stand-in for the game engine (UnityEngine): the running program's paths and its quit request.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// Paths are folders under RootPath (default: the current directory), with '/' separators:
+    /// dataPath = Root/Data, streamingAssetsPath = Root/Data/StreamingAssets,
+    /// persistentDataPath = Root/PersistentData (created when asked), temporaryCachePath = Root/Temp.
+    /// </summary>
+    public static class Application
+    {
+        private static string root;
+
+        public static string RootPath
+        {
+            get => root ?? Environment.CurrentDirectory;
+            set => root = value;
+        }
+
+        private static string Root => RootPath.Replace('\\', '/').TrimEnd('/');
+
+        public static string dataPath => Root + "/Data";
+        public static string streamingAssetsPath => dataPath + "/StreamingAssets";
+        public static string temporaryCachePath => Root + "/Temp";
+
+        public static string persistentDataPath
+        {
+            get
+            {
+                string path = Root + "/PersistentData";
+                Directory.CreateDirectory(path);
+                return path;
+            }
+        }
+
+        public static bool isPlaying => true;
+
+        /// <summary>Asks the host to stop after the current event (Engine.QuitRequested).</summary>
+        public static void Quit()
+        {
+            Engine.QuitRequested = true;
+        }
+    }
+}
