@@ -580,7 +580,7 @@ namespace BrabeVia {
                         // The lead-in is pulled back by its time count in project index units,
                         // clamped at zero. Example: index 10 with a count of 3 starts at
                         // Index2Pos(7).
-                        float start = track.project.Index2Pos(Math.Max(0, index - (int)timeCount));
+                        float start = (float)track.project.Index2Pos(Math.Max(0, index - (int)timeCount));
                         track.project.ReCUR(Syllables[0], start, pos - start);
                     }
                 }

@@ -980,21 +980,4 @@ namespace BrabeVia
             }
         }
     }
-    //声音源文件位置索引类型
-    public class SymbolIndex
-    {
-        /// <summary>
-        /// dataIndex is a byte offset into the pack data, dataCount is its byte length, and
-        /// markIndex holds five marks in 512-sample hops.
-        /// </summary>
-        public int dataIndex, dataCount, samplesPerSec;
-        public float[] markIndex;
-        public SymbolIndex(int dataIndex, int dataCount, int samplesPerSec, float[] markIndex)
-        {
-            this.dataIndex = dataIndex;
-            this.dataCount = dataCount;
-            this.samplesPerSec = samplesPerSec;
-            this.markIndex = markIndex;
-        }
-    }
 }

@@ -1,0 +1,710 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace BrabeVia
+{
+    /// <summary>
+    /// 编辑器：the start of the editor and the hub every view reaches. It owns the edited project and
+    /// track, the view scales and the coordinate conversions, the selections, the track rows and
+    /// the tempo and time-signature markers.
+    /// Positions ("pos") are project ticks, 1920 to a whole note. Piano x and track x are in the
+    /// scrolled contents' own space (x = 0 at pos 0).
+    /// </summary>
+    public class VSEditor : MonoBehaviour
+    {
+        /// <summary>
+        /// What the mouse wheel does; Setting maps each modifier (None/Ctrl/Shift/Alt) to one.
+        /// </summary>
+        public enum ScrollType
+        {
+            Scale,
+            Horizontalmove,
+            VerticalMove,
+            Quantification
+        }
+
+        #region 编辑对象
+        public static Project EditProject;
+        public static NoteTrack EditTrack;
+        /// <summary>
+        /// The track panel the singer colour panel edits (set by TrackPanel on C + click).
+        /// </summary>
+        public static TrackPanel EditTrackPanel;
+        /// <summary>
+        /// Editor length in pos. Every note track's curves hold Duration + 1 entries and its pitch
+        /// and frequency Pos2Index(Duration) + 1 samples; AddDuration grows all of them.
+        /// </summary>
+        public int Duration = 61440;
+        public float lastSaveprojectTime;
+        public List<NoteTrack> NoteTracks = new List<NoteTrack>();
+        public List<Singer> Singers = new List<Singer>();
+        public Note InputLyricNote;
+        /// <summary>
+        /// Play cursor and the start and end of the play range, in pos.
+        /// </summary>
+        public float CursorPos;
+        public float StartPos;
+        public float EndPos;
+        #endregion
+
+        #region 选择
+        public List<Note> SelectedNotes = new List<Note>();
+        public List<Track> SelectedTracks = new List<Track>();
+        public List<Sequence> SelectedSequences = new List<Sequence>();
+        /// <summary>
+        /// The track the open track context menu acts on.
+        /// </summary>
+        public Track MenuTrack;
+        #endregion
+
+        #region 设置
+        public static bool ScaleByUser;
+        public short BitPerSample = 16;
+        /// <summary>
+        /// Track rows read every AudioViewStep-th sample of a clip for their min-max columns.
+        /// </summary>
+        public int AudioViewStep = 8;
+        public string SettingPath => Path.Combine(Application.persistentDataPath, "Setting.ini");
+        /// <summary>
+        /// Folder of the colour themes, one "name.ini" each.
+        /// </summary>
+        public string ColorSettingPath => Path.Combine(Application.persistentDataPath, "ColorSetting");
+        public List<string> ColorSettings = new List<string>();
+        public List<string> UserSingerPaths = new List<string>();
+        public string recordDevice;
+        /// <summary>
+        /// Defaults are those Setting falls back to for a value it cannot parse.
+        /// </summary>
+        public Dictionary<string, ScrollType> ScrollMatch = new Dictionary<string, ScrollType>
+        {
+            { "None", ScrollType.Scale },
+            { "Ctrl", ScrollType.Horizontalmove },
+            { "Shift", ScrollType.VerticalMove },
+            { "Alt", ScrollType.Quantification }
+        };
+        #endregion
+
+        #region 视图
+        /// <summary>
+        /// Piano-roll canvas units per pos; 1 or more means every pos gets its own pixel.
+        /// </summary>
+        public float PianoScaleX = 0.1f;
+        /// <summary>
+        /// Height of one key row; row k spans [k, k + 1) * PianoKeyHeight.
+        /// </summary>
+        public float PianoKeyHeight = 20;
+        /// <summary>
+        /// Track-window canvas units per pos.
+        /// </summary>
+        public float TrackScaleX = 0.025f;
+        /// <summary>
+        /// Grid divisions per whole note in the piano roll and in the track window.
+        /// </summary>
+        public int PianoQuantificationLevel = 16;
+        public int TrackQuantificationLevel = 4;
+        #endregion
+
+        #region 界面
+        public CanvasScaler CanvasScaler;
+        public ColorPicker ColorPicker;
+        public Scale Scale;
+        public Function Function;
+        public Text Message;
+        public Image Image;
+
+        public PianoWindow PianoWindow;
+        public PianoWindowRender PianoWindowRender;
+        public NoteTrackWaveRender NoteTrackWaveRender;
+        public RecordWaveRender RecordWaveRender;
+        /// <summary>
+        /// The scrolled piano content (the object of PianoWindowRender).
+        /// </summary>
+        public RectTransform PianoInterface;
+        /// <summary>
+        /// Parent of the bar numbers of the piano time axis; scrolls in x with PianoInterface.
+        /// </summary>
+        public RectTransform PianoTimeAxisInterface;
+        public RectTransform PianoCursor;
+        public RectTransform PianoStart;
+        public RectTransform PianoEnd;
+        public InputField LyricInput;
+        public GameObject NewNotePreview;
+
+        public TrackWindowRender TrackWindowRender;
+        public TrackAxisRender TrackAxisRender;
+        /// <summary>
+        /// The track viewport and the scrolled track content (the object of TrackWindowRender).
+        /// </summary>
+        public RectTransform TrackWindow;
+        public RectTransform TrackInterface;
+        /// <summary>
+        /// Parent of the track panels; scrolls in y with TrackInterface.
+        /// </summary>
+        public RectTransform TrackPanelContent;
+        public RectTransform TrackCursor;
+        public RectTransform TrackStart;
+        public RectTransform TrackEnd;
+        /// <summary>
+        /// Parents of the BPM and BEAT markers; they scroll in x with TrackInterface.
+        /// </summary>
+        public Transform Tempo;
+        public Transform Beat;
+        public InputField TempoInput;
+        public InputField BeatInput;
+
+        public GameObject NoteTrackMenu;
+        public GameObject AudioTrackMenu;
+        public GameObject SequenceMenu;
+        public GameObject TrackColor;
+        public GameObject SingerColor;
+        public Dropdown TrackChoose;
+        public Dropdown ColorChoose;
+        public Dropdown InputDevices;
+
+        public GameObject P_Note;
+        public GameObject P_BarIndex;
+        public GameObject P_TrackPanel;
+        public GameObject P_TrackBox;
+        public Sprite MonoTrackHead;
+        public Sprite StereoTrackHead;
+        #endregion
+
+        private BPM EditBPM;
+        private BEAT EditBEAT;
+
+        private void Awake()
+        {
+            // Nothing else assigns these shared references.
+            Project.VSEditor = this;
+            Track.VSEditor = this;
+            HandleManager.Handle.VSEditor = this;
+            Setting.VSEditor = this;
+            ColorSetting.VSEditor = this;
+            NoteSelf.VSEditor = this;
+            TrackBox.VSEditor = this;
+            BPM.VSEditor = this;
+            BEAT.VSEditor = this;
+            Sample.PianoWindow = PianoWindow;
+        }
+
+        #region 键盘
+        public static bool Alt => Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt);
+        public static bool Ctrl => Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl);
+        #endregion
+
+        #region 坐标
+        public float Pos2PianoX(float pos)
+        {
+            return pos * PianoScaleX;
+        }
+        public float PianoX2Pos(float x)
+        {
+            return x / PianoScaleX;
+        }
+        /// <summary>
+        /// Content y of a pitch in semitones: the middle of its key row, so a whole pitch sits in
+        /// the middle of its note.
+        /// </summary>
+        public float Pitch2PianoY(float pitch)
+        {
+            return (pitch + 0.5f) * PianoKeyHeight;
+        }
+        public float Pos2TrackX(float pos)
+        {
+            return pos * TrackScaleX;
+        }
+        public double TrackX2Pos(float x)
+        {
+            return (double)x / TrackScaleX;
+        }
+        /// <summary>
+        /// Screen x of the mouse to a pos of the track window. The content's pivot is its left
+        /// edge, so its screen x is pos 0.
+        /// </summary>
+        public float TrackMouseX2Pos(float mouseX)
+        {
+            return (float)TrackX2Pos((mouseX - TrackInterface.position.x) / CanvasScaler.scaleFactor);
+        }
+        /// <summary>
+        /// Snaps down to the track grid (1920 / TrackQuantificationLevel pos), counted from the
+        /// start of the time signature the pos lies in.
+        /// </summary>
+        public float Pos2TrackQuantificationPos(float pos)
+        {
+            int i = EditProject.Beats.Count - 1;
+            for (; i > 0; i--)
+            {
+                if (pos >= EditProject.Beats[i].Pos)
+                {
+                    break;
+                }
+            }
+            double step = 1920d / TrackQuantificationLevel;
+            return (float)(EditProject.Beats[i].Pos + Math.Floor((pos - EditProject.Beats[i].Pos) / step) * step);
+        }
+        /// <summary>
+        /// Whether a screen point lies inside rect. Screen pixels are canvas units times the scale
+        /// factor, and rect is measured from the pivot, which sits at rect.position.
+        /// </summary>
+        public bool IsIn(Vector3 screenPoint, RectTransform rect)
+        {
+            Vector2 local = (screenPoint - rect.position) / CanvasScaler.scaleFactor;
+            Rect r = rect.rect;
+            return local.x >= r.xMin && local.x <= r.xMax && local.y >= r.yMin && local.y <= r.yMax;
+        }
+        #endregion
+
+        #region 长度
+        /// <summary>
+        /// Lengthens the editor by duration pos. Rendering is paused meanwhile, since the render
+        /// threads read the lists that grow.
+        /// </summary>
+        public void AddDuration(int duration)
+        {
+            foreach (NoteTrack track in NoteTracks)
+            {
+                track.Pause();
+            }
+            Duration += duration;
+            CorrectLength();
+            foreach (NoteTrack track in NoteTracks)
+            {
+                track.Runable--;
+            }
+            CorrectInterface();
+        }
+
+        /// <summary>
+        /// Pads every note track to Duration the way the NoteTrack constructor fills it. The sample
+        /// lists depend on the tempo map, so this also follows tempo changes.
+        /// </summary>
+        private void CorrectLength()
+        {
+            foreach (NoteTrack track in NoteTracks)
+            {
+                int total = track.project.Pos2Index(Duration);
+                while (track.pitch.Count <= total)
+                {
+                    track.pitch.Add(0);
+                    track.frequency.Add(0);
+                }
+                while (track.PIT.Count <= Duration)
+                {
+                    track.PIT.Add(0);
+                    track.DYN.Add(track.DefaultDYN);
+                    track.STR.Add(track.DefaultSTR);
+                    track.BRI.Add(track.DefaultBRI);
+                    track.VOC.Add(track.DefaultVOC);
+                    track.BRE.Add(track.DefaultBRE);
+                    track.GEN.Add(track.DefaultGEN);
+                    track.GWL.Add(track.DefaultGWL);
+                    track.XSY.Add(track.DefaultXSY);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sizes the scrolled contents and the track rows (all anchored at a corner, so sizeDelta
+        /// is the size): the piano roll covers Duration and the 128 key rows, the track window
+        /// Duration and 80 units per track, and each row spans the whole length so it takes the
+        /// clicks along it.
+        /// </summary>
+        private void CorrectInterface()
+        {
+            float width = Pos2TrackX(Duration);
+            PianoInterface.sizeDelta = new Vector2(Pos2PianoX(Duration), 128 * PianoKeyHeight);
+            TrackInterface.sizeDelta = new Vector2(width, 80 * EditProject.Tracks.Count);
+            TrackPanelContent.sizeDelta = new Vector2(TrackPanelContent.sizeDelta.x, 80 * EditProject.Tracks.Count);
+            foreach (Track track in EditProject.Tracks)
+            {
+                track.TrackBox.GetComponent<RectTransform>().sizeDelta = new Vector2(width, 80);
+            }
+        }
+        #endregion
+
+        #region 音轨
+        /// <summary>
+        /// Creates the panel and the row of a track and registers the track with its project and,
+        /// for a note track, with NoteTracks and the track dropdown (as History's NewTrackHandle
+        /// does when it restores one). Rows are placed in the order of Project.Tracks.
+        /// </summary>
+        public void InstantiateTrack(Track track)
+        {
+            TrackPanel panel = Instantiate(P_TrackPanel, TrackPanelContent).GetComponent<TrackPanel>();
+            TrackBox box = Instantiate(P_TrackBox, TrackInterface).GetComponent<TrackBox>();
+            panel.Track = track;
+            box.Track = track;
+            box.Back = TrackWindowRender.Line;
+            track.TrackPanel = panel;
+            track.TrackBox = box;
+
+            panel.TrackName.text = track.Name;
+            panel.Back.color = track.Color;
+            panel.Head.sprite = track.Head;
+            panel.GainFill.color = track.SelectedColor;
+            panel.GainText.text = track.Gain.ToString();
+            panel.PanText.text = track.Pan.ToString();
+
+            track.project.Tracks.Add(track);
+            if (track is NoteTrack)
+            {
+                NoteTracks.Add((NoteTrack)track);
+                TrackChoose.options.Add(new Dropdown.OptionData(track.Name));
+            }
+            LayoutTracks();
+        }
+
+        /// <summary>
+        /// Hides a track's panel and row and takes it out of the project; the objects are kept so
+        /// History can bring the track back. A note track is paused (Runable + 1), which History
+        /// balances with Runable-- when it restores the track.
+        /// </summary>
+        public void DeleteTrack(Track track)
+        {
+            track.TrackPanel.gameObject.SetActive(false);
+            track.TrackBox.gameObject.SetActive(false);
+            track.project.Tracks.Remove(track);
+            SelectedTracks.Remove(track);
+            if (track is NoteTrack)
+            {
+                NoteTrack noteTrack = (NoteTrack)track;
+                // NoteTracks and the dropdown options are added together, so they share indices.
+                int index = NoteTracks.IndexOf(noteTrack);
+                NoteTracks.RemoveAt(index);
+                TrackChoose.options.RemoveAt(index);
+                noteTrack.Pause();
+                // The piano roll moves to another note track; with none left it keeps showing the
+                // deleted one.
+                if (EditTrack == noteTrack && NoteTracks.Count > 0)
+                {
+                    ChangeEditTrack(NoteTracks[0]);
+                }
+            }
+            LayoutTracks();
+            TrackWindowRender.Draw();
+        }
+
+        /// <summary>
+        /// Places track i's panel and row at y = -80 * (i + 1) from the top of their contents.
+        /// </summary>
+        public void LayoutTracks()
+        {
+            for (int i = 0; i < EditProject.Tracks.Count; i++)
+            {
+                Vector2 position = new Vector2(0, -80 * (i + 1));
+                EditProject.Tracks[i].TrackPanel.GetComponent<RectTransform>().anchoredPosition = position;
+                EditProject.Tracks[i].TrackBox.GetComponent<RectTransform>().anchoredPosition = position;
+            }
+            CorrectInterface();
+        }
+
+        /// <summary>
+        /// Shows another note track in the piano roll. The note selection belongs to the old track
+        /// and is dropped.
+        /// </summary>
+        public void ChangeEditTrack(NoteTrack track)
+        {
+            // Already shown: nothing changes, which also ends the round trip through the track
+            // dropdown, whose value is set below.
+            if (EditTrack == track)
+            {
+                return;
+            }
+            foreach (Note note in SelectedNotes)
+            {
+                note.isSelected = false;
+            }
+            SelectedNotes.Clear();
+            EditTrack = track;
+            TrackChoose.value = NoteTracks.IndexOf(track);
+            NewNotePreview.transform.Find("Back").GetComponent<Image>().color = track.Color;
+            PianoWindowRender.Draw();
+            NoteTrackWaveRender.Draw();
+        }
+
+        /// <summary>
+        /// Reads the singers of UserSingerPaths, one folder each. A folder that cannot be read is
+        /// reported and skipped.
+        /// </summary>
+        public void LoadSingers()
+        {
+            Singers.Clear();
+            foreach (string path in UserSingerPaths)
+            {
+                try
+                {
+                    Singers.Add(new Singer(path));
+                }
+                catch (Exception e)
+                {
+                    ShowMessage("无法读取歌手：" + path + "（" + e.Message + "）");
+                }
+            }
+        }
+
+        /// <summary>
+        /// The loaded singer with this name (its folder name), or null.
+        /// </summary>
+        public Singer GetSinger(string name)
+        {
+            return Singers.Find(singer => singer.Name == name);
+        }
+
+        public void DeselectAllTrack()
+        {
+            foreach (Track track in SelectedTracks)
+            {
+                track.IsSelected = false;
+                track.TrackBox.Draw();
+            }
+            SelectedTracks.Clear();
+        }
+
+        public void DeselectAllSequence()
+        {
+            foreach (Sequence sequence in SelectedSequences)
+            {
+                sequence.isSelected = false;
+            }
+            SelectedSequences.Clear();
+            TrackWindowRender.OnAllTrackBoxDraw();
+        }
+
+        public void ShowNoteTrackMenu(Track track)
+        {
+            MenuTrack = track;
+            ShowMenu(NoteTrackMenu);
+        }
+
+        public void ShowAudioTrackMenu(Track track)
+        {
+            MenuTrack = track;
+            ShowMenu(AudioTrackMenu);
+        }
+
+        public void ShowSequenceMenu()
+        {
+            ShowMenu(SequenceMenu);
+        }
+
+        /// <summary>
+        /// Opens a context menu at the mouse.
+        /// </summary>
+        private void ShowMenu(GameObject menu)
+        {
+            menu.transform.position = Input.mousePosition;
+            menu.SetActive(true);
+        }
+        #endregion
+
+        #region 速度与节拍
+        /// <summary>
+        /// Opens the tempo input over the marker; OnTempoInputEnd applies it.
+        /// </summary>
+        public void EditTempo(BPM bpm)
+        {
+            EditBPM = bpm;
+            TempoInput.text = bpm.Tempo.bpm.ToString();
+            TempoInput.transform.position = bpm.transform.position;
+            TempoInput.gameObject.SetActive(true);
+            TempoInput.ActivateInputField();
+        }
+
+        /// <summary>
+        /// End of the tempo input. Text that is not a positive number leaves the tempo as it was.
+        /// </summary>
+        public void OnTempoInputEnd()
+        {
+            TempoInput.gameObject.SetActive(false);
+            try
+            {
+                double bpm = Convert.ToDouble(TempoInput.text);
+                if (bpm > 0)
+                {
+                    EditBPM.Tempo.bpm = bpm;
+                    EditBPM.SetBPM();
+                    CorrectTempo();
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// The first tempo starts the tempo map (Project.Pos2Index needs one at pos 0), so it stays.
+        /// </summary>
+        public void DeleteBPM(BPM bpm)
+        {
+            int index = EditProject.Tempos.IndexOf(bpm.Tempo);
+            if (index == 0)
+            {
+                ShowMessage("不能删除第一个速度标记！");
+                return;
+            }
+            EditProject.Tempos.RemoveAt(index);
+            Destroy(bpm.gameObject);
+            CorrectTempo();
+        }
+
+        /// <summary>
+        /// Opens the time-signature input ("beats/divide") over the marker; OnBeatInputEnd applies
+        /// it.
+        /// </summary>
+        public void EditBeat(BEAT beat)
+        {
+            EditBEAT = beat;
+            BeatInput.text = beat.Beat.beatPerBar + "/" + beat.Beat.barDivide;
+            BeatInput.transform.position = beat.transform.position;
+            BeatInput.gameObject.SetActive(true);
+            BeatInput.ActivateInputField();
+        }
+
+        /// <summary>
+        /// End of the time-signature input, e.g. "3/4". Anything else leaves it as it was. The
+        /// markers after the edited one keep their bar numbers and move with the new bar length.
+        /// </summary>
+        public void OnBeatInputEnd()
+        {
+            BeatInput.gameObject.SetActive(false);
+            try
+            {
+                string[] strs = BeatInput.text.Split('/');
+                int beatPerBar = Convert.ToInt32(strs[0].Trim());
+                int barDivide = Convert.ToInt32(strs[1].Trim());
+                if (beatPerBar > 0 && barDivide > 0)
+                {
+                    EditBEAT.Beat.beatPerBar = beatPerBar;
+                    EditBEAT.Beat.barDivide = barDivide;
+                    EditBEAT.SetBEAT();
+                    EditProject.CorrectBeatIndex(EditProject.Beats.IndexOf(EditBEAT.Beat) + 1);
+                    CorrectBeat();
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// The first time signature starts the bar count, so it stays.
+        /// </summary>
+        public void DeleteBeat(BEAT beat)
+        {
+            int index = EditProject.Beats.IndexOf(beat.Beat);
+            if (index == 0)
+            {
+                ShowMessage("不能删除第一个节拍标记！");
+                return;
+            }
+            EditProject.Beats.RemoveAt(index);
+            Destroy(beat.gameObject);
+            EditProject.CorrectBeatIndex(index);
+            CorrectBeat();
+        }
+
+        /// <summary>
+        /// After a tempo change the sample index of every pos moves: the project re-indexes, the
+        /// note tracks get sample lists for the new length, and the views are redrawn.
+        /// </summary>
+        private void CorrectTempo()
+        {
+            foreach (NoteTrack track in NoteTracks)
+            {
+                track.Pause();
+            }
+            EditProject.CorrectBPMIndex();
+            CorrectLength();
+            foreach (NoteTrack track in NoteTracks)
+            {
+                track.Runable--;
+            }
+            TrackWindowRender.Draw();
+            PianoWindowRender.Draw();
+            NoteTrackWaveRender.Draw();
+        }
+
+        /// <summary>
+        /// After a time-signature change the markers move to their Beat.Pos and the grids are
+        /// redrawn.
+        /// </summary>
+        private void CorrectBeat()
+        {
+            DrawTempoAndBeat();
+            TrackWindowRender.Draw();
+            TrackAxisRender.Draw();
+            PianoWindowRender.Draw();
+        }
+
+        /// <summary>
+        /// Puts every BPM and BEAT marker at the track x of its tempo or time signature.
+        /// </summary>
+        private void DrawTempoAndBeat()
+        {
+            foreach (Transform t in Tempo)
+            {
+                RectTransform rect = t.GetComponent<RectTransform>();
+                rect.anchoredPosition = new Vector2(Pos2TrackX((float)t.GetComponent<BPM>().Tempo.pos), rect.anchoredPosition.y);
+            }
+            foreach (Transform t in Beat)
+            {
+                RectTransform rect = t.GetComponent<RectTransform>();
+                rect.anchoredPosition = new Vector2(Pos2TrackX(t.GetComponent<BEAT>().Beat.Pos), rect.anchoredPosition.y);
+            }
+        }
+        #endregion
+
+        #region 游标
+        public void DrawPianoCursor()
+        {
+            SetX(PianoCursor, Pos2PianoX(CursorPos));
+        }
+        public void DrawPianoStart()
+        {
+            SetX(PianoStart, Pos2PianoX(StartPos));
+        }
+        public void DrawPianoEnd()
+        {
+            SetX(PianoEnd, Pos2PianoX(EndPos));
+        }
+        /// <summary>
+        /// The track markers share their content with the track rows, so they are moved to the
+        /// front to stay above rows created later.
+        /// </summary>
+        public void DrawTrackCursor()
+        {
+            SetX(TrackCursor, Pos2TrackX(CursorPos));
+            TrackCursor.SetAsLastSibling();
+        }
+        public void DrawTrackStart()
+        {
+            SetX(TrackStart, Pos2TrackX(StartPos));
+            TrackStart.SetAsLastSibling();
+        }
+        public void DrawTrackEnd()
+        {
+            SetX(TrackEnd, Pos2TrackX(EndPos));
+            TrackEnd.SetAsLastSibling();
+        }
+        private static void SetX(RectTransform rect, float x)
+        {
+            rect.anchoredPosition = new Vector2(x, rect.anchoredPosition.y);
+        }
+        #endregion
+
+        /// <summary>
+        /// Logs the message and shows it in the message bar when there is one.
+        /// </summary>
+        public void ShowMessage(string message)
+        {
+            Debug.Log(message);
+            if (Message != null)
+            {
+                Message.text = message;
+            }
+        }
+    }
+}
