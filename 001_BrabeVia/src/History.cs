@@ -278,6 +278,9 @@ namespace BrabeVia {
                 VSEditor.TrackChoose.options.Add(new UnityEngine.UI.Dropdown.OptionData(track.Name));
                 ((NoteTrack)track).Runable--;
             }
+            // The track comes back as the last row; the rows are placed again.
+            VSEditor.LayoutTracks();
+            VSEditor.TrackWindowRender.Draw();
         }
     }
 
@@ -301,6 +304,8 @@ namespace BrabeVia {
                 VSEditor.TrackChoose.options.Add(new UnityEngine.UI.Dropdown.OptionData(track.Name));
                 ((NoteTrack)track).Runable--;
             }
+            VSEditor.LayoutTracks();
+            VSEditor.TrackWindowRender.Draw();
         }
 
         public override void Redo()

@@ -71,7 +71,13 @@ namespace BrabeVia
                 case ".ini":
                     string path = Path.GetDirectoryName(MfFile);
                     List<string> ss = new List<string>();
-                    ImportMarker = UTAU.OTO.OTO2VSDXMF(path, UTAU.OTO.ReadOTO(MfFile, ss), ss);
+                    // An unreadable file (null) imports nothing.
+                    List<UTAU.OTO> otos = UTAU.OTO.ReadOTO(MfFile, ss);
+                    if (otos == null)
+                    {
+                        return;
+                    }
+                    ImportMarker = UTAU.OTO.OTO2VSDXMF(path, otos, ss);
                     Apply();
                     break;
                 case ".vsdxmf":

@@ -94,12 +94,12 @@ namespace BrabeVia
                         }
                         else if (bitsPerSample == 32)
                         {
-                            if (AudioFormat == 1) { for (int j = 0; j < Size; j++) { data[j] = binReader.ReadInt32(); } }
+                            if (AudioFormat == 1) { for (int j = 0; j < Size; j++) { data[j] = binReader.ReadInt32() / 65536f; } }
                             else { for (int j = 0; j < Size; j++) { data[j] = binReader.ReadSingle() * 32768f; } }
                         }
                         else if (bitsPerSample == 8)
                         {
-                            for (int j = 0; j < Size; j++) { data[j] = binReader.ReadByte(); }
+                            for (int j = 0; j < Size; j++) { data[j] = (binReader.ReadByte() - 128) * 256; }
                         }
                         return new MonoAudio(SampleRate, bitsPerSample, data);
                     }

@@ -70,12 +70,12 @@ namespace BrabeVia
                         {
                             // AudioFormat 1 means integer PCM; any other value at 32 bits is read
                             // as float.
-                            if (AudioFormat == 1) { for (int j = 0; j < Size; j++) { data.Add(binReader.ReadInt32()); } }
+                            if (AudioFormat == 1) { for (int j = 0; j < Size; j++) { data.Add(binReader.ReadInt32() / 65536f); } }
                             else { for (int j = 0; j < Size; j++) { data.Add(binReader.ReadSingle() * 32768f); } }
                         }
                         else if (bitsPerSample == 8)
                         {
-                            for (int j = 0; j < Size; j++) { data.Add(binReader.ReadByte()); }
+                            for (int j = 0; j < Size; j++) { data.Add((binReader.ReadByte() - 128) * 256); }
                         }
                         return new MonoStream(SampleRate, bitsPerSample, data);
                     }

@@ -181,15 +181,20 @@ namespace UTAU
                     .Append(Number(oto.Preutterance)).Append(',')
                     .Append(Number(oto.Overlap)).Append("\r\n");
             }
-            byte[] bytes;
+            byte[] bytes = null;
             try
             {
-                bytes = Encoding.GetEncoding(932, EncoderFallback.ExceptionFallback, DecoderFallback.ExceptionFallback).GetBytes(text.ToString());
+                Encoding shiftJIS = Encoding.GetEncoding(932, EncoderFallback.ExceptionFallback, DecoderFallback.ExceptionFallback);
+                bytes = shiftJIS.GetBytes(text.ToString());
+                // Mono writes '?' for a character that Shift-JIS lacks instead of failing.
+                if (shiftJIS.GetString(bytes) != text.ToString())
+                    bytes = null;
             }
             catch
             {
-                bytes = new UTF8Encoding(false).GetBytes(text.ToString());
             }
+            if (bytes == null)
+                bytes = new UTF8Encoding(false).GetBytes(text.ToString());
             File.WriteAllBytes(path, bytes);
         }
 

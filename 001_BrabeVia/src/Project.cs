@@ -3,7 +3,11 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using System.IO;
+using System.Linq;
+using System.Xml;
+using System.Globalization;
 using Newtonsoft.Json.Linq;
+using NAudio.Midi;
 
 namespace BrabeVia
 {
@@ -177,7 +181,9 @@ namespace BrabeVia
             // multiplication.
             if (IndexPos.Count == 0) return index * Tempos[0].BPMConst;
             if (index < IndexPos.Count) return IndexPos[index];
-            else return IndexPos[IndexPos.Count - 1] + (index - IndexPos.Count - 1) * Tempos[Tempos.Count - 1].BPMConst;
+            // Past the table the last tempo runs on from its own start, the inverse of Pos2Index.
+            Tempo last = Tempos[Tempos.Count - 1];
+            return last.pos + (index - last.Index) * last.BPMConst;
         }
 
         public int Pos2Index(double pos)
@@ -455,6 +461,636 @@ namespace BrabeVia
             }
         }
 
+        /// <summary>
+        /// 导入的工程（svp、vsqx、mid）的采样率
+        /// </summary>
+        const int ImportSamplesPerSec = 44100;
+
+        /// <summary>
+        /// 文件菜单“打开”：选择工程文件（vspx、vsqx、svp、mid），读取后替换打开的工程。
+        /// 取消时什么都不做；文件无法读取时显示原因，打开的工程不变。
+        /// </summary>
+        public static void Open()
+        {
+            string path = FileHandle.OpenFile("打开工程", Filter.PROJECTFILTER);
+            if (path == null)
+                return;
+            ProjectInfo info = ReadProjectInfo(path, out string message);
+            if (info == null)
+                VSEditor.ShowMessage(message);
+            else
+                Load(info);
+        }
+
+        /// <summary>
+        /// 文件菜单“保存”：保存到Path；新建或导入的工程没有Path，同“另存为”。
+        /// </summary>
+        public void Save()
+        {
+            if (Path == "")
+                SaveAs();
+            else
+                Save(Path);
+        }
+
+        /// <summary>
+        /// 文件菜单“另存为”：选择路径保存为vspx，之后“保存”写到这个路径。
+        /// </summary>
+        public void SaveAs()
+        {
+            string path = FileHandle.SaveFile("保存工程", "vspx");
+            if (path != null)
+                Save(path);
+        }
+
+        void Save(string path)
+        {
+            try
+            {
+                SaveVSPX(path);
+                Path = path;
+                VSEditor.lastSaveprojectTime = Time.realtimeSinceStartup;
+            }
+            catch (Exception e)
+            {
+                VSEditor.ShowMessage("无法保存工程：" + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// 文件菜单“导出svp”。
+        /// </summary>
+        public void ExportSVP()
+        {
+            string path = FileHandle.SaveFile("导出svp", "svp");
+            if (path == null)
+                return;
+            try
+            {
+                SaveSVP(path);
+            }
+            catch (Exception e)
+            {
+                VSEditor.ShowMessage("无法导出svp：" + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// 用读取的工程信息替换编辑器中打开的工程：结束旧的音符轨，删除旧音轨的面板和音轨框，设置工程长度，
+        /// 新建工程和音轨（音轨的信息构造函数调用VSEditor.InstantiateTrack），启动音符轨的渲染，编辑第一个音符轨。
+        /// 工程里的歌手没有载入时改用第一个歌手；没有歌手而工程有音符轨时不替换，返回null。
+        /// </summary>
+        public static Project Load(ProjectInfo info)
+        {
+            foreach (TrackInfo trackInfo in info.TrackInfos)
+            {
+                if (trackInfo is NoteTrackInfo noteTrackInfo)
+                {
+                    Singer singer = VSEditor.GetSinger(noteTrackInfo.Singer);
+                    if (singer == null)
+                    {
+                        if (VSEditor.Singers.Count == 0)
+                        {
+                            VSEditor.ShowMessage("没有可用的歌手，无法打开工程！");
+                            return null;
+                        }
+                        singer = VSEditor.Singers[0];
+                        // 导入的工程没有歌手名，不提示
+                        if (noteTrackInfo.Singer != "")
+                            VSEditor.ShowMessage("没有歌手" + noteTrackInfo.Singer + "，改用" + singer.Name);
+                        noteTrackInfo.Singer = singer.Name;
+                    }
+                    // 没有该读音库时使用歌手的第一个读音库
+                    if (!singer.LSDs.ContainsKey(noteTrackInfo.LSD))
+                        noteTrackInfo.LSD = "";
+                }
+            }
+            foreach (NoteTrack noteTrack in VSEditor.NoteTracks)
+            {
+                noteTrack.End();
+            }
+            foreach (Track track in VSEditor.EditProject.Tracks)
+            {
+                UnityEngine.Object.Destroy(track.TrackPanel.gameObject);
+                UnityEngine.Object.Destroy(track.TrackBox.gameObject);
+            }
+            VSEditor.NoteTracks.Clear();
+            VSEditor.TrackChoose.options.Clear();
+            VSEditor.SelectedNotes.Clear();
+            VSEditor.SelectedTracks.Clear();
+            VSEditor.SelectedSequences.Clear();
+            VSEditor.EditTrack = null;
+            // 音符轨的曲线和采样点列表按工程长度建立
+            VSEditor.Duration = info.Duration;
+            Project project = new Project(info);
+            VSEditor.EditProject = project;
+            foreach (TrackInfo trackInfo in info.TrackInfos)
+            {
+                if (trackInfo is NoteTrackInfo noteTrackInfo)
+                    new NoteTrack(project, noteTrackInfo);
+                else if (trackInfo is MonoTrackInfo monoTrackInfo)
+                    new MonoTrack(project, monoTrackInfo);
+                else
+                    new StereoTrack(project, (StereoTrackInfo)trackInfo);
+            }
+            foreach (NoteTrack noteTrack in VSEditor.NoteTracks)
+            {
+                noteTrack.Start();
+            }
+            if (VSEditor.NoteTracks.Count > 0)
+                VSEditor.ChangeEditTrack(VSEditor.NoteTracks[0]);
+            VSEditor.TrackWindowRender.Draw();
+            VSEditor.TrackAxisRender.Draw();
+            return project;
+        }
+
+        /// <summary>
+        /// 读取工程文件，按扩展名选择读取方式：vspx（SaveVSPX写的格式）、svp、vsqx或mid。
+        /// 文件无法读取或格式不对时返回null，message为原因。
+        /// </summary>
+        public static ProjectInfo ReadProjectInfo(string path, out string message)
+        {
+            message = null;
+            try
+            {
+                switch (System.IO.Path.GetExtension(path).ToLowerInvariant())
+                {
+                    case ".vspx":
+                        return ReadVSPX(path);
+                    case ".svp":
+                        return ReadSVP(path);
+                    case ".vsqx":
+                        return ReadVSQX(path);
+                    case ".mid":
+                        return ReadMID(path);
+                }
+                message = "不支持的文件类型：" + path;
+            }
+            catch (Exception e)
+            {
+                message = "无法读取工程文件：" + path + "（" + e.Message + "）";
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// 读取SaveVSPX写的vspx：一行一个元素，容器元素的开始和结束各占一行，值由UTF8XML的按行读取函数取出。
+        /// 没有trill的音符使用工程的默认颤音（同一个对象），参数曲线按工程长度填满默认值后写入保存的值。
+        /// </summary>
+        static ProjectInfo ReadVSPX(string path)
+        {
+            ProjectInfo info = new ProjectInfo { Path = path };
+            // 当前所在的容器元素
+            Stack<string> roots = new Stack<string>();
+            TrackInfo track = null;
+            NoteInfo note = null;
+            SyllableInfo syllable = null;
+            Trill trill = null;
+            float sequencePos = 0;
+            string sequenceName = null, sequencePath = null;
+            foreach (string line in File.ReadAllLines(path, Encoding.UTF8))
+            {
+                string sign = UTF8XML.GetStartSign(line);
+                if (line.Trim() == "" || sign.StartsWith("?"))
+                    continue;
+                if (sign.StartsWith("/"))
+                {
+                    string root = sign.Substring(1);
+                    if (roots.Count == 0 || roots.Pop() != root)
+                        throw new FormatException("多余的结束标记" + sign);
+                    // 与Trill.DefaultTrill相同的默认颤音使用同一个对象，编辑器新建的音符也就使用工程的默认颤音
+                    if (root == "DefaultTrill")
+                        info.DefaultTrill = SameTrill(trill, Trill.DefaultTrill);
+                    else if (root == "Note" && note.trill == null)
+                        note.trill = info.DefaultTrill;
+                    else if (root == "Sequence" && track is MonoTrackInfo mono)
+                        mono.SequenceInfos.Add(new MonoSequenceInfo { pos = sequencePos, name = sequenceName, path = sequencePath });
+                    else if (root == "Sequence")
+                        ((StereoTrackInfo)track).SequenceInfos.Add(new StereoSequenceInfo { pos = sequencePos, name = sequenceName, path = sequencePath });
+                }
+                else if (!UTF8XML.IsEnd(line, sign))
+                {
+                    if (roots.Count == 0 && sign != "VSPX")
+                        throw new FormatException("不是vspx文件");
+                    roots.Push(sign);
+                    switch (sign)
+                    {
+                        case "DefaultTrill":
+                            info.DefaultTrill = trill = new Trill(0, 0, 0, 0);
+                            break;
+                        case "trill":
+                            note.trill = trill = new Trill(0, 0, 0, 0);
+                            break;
+                        case "Tempo":
+                            info.Tempos.Add(new Tempo(0, 0));
+                            break;
+                        case "Beat":
+                            info.Beats.Add(new Beat(0, 0, 0));
+                            break;
+                        case nameof(NoteTrack):
+                            info.TrackInfos.Add(track = new NoteTrackInfo());
+                            break;
+                        case nameof(MonoTrack):
+                            info.TrackInfos.Add(track = new MonoTrackInfo());
+                            break;
+                        case nameof(StereoTrack):
+                            info.TrackInfos.Add(track = new StereoTrackInfo());
+                            break;
+                        case "Note":
+                            ((NoteTrackInfo)track).NoteInfos.Add(note = new NoteInfo());
+                            break;
+                        case "Syllable":
+                            note.SyllableInfos.Add(syllable = new SyllableInfo());
+                            break;
+                        case "Parameter":
+                            FillCurves((NoteTrackInfo)track, info.Duration + 1);
+                            break;
+                    }
+                }
+                else
+                {
+                    string parent = roots.Count == 0 ? "" : roots.Peek();
+                    if (parent.EndsWith("Track"))
+                        parent = "Track";
+                    else if (parent == "DefaultTrill")
+                        parent = "trill";
+                    switch (parent + "/" + sign)
+                    {
+                        case "Project/SamplesPerSec": info.SamplesPerSec = UTF8XML.GetInt32(line, sign); break;
+                        case "Project/Duration": info.Duration = UTF8XML.GetInt32(line, sign); break;
+                        case "trill/pos": trill.pos = UTF8XML.GetSingle(line, sign); break;
+                        case "trill/amplitude": trill.amplitude = UTF8XML.GetSingle(line, sign); break;
+                        case "trill/frequency": trill.frequency = UTF8XML.GetSingle(line, sign); break;
+                        case "trill/phase": trill.phase = UTF8XML.GetSingle(line, sign); break;
+                        case "Tempo/pos": info.Tempos[info.Tempos.Count - 1].pos = UTF8XML.GetInt32(line, sign); break;
+                        case "Tempo/bpm": info.Tempos[info.Tempos.Count - 1].bpm = UTF8XML.GetDouble(line, sign); break;
+                        case "Beat/barIndex": info.Beats[info.Beats.Count - 1].barIndex = UTF8XML.GetInt32(line, sign); break;
+                        case "Beat/beatPerBar": info.Beats[info.Beats.Count - 1].beatPerBar = UTF8XML.GetInt32(line, sign); break;
+                        case "Beat/barDivide": info.Beats[info.Beats.Count - 1].barDivide = UTF8XML.GetInt32(line, sign); break;
+                        case "Track/Name": track.Name = UTF8XML.GetCDATA(line); break;
+                        case "Track/Singer": ((NoteTrackInfo)track).Singer = UTF8XML.GetCDATA(line); break;
+                        case "Track/LSD": ((NoteTrackInfo)track).LSD = UTF8XML.GetCDATA(line); break;
+                        case "Track/Pan": track.Pan = UTF8XML.GetSingle(line, sign); break;
+                        case "Track/Gain": track.Gain = UTF8XML.GetSingle(line, sign); break;
+                        case "Track/IsMute": track.IsMute = UTF8XML.GetBool(line, sign); break;
+                        case "Track/IsSolo": track.IsSolo = UTF8XML.GetBool(line, sign); break;
+                        case "Track/por": ((NoteTrackInfo)track).por = UTF8XML.GetSingle(line, sign); break;
+                        case "DefaultParameter/dyn": ((NoteTrackInfo)track).DefaultDYN = UTF8XML.GetByte(line, sign); break;
+                        case "DefaultParameter/str": ((NoteTrackInfo)track).DefaultSTR = UTF8XML.GetByte(line, sign); break;
+                        case "DefaultParameter/bri": ((NoteTrackInfo)track).DefaultBRI = UTF8XML.GetByte(line, sign); break;
+                        case "DefaultParameter/voc": ((NoteTrackInfo)track).DefaultVOC = UTF8XML.GetByte(line, sign); break;
+                        case "DefaultParameter/bre": ((NoteTrackInfo)track).DefaultBRE = UTF8XML.GetByte(line, sign); break;
+                        case "DefaultParameter/gen": ((NoteTrackInfo)track).DefaultGEN = UTF8XML.GetByte(line, sign); break;
+                        case "DefaultParameter/gwl": ((NoteTrackInfo)track).DefaultGWL = UTF8XML.GetByte(line, sign); break;
+                        case "DefaultParameter/xsy": ((NoteTrackInfo)track).DefaultXSY = UTF8XML.GetByte(line, sign); break;
+                        case "Note/pos": note.pos = UTF8XML.GetInt32(line, sign); break;
+                        case "Note/duration": note.duration = UTF8XML.GetInt32(line, sign); break;
+                        case "Note/pitch":
+                            note.pitch = Theory.GetPitch(UTF8XML.GetString(line, sign));
+                            if (note.pitch == Pitch.Count)
+                                throw new FormatException("无法识别的音高" + UTF8XML.GetString(line, sign));
+                            break;
+                        case "Note/lyric": note.lyric = UTF8XML.GetCDATA(line); break;
+                        case "head/p": syllable.headPointes.Add(GetPoint(line)); break;
+                        case "cur/p": syllable.points.Add(GetPoint(line)); break;
+                        case "cur/sample": syllable.sample = UTF8XML.GetCDATA(line); break;
+                        case "cur/symbol": syllable.symbol = UTF8XML.GetCDATA(line); break;
+                        case "tail/p": syllable.tailPoints.Add(GetPoint(line)); break;
+                        case "tail/sample": syllable.nextSample = UTF8XML.GetCDATA(line); break;
+                        case "tail/symbol": syllable.nextSymbol = UTF8XML.GetCDATA(line); break;
+                        case "Sequence/pos": sequencePos = UTF8XML.GetSingle(line, sign); break;
+                        case "Sequence/name": sequenceName = UTF8XML.GetCDATA(line); break;
+                        case "Sequence/path": sequencePath = UTF8XML.GetCDATA(line); break;
+                        // 稀疏保存的参数：t为位置，v为值
+                        case "Parameter/P": ((NoteTrackInfo)track).PIT[UTF8XML.GetInt32(line, "t")] = UTF8XML.GetShort(line, "v"); break;
+                        case "Parameter/D": ((NoteTrackInfo)track).DYN[UTF8XML.GetInt32(line, "t")] = UTF8XML.GetByte(line, "v"); break;
+                        case "Parameter/S": ((NoteTrackInfo)track).STR[UTF8XML.GetInt32(line, "t")] = UTF8XML.GetByte(line, "v"); break;
+                        case "Parameter/R": ((NoteTrackInfo)track).BRI[UTF8XML.GetInt32(line, "t")] = UTF8XML.GetByte(line, "v"); break;
+                        case "Parameter/V": ((NoteTrackInfo)track).VOC[UTF8XML.GetInt32(line, "t")] = UTF8XML.GetByte(line, "v"); break;
+                        case "Parameter/B": ((NoteTrackInfo)track).BRE[UTF8XML.GetInt32(line, "t")] = UTF8XML.GetByte(line, "v"); break;
+                        case "Parameter/G": ((NoteTrackInfo)track).GEN[UTF8XML.GetInt32(line, "t")] = UTF8XML.GetByte(line, "v"); break;
+                        case "Parameter/W": ((NoteTrackInfo)track).GWL[UTF8XML.GetInt32(line, "t")] = UTF8XML.GetByte(line, "v"); break;
+                        case "Parameter/X": ((NoteTrackInfo)track).XSY[UTF8XML.GetInt32(line, "t")] = UTF8XML.GetByte(line, "v"); break;
+                    }
+                }
+            }
+            if (roots.Count != 0 || info.SamplesPerSec <= 0 || info.Duration <= 0 || info.Tempos.Count == 0 || info.Beats.Count == 0)
+                throw new FormatException("文件不完整");
+            return info;
+        }
+
+        static Vector2 GetPoint(string line)
+        {
+            return new Vector2(UTF8XML.GetSingle(line, "x"), UTF8XML.GetSingle(line, "y"));
+        }
+
+        /// <summary>
+        /// 音符轨的参数曲线填满count个默认值（PIT为0）
+        /// </summary>
+        static void FillCurves(NoteTrackInfo track, int count)
+        {
+            track.PIT = Enumerable.Repeat((short)0, count).ToList();
+            track.DYN = Enumerable.Repeat(track.DefaultDYN, count).ToList();
+            track.STR = Enumerable.Repeat(track.DefaultSTR, count).ToList();
+            track.BRI = Enumerable.Repeat(track.DefaultBRI, count).ToList();
+            track.VOC = Enumerable.Repeat(track.DefaultVOC, count).ToList();
+            track.BRE = Enumerable.Repeat(track.DefaultBRE, count).ToList();
+            track.GEN = Enumerable.Repeat(track.DefaultGEN, count).ToList();
+            track.GWL = Enumerable.Repeat(track.DefaultGWL, count).ToList();
+            track.XSY = Enumerable.Repeat(track.DefaultXSY, count).ToList();
+        }
+
+        /// <summary>
+        /// 导入svp：svp的时间以blick计（每tick 1470000），音高比Pitch大12；组（group）的音符和曲线按组的偏移放入音轨。
+        /// </summary>
+        static ProjectInfo ReadSVP(string path)
+        {
+            SynthesizerV.SVP svp = SynthesizerV.SVP.OpenSVP(path);
+            if (svp == null)
+                throw new FormatException("不是svp文件");
+            ProjectInfo info = new ProjectInfo();
+            foreach (SynthesizerV.SVTempo tempo in svp.Tempos)
+                info.Tempos.Add(new Tempo(Blick2Tick(tempo.pos), tempo.bpm));
+            foreach (SynthesizerV.SVBeat beat in svp.Beats)
+                info.Beats.Add(new Beat(beat.barIndex, beat.beatPerBar, beat.barDivide));
+            foreach (SynthesizerV.SVTrack svTrack in svp.Tracks)
+            {
+                NoteTrackInfo track = new NoteTrackInfo { Name = svTrack.name, Gain = svTrack.mixer.gainDecibel, Pan = svTrack.mixer.pan, IsMute = svTrack.mixer.mute, IsSolo = svTrack.mixer.solo };
+                AddSVNotes(info, track, svTrack.mainGroup, 0, 0);
+                foreach (SynthesizerV.Group group in svTrack.groups)
+                {
+                    if (group.library != null)
+                        AddSVNotes(info, track, group.library, group.blickOffset, group.pitchOffset);
+                }
+                info.TrackInfos.Add(track);
+            }
+            int count = FinishImport(info);
+            for (int i = 0; i < svp.Tracks.Count; i++)
+            {
+                NoteTrackInfo track = (NoteTrackInfo)info.TrackInfos[i];
+                AddSVCurves(track, new SVPParameter.Parameter(0, svp.Tracks[i].mainGroup), count);
+                foreach (SynthesizerV.Group group in svp.Tracks[i].groups)
+                {
+                    if (group.library != null)
+                        AddSVCurves(track, new SVPParameter.Parameter(group.blickOffset, group.library), count);
+                }
+            }
+            return info;
+        }
+
+        static int Blick2Tick(long blick)
+        {
+            return (int)Math.Round(blick / 1470000d);
+        }
+
+        static void AddSVNotes(ProjectInfo info, NoteTrackInfo track, SynthesizerV.Library library, long blickOffset, int pitchOffset)
+        {
+            foreach (SynthesizerV.SVNote svNote in library.Notes)
+            {
+                int pos = Blick2Tick(svNote.onset + blickOffset);
+                SynthesizerV.SVNote.Attributes a = svNote.attributes;
+                // dF0Vbr是振幅的两倍，pF0Vbr以弧度计
+                Trill trill = new Trill((float)a.tF0VbrStart, (float)(a.dF0Vbr / 2), (float)a.fF0Vbr, (float)(a.pF0Vbr / Math.PI));
+                track.NoteInfos.Add(new NoteInfo
+                {
+                    pos = pos,
+                    duration = Blick2Tick(svNote.onset + blickOffset + svNote.duration) - pos,
+                    pitch = Midi2Pitch(svNote.pitch + pitchOffset),
+                    lyric = svNote.lyrics,
+                    trill = SameTrill(trill, info.DefaultTrill)
+                });
+            }
+        }
+
+        /// <summary>
+        /// 与默认颤音相同的颤音换成默认颤音对象，保存时就不会单独写出
+        /// </summary>
+        static Trill SameTrill(Trill trill, Trill defaultTrill)
+        {
+            if (trill.pos == defaultTrill.pos && trill.amplitude == defaultTrill.amplitude && trill.frequency == defaultTrill.frequency && trill.phase == defaultTrill.phase)
+                return defaultTrill;
+            return trill;
+        }
+
+        static void AddSVCurves(NoteTrackInfo track, SVPParameter.Parameter parameter, int count)
+        {
+            Overlay(track.PIT, parameter.GetPIT(count), (short)0);
+            Overlay(track.DYN, parameter.GetDYN(count), track.DefaultDYN);
+            Overlay(track.STR, parameter.GetSTR(count), track.DefaultSTR);
+            Overlay(track.VOC, parameter.GetVOC(count), track.DefaultVOC);
+            Overlay(track.BRE, parameter.GetBRE(count), track.DefaultBRE);
+            Overlay(track.GEN, parameter.GetGEN(count), track.DefaultGEN);
+        }
+
+        /// <summary>
+        /// 把导入的曲线中不是默认值的点写入音轨的曲线；curve为null表示没有这条曲线
+        /// </summary>
+        static void Overlay<T>(List<T> list, List<T> curve, T defaultValue) where T : IEquatable<T>
+        {
+            if (curve == null)
+                return;
+            for (int i = 0; i < list.Count && i < curve.Count; i++)
+            {
+                if (!curve[i].Equals(defaultValue))
+                    list[i] = curve[i];
+            }
+        }
+
+        /// <summary>
+        /// MIDI音符号转音高（Pitch比MIDI音符号小12）
+        /// </summary>
+        static Pitch Midi2Pitch(int noteNumber)
+        {
+            int pitch = noteNumber - 12;
+            if (pitch < 0 || pitch >= (int)Pitch.Count)
+                throw new FormatException("超出范围的音高" + noteNumber);
+            return (Pitch)pitch;
+        }
+
+        /// <summary>
+        /// 导入的工程：补上开头的速度（120）和拍号（4/4），音符排序并去掉重叠（同NoteTrack.InsertNote），
+        /// 工程长度从编辑器的初始长度61440按30720加长到最后的音符之后至少还有30720，没有音符轨时加一个空的音符轨，
+        /// 参数曲线填满默认值。返回曲线的长度（工程长度 + 1）。
+        /// </summary>
+        static int FinishImport(ProjectInfo info)
+        {
+            info.SamplesPerSec = ImportSamplesPerSec;
+            if (info.Tempos.Count == 0 || info.Tempos[0].pos > 0)
+                info.Tempos.Insert(0, new Tempo(0, 120));
+            if (info.Beats.Count == 0 || info.Beats[0].barIndex > 0)
+                info.Beats.Insert(0, new Beat(0, 4, 4));
+            if (info.TrackInfos.Count == 0)
+                info.TrackInfos.Add(new NoteTrackInfo { Name = "Track1" });
+            info.Duration = 61440;
+            foreach (NoteTrackInfo track in info.TrackInfos)
+            {
+                List<NoteInfo> notes = track.NoteInfos.OrderBy(n => n.pos).ToList();
+                track.NoteInfos.Clear();
+                foreach (NoteInfo note in notes)
+                {
+                    if (track.NoteInfos.Count != 0)
+                    {
+                        NoteInfo last = track.NoteInfos[track.NoteInfos.Count - 1];
+                        // 同一位置只留第一个音符，越界的前一个音符修剪到该音符开始处
+                        if (last.pos == note.pos)
+                            continue;
+                        if (last.pos + last.duration > note.pos)
+                            last.duration = note.pos - last.pos;
+                    }
+                    track.NoteInfos.Add(note);
+                    while (note.pos + note.duration > info.Duration - 30720)
+                        info.Duration += 30720;
+                }
+            }
+            foreach (NoteTrackInfo track in info.TrackInfos)
+            {
+                FillCurves(track, info.Duration + 1);
+            }
+            return info.Duration + 1;
+        }
+
+        /// <summary>
+        /// 导入vsqx（VOCALOID3的vsq3和VOCALOID4的vsq4，元素名两种写法都认）：
+        /// masterTrack的速度（bpm * 100）和拍号，每个vsTrack的各个part中的音符（位置、长度、MIDI音符号、歌词）
+        /// 和控制曲线PIT、PBS、DYN（经VSQXParameter换算）。vsqx与tick同为每四分音符480，位置不加换算。
+        /// </summary>
+        static ProjectInfo ReadVSQX(string path)
+        {
+            XmlDocument document = new XmlDocument();
+            document.Load(path);
+            XmlElement root = document.DocumentElement;
+            if (root.LocalName != "vsq3" && root.LocalName != "vsq4")
+                throw new FormatException("不是vsqx文件");
+            ProjectInfo info = new ProjectInfo();
+            foreach (XmlElement master in XmlChildren(root, "masterTrack"))
+            {
+                foreach (XmlElement tempo in XmlChildren(master, "tempo"))
+                    info.Tempos.Add(new Tempo(XmlInt(tempo, "posTick", "t"), XmlInt(tempo, "bpm", "v") / 100d));
+                foreach (XmlElement timeSig in XmlChildren(master, "timeSig"))
+                    info.Beats.Add(new Beat(XmlInt(timeSig, "posMes", "m"), XmlInt(timeSig, "nume", "nu"), XmlInt(timeSig, "denomi", "de")));
+            }
+            List<VSQXParameter.Parameter> parameters = new List<VSQXParameter.Parameter>();
+            foreach (XmlElement vsTrack in XmlChildren(root, "vsTrack"))
+            {
+                NoteTrackInfo track = new NoteTrackInfo { Name = XmlValue(vsTrack, "trackName", "name") };
+                VSQXParameter.Parameter parameter = new VSQXParameter.Parameter();
+                foreach (XmlElement part in XmlChildren(vsTrack, "musicalPart").Concat(XmlChildren(vsTrack, "vsPart")))
+                {
+                    int partPos = XmlInt(part, "posTick", "t");
+                    foreach (XmlElement note in XmlChildren(part, "note"))
+                    {
+                        track.NoteInfos.Add(new NoteInfo
+                        {
+                            pos = partPos + XmlInt(note, "posTick", "t"),
+                            duration = XmlInt(note, "durTick", "dur"),
+                            pitch = Midi2Pitch(XmlInt(note, "noteNum", "n")),
+                            lyric = XmlValue(note, "lyric", "y"),
+                            trill = info.DefaultTrill
+                        });
+                    }
+                    // vsq3：<mCtrl><posTick/><attr id="PIT">值</attr></mCtrl>；vsq4：<cc><t/><v id="P">值</v></cc>
+                    foreach (XmlElement control in XmlChildren(part, "mCtrl").Concat(XmlChildren(part, "cc")))
+                    {
+                        XmlElement value = XmlChildren(control, "attr").Concat(XmlChildren(control, "v")).First();
+                        Vector2Int point = new Vector2Int(partPos + XmlInt(control, "posTick", "t"), int.Parse(value.InnerText, CultureInfo.InvariantCulture));
+                        switch (value.GetAttribute("id"))
+                        {
+                            case "PIT": case "P": parameter.PIT.Add(point); break;
+                            case "PBS": case "S": parameter.PBS.Add(point); break;
+                            case "DYN": case "D": parameter.DYN.Add(point); break;
+                        }
+                    }
+                }
+                info.TrackInfos.Add(track);
+                parameters.Add(parameter);
+            }
+            int count = FinishImport(info);
+            for (int i = 0; i < parameters.Count; i++)
+            {
+                NoteTrackInfo track = (NoteTrackInfo)info.TrackInfos[i];
+                Overlay(track.PIT, parameters[i].GetPIT(count), (short)0);
+                Overlay(track.DYN, parameters[i].GetDYN(count), track.DefaultDYN);
+            }
+            return info;
+        }
+
+        static IEnumerable<XmlElement> XmlChildren(XmlNode node, string name)
+        {
+            foreach (XmlNode child in node.ChildNodes)
+            {
+                if (child is XmlElement element && element.LocalName == name)
+                    yield return element;
+            }
+        }
+
+        /// <summary>
+        /// 子元素的文本，vsq3和vsq4的元素名各给一个
+        /// </summary>
+        static string XmlValue(XmlNode node, string vsq3, string vsq4)
+        {
+            XmlElement element = XmlChildren(node, vsq3).Concat(XmlChildren(node, vsq4)).FirstOrDefault();
+            if (element == null)
+                throw new FormatException("缺少" + vsq3);
+            return element.InnerText;
+        }
+
+        static int XmlInt(XmlNode node, string vsq3, string vsq4)
+        {
+            return int.Parse(XmlValue(node, vsq3, vsq4), CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// 导入MIDI：速度、拍号和每个有音符的MIDI轨的音符（歌词为a），时间换算为每四分音符480 tick。
+        /// </summary>
+        static ProjectInfo ReadMID(string path)
+        {
+            MidiFile midi = new MidiFile(path, false);
+            double scale = 480d / midi.DeltaTicksPerQuarterNote;
+            ProjectInfo info = new ProjectInfo();
+            // 上一个拍号的位置（tick），之前没有拍号时按4/4算小节
+            int beatPos = 0;
+            for (int t = 0; t < midi.Tracks; t++)
+            {
+                NoteTrackInfo track = new NoteTrackInfo { Name = "Track" + (info.TrackInfos.Count + 1) };
+                foreach (MidiEvent e in midi.Events[t])
+                {
+                    int pos = (int)Math.Round(e.AbsoluteTime * scale);
+                    if (e is TempoEvent tempo)
+                    {
+                        info.Tempos.Add(new Tempo(pos, tempo.Tempo));
+                    }
+                    else if (e is TimeSignatureEvent timeSignature)
+                    {
+                        Beat last = info.Beats.Count == 0 ? new Beat(0, 4, 4) : info.Beats[info.Beats.Count - 1];
+                        int barIndex = last.barIndex + (int)Math.Round((pos - beatPos) / (1920d * last.beatPerBar / last.barDivide));
+                        // Denominator是2的指数
+                        info.Beats.Add(new Beat(barIndex, timeSignature.Numerator, 1 << timeSignature.Denominator));
+                        beatPos = pos;
+                    }
+                    else if (e is TextEvent text && text.MetaEventType == MetaEventType.SequenceTrackName)
+                    {
+                        track.Name = text.Text;
+                    }
+                    else if (MidiEvent.IsNoteOn(e) && ((NoteOnEvent)e).OffEvent != null)
+                    {
+                        NoteOnEvent noteOn = (NoteOnEvent)e;
+                        track.NoteInfos.Add(new NoteInfo
+                        {
+                            pos = pos,
+                            duration = (int)Math.Round((noteOn.AbsoluteTime + noteOn.NoteLength) * scale) - pos,
+                            pitch = Midi2Pitch(noteOn.NoteNumber),
+                            lyric = "a",
+                            trill = info.DefaultTrill
+                        });
+                    }
+                }
+                if (track.NoteInfos.Count != 0)
+                    info.TrackInfos.Add(track);
+            }
+            FinishImport(info);
+            return info;
+        }
+
         public void SaveSVP(string path)
         {
             UuidSet uuidSet;
@@ -479,11 +1115,14 @@ namespace BrabeVia
             {
                 JObject tempoObj = new JObject();
                 tempoObj.Add(new JProperty("bpm", Tempos[i].bpm));
-                tempoObj.Add(new JProperty("position", Tempos[i].pos));
+                // Positions are in blicks, like the note onsets.
+                tempoObj.Add(new JProperty("position", Tempos[i].pos * 1470000L));
                 tempo.Add(tempoObj);
             }
             time.Add(new JProperty("tempo", tempo));
             data.Add(new JProperty("time", time));
+            // No shared groups are written, but a reader expects the list.
+            data.Add(new JProperty("library", new JArray()));
             JArray tracks = new JArray();
             for (int i = 0; i < Tracks.Count; i++)
             {
@@ -518,6 +1157,7 @@ namespace BrabeVia
                         noteObj.Add(new JProperty("onset", nt.Notes[j].pos * 1470000L));
                         noteObj.Add(new JProperty("duration", nt.Notes[j].duration * 1470000L));
                         noteObj.Add(new JProperty("lyrics", nt.Notes[j].lyric));
+                        noteObj.Add(new JProperty("phonemes", ""));
                         // The pitch value is moved up 12 semitones for the export.
                         noteObj.Add(new JProperty("pitch", (Pitch)((int)nt.Notes[j].pitch + 12)));
                         JObject attrObj = new JObject();
@@ -535,12 +1175,17 @@ namespace BrabeVia
                     gp.Add(new JProperty("notes", notes));
                     JObject m_params = new JObject();
                     m_params.Add(new JProperty("pitchDelta", ThinParamCurve<short>(nt.PIT, pit => pit)));
+                    // Only the pitch curve is exported; the other curves a reader expects are left
+                    // empty.
+                    foreach (string curve in new[] { "vibratoEnv", "loudness", "tension", "breathiness", "voicing", "gender" })
+                        m_params.Add(new JProperty(curve, new JObject(new JProperty("mode", "linear"), new JProperty("points", new JArray()))));
                     gp.Add(new JProperty("parameters", m_params));
                     track.Add(new JProperty("mainGroup", gp));
                     JObject mainRef = new JObject();
                     mainRef.Add(new JProperty("groupID", gid));
                     mainRef.Add(new JProperty("isInstrumental", false));
                     track.Add(new JProperty("mainRef", mainRef));
+                    track.Add(new JProperty("groups", new JArray()));
                     tracks.Add(track);
                 }
             }

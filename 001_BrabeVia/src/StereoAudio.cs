@@ -64,9 +64,8 @@ namespace BrabeVia
                         {
                             for (int j = 0; j < Size; j++)
                             {
-                                // 8-bit data stays unsigned, 0..255.
-                                left[j] = binReader.ReadByte();
-                                right[j] = binReader.ReadByte();
+                                left[j] = (binReader.ReadByte() - 128) * 256;
+                                right[j] = (binReader.ReadByte() - 128) * 256;
                             }
                         }
                         else if (bitsPerSample == 16)
@@ -83,8 +82,8 @@ namespace BrabeVia
                             {
                                 for (int j = 0; j < Size; j++)
                                 {
-                                    left[j] = binReader.ReadInt32();
-                                    right[j] = binReader.ReadInt32();
+                                    left[j] = binReader.ReadInt32() / 65536f;
+                                    right[j] = binReader.ReadInt32() / 65536f;
                                 }
                             }
                             else
@@ -120,10 +119,8 @@ namespace BrabeVia
                     binWriter.Write((short)1);//AudioFormat
                     binWriter.Write((short)2);//NumChannels
                     binWriter.Write(samplesPerSec);//SampleRate
-                    // Byte rate and block align are written as for one channel, although two
-                    // channels follow.
-                    binWriter.Write(samplesPerSec * bitsPerSample / 8);//ByteRate
-                    binWriter.Write((short)(bitsPerSample / 8));//BlockAlign
+                    binWriter.Write(samplesPerSec * bitsPerSample / 4);//ByteRate
+                    binWriter.Write((short)(bitsPerSample / 4));//BlockAlign
                     binWriter.Write(bitsPerSample);//BitsPerSample
                     binWriter.Write(Encoding.UTF8.GetBytes("data"));//Subchunk2ID
                     binWriter.Write(Size);//Subchunk2Size

@@ -834,9 +834,13 @@ namespace BrabeVia
             public SynthesizerV.SVParameter Gender;
 
             /// <summary>
-            /// Copies the library's curve references and then shifts their points by blickOffset in
-            /// place. Any other holder of those same curve objects will see the shifted times as
-            /// well.
+            /// Time offset of the group, added to the point times when they are read; the
+            /// library's curves are shared by every group that places it, so they stay unshifted.
+            /// </summary>
+            long blickOffset;
+
+            /// <summary>
+            /// Copies the library's curve references.
             /// </summary>
             public Parameter(long blickOffset, global::SynthesizerV.Library library)
             {
@@ -847,28 +851,12 @@ namespace BrabeVia
                 Breathiness = library.Breathiness;
                 Voicing = library.Voicing;
                 Gender = library.Gender;
-                if (blickOffset != 0)
-                {
-                    for (int i = 0; i < PitchDelta.points.Count; i++)
-                        PitchDelta.points[i].x += blickOffset;
-                    for (int i = 0; i < VibratoEnv.points.Count; i++)
-                        VibratoEnv.points[i].x += blickOffset;
-                    for (int i = 0; i < Loudness.points.Count; i++)
-                        Loudness.points[i].x += blickOffset;
-                    for (int i = 0; i < Tension.points.Count; i++)
-                        Tension.points[i].x += blickOffset;
-                    for (int i = 0; i < Breathiness.points.Count; i++)
-                        Breathiness.points[i].x += blickOffset;
-                    for (int i = 0; i < Voicing.points.Count; i++)
-                        Voicing.points[i].x += blickOffset;
-                    for (int i = 0; i < Gender.points.Count; i++)
-                        Gender.points[i].x += blickOffset;
-                }
+                this.blickOffset = blickOffset;
             }
             /// <summary>
-            /// Turns a curve into count evenly spaced samples, one per 1470000 units of x. Each
-            /// span is filled by linear interpolation between neighbouring points, whatever the
-            /// mode, and positions not covered keep def.
+            /// Turns a curve into count evenly spaced samples, one per 1470000 units of x (shifted
+            /// by blickOffset). Each span is filled by linear interpolation between neighbouring
+            /// points, whatever the mode, and positions not covered keep def.
             /// </summary>
             public List<double> ToContinue(SynthesizerV.SVParameter parameter, int count, double def = 0)
             {
@@ -885,11 +873,11 @@ namespace BrabeVia
                         // Reads points[0] directly, so the curve must have at least one point; the
                         // callers check this first. Points with negative times begin filling at
                         // position 0.
-                        int sTime = (int)(parameter.points[0].x / 1470000);
+                        int sTime = (int)((parameter.points[0].x + blickOffset) / 1470000);
                         int k2 = System.Math.Max(0, sTime);
                         for (int k1 = 1; k1 < parameter.points.Count; k1++)
                         {
-                            int eTime = System.Math.Min(count, (int)(parameter.points[k1].x / 1470000));
+                            int eTime = System.Math.Min(count, (int)((parameter.points[k1].x + blickOffset) / 1470000));
                             // Two points that fall in the same slot give a distance of 0, but the
                             // inner loop then does not run, so there is no division by zero.
                             double distance = eTime - sTime;

@@ -33,6 +33,12 @@ namespace BrabeVia
             Track.Name = NameInput.text;
             TrackName.text = Track.Name;
             NameInput.gameObject.SetActive(false);
+            // A note track is also listed by name in the track dropdown.
+            if (Track is NoteTrack)
+            {
+                BrabeVia.Track.VSEditor.TrackChoose.options[BrabeVia.Track.VSEditor.NoteTracks.IndexOf((NoteTrack)Track)].text = Track.Name;
+                BrabeVia.Track.VSEditor.TrackChoose.RefreshShownValue();
+            }
         }
 
         public void OnGainSliderChange()

@@ -86,17 +86,17 @@ namespace BrabeVia
         void Update()
         {
             LogError();
+            // Runs on the main thread while Pack runs on the worker thread. PackIndex reaches
+            // VSDXMFs.Count once the worker has done the last entry, so the shown entry is capped.
+            int index = VSDXMFs == null ? 0 : Math.Min(PackIndex, VSDXMFs.Count - 1);
             if (IsPacking)
             {
-                // Runs on the main thread while Pack runs on the worker thread. PackIndex can
-                // reach VSDXMFs.Count in the gap between the worker's last increment and IsPacking
-                // being cleared, so this read depends on that timing.
-                InfoText = "正在打包" + VSDXMFs[PackIndex].Symbol + "\r\n当前第" + (PackIndex + 1).ToString() + "\\" + VSDXMFs.Count.ToString() + "个……";
+                InfoText = "正在打包" + VSDXMFs[index].Symbol + "\r\n当前第" + (index + 1).ToString() + "\\" + VSDXMFs.Count.ToString() + "个……";
                 Info.GetComponent<RectTransform>().sizeDelta = new Vector2(LayoutUtility.GetPreferredWidth(Info.GetComponent<RectTransform>()), LayoutUtility.GetPreferredHeight(Info.GetComponent<RectTransform>()));
             }
             else if (IsWriting)
             {
-                InfoText = "正在写入" + VSDXMFs[PackIndex].Symbol + "\r\n当前第" + (PackIndex + 1).ToString() + "\\" + VSDXMFs.Count.ToString() + "个……";
+                InfoText = "正在写入" + VSDXMFs[index].Symbol + "\r\n当前第" + (index + 1).ToString() + "\\" + VSDXMFs.Count.ToString() + "个……";
                 Info.GetComponent<RectTransform>().sizeDelta = new Vector2(LayoutUtility.GetPreferredWidth(Info.GetComponent<RectTransform>()), LayoutUtility.GetPreferredHeight(Info.GetComponent<RectTransform>()));
             }
             else if (IsSucceed)

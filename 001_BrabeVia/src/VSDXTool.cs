@@ -118,7 +118,7 @@ namespace BrabeVia
         public void OnEndSearch()
         {
             Search.gameObject.SetActive(false);
-            if (WaveFiles.Contains(FolderPath + "\\" + Search.text))
+            if (WaveFiles.Contains(Path.Combine(FolderPath, Search.text)))
             {
                 if (Symbols[SymbolIndex].VSDXMF.FileName != Search.text)
                 {

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace BrabeVia
@@ -13,7 +15,7 @@ namespace BrabeVia
     /// Positions ("pos") are project ticks, 1920 to a whole note. Piano x and track x are in the
     /// scrolled contents' own space (x = 0 at pos 0).
     /// </summary>
-    public class VSEditor : MonoBehaviour
+    public class VSEditor : MonoBehaviour, IScrollHandler
     {
         /// <summary>
         /// What the mouse wheel does; Setting maps each modifier (None/Ctrl/Shift/Alt) to one.
@@ -74,6 +76,11 @@ namespace BrabeVia
         public string ColorSettingPath => Path.Combine(Application.persistentDataPath, "ColorSetting");
         public List<string> ColorSettings = new List<string>();
         public List<string> UserSingerPaths = new List<string>();
+        /// <summary>
+        /// The singer folder that ships with the program; it is the singer path while the
+        /// settings name none (the first run).
+        /// </summary>
+        public string DefaultSingerPath;
         public string recordDevice;
         /// <summary>
         /// Defaults are those Setting falls back to for a value it cannot parse.
@@ -105,6 +112,20 @@ namespace BrabeVia
         /// </summary>
         public int PianoQuantificationLevel = 16;
         public int TrackQuantificationLevel = 4;
+        /// <summary>
+        /// The grid levels offered (divisions of a whole note). They are powers of two, so every
+        /// level and every bar divide of a time signature are multiples of one another, as the
+        /// grids need.
+        /// </summary>
+        public int[] QuantificationLevels = { 1, 2, 4, 8, 16, 32, 64 };
+        /// <summary>
+        /// Zoom factor of one wheel step, canvas units one wheel step scrolls, and the largest
+        /// zooms (the smallest is the one that fits Duration into the view).
+        /// </summary>
+        public float ZoomRate = 1.25f;
+        public float ScrollStep = 100;
+        public float MaxPianoScaleX = 4;
+        public float MaxTrackScaleX = 1;
         #endregion
 
         #region 界面
@@ -163,11 +184,15 @@ namespace BrabeVia
         public Dropdown TrackChoose;
         public Dropdown ColorChoose;
         public Dropdown InputDevices;
+        public Dropdown PianoQuantification;
+        public Dropdown TrackQuantification;
 
         public GameObject P_Note;
         public GameObject P_BarIndex;
         public GameObject P_TrackPanel;
         public GameObject P_TrackBox;
+        public GameObject P_BPM;
+        public GameObject P_BEAT;
         public Sprite MonoTrackHead;
         public Sprite StereoTrackHead;
         #endregion
@@ -188,11 +213,176 @@ namespace BrabeVia
             BPM.VSEditor = this;
             BEAT.VSEditor = this;
             Sample.PianoWindow = PianoWindow;
+            // A syllable with no voice bank renders the default sine; Syllable.Render tells it
+            // apart from the blank one by reference, so it is a VSDX of its own.
+            VSDX.DefaultVSDX = new VSDX(new List<float[]> { new float[513], new float[513] }, new List<float> { 0, 0 }, new List<float> { 0, 0 }, new float[1], 0, new List<float[]> { new float[513], new float[513] });
+            // The project and the bar number pools are static; those of an earlier scene are gone.
+            EditProject = null;
+            EditTrack = null;
+            EditTrackPanel = null;
+            PianoWindowRender.BarIndex.Clear();
+            PianoWindowRender.BarText.Clear();
+            TrackWindowRender.BarText.Clear();
         }
+
+        /// <summary>
+        /// Start-up: colour themes, settings (written on the first run), singers, the default
+        /// project, the chosen theme, and the .vspx association.
+        /// </summary>
+        private void Start()
+        {
+            LoadColorSettings();
+            if (File.Exists(SettingPath))
+            {
+                Setting.SetSetting();
+            }
+            if (UserSingerPaths.Count == 0)
+            {
+                UserSingerPaths.Add(DefaultSingerPath);
+            }
+            if (!File.Exists(SettingPath))
+            {
+                Setting.SaveSetting();
+            }
+            LoadSingers();
+            SetQuantificationOptions(PianoQuantification, PianoQuantificationLevel);
+            SetQuantificationOptions(TrackQuantification, TrackQuantificationLevel);
+            NewProject();
+            // The settings chose the theme before there was a project to show it on.
+            ColorSetting.SetColor(ColorSettings[ColorChoose.value]);
+            BrabeVia.Registry.Registry.Registed("vspx", Environment.GetCommandLineArgs()[0], "BrabeVia工程");
+        }
+
+        private void Update()
+        {
+            if (Ctrl && Input.GetKeyDown(KeyCode.Z))
+            {
+                HandleManager.Undo();
+            }
+            else if (Ctrl && Input.GetKeyDown(KeyCode.Y))
+            {
+                HandleManager.Redo();
+            }
+        }
+
+        /// <summary>
+        /// Saves the settings and ends the render threads. Deleted tracks keep their (hidden)
+        /// panels for History, so every note track ever shown is reached through the panels.
+        /// </summary>
+        private void OnApplicationQuit()
+        {
+            Setting.SaveSetting();
+            foreach (Transform t in TrackPanelContent)
+            {
+                if (t.GetComponent<TrackPanel>().Track is NoteTrack)
+                {
+                    ((NoteTrack)t.GetComponent<TrackPanel>().Track).End();
+                }
+            }
+        }
+
+        /// <summary>
+        /// A new project at 120 bpm in 4/4 with one note track of the first singer.
+        /// </summary>
+        private void NewProject()
+        {
+            EditProject = new Project(new BrabeVia.Tempo(0, 120), new BrabeVia.Beat(0, 4, 4), 44100);
+            InstantiateBPM(EditProject.Tempos[0]);
+            InstantiateBEAT(EditProject.Beats[0]);
+            NoteTrack track = new NoteTrack(NewTrackName(), EditProject, Singers[0], NoteTrack.DefaultPor);
+            InstantiateTrack(track);
+            track.Start();
+            ChangeEditTrack(track);
+            ClampPiano();
+            ClampTrack();
+            TrackWindowRender.Draw();
+            TrackAxisRender.Draw();
+        }
+
+        private string NewTrackName()
+        {
+            return "Track" + (EditProject.Tracks.Count + 1);
+        }
+
+        #region 颜色方案
+        /// <summary>
+        /// Lists the themes (one "name.ini" each) in ColorChoose. With none yet, the colours the
+        /// editor starts with are saved as the theme "Default".
+        /// </summary>
+        private void LoadColorSettings()
+        {
+            Directory.CreateDirectory(ColorSettingPath);
+            if (Directory.GetFiles(ColorSettingPath, "*.ini").Length == 0)
+            {
+                ColorSetting.SaveColor("Default");
+            }
+            ColorSettings.Clear();
+            foreach (string file in Directory.GetFiles(ColorSettingPath, "*.ini"))
+            {
+                ColorSettings.Add(Path.GetFileNameWithoutExtension(file));
+            }
+            ColorSettings.Sort(StringComparer.Ordinal);
+            ColorChoose.options = ColorSettings.Select(name => new Dropdown.OptionData(name)).ToList();
+        }
+
+        /// <summary>
+        /// ColorChoose's change: applies the chosen theme. While the settings load there is no
+        /// project yet; Start applies the theme once there is.
+        /// </summary>
+        public void ChangeColorSetting(int index)
+        {
+            if (EditProject == null)
+            {
+                return;
+            }
+            ColorSetting.SetColor(ColorSettings[index]);
+        }
+
+        /// <summary>
+        /// Saves the current colours into the chosen theme.
+        /// </summary>
+        public void SaveColorSetting()
+        {
+            ColorSetting.SaveColor(ColorSettings[ColorChoose.value]);
+        }
+
+        /// <summary>
+        /// Saves the current colours as a theme of this name (a new one is added to the list) and
+        /// chooses it.
+        /// </summary>
+        public void SaveColorSettingAs(string name)
+        {
+            if (name == "")
+            {
+                return;
+            }
+            ColorSetting.SaveColor(name);
+            if (!ColorSettings.Contains(name))
+            {
+                ColorSettings.Add(name);
+                ColorChoose.options.Add(new Dropdown.OptionData(name));
+            }
+            ColorChoose.value = ColorSettings.IndexOf(name);
+        }
+
+        /// <summary>
+        /// The singer colour panel (opened by C + click on a track panel): the colour and the
+        /// selected colour of that panel's track, which for a note track are its singer's.
+        /// </summary>
+        public void ShowSingerColor()
+        {
+            ColorPicker.Show(EditTrackPanel.Track.Color, EditTrackPanel.Track.OnColorChange);
+        }
+        public void ShowSingerSelectedColor()
+        {
+            ColorPicker.Show(EditTrackPanel.Track.SelectedColor, EditTrackPanel.Track.OnSelectedColorChange);
+        }
+        #endregion
 
         #region 键盘
         public static bool Alt => Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt);
         public static bool Ctrl => Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl);
+        public static bool Shift => Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
         #endregion
 
         #region 坐标
@@ -257,6 +447,143 @@ namespace BrabeVia
         }
         #endregion
 
+        #region 滚动与缩放
+        /// <summary>
+        /// The mouse wheel over the piano window (with its time axis and lanes) or over the track
+        /// window and its ruler. The modifier held (Ctrl, Shift, Alt, in that order, or none)
+        /// picks the action from ScrollMatch.
+        /// </summary>
+        public void OnScroll(PointerEventData eventData)
+        {
+            string key = Ctrl ? "Ctrl" : Shift ? "Shift" : Alt ? "Alt" : "None";
+            float delta = eventData.scrollDelta.y;
+            if (IsIn(eventData.position, PianoWindow.GetComponent<RectTransform>()))
+            {
+                PianoScroll(ScrollMatch[key], delta, eventData.position);
+            }
+            else if (IsIn(eventData.position, TrackWindow) || IsIn(eventData.position, TrackAxisRender.View))
+            {
+                TrackScroll(ScrollMatch[key], delta, eventData.position);
+            }
+        }
+
+        /// <summary>
+        /// Wheel up zooms in (keeping the pos under the mouse in place), scrolls to earlier pos,
+        /// scrolls up to higher keys, or makes the grid finer.
+        /// </summary>
+        public void PianoScroll(ScrollType type, float delta, Vector2 mouse)
+        {
+            Vector2 position = PianoInterface.anchoredPosition;
+            switch (type)
+            {
+                case ScrollType.Scale:
+                    RectTransform view = PianoWindowRender.View;
+                    float x = (mouse.x - view.position.x) / CanvasScaler.scaleFactor - view.rect.xMin;
+                    float pos = PianoX2Pos(x - position.x);
+                    PianoScaleX = Mathf.Clamp(PianoScaleX * Mathf.Pow(ZoomRate, delta), view.rect.width / Duration, MaxPianoScaleX);
+                    position.x = x - Pos2PianoX(pos);
+                    break;
+                case ScrollType.Horizontalmove:
+                    position.x += delta * ScrollStep;
+                    break;
+                case ScrollType.VerticalMove:
+                    position.y -= delta * ScrollStep;
+                    break;
+                case ScrollType.Quantification:
+                    PianoQuantification.value += delta > 0 ? 1 : -1;
+                    return;
+            }
+            PianoInterface.anchoredPosition = position;
+            CorrectInterface();
+            ClampPiano();
+            PianoWindowRender.Draw();
+        }
+
+        /// <summary>
+        /// The same for the track window: zoom, scroll in time, scroll through the tracks, grid.
+        /// </summary>
+        public void TrackScroll(ScrollType type, float delta, Vector2 mouse)
+        {
+            Vector2 position = TrackInterface.anchoredPosition;
+            switch (type)
+            {
+                case ScrollType.Scale:
+                    float x = (mouse.x - TrackWindow.position.x) / CanvasScaler.scaleFactor - TrackWindow.rect.xMin;
+                    float pos = (float)TrackX2Pos(x - position.x);
+                    TrackScaleX = Mathf.Clamp(TrackScaleX * Mathf.Pow(ZoomRate, delta), TrackWindow.rect.width / Duration, MaxTrackScaleX);
+                    position.x = x - Pos2TrackX(pos);
+                    break;
+                case ScrollType.Horizontalmove:
+                    position.x += delta * ScrollStep;
+                    break;
+                case ScrollType.VerticalMove:
+                    position.y -= delta * ScrollStep;
+                    break;
+                case ScrollType.Quantification:
+                    TrackQuantification.value += delta > 0 ? 1 : -1;
+                    return;
+            }
+            TrackInterface.anchoredPosition = position;
+            CorrectInterface();
+            ClampTrack();
+            DrawTempoAndBeat();
+            TrackWindowRender.Draw();
+            TrackAxisRender.Draw();
+        }
+
+        /// <summary>
+        /// Keeps the piano content over the whole view (x from the end of Duration back to 0, y
+        /// from the top key row down to key 0); the time axis follows in x.
+        /// </summary>
+        private void ClampPiano()
+        {
+            Rect view = PianoWindowRender.View.rect;
+            Vector2 position = PianoInterface.anchoredPosition;
+            position.x = Mathf.Clamp(position.x, Mathf.Min(view.width - PianoInterface.sizeDelta.x, 0), 0);
+            position.y = Mathf.Clamp(position.y, Mathf.Min(view.height - PianoInterface.sizeDelta.y, 0), 0);
+            PianoInterface.anchoredPosition = position;
+            PianoTimeAxisInterface.anchoredPosition = new Vector2(position.x, PianoTimeAxisInterface.anchoredPosition.y);
+        }
+
+        /// <summary>
+        /// The same for the track content (y counts down through the rows from 0); the ruler
+        /// follows in x and the track panels in y.
+        /// </summary>
+        private void ClampTrack()
+        {
+            Vector2 position = TrackInterface.anchoredPosition;
+            position.x = Mathf.Clamp(position.x, Mathf.Min(TrackWindow.rect.width - TrackInterface.sizeDelta.x, 0), 0);
+            position.y = Mathf.Clamp(position.y, 0, Mathf.Max(TrackInterface.sizeDelta.y - TrackWindow.rect.height, 0));
+            TrackInterface.anchoredPosition = position;
+            TrackAxisRender.Self.anchoredPosition = new Vector2(position.x, TrackAxisRender.Self.anchoredPosition.y);
+            TrackPanelContent.anchoredPosition = new Vector2(TrackPanelContent.anchoredPosition.x, position.y);
+        }
+
+        /// <summary>
+        /// Fills a grid dropdown with the levels ("1/16") and shows the current one.
+        /// </summary>
+        private void SetQuantificationOptions(Dropdown dropdown, int level)
+        {
+            dropdown.options = QuantificationLevels.Select(l => new Dropdown.OptionData("1/" + l)).ToList();
+            dropdown.SetValueWithoutNotify(Array.IndexOf(QuantificationLevels, level));
+        }
+
+        /// <summary>
+        /// The grid dropdowns' changes.
+        /// </summary>
+        public void OnPianoQuantificationChange(int index)
+        {
+            PianoQuantificationLevel = QuantificationLevels[index];
+            PianoWindowRender.Draw();
+        }
+
+        public void OnTrackQuantificationChange(int index)
+        {
+            TrackQuantificationLevel = QuantificationLevels[index];
+            TrackAxisRender.Draw();
+        }
+        #endregion
+
         #region 长度
         /// <summary>
         /// Lengthens the editor by duration pos. Rendering is paused meanwhile, since the render
@@ -309,8 +636,8 @@ namespace BrabeVia
         /// <summary>
         /// Sizes the scrolled contents and the track rows (all anchored at a corner, so sizeDelta
         /// is the size): the piano roll covers Duration and the 128 key rows, the track window
-        /// Duration and 80 units per track, and each row spans the whole length so it takes the
-        /// clicks along it.
+        /// Duration and 80 units per track, and each row (the track rows and the tempo and time
+        /// signature rows of the ruler) spans the whole length so it takes the clicks along it.
         /// </summary>
         private void CorrectInterface()
         {
@@ -322,6 +649,8 @@ namespace BrabeVia
             {
                 track.TrackBox.GetComponent<RectTransform>().sizeDelta = new Vector2(width, 80);
             }
+            Tempo.GetComponent<RectTransform>().sizeDelta = new Vector2(width, Tempo.GetComponent<RectTransform>().sizeDelta.y);
+            Beat.GetComponent<RectTransform>().sizeDelta = new Vector2(width, Beat.GetComponent<RectTransform>().sizeDelta.y);
         }
         #endregion
 
@@ -353,6 +682,7 @@ namespace BrabeVia
             {
                 NoteTracks.Add((NoteTrack)track);
                 TrackChoose.options.Add(new Dropdown.OptionData(track.Name));
+                TrackChoose.RefreshShownValue();
             }
             LayoutTracks();
         }
@@ -453,6 +783,75 @@ namespace BrabeVia
             return Singers.Find(singer => singer.Name == name);
         }
 
+        /// <summary>
+        /// Menu: a new note track of the first singer, a new mono or stereo audio track, each
+        /// undoable.
+        /// </summary>
+        public void NewNoteTrack()
+        {
+            NoteTrack track = new NoteTrack(NewTrackName(), EditProject, Singers[0], NoteTrack.DefaultPor);
+            InstantiateTrack(track);
+            track.Start();
+            new NewTrackHandle(track);
+            TrackWindowRender.Draw();
+        }
+
+        public void NewMonoTrack()
+        {
+            MonoTrack track = new MonoTrack(NewTrackName(), EditProject);
+            InstantiateTrack(track);
+            new NewTrackHandle(track);
+            TrackWindowRender.Draw();
+        }
+
+        public void NewStereoTrack()
+        {
+            StereoTrack track = new StereoTrack(NewTrackName(), EditProject);
+            InstantiateTrack(track);
+            new NewTrackHandle(track);
+            TrackWindowRender.Draw();
+        }
+
+        /// <summary>
+        /// Menu: deletes the selected tracks, each undoable. A track can be in the selection more
+        /// than once (Ctrl + click adds it again), so each is taken once.
+        /// </summary>
+        public void DeleteSelectedTracks()
+        {
+            foreach (Track track in SelectedTracks.Distinct().ToList())
+            {
+                DeleteTrack(track);
+                new DeleteTrackHandle(track);
+            }
+        }
+
+        /// <summary>
+        /// Track context menu: deletes the track it was opened on.
+        /// </summary>
+        public void DeleteMenuTrack()
+        {
+            DeleteTrack(MenuTrack);
+            new DeleteTrackHandle(MenuTrack);
+        }
+
+        public void Undo()
+        {
+            HandleManager.Undo();
+        }
+
+        public void Redo()
+        {
+            HandleManager.Redo();
+        }
+
+        /// <summary>
+        /// TrackChoose's change: shows that note track in the piano roll.
+        /// </summary>
+        public void OnTrackChoose(int index)
+        {
+            ChangeEditTrack(NoteTracks[index]);
+        }
+
         public void DeselectAllTrack()
         {
             foreach (Track track in SelectedTracks)
@@ -501,6 +900,98 @@ namespace BrabeVia
         #endregion
 
         #region 速度与节拍
+        /// <summary>
+        /// A tempo marker under Tempo, in the ruler's colours.
+        /// </summary>
+        private BPM InstantiateBPM(BrabeVia.Tempo tempo)
+        {
+            BPM bpm = Instantiate(P_BPM, Tempo).GetComponent<BPM>();
+            bpm.Tempo = tempo;
+            bpm.SetBPM();
+            bpm.GetComponent<Image>().color = TrackAxisRender.TBBack;
+            bpm.transform.Find("Text").GetComponent<Text>().color = TrackAxisRender.TBText;
+            SetX(bpm.GetComponent<RectTransform>(), Pos2TrackX(tempo.pos));
+            return bpm;
+        }
+
+        /// <summary>
+        /// A time-signature marker under Beat, in the ruler's colours.
+        /// </summary>
+        private BEAT InstantiateBEAT(BrabeVia.Beat beat)
+        {
+            BEAT marker = Instantiate(P_BEAT, Beat).GetComponent<BEAT>();
+            marker.Beat = beat;
+            marker.SetBEAT();
+            marker.GetComponent<Image>().color = TrackAxisRender.TBBack;
+            marker.transform.Find("Text").GetComponent<Text>().color = TrackAxisRender.TBText;
+            SetX(marker.GetComponent<RectTransform>(), Pos2TrackX(beat.Pos));
+            return marker;
+        }
+
+        /// <summary>
+        /// Double click on the tempo row: a tempo change at the mouse, snapped to the track grid,
+        /// going on at the tempo before it; the tempo input opens on it. Where there is one
+        /// already, that one is edited.
+        /// </summary>
+        public void AddTempo()
+        {
+            int pos = (int)Pos2TrackQuantificationPos(TrackMouseX2Pos(Input.mousePosition.x));
+            int index = EditProject.Tempos.FindIndex(t => t.pos >= pos);
+            if (index == -1)
+            {
+                index = EditProject.Tempos.Count;
+            }
+            else if (EditProject.Tempos[index].pos == pos)
+            {
+                foreach (Transform t in Tempo)
+                {
+                    if (t.GetComponent<BPM>().Tempo == EditProject.Tempos[index])
+                    {
+                        EditTempo(t.GetComponent<BPM>());
+                    }
+                }
+                return;
+            }
+            BrabeVia.Tempo tempo = new BrabeVia.Tempo(pos, EditProject.Tempos[index - 1].bpm);
+            EditProject.Tempos.Insert(index, tempo);
+            BPM bpm = InstantiateBPM(tempo);
+            CorrectTempo();
+            EditTempo(bpm);
+        }
+
+        /// <summary>
+        /// Double click on the time-signature row: a time signature from the bar under the mouse,
+        /// the same as the one before it; the input opens on it. Where there is one already, that
+        /// one is edited.
+        /// </summary>
+        public void AddBeat()
+        {
+            int barIndex = EditProject.GetBarIndex(TrackMouseX2Pos(Input.mousePosition.x));
+            int index = EditProject.Beats.FindIndex(b => b.barIndex >= barIndex);
+            if (index == -1)
+            {
+                index = EditProject.Beats.Count;
+            }
+            else if (EditProject.Beats[index].barIndex == barIndex)
+            {
+                foreach (Transform t in Beat)
+                {
+                    if (t.GetComponent<BEAT>().Beat == EditProject.Beats[index])
+                    {
+                        EditBeat(t.GetComponent<BEAT>());
+                    }
+                }
+                return;
+            }
+            BrabeVia.Beat before = EditProject.Beats[index - 1];
+            BrabeVia.Beat beat = new BrabeVia.Beat(barIndex, before.beatPerBar, before.barDivide);
+            EditProject.Beats.Insert(index, beat);
+            EditProject.CorrectBeatIndex(index);
+            BEAT marker = InstantiateBEAT(beat);
+            CorrectBeat();
+            EditBeat(marker);
+        }
+
         /// <summary>
         /// Opens the tempo input over the marker; OnTempoInputEnd applies it.
         /// </summary>

@@ -17,7 +17,8 @@ namespace Player
     /// the exceptions of messages and Console (the file dialog) use input and output. The scene
     /// is left in place afterwards for inspection (Engine.Find).
     ///
-    /// Lines (paths are '/'-separated object names from a root; x y are screen pixels, bottom-left
+    /// Lines (paths are '/'-separated object names from a root, name#N for the N-th of
+    /// same-named siblings; x y are screen pixels, bottom-left
     /// origin, by default the centre of the object's rect; the button is left unless given):
     ///   click &lt;path&gt; [left|right|middle] [x y]    pointer enter, down, a frame, up, click, a frame
     ///   dblclick &lt;path&gt; [left|right|middle] [x y] the same twice, clickCount 1 then 2

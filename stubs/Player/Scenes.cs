@@ -12,11 +12,17 @@ namespace Player
     /// AddPersistentListener, as the inspector does). To add a program: write its method and add
     /// one line to All.
     /// </summary>
-    public static class Scenes
+    public static partial class Scenes
     {
         public static readonly Dictionary<string, Action> All = new Dictionary<string, Action>(StringComparer.OrdinalIgnoreCase)
         {
             { "empty", Empty },
+            { "editor", Editor },
+            { "vsdxtool", VSDXTool },
+            { "vsdxpacktool", VSDXPackTool },
+            { "vsdxmftool", VSDXMFTool },
+            { "individualtool", IndividualTool },
+            { "srdxtool", SRDXTool },
         };
 
         public static IEnumerable<string> Names => All.Keys;

@@ -78,26 +78,50 @@ namespace UnityEngine
             return roots.IndexOf(go);
         }
 
-        /// <summary>An object (active or not) by '/'-separated names from a root, or null.</summary>
+        /// <summary>
+        /// An object (active or not) by '/'-separated names from a root, or null; "name#N" picks
+        /// the N-th (from 0) of several siblings with that name.
+        /// </summary>
         public static GameObject Find(string path)
         {
-            string[] parts = path.Split(new[] { '/' }, 2);
-            foreach (GameObject root in roots)
+            GameObject current = null;
+            foreach (string part in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                if (root.name == parts[0] && !root.m_Destroyed)
+                int hash = part.LastIndexOf('#');
+                int n = 0;
+                string name = part;
+                if (hash > 0 && int.TryParse(part.Substring(hash + 1), out n))
                 {
-                    if (parts.Length == 1 || parts[1].Length == 0)
+                    name = part.Substring(0, hash);
+                }
+                else
+                {
+                    n = 0;
+                }
+                IEnumerable<GameObject> candidates = current == null ? roots : ChildrenOf(current);
+                current = null;
+                foreach (GameObject go in candidates)
+                {
+                    if (go.name == name && !go.m_Destroyed && n-- == 0)
                     {
-                        return root;
-                    }
-                    Transform t = root.transform.Find(parts[1]);
-                    if (t != null)
-                    {
-                        return t.gameObject;
+                        current = go;
+                        break;
                     }
                 }
+                if (current == null)
+                {
+                    return null;
+                }
             }
-            return null;
+            return current;
+        }
+
+        private static IEnumerable<GameObject> ChildrenOf(GameObject go)
+        {
+            foreach (Transform child in go.transform)
+            {
+                yield return child.gameObject;
+            }
         }
 
         /// <summary>The '/'-separated path of an object from its root.</summary>
