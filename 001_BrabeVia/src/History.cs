@@ -53,6 +53,15 @@ namespace BrabeVia {
         private static List<Handle> Handles = new List<Handle>();
 
         /// <summary>
+        /// 打开另一个工程时清空撤销记录
+        /// </summary>
+        public static void Clear()
+        {
+            Handles.Clear();
+            CurrentHandle = 0;
+        }
+
+        /// <summary>
         /// Undo decrements first and Redo increments afterwards, so both address the same handle at
         /// the cursor boundary. Each does nothing at the matching end of the stack.
         /// </summary>

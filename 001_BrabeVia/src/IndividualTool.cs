@@ -71,13 +71,7 @@ namespace BrabeVia
                 case ".ini":
                     string path = Path.GetDirectoryName(MfFile);
                     List<string> ss = new List<string>();
-                    // An unreadable file (null) imports nothing.
-                    List<UTAU.OTO> otos = UTAU.OTO.ReadOTO(MfFile, ss);
-                    if (otos == null)
-                    {
-                        return;
-                    }
-                    ImportMarker = UTAU.OTO.OTO2VSDXMF(path, otos, ss);
+                    ImportMarker = UTAU.OTO.OTO2VSDXMF(path, UTAU.OTO.ReadOTO(MfFile, ss), ss);
                     Apply();
                     break;
                 case ".vsdxmf":

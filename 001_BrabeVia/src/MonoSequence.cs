@@ -17,7 +17,7 @@ namespace BrabeVia
         protected override int Length => pcm.Length;
 
         /// <summary>
-        /// 读取单声道wav，放在pos（tick）处；不是单声道wav时返回null
+        /// 读取单声道wav或mp3，放在pos（tick）处；不是单声道音频时返回null
         /// </summary>
         public static MonoSequence Create(MonoTrack track, float pos, string path)
         {
@@ -34,7 +34,7 @@ namespace BrabeVia
 
         static MonoSequence Create(MonoTrack track, float pos, string name, string path)
         {
-            MonoAudio pcm = MonoAudio.ReadWAV(path);
+            MonoAudio pcm = MonoAudio.Read(path, Track.VSEditor);
             if (pcm == null)
                 return null;
             // 重采样到工程的采样率

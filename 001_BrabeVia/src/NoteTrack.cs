@@ -1392,6 +1392,8 @@ namespace BrabeVia
                 else
                     IsRun = false;
             }
+            // An ended thread renders nothing, so a later Pause must not wait for it.
+            IsRun = false;
         }
     }
 }

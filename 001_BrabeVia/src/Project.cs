@@ -355,14 +355,14 @@ namespace BrabeVia
                                             List<Vector2> vectors = VSMath.ToNormalized(syllable.headPoints);
                                             bw.Write(UTF8XML.RootStart("head", ref indentation));
                                             for (int v = 0; v < vectors.Count; v++)
-                                                bw.Write(UTF8XML.GetLine("p", $"<x>{vectors[v].x}</x><y>{vectors[v].y}</y>", indentation));
+                                                bw.Write(UTF8XML.GetLine("p", $"<x>{vectors[v].x:R}</x><y>{vectors[v].y:R}</y>", indentation));
                                             bw.Write(UTF8XML.RootEnd("head", ref indentation));
                                         }
 
                                         bw.Write(UTF8XML.RootStart("cur", ref indentation));
                                         List<Vector2> curs = VSMath.ToNormalized(syllable.points);
                                         for (int v = 0; v < curs.Count; v++)
-                                            bw.Write(UTF8XML.GetLine("p", $"<x>{curs[v].x}</x><y>{curs[v].y}</y>", indentation));
+                                            bw.Write(UTF8XML.GetLine("p", $"<x>{curs[v].x:R}</x><y>{curs[v].y:R}</y>", indentation));
                                         bw.Write(UTF8XML.CDATA("sample", syllable.symbolIndex.sample, indentation));
                                         if (syllable.symbol != null)
                                         {
@@ -375,7 +375,7 @@ namespace BrabeVia
                                             List<Vector2> vectors = VSMath.ToNormalized(syllable.tailPoints);
                                             bw.Write(UTF8XML.RootStart("tail", ref indentation));
                                             for (int v = 0; v < vectors.Count; v++)
-                                                bw.Write(UTF8XML.GetLine("p", $"<x>{vectors[v].x}</x><y>{vectors[v].y}</y>", indentation));
+                                                bw.Write(UTF8XML.GetLine("p", $"<x>{vectors[v].x:R}</x><y>{vectors[v].y:R}</y>", indentation));
                                             bw.Write(UTF8XML.CDATA("sample", syllable.nextSymbolIndex.sample, indentation));
                                             if (syllable.nextSymbol != null)
                                             {
@@ -467,19 +467,21 @@ namespace BrabeVia
         const int ImportSamplesPerSec = 44100;
 
         /// <summary>
-        /// 文件菜单“打开”：选择工程文件（vspx、vsqx、svp、mid），读取后替换打开的工程。
-        /// 取消时什么都不做；文件无法读取时显示原因，打开的工程不变。
+        /// 文件菜单“打开”：选择工程文件（vspx、vsqx、svp、mid），读取后替换打开的工程（Load），返回新的工程。
+        /// 取消时什么都不做；文件无法读取时显示原因，打开的工程不变；这两种情况返回null。
         /// </summary>
-        public static void Open()
+        public static Project Open()
         {
             string path = FileHandle.OpenFile("打开工程", Filter.PROJECTFILTER);
             if (path == null)
-                return;
+                return null;
             ProjectInfo info = ReadProjectInfo(path, out string message);
             if (info == null)
+            {
                 VSEditor.ShowMessage(message);
-            else
-                Load(info);
+                return null;
+            }
+            return Load(info);
         }
 
         /// <summary>
@@ -575,6 +577,7 @@ namespace BrabeVia
                 UnityEngine.Object.Destroy(track.TrackBox.gameObject);
             }
             VSEditor.NoteTracks.Clear();
+            HandleManager.Clear();
             VSEditor.TrackChoose.options.Clear();
             VSEditor.SelectedNotes.Clear();
             VSEditor.SelectedTracks.Clear();
@@ -613,24 +616,35 @@ namespace BrabeVia
             message = null;
             try
             {
+                ProjectInfo info;
                 switch (System.IO.Path.GetExtension(path).ToLowerInvariant())
                 {
                     case ".vspx":
-                        return ReadVSPX(path);
+                        info = ReadVSPX(path);
+                        break;
                     case ".svp":
-                        return ReadSVP(path);
+                        info = ReadSVP(path);
+                        break;
                     case ".vsqx":
-                        return ReadVSQX(path);
+                        info = ReadVSQX(path);
+                        break;
                     case ".mid":
-                        return ReadMID(path);
+                        info = ReadMID(path);
+                        break;
+                    default:
+                        message = "不支持的文件类型：" + path;
+                        return null;
                 }
-                message = "不支持的文件类型：" + path;
+                // 速度不大于0时ReBPMIndex停不下来；速度表从0开始（Pos2Index）
+                if (info.Tempos[0].pos != 0 || info.Tempos.Exists(t => t.bpm <= 0) || info.Beats.Exists(b => b.beatPerBar <= 0 || b.barDivide <= 0))
+                    throw new FormatException("无效的速度或拍号");
+                return info;
             }
             catch (Exception e)
             {
                 message = "无法读取工程文件：" + path + "（" + e.Message + "）";
+                return null;
             }
-            return null;
         }
 
         /// <summary>
@@ -657,10 +671,12 @@ namespace BrabeVia
                 {
                     string root = sign.Substring(1);
                     if (roots.Count == 0 || roots.Pop() != root)
-                        throw new FormatException("多余的结束标记" + sign);
+                        throw new FormatException("不匹配的结束标记" + sign);
                     // 与Trill.DefaultTrill相同的默认颤音使用同一个对象，编辑器新建的音符也就使用工程的默认颤音
                     if (root == "DefaultTrill")
                         info.DefaultTrill = SameTrill(trill, Trill.DefaultTrill);
+                    else if (root == "Note" && note.lyric == null)
+                        throw new FormatException("音符没有歌词");
                     else if (root == "Note" && note.trill == null)
                         note.trill = info.DefaultTrill;
                     else if (root == "Sequence" && track is MonoTrackInfo mono)

@@ -388,7 +388,7 @@ namespace BrabeVia {
             }
             // A head's Start covers its lead-in, so the first headPoints position is used, as in
             // ReCUR.
-            float start = lastSyllable == null ? headPoints[0].x : points[0].x;
+            float start = lastSyllable == null && headPoints.Count != 0 ? headPoints[0].x : points[0].x;
             float end = points[points.Count - 1].x;
             Start = track.project.Pos2Index(start);
             End = track.project.Pos2Index(end);

@@ -128,7 +128,7 @@ namespace BrabeVia
         }
         public override void AddAudio(float pos)
         {
-            string path = FileHandle.OpenFile("请选择单声道音频", Filter.WAVEFILTER);
+            string path = FileHandle.OpenFile("请选择单声道音频", Filter.MUSICFILTER);
             AddAudio(path, pos);
         }
         /// <summary>

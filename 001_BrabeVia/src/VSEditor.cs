@@ -195,6 +195,7 @@ namespace BrabeVia
         public GameObject P_BEAT;
         public Sprite MonoTrackHead;
         public Sprite StereoTrackHead;
+        public ProgressWindow ProgressWindow;
         #endregion
 
         private BPM EditBPM;
@@ -262,6 +263,14 @@ namespace BrabeVia
             else if (Ctrl && Input.GetKeyDown(KeyCode.Y))
             {
                 HandleManager.Redo();
+            }
+            if (Input.GetKeyDown(KeyCode.Space))
+            {
+                PlayOrStop();
+            }
+            if (IsPlay)
+            {
+                DrawPlayCursor();
             }
         }
 
@@ -784,6 +793,51 @@ namespace BrabeVia
         }
 
         /// <summary>
+        /// File menu: open a project file (Project.Open replaces the project) and rebuild the
+        /// tempo and time-signature markers; save, save as, export .svp.
+        /// </summary>
+        public void OpenProject()
+        {
+            if (Project.Open() == null)
+            {
+                return;
+            }
+            foreach (Transform t in Tempo)
+            {
+                Destroy(t.gameObject);
+            }
+            foreach (Transform t in Beat)
+            {
+                Destroy(t.gameObject);
+            }
+            foreach (BrabeVia.Tempo tempo in EditProject.Tempos)
+            {
+                InstantiateBPM(tempo);
+            }
+            foreach (BrabeVia.Beat beat in EditProject.Beats)
+            {
+                InstantiateBEAT(beat);
+            }
+            ClampPiano();
+            ClampTrack();
+        }
+
+        public void SaveProject()
+        {
+            EditProject.Save();
+        }
+
+        public void SaveProjectAs()
+        {
+            EditProject.SaveAs();
+        }
+
+        public void ExportSVP()
+        {
+            EditProject.ExportSVP();
+        }
+
+        /// <summary>
         /// Menu: a new note track of the first singer, a new mono or stereo audio track, each
         /// undoable.
         /// </summary>
@@ -1145,6 +1199,109 @@ namespace BrabeVia
                 RectTransform rect = t.GetComponent<RectTransform>();
                 rect.anchoredPosition = new Vector2(Pos2TrackX(t.GetComponent<BEAT>().Beat.Pos), rect.anchoredPosition.y);
             }
+        }
+        #endregion
+
+        #region 播放与导出
+        /// <summary>
+        /// While it is true the audio output's pulls play the project from PlayIndex, the sample
+        /// under the play cursor.
+        /// </summary>
+        public bool IsPlay;
+        private int PlayIndex;
+
+        /// <summary>
+        /// Space or the menu: plays from the cursor, or stops where playback has got to.
+        /// </summary>
+        public void PlayOrStop()
+        {
+            IsPlay = !IsPlay;
+            if (IsPlay)
+            {
+                PlayIndex = EditProject.Pos2Index(CursorPos);
+            }
+            DrawPlayCursor();
+        }
+
+        /// <summary>
+        /// The play cursor follows the samples pulled so far; the render threads start from it.
+        /// </summary>
+        private void DrawPlayCursor()
+        {
+            CursorPos = (float)EditProject.Index2Pos(PlayIndex);
+            DrawTrackCursor();
+            DrawPianoCursor();
+        }
+
+        /// <summary>
+        /// The audio output's pull: the sum of the tracks that sound (solo and mute as in the
+        /// mixdown), from their ±32768 scale to ±1. Playback stops at the end of the editor's
+        /// length, where the note tracks' curves end.
+        /// </summary>
+        private void OnAudioFilterRead(float[] data, int channels)
+        {
+            if (!IsPlay)
+            {
+                return;
+            }
+            int num = Math.Min(data.Length / channels, EditProject.Pos2Index(Duration) - PlayIndex);
+            if (num <= 0)
+            {
+                IsPlay = false;
+                return;
+            }
+            EditProject.CorrectHasSolo();
+            foreach (Track track in EditProject.Tracks)
+            {
+                if (track.HasVoice)
+                {
+                    float[] floats = track.GetFloatData(PlayIndex, num);
+                    for (int i = 0; i < num; i++)
+                    {
+                        for (int c = 0; c < channels; c++)
+                        {
+                            data[i * channels + c] += floats[2 * i + Math.Min(c, 1)] / PCM.Max16BitData;
+                        }
+                    }
+                }
+            }
+            PlayIndex += num;
+        }
+
+        private delegate void WriteWAVHandle(string path, out string info, out int index, out int total, out float progress);
+
+        /// <summary>
+        /// Menu: the mixdown of the tracks that sound, the edited track, and its harmonic and noise
+        /// parts, each written to a wav on a thread of its own while the progress window shows it.
+        /// </summary>
+        public void ExportMix() => ExportWAV("导出混音", EditProject.WriteWAV);
+        public void ExportTrack() => ExportWAV("导出音轨", EditTrack.WriteWAV);
+        public void ExportHarmonic() => ExportWAV("导出浊音", EditTrack.WriteHarmonic);
+        public void ExportNoise() => ExportWAV("导出气声", EditTrack.WriteNoise);
+
+        private void ExportWAV(string title, WriteWAVHandle write)
+        {
+            string path = FileHandle.SaveFile(title, "wav");
+            if (path == null)
+            {
+                return;
+            }
+            string info = "";
+            int index = 0, total = 1;
+            float progress = 0;
+            string result = "已导出：" + path;
+            System.Threading.Thread thread = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    write(path, out info, out index, out total, out progress);
+                }
+                catch (Exception e) when (!(e is System.Threading.ThreadAbortException))
+                {
+                    result = "导出失败：" + e.Message;
+                }
+            });
+            ProgressWindow.Show(thread, () => info, () => index, () => total, () => progress, () => result = "已取消导出", () => ShowMessage(result));
         }
         #endregion
 

@@ -36,6 +36,8 @@ namespace Player
                 GameObject canvas = Node("Canvas", null, 0, 0, 1920, 1080);
                 CanvasScaler scaler = canvas.AddComponent<CanvasScaler>();
                 editor = canvas.AddComponent<VSEditor>();
+                // Playback: the output pulls VSEditor.OnAudioFilterRead through a source on its object.
+                canvas.AddComponent<AudioSource>();
                 editor.CanvasScaler = scaler;
                 editor.DefaultSingerPath = DefaultSinger();
                 Texture2D blank = new Texture2D(1, 1);
@@ -288,6 +290,12 @@ namespace Player
                 function.Back.Add(bar);
                 function.Line = Img("Line", bar.transform, 0, 0, 1920, 1, new Color(0.6f, 0.6f, 0.6f));
 
+                Transform file = Menu(bar.transform, "File", "文件", 5);
+                Entry(file, "Open", "打开", "Ctrl+O", editor.OpenProject);
+                Entry(file, "Save", "保存", "Ctrl+S", editor.SaveProject);
+                Entry(file, "SaveAs", "另存为", "", editor.SaveProjectAs);
+                Entry(file, "ExportSVP", "导出svp", "", editor.ExportSVP);
+
                 Transform track = Menu(bar.transform, "Track", "音轨", 0);
                 Entry(track, "NewNoteTrack", "新建音符轨", "", editor.NewNoteTrack);
                 Entry(track, "NewMonoTrack", "新建单声道音轨", "", editor.NewMonoTrack);
@@ -326,6 +334,14 @@ namespace Player
                 Entry(color, "TrackAxisCursor", "游标", "", axis.ShowCursor);
                 Entry(color, "TrackAxisCursorHead", "游标头", "", axis.ShowCursorHead);
                 Entry(color, "TrackAxisStartAndEnd", "起止标记", "", axis.ShowStartAndEnd);
+
+                Transform play = Menu(bar.transform, "Play", "播放", 3);
+                Entry(play, "PlayOrStop", "播放/停止", "Space", editor.PlayOrStop);
+                Transform export = Menu(bar.transform, "ExportWAV", "导出音频", 4);
+                Entry(export, "Mix", "混音", "", editor.ExportMix);
+                Entry(export, "Track", "音轨", "", editor.ExportTrack);
+                Entry(export, "Harmonic", "浊音", "", editor.ExportHarmonic);
+                Entry(export, "Noise", "气声", "", editor.ExportNoise);
             }
 
             /// <summary>
@@ -414,6 +430,19 @@ namespace Player
                 editor.SequenceMenu = sequenceMenu.gameObject;
                 editor.TrackColor = trackColor.gameObject;
                 editor.SingerColor = singerColor.gameObject;
+
+                // The progress of a wav export (shown by ProgressWindow.Show): texts, the bar's
+                // fill in its area, and the stop button.
+                Image progress = Img("ProgressWindow", canvas, 760, 480, 400, 120, new Color(0.95f, 0.95f, 0.95f));
+                ProgressWindow window = progress.gameObject.AddComponent<ProgressWindow>();
+                window.Info = Label("Info", progress.transform, 10, 85, 380, 24, "");
+                window.Value = Label("Value", progress.transform, 10, 60, 380, 24, "");
+                Image area = Img("Area", progress.transform, 10, 40, 380, 12, new Color(0.8f, 0.8f, 0.8f));
+                window.Area = (RectTransform)area.transform;
+                window.Fill = (RectTransform)Img("Fill", area.transform, 0, 0, 0, 12, new Color(0.3f, 0.5f, 0.9f)).transform;
+                PushButton("Stop", progress.transform, 310, 5, 80, 24, "停止").onClick.AddPersistentListener(window.OnStop);
+                progress.gameObject.SetActive(false);
+                editor.ProgressWindow = window;
             }
 
             // ---- the colour picker and the UI scale ----

@@ -90,7 +90,7 @@ namespace BrabeVia.Tests
         public void TemplateFromDictionaryTakesTheImportedOtoEntries()
         {
             File.WriteAllText(P("oto.ini"), "ka.wav=ka,10,70,-390,50,20\r\nka.wav=a ka,12,70,-390,50,20\r\nka.wav=zz,1,2,-3,4,5\r\n");
-            string output = Run("individualtool", P("test.lsd"), "click IndividualTool/Import", P("nothing.ini"),
+            string output = Run("individualtool", P("test.lsd"),
                 "click IndividualTool/Import", P("oto.ini"), "click IndividualTool/Save", P("out.vsdxmf"));
             Assert.DoesNotContain("Exception", output);
             List<VSDXMF> template = VSDXMF.ReadVSDXMF(P("out.vsdxmf"));

@@ -12,7 +12,7 @@ namespace UnityEngine.UI
     /// DeactivateInputField, or disabling the field, ends editing and invokes onEndEdit with the
     /// text. The host types into a field as: ActivateInputField, a frame, text = ..., DeactivateInputField.
     /// </summary>
-    public class InputField : Selectable, IPointerDownHandler
+    public class InputField : Selectable
     {
         public enum ContentType
         {
@@ -137,7 +137,7 @@ namespace UnityEngine.UI
             onEndEdit.Invoke(m_Text);
         }
 
-        public virtual void OnPointerDown(PointerEventData eventData)
+        public override void OnPointerDown(PointerEventData eventData)
         {
             if (Accepts(eventData))
             {

@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
-    public class Selectable : UIBehaviour
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
     {
         [SerializeField]
         private bool m_Interactable = true;
@@ -18,6 +18,15 @@ namespace UnityEngine.UI
         public virtual bool IsInteractable()
         {
             return m_Interactable;
+        }
+
+        /// <summary>A control takes the press itself, so a parent's pointer handlers don't get it.</summary>
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+        }
+
+        public virtual void OnPointerUp(PointerEventData eventData)
+        {
         }
 
         /// <summary>True for a left-button event on an active, interactable control.</summary>

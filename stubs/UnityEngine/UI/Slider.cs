@@ -10,7 +10,7 @@ namespace UnityEngine.UI
     /// invokes onValueChanged (also when a new min, max or wholeNumbers moves it). A left press or
     /// drag sets the value from the pointer's x across the slider's rect (left = minValue).
     /// </summary>
-    public class Slider : Selectable, IPointerDownHandler, IDragHandler
+    public class Slider : Selectable, IDragHandler
     {
         [Serializable]
         public class SliderEvent : UnityEvent<float>
@@ -107,7 +107,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void OnPointerDown(PointerEventData eventData)
+        public override void OnPointerDown(PointerEventData eventData)
         {
             FromPointer(eventData);
         }
