@@ -97,9 +97,14 @@ namespace BrabeVia {
             this.note = note;
         }
 
+        /// <summary>
+        /// A note that leaves its track leaves the selection too, so no later edit of the
+        /// selection reaches it.
+        /// </summary>
         public override void Undo()
         {
             note.track.RemoveNote(note);
+            VSEditor.SelectedNotes.Remove(note);
             VSEditor.PianoWindowRender.DrawNotes();
             note.track.TrackBox.Draw();
         }
@@ -122,8 +127,7 @@ namespace BrabeVia {
         }
 
         /// <summary>
-        /// Undoing a delete reselects the restored note. Redo does not remove it from
-        /// SelectedNotes.
+        /// Undoing a delete reselects the restored note; Redo takes it out of SelectedNotes again.
         /// </summary>
         public override void Undo()
         {
@@ -136,6 +140,7 @@ namespace BrabeVia {
         public override void Redo()
         {
             note.track.RemoveNote(note);
+            VSEditor.SelectedNotes.Remove(note);
             VSEditor.PianoWindowRender.DrawNotes();
             note.track.TrackBox.Draw();
         }
@@ -164,6 +169,7 @@ namespace BrabeVia {
         public override void Redo()
         {
             notes[0].track.RemoveNotes(notes);
+            VSEditor.SelectedNotes.RemoveAll(notes.Contains);
             VSEditor.PianoWindowRender.DrawNotes();
             notes[0].track.TrackBox.Draw();
         }
@@ -402,7 +408,7 @@ namespace BrabeVia {
             VSEditor.PianoWindow.STR.Draw();
             // Only the edited range is rerendered, with the end bound exclusive at index +
             // origin.Count.
-            VSEditor.EditTrack.CorrectRender(index, index + origin.Count);
+            track.CorrectRender(index, index + origin.Count);
         }
 
         public override void Redo()
@@ -422,7 +428,7 @@ namespace BrabeVia {
                 }
             }
             VSEditor.PianoWindow.STR.Draw();
-            VSEditor.EditTrack.CorrectRender(index, index + origin.Count);
+            track.CorrectRender(index, index + origin.Count);
         }
     }
 
@@ -448,7 +454,7 @@ namespace BrabeVia {
                 track.BRI[i + index] = origin[i];
             }
             VSEditor.PianoWindow.BRI.Draw();
-            VSEditor.EditTrack.CorrectRender(index, index + origin.Count);
+            track.CorrectRender(index, index + origin.Count);
         }
 
         public override void Redo()
@@ -468,7 +474,7 @@ namespace BrabeVia {
                 }
             }
             VSEditor.PianoWindow.BRI.Draw();
-            VSEditor.EditTrack.CorrectRender(index, index + origin.Count);
+            track.CorrectRender(index, index + origin.Count);
         }
     }
 
@@ -586,7 +592,7 @@ namespace BrabeVia {
                 track.GEN[i + index] = origin[i];
             }
             VSEditor.PianoWindow.GEN.Draw();
-            VSEditor.EditTrack.CorrectRender(index, index + origin.Count);
+            track.CorrectRender(index, index + origin.Count);
         }
 
         public override void Redo()
@@ -606,7 +612,7 @@ namespace BrabeVia {
                 }
             }
             VSEditor.PianoWindow.GEN.Draw();
-            VSEditor.EditTrack.CorrectRender(index, index + origin.Count);
+            track.CorrectRender(index, index + origin.Count);
         }
     }
 
@@ -632,7 +638,7 @@ namespace BrabeVia {
                 track.XSY[i + index] = origin[i];
             }
             VSEditor.PianoWindow.XSY.Draw();
-            VSEditor.EditTrack.CorrectRender(index, index + origin.Count);
+            track.CorrectRender(index, index + origin.Count);
         }
 
         public override void Redo()
@@ -652,7 +658,7 @@ namespace BrabeVia {
                 }
             }
             VSEditor.PianoWindow.XSY.Draw();
-            VSEditor.EditTrack.CorrectRender(index, index + origin.Count);
+            track.CorrectRender(index, index + origin.Count);
         }
     }
 
@@ -681,10 +687,10 @@ namespace BrabeVia {
             // The GWL and PIT curves change pitch, so the frequency data for the converted index
             // range is rebuilt before rerendering. Pos2Index maps curve positions to the indices
             // ReFrequency expects.
-            var oi = VSEditor.EditProject.Pos2Index(index);
-            var li = VSEditor.EditProject.Pos2Index(index + origin.Count);
-            VSEditor.EditTrack.ReFrequency(oi, li);
-            VSEditor.EditTrack.CorrectRender(index, index + origin.Count);
+            var oi = track.project.Pos2Index(index);
+            var li = track.project.Pos2Index(index + origin.Count);
+            track.ReFrequency(oi, li);
+            track.CorrectRender(index, index + origin.Count);
         }
 
         public override void Redo()
@@ -704,10 +710,10 @@ namespace BrabeVia {
                 }
             }
             VSEditor.PianoWindow.GWL.Draw();
-            var oi = VSEditor.EditProject.Pos2Index(index);
-            var li = VSEditor.EditProject.Pos2Index(index + origin.Count);
-            VSEditor.EditTrack.ReFrequency(oi, li);
-            VSEditor.EditTrack.CorrectRender(index, index + origin.Count);
+            var oi = track.project.Pos2Index(index);
+            var li = track.project.Pos2Index(index + origin.Count);
+            track.ReFrequency(oi, li);
+            track.CorrectRender(index, index + origin.Count);
         }
     }
 
@@ -733,10 +739,10 @@ namespace BrabeVia {
                 track.PIT[i + index] = origin[i];
             }
             VSEditor.PianoWindow.PIT.Draw();
-            var oi = VSEditor.EditProject.Pos2Index(index);
-            var li = VSEditor.EditProject.Pos2Index(index + origin.Count);
-            VSEditor.EditTrack.ReFrequency(oi, li);
-            VSEditor.EditTrack.CorrectRender(index, index + origin.Count);
+            var oi = track.project.Pos2Index(index);
+            var li = track.project.Pos2Index(index + origin.Count);
+            track.ReFrequency(oi, li);
+            track.CorrectRender(index, index + origin.Count);
         }
 
         public override void Redo()
@@ -757,10 +763,10 @@ namespace BrabeVia {
                 }
             }
             VSEditor.PianoWindow.PIT.Draw();
-            var oi = VSEditor.EditProject.Pos2Index(index);
-            var li = VSEditor.EditProject.Pos2Index(index + origin.Count);
-            VSEditor.EditTrack.ReFrequency(oi, li);
-            VSEditor.EditTrack.CorrectRender(index, index + origin.Count);
+            var oi = track.project.Pos2Index(index);
+            var li = track.project.Pos2Index(index + origin.Count);
+            track.ReFrequency(oi, li);
+            track.CorrectRender(index, index + origin.Count);
         }
     }
 

@@ -7,7 +7,7 @@ using UnityEngine.Networking;
 namespace BrabeVia
 {
     /// <summary>
-    /// Mono samples in a fixed array, loaded from WAV or, by coroutine, from MP3.
+    /// Mono samples in a fixed array, loaded from WAV or, through the engine's audio loader, from MP3.
     /// </summary>
     public class MonoAudio : PCM
     {
@@ -54,9 +54,13 @@ namespace BrabeVia
         {
             try
             {
-                // The coroutine runs on the given behaviour and finishes later, so the value
-                // returned is whatever Result holds at this moment.
-                monoBehaviour.StartCoroutine(LoadMusic(filePath));
+                // The loader is stepped to its end here, waiting for the file request it yields,
+                // so Result holds this file and not the one read before it.
+                IEnumerator load = LoadMusic(filePath);
+                while (load.MoveNext())
+                {
+                    while (load.Current is AsyncOperation operation && !operation.isDone) ;
+                }
                 // A stereo clip is stored as StereoAudio, and the cast then returns null.
                 return Result as MonoAudio;
             }

@@ -454,7 +454,7 @@ namespace BrabeVia {
                             note.ReCUR(0);
                         } else {
                             if (track.GetSyllables(par, out int k) != null) {
-                                track.Notes[par].ReCUR(k);
+                                track.Notes[track.GetParentNote(par)].ReCUR(k);
                             }
                         }
                         for (int k = 1; k < note.Syllables.Count; k++)
@@ -556,7 +556,7 @@ namespace BrabeVia {
                     ReCUR(0);
                 } else {
                     if (track.GetSyllables(par, out int k) != null) {
-                        track.Notes[par].ReCUR(k);
+                        track.Notes[track.GetParentNote(par)].ReCUR(k);
                     }
                 }
                 for (int k = 1; k < Syllables.Count; k++)
@@ -702,8 +702,8 @@ namespace BrabeVia {
             return true;
         }
         /// <summary>
-        /// Gathers vibrato parameters. It follows the same owner search as Render, so groups line
-        /// up with the "+" notes.
+        /// Gathers vibrato parameters. A "+" note shakes the group it took from its owning note:
+        /// index 2 plus one for each "+" note between them.
         /// </summary>
         public void Shake(ref List<ShakeHandle.ShakeParam> shakes) {
             if (lyric == "-")
@@ -711,12 +711,11 @@ namespace BrabeVia {
             else if (lyric == "+") {
                 int index = 2;
                 int par = track.Notes.IndexOf(this);
+                // One step back per note: the "-" notes are passed over, each "+" takes a group.
                 while (--par >= 0) {
                     if (track.Notes[par].lyric == "-") {
-                        --par;
                         continue;
                     } else if (track.Notes[par].lyric == "+") {
-                        --par;
                         ++index;
                         continue;
                     } else {

@@ -46,26 +46,26 @@ namespace BrabeVia
             }
             Notes.Insert(pos, note);
         }
-        public void CopyTo(NoteTrack track, int pos)
+        /// <summary>
+        /// Inserts a copy of every note, shifted so the group starts at pos; returns the copies the
+        /// track took (InsertNote refuses one where another note starts).
+        /// </summary>
+        public List<Note> CopyTo(NoteTrack track, int pos)
         {
             // Same shift for every note, e.g. group starts at 480, pasting at 960 gives d = 480.
             int d = pos - StartPos;
-            if ((object)track == (object)Track)
+            List<Note> copies = new List<Note>();
+            for (int i = 0; i < Notes.Count; i++)
             {
-                for(int i = 0; i < Notes.Count; i++)
+                Note note = Notes[i];
+                Note copy = new Note(note.pos + d, note.duration, note.pitch, note.lyric, note.trill);
+                track.InsertNote(copy);
+                if (track.Notes.Contains(copy))
                 {
-                    Note note = Notes[i];
-                    track.InsertNote(new Note(note.pos + d, note.duration, note.pitch, note.lyric, note.trill));
+                    copies.Add(copy);
                 }
             }
-            else
-            {
-                for (int i = 0; i < Notes.Count; i++)
-                {
-                    Note note = Notes[i];
-                    track.InsertNote(new Note(note.pos + d, note.duration, note.pitch, note.lyric, note.trill));
-                }
-            }
+            return copies;
         }
     }
 }

@@ -695,9 +695,13 @@ namespace BrabeVia
                     }
                     else
                     {
-                        // GetParentNote returns -1 for an unattached "+" or "-", and indexing
-                        // Notes[-1] then throws.
-                        note = Notes[GetParentNote(i)];   //获取父音符
+                        // An unattached "+" or "-" (GetParentNote -1) has no syllables to mark.
+                        int parent = GetParentNote(i);
+                        if (parent == -1)
+                        {
+                            continue;
+                        }
+                        note = Notes[parent];   //获取父音符
                     }
                     for (int j = 0; j < note.Syllables.Count; j++)
                     {

@@ -163,9 +163,9 @@ namespace BrabeVia {
                     aWriter.Write(DataSize); //采样数据总数
                     if (bitsPerSample == 16) {
                         for (int i = 0; i < data.Length; i++) {
-                            // 16-bit casts without clamping, so values must already be in short
-                            // range.
-                            aWriter.Write((short) data[i]);
+                            // A mixdown's sum can pass the short range: it clips there rather
+                            // than wrapping round.
+                            aWriter.Write((short) Math.Max(short.MinValue, Math.Min(short.MaxValue, data[i])));
                         }
                     } else if (bitsPerSample == 32) {
                         for (int i = 0; i < data.Length; i++) {

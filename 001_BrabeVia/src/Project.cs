@@ -598,6 +598,9 @@ namespace BrabeVia
             }
             foreach (NoteTrack noteTrack in VSEditor.NoteTracks)
             {
+                // 导入的工程（svp、vsqx、mid）没有音节信息，音节按音符重新排列
+                if (info.Path == "")
+                    noteTrack.ReNotes();
                 noteTrack.Start();
             }
             if (VSEditor.NoteTracks.Count > 0)
@@ -1275,11 +1278,16 @@ namespace BrabeVia
                 // guard, so loud overlaps can go past ±1.
                 if (Tracks[i].HasVoice)
                 {
-					// The out parameters are assigned in sequence as tracks render. A caller sees
-					// only their final values when the method returns.
+					// The out parameters are assigned in sequence as tracks render; a caller that
+					// passed fields (VSEditor's export) reads them while this runs.
 					info = "正在合成第" + i + "轨道：" + Tracks[i].Name + "……";
 					index = i;
 					progress = i * 1.0f / total;
+					// A note track's sound is there once its render thread has rendered every
+					// syllable, as its own export waits for.
+					if (Tracks[i] is NoteTrack noteTrack)
+						while (noteTrack.Notes.Exists(n => n.Syllables.Exists(g => g.Exists(s => !s.IsRendered))))
+							System.Threading.Thread.Sleep(10);
 					inData.Add(Tracks[i].GetFloatData(0, maxData));
                 }
             }

@@ -29,6 +29,7 @@ namespace BrabeVia
                 PianoWindow.isSampleUser = false;
                 PianoWindow.SampleChoose.value = VSEditor.EditTrack.Singer.samples.IndexOf(Connect.sample);
                 PianoWindow.isSampleUser = true;
+                PianoWindow.SampleList.gameObject.SetActive(true);
                 PianoWindow.SampleChoose.Show();
             }
             else

@@ -3299,7 +3299,8 @@ namespace BrabeVia {
                         {
                             float time = VSMath.GetValue(points, n);
                             // In the gap between posz and st2 no offset is added, matching the
-                            // silence Render produces there.
+                            // silence Render produces there; a 0 keeps the offsets in step with
+                            // the positions, as ShakeHandle applies them one after the other.
                             if (time < posz)
                             {
                                 int _time = (int)time;
@@ -3319,6 +3320,10 @@ namespace BrabeVia {
                                 short offset = (short)(Mathf.Min(1, ZE / 16000f) * (Theory.GetPitchPercent(VSMath.LineLerp(nextSymbolIndex.VSDX.Frequency[Tm], nextSymbolIndex.VSDX.Frequency[Tm + 1], Ti)) - Theory.GetPitchPercent(nextSymbolIndex.VSDX.averageF)));
                                 offsets.Add(offset);
                                 track.PIT[n] += offset;
+                            }
+                            else
+                            {
+                                offsets.Add(0);
                             }
                         }
                         if (nextSyllable == null)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -9,7 +10,7 @@ namespace BrabeVia
     /// Row graphic for one track: draws its background plus the track's clip quads and turns clicks
     /// into track and clip selection.
     /// </summary>
-    public class TrackBox : MaskableGraphic, IPointerDownHandler
+    public class TrackBox : MaskableGraphic, IPointerDownHandler, IDragHandler
     {
         public static VSEditor VSEditor;
         /// <summary>
@@ -81,6 +82,47 @@ namespace BrabeVia
             state = !state;
         }
 
+        /// <summary>
+        /// Dragging from a clip moves every selected clip by the same distance: the pressed clip's
+        /// new start is snapped to the grid (Alt: not snapped), and no clip goes before pos 0. Each
+        /// track is kept sorted (and the editor long enough) through InsertSequence.
+        /// </summary>
+        public void OnDrag(PointerEventData eventData)
+        {
+            if (!LeftIsDown || DownSequence == null || !DownSequence.isSelected || eventData.button != PointerEventData.InputButton.Left)
+            {
+                return;
+            }
+            List<Sequence> sequences = VSEditor.SelectedSequences;
+            float pos = SequencePos[sequences.IndexOf(DownSequence)] + VSEditor.TrackMouseX2Pos(Input.mousePosition.x) - DownPos;
+            float offset = (BrabeVia.VSEditor.Alt ? pos : VSEditor.Pos2TrackQuantificationPos(pos)) - SequencePos[sequences.IndexOf(DownSequence)];
+            offset = Mathf.Max(offset, -SequencePos.Min());
+            for (int i = 0; i < sequences.Count; i++)
+            {
+                sequences[i].StartPos = SequencePos[i] + offset;
+            }
+            foreach (Track track in VSEditor.EditProject.Tracks)
+            {
+                if (track is MonoTrack mono)
+                {
+                    foreach (MonoSequence sequence in mono.Sequences.Where(s => s.isSelected).ToList())
+                    {
+                        mono.Sequences.Remove(sequence);
+                        mono.InsertSequence(sequence);
+                    }
+                }
+                else if (track is StereoTrack stereo)
+                {
+                    foreach (StereoSequence sequence in stereo.Sequences.Where(s => s.isSelected).ToList())
+                    {
+                        stereo.Sequences.Remove(sequence);
+                        stereo.InsertSequence(sequence);
+                    }
+                }
+            }
+            VSEditor.TrackWindowRender.OnAudioTrackBoxDraw();
+        }
+
         public void OnPointerDown(PointerEventData eventData)
         {
             // Holding C while clicking opens the track colour picker and skips all selection
@@ -98,6 +140,8 @@ namespace BrabeVia
                 case PointerEventData.InputButton.Left:
                     {
                         LeftIsDown = true;
+                        // Set again below when the press lands on a clip; a drag then moves it.
+                        DownSequence = null;
                         DownPos = VSEditor.TrackMouseX2Pos(Input.mousePosition.x);
                         // Two presses under half a second apart count as a double-click; a single
                         // click time is stored below for both cases.

@@ -215,8 +215,9 @@ namespace BrabeVia
             BEAT.VSEditor = this;
             Sample.PianoWindow = PianoWindow;
             // A syllable with no voice bank renders the default sine; Syllable.Render tells it
-            // apart from the blank one by reference, so it is a VSDX of its own.
-            VSDX.DefaultVSDX = new VSDX(new List<float[]> { new float[513], new float[513] }, new List<float> { 0, 0 }, new List<float> { 0, 0 }, new float[1], 0, new List<float[]> { new float[513], new float[513] });
+            // apart from the blank one by reference, so it is a VSDX of its own. It is made once:
+            // SymbolIndex.DefaultSymbolIndex keeps the one it was given in an earlier scene.
+            VSDX.DefaultVSDX ??= new VSDX(new List<float[]> { new float[513], new float[513] }, new List<float> { 0, 0 }, new List<float> { 0, 0 }, new float[1], 0, new List<float[]> { new float[513], new float[513] });
             // The project and the bar number pools are static; those of an earlier scene are gone.
             EditProject = null;
             EditTrack = null;
@@ -264,7 +265,8 @@ namespace BrabeVia
             {
                 HandleManager.Redo();
             }
-            if (Input.GetKeyDown(KeyCode.Space))
+            // A space typed into a lyric or a symbol is text, as in PianoWindow's keys.
+            if (Input.GetKeyDown(KeyCode.Space) && !LyricInput.isFocused && !PianoWindow.SymbolInput.isFocused)
             {
                 PlayOrStop();
             }

@@ -18,6 +18,13 @@ namespace BrabeVia
         public static int needSampleCount;
 
         /// <summary>
+        /// Prefab of the sample/symbol cell shown at each boundary while the lane is shown; the
+        /// cells are pooled under the lane.
+        /// </summary>
+        public GameObject P_Sample;
+        private List<Sample> Samples = new List<Sample>();
+
+        /// <summary>
         /// Public because CUR also rebuilds the cut markers while this curve is shown.
         /// </summary>
         public bool isShow
@@ -133,12 +140,55 @@ namespace BrabeVia
         }
         private bool state;
         /// <summary>
-        /// Switching the colour each call marks the graphic dirty so the mesh is rebuilt.
+        /// Switching the colour each call marks the graphic dirty so the mesh is rebuilt. The
+        /// boundary cells are placed again too.
         /// </summary>
         public void Draw()
         {
+            DrawSamples();
             color = state ? Color.white : Color.black;
             state = !state;
+        }
+
+        /// <summary>
+        /// One cell (sample left, symbol right, "-" for none) centred on each visible syllable
+        /// boundary of the cut marks, at the top of the lane.
+        /// </summary>
+        private void DrawSamples()
+        {
+            int count = 0;
+            if (isShow && VSEditor.EditTrack.Notes.Count > 0)
+            {
+                VSEditor.NoteTrackWaveRender.InitCUR();
+                VSEditor.PianoWindow.SetSampleOptions();
+                while (Samples.Count < needSampleCount)
+                {
+                    Samples.Add(Instantiate(P_Sample, transform).GetComponent<Sample>());
+                }
+                float pianoX = -VSEditor.PianoInterface.anchoredPosition.x;
+                Rect rect = GetComponent<RectTransform>().rect;
+                foreach (NoteTrackWaveRender.CURMove cur in NoteTrackWaveRender.CURLongs)
+                {
+                    if (cur.CURType != CURType.Self)
+                    {
+                        continue;
+                    }
+                    Sample sample = Samples[count++];
+                    sample.Connect = cur;
+                    sample.SampleText.text = cur.sample ?? "-";
+                    sample.SymbolText.text = cur.symbol ?? "-";
+                    RectTransform cell = sample.GetComponent<RectTransform>();
+                    cell.anchoredPosition = new Vector2(cur.pos - pianoX, rect.yMax - cell.rect.height);
+                    if (!sample.gameObject.activeSelf)
+                    {
+                        sample.gameObject.SetActive(true);
+                    }
+                }
+            }
+            for (int i = count; i < Samples.Count; i++)
+            {
+                Samples[i].gameObject.SetActive(false);
+            }
         }
     }
 }

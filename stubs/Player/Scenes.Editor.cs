@@ -167,6 +167,7 @@ namespace Player
                 float width = 1860;
                 GameObject window = Node("PianoWindow", canvas, 0, 0, 1920, 620);
                 PianoWindow piano = window.AddComponent<PianoWindow>();
+                piano.VSEditor = editor;
                 editor.PianoWindow = piano;
 
                 Image timeAxis = Img("PianoTimeAxis", window.transform, 60, 600, width, 20, new Color(0.8f, 0.8f, 0.8f));
@@ -209,6 +210,7 @@ namespace Player
                 GameObject notes = Node("NotesContent", view.transform, 0, 0, width, 400);
                 render.NotesContent = (RectTransform)notes.transform;
                 InputField lyric = Field("LyricInput", notes.transform, 0, 0, 100, 20, false);
+                lyric.onEndEdit.AddPersistentListener(text => piano.OnLyricInputEnd());
                 editor.LyricInput = lyric;
                 GameObject preview = Node("NewNotePreview", notes.transform, 0, 0, 100, 20);
                 Img("Back", preview.transform, 0, 0, 100, 20, Color.gray);
@@ -221,8 +223,10 @@ namespace Player
                 GameObject sampleList = Node("SampleList", notes.transform, 0, 0, 120, 20);
                 piano.SampleList = (RectTransform)sampleList.transform;
                 piano.SampleChoose = DropdownBox("SampleChoose", sampleList.transform, 0, 0, 120, 20);
+                piano.SampleChoose.onValueChanged.AddPersistentListener(piano.OnSampleChoose);
                 sampleList.SetActive(false);
                 piano.SymbolInput = Field("SymbolInput", notes.transform, 0, 0, 60, 20, false);
+                piano.SymbolInput.onEndEdit.AddPersistentListener(text => piano.OnSymbolInputEnd());
 
                 // The parameter lanes below the roll, drawn in the view's x.
                 GameObject lanes = Node("Parameter", window.transform, 60, 0, width, 200);
@@ -234,6 +238,7 @@ namespace Player
                 piano.GEN = Lane<GEN>("GEN", lanes.transform, 0, 0, width, 200);
                 piano.GWL = Lane<GWL>("GWL", lanes.transform, 0, 0, width, 200);
                 piano.XSY = Lane<XSY>("XSY", lanes.transform, 0, 0, width, 200);
+                piano.XSY.P_Sample = SamplePrefab();
                 piano.CUR = Lane<CUR>("CUR", lanes.transform, 0, 0, width, 200);
                 GameObject wave = Node("NoteTrackWaveRender", lanes.transform, 0, 100, width, 200, 0, 0.5f);
                 NoteTrackWaveRender waveRender = wave.AddComponent<NoteTrackWaveRender>();
@@ -269,7 +274,8 @@ namespace Player
                 }
                 waveRender.WaveEdit = ToggleBox("WaveEdit", buttons.transform, 0, 0, 30, 18, "W", false);
                 waveRender.Compress = ToggleBox("Compress", buttons.transform, 30, 0, 30, 18, "C", false);
-                waveRender.WaveEdit.onValueChanged.AddPersistentListener(on => waveRender.Draw());
+                // The cut marks shown in edit mode are rebuilt by CUR.Draw, which redraws the wave.
+                waveRender.WaveEdit.onValueChanged.AddPersistentListener(on => piano.CUR.Draw());
                 waveRender.Threshold = Label("Threshold", wave.transform, 0, 80, 60, 20, "0");
                 waveRender.Ratio = Label("Ratio", wave.transform, 60, 80, 60, 20, "1");
                 waveRender.Gain = Label("Gain", wave.transform, 120, 80, 60, 20, "0");
@@ -305,6 +311,7 @@ namespace Player
                 Transform edit = Menu(bar.transform, "Edit", "编辑", 1);
                 Entry(edit, "Undo", "撤销", "Ctrl+Z", editor.Undo);
                 Entry(edit, "Redo", "重做", "Ctrl+Y", editor.Redo);
+                Entry(edit, "Shake", "抖动", "", editor.PianoWindow.Shake);
 
                 // Themes: saving, and a picker for each colour of the piano roll and the ruler.
                 Transform color = Menu(bar.transform, "Color", "配色", 2);
@@ -516,6 +523,20 @@ namespace Player
             }
 
             // ---- prefabs ----
+
+            /// <summary>
+            /// A syllable boundary's cell in the XSY lane, centred on its pivot: the sample on the
+            /// left half, the symbol on the right.
+            /// </summary>
+            private static GameObject SamplePrefab()
+            {
+                GameObject cell = Prefab("P_Sample", typeof(Image), typeof(Sample));
+                Place(cell, 0, 0, 80, 20, 0.5f, 0);
+                Sample sample = cell.GetComponent<Sample>();
+                sample.SampleText = Label("SampleText", cell.transform, -40, 0, 40, 20, "");
+                sample.SymbolText = Label("SymbolText", cell.transform, 0, 0, 40, 20, "");
+                return cell;
+            }
 
             private static void BuildPrefabs()
             {

@@ -237,6 +237,13 @@ namespace BrabeVia.Tests
             Assert.Equal("Lead", track.Name);
             // The overlapped note is trimmed to end where the next one starts.
             Assert.Equal("480+480:E4:a 960+480:F4:a 1440+480:G4:a", Notes(track));
+
+            // Opened in the editor, the imported notes get their syllables, so the project saves.
+            StartEditor();
+            WithDialog(path, Project.Open);
+            string saved = Path.Combine(dir, "song.vspx");
+            WithDialog(saved, VSEditor.EditProject.SaveAs);
+            Assert.All(((NoteTrackInfo)Read(saved).TrackInfos[0]).NoteInfos, n => Assert.NotEmpty(n.SyllableInfos));
         }
 
         [Fact]

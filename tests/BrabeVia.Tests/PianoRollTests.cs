@@ -1,0 +1,292 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace BrabeVia.Tests
+{
+    /// <summary>
+    /// Jobs 2-4: editing in the piano roll of Player editor through the host's input lines. The
+    /// roll starts at pos 0 at screen x 60 (10 pos a pixel) with key A4 (57) at y 300-320; the
+    /// lanes lie at x 60, y 0-200.
+    /// </summary>
+    public class PianoRollTests
+    {
+        const string View = "Canvas/PianoWindow/PianoView";
+        const string Notes = View + "/NotesContent/";
+        const string Lyric = Notes + "LyricInput";
+        const string Buttons = "Canvas/PianoWindow/ParameterButtons/";
+        const string Lanes = "Canvas/PianoWindow/Parameter/";
+        static readonly string[] Undo = { "hold LeftControl", "key Z", "release LeftControl" };
+        static readonly string[] Redo = { "hold LeftControl", "key Y", "release LeftControl" };
+
+        /// <summary>
+        /// Starts the editor in a new root (with this singer folder, or the shipped one), runs the
+        /// lines, then check, and quits (the render threads end); returns the log.
+        /// </summary>
+        static string Session(string singer, string[] lines, Action check)
+        {
+            Application.RootPath = Path.Combine(Path.GetTempPath(), "BrabeViaPiano" + Guid.NewGuid().ToString("N"));
+            if (singer != null)
+                File.WriteAllText(Path.Combine(Application.persistentDataPath, "Setting.ini"), "SingerPath=" + singer + "\r\n");
+            StringWriter log = new StringWriter();
+            Engine.Log = log;
+            try
+            {
+                Engine.Reset();
+                Engine.LoadScene(Player.Scenes.Editor);
+                Engine.RunFrames(2);
+                Do(lines);
+                check();
+            }
+            finally
+            {
+                Engine.SendApplicationQuit();
+                Engine.Log = Console.Out;
+            }
+            return log.ToString();
+        }
+
+        static void Do(params string[] lines)
+        {
+            foreach (string line in lines)
+                Player.Host.Execute(line);
+        }
+
+        static NoteTrack Track => VSEditor.EditTrack;
+        static VSEditor Editor => Engine.Find("Canvas").GetComponent<VSEditor>();
+        static string Note(int i) => Notes + "P_Note(Clone)#" + i;
+        static string[] Select(params int[] notes) => new[] { "click " + Note(notes[0]), "hold LeftControl" }.Concat(notes.Skip(1).Select(i => "click " + Note(i))).Concat(new[] { "release LeftControl" }).ToArray();
+        static string X(float x) => x.ToString(CultureInfo.InvariantCulture);
+        static IEnumerable<string> Lyrics => Track.Notes.Select(n => n.lyric);
+
+        /// <summary>
+        /// A singer folder with samples s1 and s2 in the packer's layout (VSDXPackTool.Write): six
+        /// symbols each, 24 frames whose pitch swings ±50 cents around 220 Hz; marks CP, PP, SP,
+        /// EP, Overlap in frames.
+        /// </summary>
+        static string Bank(float[] s1, float[] s2)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "BrabeViaBank" + Guid.NewGuid().ToString("N"), "Bank");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "Bank.lsd"), "a\n#a\nka\nk#a\n");
+            foreach (var (name, marks) in new[] { ("s1", s1), ("s2", s2) })
+            {
+                using (BinaryWriter data = new BinaryWriter(File.Create(Path.Combine(dir, name + ".vsdx"))))
+                using (BinaryWriter index = new BinaryWriter(File.Create(Path.Combine(dir, name + ".vsdxindex"))))
+                {
+                    foreach (string symbol in new[] { " a", "a ", "a a", " k", "k a", "a k" })
+                    {
+                        int start = (int)data.BaseStream.Position;
+                        data.Write(24);
+                        for (int j = 0; j < 24; j++)
+                        {
+                            data.Write((float)(220 * Math.Pow(2, Math.Sin(j) / 24)));
+                            data.Write(16000f);
+                            for (int k = 0; k < 513; k++)
+                                data.Write(1f);
+                        }
+                        data.Write(0f);
+                        index.Write(symbol);
+                        index.Write(0);
+                        index.Write(start);
+                        index.Write((int)data.BaseStream.Position - start);
+                        index.Write(44100);
+                        foreach (float mark in marks)
+                            index.Write(mark);
+                    }
+                }
+            }
+            return dir;
+        }
+
+        [Fact]
+        public void NotesAreAddedDeletedRelyricedCopiedAndTransposedWithUndo()
+        {
+            // A drag from pos 1920 to 2400 in row A4 makes a note to the end of that grid step
+            // (1/16 = 120 pos); a click one row up at pos 2920 makes one step.
+            string[] lines = { "drag " + View + " 252 310 300 310", "click " + View + " 352 330" };
+            Assert.DoesNotContain("Exception", Session(null, lines, () =>
+            {
+                Assert.Equal(new[] { (1920, 600, Pitch.A4), (2880, 120, Pitch.As4) }, Track.Notes.Select(n => (n.pos, n.duration, n.pitch)));
+                Assert.Equal(new[] { "a", "a" }, Lyrics);
+                Do(Undo);
+                Assert.Single(Track.Notes);
+                Do(Redo);
+
+                // Both selected and deleted; undo brings them back selected, redo deletes them again
+                // and a second Delete finds nothing left to delete.
+                Do(Select(0, 1));
+                Assert.Equal(2, Editor.SelectedNotes.Count(n => n.isSelected));
+                Do("key Delete");
+                Assert.Empty(Track.Notes);
+                Do(Undo);
+                Assert.Equal(2, Track.Notes.Count);
+                Assert.Equal(Track.Notes, Editor.SelectedNotes);
+                Do(Redo);
+                Do("key Delete");
+                Assert.Empty(Track.Notes);
+                Do(Undo);
+                Do("click " + Note(0), "key Delete");
+                Assert.Equal(2880, Track.Notes.Single().pos);
+                Do(Undo);
+
+                // A double click opens the lyric input; one word is one note's lyric, several go to
+                // the notes from there on.
+                Do("dblclick " + Note(0), "type " + Lyric + " ka");
+                Assert.Equal(new[] { "ka", "a" }, Lyrics);
+                Assert.Equal("k#a", Track.Notes[0].symbols);
+                Assert.Equal("ka [ k#a ] ", Get<Text>(Note(0) + "/Text").text);
+                Do(Undo);
+                Assert.Equal(new[] { "a", "a" }, Lyrics);
+                Do(Redo);
+                Do("dblclick " + Note(0), "type " + Lyric + " sa ta na");
+                Assert.Equal(new[] { "sa", "ta" }, Lyrics);
+                Do(Undo);
+                Assert.Equal(new[] { "ka", "a" }, Lyrics);
+                Do(Redo);
+
+                // Ctrl+C, then Ctrl+V with the mouse at pos 3850: the copies start at 3840, each
+                // undone on its own; Ctrl+Up raises the track a semitone.
+                Do(Select(0, 1));
+                Do("hold LeftControl", "key C", "move " + View + " 445 300", "key V", "release LeftControl");
+                Assert.Equal(new[] { (1920, "sa"), (2880, "ta"), (3840, "sa"), (4800, "ta") }, Track.Notes.Select(n => (n.pos, n.lyric)));
+                Do(Undo);
+                Do(Undo);
+                Assert.Equal(2, Track.Notes.Count);
+                Do(Redo);
+                Assert.Equal(3840, Track.Notes[2].pos);
+                Do("hold LeftControl", "key UpArrow", "release LeftControl");
+                Assert.Equal(new List<Pitch> { Pitch.As4, Pitch.B4, Pitch.As4 }, Track.Notes.Select(n => n.pitch).ToList());
+                Assert.Equal(5800, Track.pitch[Track.project.Pos2Index(2000)]);
+            }));
+        }
+
+        static T Get<T>(string path) => Engine.Find(path).GetComponent<T>();
+
+        [Fact]
+        public void CurvesAreDrawnAndClearedInEditModeWithUndo()
+        {
+            // A second note track exists first, so switching to it before an undo is possible; a
+            // note "a" at 1920 and a lone "-" at 2880.
+            string[] lines =
+            {
+                "click Canvas/Menu/Track", "click Canvas/Menu/Track/Panel/NewNoteTrack", "type Canvas/Toolbar/TrackChoose Track1",
+                "click " + View + " 252 310", "click " + View + " 348 310", "dblclick " + Note(1), "type " + Lyric + " -",
+                "type " + Buttons + "DYNEdit on", "type " + Buttons + "STREdit on",
+                // From pos 2000 at height 150 of 200 (191) down to pos 2400 at 50 (64).
+                "drag " + Lanes + "DYN 260 150 300 50 4",
+                // A right drag clears pos 2100-2200 to the defaults.
+                "drag " + Lanes + "DYN right 270 150 280 50 2",
+            };
+            Assert.DoesNotContain("Exception", Session(null, lines, () =>
+            {
+                NoteTrack track = Track;
+                int[] at = { 2000, 2150, 2400, 2401 };
+                byte[] drawn = { 191, 143, 64, 128 };
+                byte[] cleared = { 191, 128, 64, 128 };
+                Assert.Equal(cleared, at.Select(p => track.DYN[p]));
+                Assert.Equal(cleared, at.Select(p => track.STR[p]));
+                Do(Undo);
+                Do(Undo);
+                Assert.Equal(drawn, at.Select(p => track.DYN[p]));
+                Assert.Equal(drawn, at.Select(p => track.STR[p]));
+                Do(Undo);
+                Do(Undo);
+                Assert.Equal(new byte[] { 128, 128, 128, 128 }, at.Select(p => track.DYN[p]));
+                Assert.Equal(new byte[] { 128, 128, 128, 128 }, at.Select(p => track.STR[p]));
+                Do(Redo.Concat(Redo).Concat(Redo).Concat(Redo).ToArray());
+                Assert.Equal(cleared, at.Select(p => track.STR[p]));
+
+                // PIT is drawn over the roll: row A#4 over the A4 note is +100 cents, 466 Hz. An
+                // undo made while the other track is edited restores this track's frequency.
+                Do("type " + Buttons + "PITEdit on", "drag " + View + " 252 330 300 330 3");
+                int index = track.project.Pos2Index(1980);
+                Assert.Equal(100, track.PIT[1980]);
+                Assert.Equal(466.16f, track.frequency[index], 1);
+                Do("type Canvas/Toolbar/TrackChoose Track2");
+                Do(Undo);
+                Assert.Equal(0, track.PIT[1980]);
+                Assert.Equal(440f, track.frequency[index], 1);
+                Do(Redo);
+                Assert.Equal(466.16f, track.frequency[index], 1);
+            }));
+        }
+
+        [Fact]
+        public void SyllableTimingSamplesSymbolsAndShakeWithUndo()
+        {
+            // s1: CP 2 > Overlap 1, so a syllable before one of its symbols has a gap in Shake.
+            string bank = Bank(new[] { 2f, 3, 5, 20, 1 }, new[] { 1f, 4, 8, 16, 2 });
+            string[] lines = { "drag " + View + " 252 310 340 310", "type " + Buttons + "WaveEdit on" };
+            Assert.DoesNotContain("Exception", Session(bank, lines, () =>
+            {
+                Singer singer = Track.Singer;
+                Syllable a = Track.Notes.Single().Syllables[1].Single();
+                Assert.Equal(3, a.headPoints[1].y);
+                // The cut marks of the wave view are dragged from where they are drawn (screen x 60
+                // + pos / 10): the lead-in's start, the note start, an inner point, the tail's end.
+                string Drag(float pos, float x) => "drag " + Lanes + "NoteTrackWaveRender " + X(60 + pos / 10) + " 100 " + X(x) + " 100 2";
+                Do(Drag(a.headPoints[0].x, 240));
+                Do(Drag(a.points[0].x, 255));
+                Do(Drag(a.points[1].x, 260));
+                Do(Drag(a.tailPoints.Last().x, 400));
+                Assert.Equal(new[] { 1800f, 1950 }, a.headPoints.Select(p => (float)Math.Round(p.x)));
+                Assert.Equal(new[] { 1950f, 2000 }, a.points.Take(2).Select(p => (float)Math.Round(p.x)));
+                Assert.Equal(3400, Math.Round(a.tailPoints.Last().x));
+                Assert.Equal(Track.project.Pos2Index(a.headPoints[0].x), a.Start);
+
+                // With XSY shown each boundary has a cell: its left half picks the sample, its right
+                // half edits the symbol.
+                string cell = Lanes + "XSY/P_Sample(Clone)#";
+                Do("type " + Buttons + "XSYShow on", "click " + cell + "0/SampleText", "type " + cell + "0/SampleList/SampleChoose s2");
+                Assert.Equal("s2", a.symbolIndex.sample);
+                Assert.Equal(new[] { 1f, 4 }, a.headPoints.Select(p => p.y));
+                Do("click " + cell + "1/SymbolText", "type " + Notes + "SymbolInput k a");
+                Assert.Equal("k a", a.nextSymbol);
+                Assert.Same(singer.GetSymbolIndex("s1", "k a"), a.nextSymbolIndex);
+                Assert.Equal(new[] { "s2", "-", "s1", "k a" }, new[] { "0/SampleText", "0/SymbolText", "1/SampleText", "1/SymbolText" }.Select(t => Get<Text>(cell + t).text));
+
+                // Shake adds the recorded pitch under the selected note; undo takes it off exactly.
+                List<short> before = Track.PIT.ToList();
+                Do("click " + Note(0), "click Canvas/Menu/Edit", "click Canvas/Menu/Edit/Panel/Shake");
+                List<short> shaken = Track.PIT.ToList();
+                Assert.True(shaken.Count(v => v != 0) > 500);
+                Do(Undo);
+                Assert.Equal(before, Track.PIT);
+                Do(Redo);
+                Assert.Equal(shaken, Track.PIT);
+            }));
+        }
+
+        [Fact]
+        public void PlusNotesAreTimedAndShakenInTheGroupsTheyTake()
+        {
+            // "#a#a#a + + a" on four joined notes: the "+" notes take groups 2 and 3 of the first.
+            string bank = Bank(new[] { 0f, 2, 4, 20, 1 }, new[] { 0f, 2, 4, 20, 1 });
+            string[] lines =
+            {
+                "drag " + View + " 252 310 290 310", "drag " + View + " 300 310 338 310", "drag " + View + " 348 310 386 310", "drag " + View + " 396 310 434 310",
+                "dblclick " + Note(0), "type " + Lyric + " #a#a#a + + a", "dblclick " + Note(3), "type " + Lyric + " ka",
+            };
+            Assert.DoesNotContain("Exception", Session(bank, lines, () =>
+            {
+                Note first = Track.Notes[0];
+                Syllable k = Track.Notes[3].Syllables[0].Single();
+                // The last group goes on into the lead-in of "ka" that follows the second "+".
+                Assert.Same(k, first.Syllables[3].Single().nextSyllable);
+                Assert.Empty(first.Syllables[3].Single().tailPoints);
+                Assert.True(k.points.Count > 1 && k.points.Last().x == 3360);
+                Do(Select(1, 2));
+                Do("click Canvas/Menu/Edit", "click Canvas/Menu/Edit/Panel/Shake");
+                Assert.Contains(Enumerable.Range(2400, 480), p => Track.PIT[p] != 0);
+                Assert.Contains(Enumerable.Range(2880, 400), p => Track.PIT[p] != 0);
+                Assert.All(Enumerable.Range(1800, 500), p => Assert.Equal(0, Track.PIT[p]));
+            }));
+        }
+    }
+}
