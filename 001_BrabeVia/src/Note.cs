@@ -654,14 +654,11 @@ namespace BrabeVia {
             else if (lyric == "+") {
                 int index = 2;
                 int par = track.Notes.IndexOf(this);
-                // The loop and its body both decrement, so every second earlier note is skipped
-                // while searching.
+                // One step back per note: the "-" notes are passed over, each "+" takes a group.
                 while (--par >= 0) {
                     if (track.Notes[par].lyric == "-") {
-                        --par;
                         continue;
                     } else if (track.Notes[par].lyric == "+") {
-                        --par;
                         ++index;
                         continue;
                     } else {

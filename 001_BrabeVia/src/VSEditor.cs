@@ -1308,6 +1308,17 @@ namespace BrabeVia
         #endregion
 
         #region 游标
+        /// <summary>
+        /// A click on the ruler's bar numbers puts the cursor there, on the grid; playback starts
+        /// from it.
+        /// </summary>
+        public void SetCursor()
+        {
+            CursorPos = Pos2TrackQuantificationPos(TrackMouseX2Pos(Input.mousePosition.x));
+            DrawPianoCursor();
+            DrawTrackCursor();
+        }
+
         public void DrawPianoCursor()
         {
             SetX(PianoCursor, Pos2PianoX(CursorPos));

@@ -104,6 +104,7 @@ namespace Player
                 axis.TBBack = new Color(0.7f, 0.7f, 0.75f);
                 axis.TBText = new Color(0.1f, 0.1f, 0.1f);
                 GameObject barIndex = Node("BarIndex", axisContent.transform, 0, 40, width, 20);
+                barIndex.AddComponent<Click>().leftClick.AddPersistentListener(editor.SetCursor);
                 Image tempo = Img("Tempo", axisContent.transform, 0, 20, width, 20, Color.clear);
                 tempo.gameObject.AddComponent<Click>().leftDoubleClick.AddPersistentListener(editor.AddTempo);
                 Image beat = Img("Beat", axisContent.transform, 0, 0, width, 20, Color.clear);

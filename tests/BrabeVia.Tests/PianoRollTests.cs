@@ -281,6 +281,11 @@ namespace BrabeVia.Tests
                 Assert.Same(k, first.Syllables[3].Single().nextSyllable);
                 Assert.Empty(first.Syllables[3].Single().tailPoints);
                 Assert.True(k.points.Count > 1 && k.points.Last().x == 3360);
+                // Rendering the second "+" note renders the group it takes.
+                Track.Pause();
+                Track.Notes[2].Render();
+                Track.Runable--;
+                Assert.True(first.Syllables[3].Single().IsRendered);
                 Do(Select(1, 2));
                 Do("click Canvas/Menu/Edit", "click Canvas/Menu/Edit/Panel/Shake");
                 Assert.Contains(Enumerable.Range(2400, 480), p => Track.PIT[p] != 0);

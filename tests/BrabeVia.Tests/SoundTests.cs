@@ -142,6 +142,9 @@ namespace BrabeVia.Tests
                 MakeProject();
                 WaitFor(() => Rendered(VSEditor.EditTrack));
                 VSEditor editor = Editor;
+                // A click on the ruler's bar numbers puts the cursor on the grid (a quarter: pos 480).
+                Do("click Canvas/TrackAxis/TrackAxisInterface/BarIndex left 313 990");
+                Assert.Equal(480, editor.CursorPos);
                 // Plays 3 s from 0.25 s (pos 240): the note 0.25-0.75 s in, the clip 1.75-2.25 s.
                 float[] Play()
                 {
