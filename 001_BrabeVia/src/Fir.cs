@@ -256,9 +256,9 @@ namespace BrabeVia
             {
                 float l = 1 - b / 255f;
                 if (l <= middle)
-                    palette[b] = Lerp(VSDXTool.MinColor, VSDXTool.MiddleColor, middle > 0 ? l / middle : 1);
+                    palette[b] = Color.Lerp(VSDXTool.MinColor, VSDXTool.MiddleColor, middle > 0 ? l / middle : 1);
                 else
-                    palette[b] = Lerp(VSDXTool.MiddleColor, VSDXTool.MaxColor, (l - middle) / (1 - middle));
+                    palette[b] = Color.Lerp(VSDXTool.MiddleColor, VSDXTool.MaxColor, (l - middle) / (1 - middle));
             }
             int width = sceptrum.GetLength(0);
             int bins = sceptrum.GetLength(1);
@@ -277,11 +277,6 @@ namespace BrabeVia
             }
             texture.Apply();
             return texture;
-        }
-
-        static Color Lerp(Color a, Color b, float t)
-        {
-            return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
 
         /// <summary>

@@ -69,18 +69,7 @@ namespace BrabeVia
             }
             // The parameter curves are indexed by position, not by sample, and hold one more entry
             // than Duration. The lerps read [l + 1] at the last position.
-            while (PIT.Count <= VSEditor.Duration)
-            {
-                PIT.Add(0);
-                DYN.Add(DefaultDYN);
-                STR.Add(DefaultSTR);
-                BRI.Add(DefaultBRI);
-                VOC.Add(DefaultVOC);
-                BRE.Add(DefaultBRE);
-                GEN.Add(DefaultGEN);
-                GWL.Add(DefaultGWL);
-                XSY.Add(DefaultXSY);
-            }
+            PadCurves(VSEditor.Duration + 1);
             //计算音高过渡参数
             this.por = por;
             // The transition table spans twice the portamento time in samples, half before and
@@ -174,6 +163,25 @@ namespace BrabeVia
                     }
                     catch { }
                 }
+            }
+        }
+
+        /// <summary>
+        /// 参数曲线用默认值（PIT为0）补足到count个
+        /// </summary>
+        public void PadCurves(int count)
+        {
+            while (PIT.Count < count)
+            {
+                PIT.Add(0);
+                DYN.Add(DefaultDYN);
+                STR.Add(DefaultSTR);
+                BRI.Add(DefaultBRI);
+                VOC.Add(DefaultVOC);
+                BRE.Add(DefaultBRE);
+                GEN.Add(DefaultGEN);
+                GWL.Add(DefaultGWL);
+                XSY.Add(DefaultXSY);
             }
         }
 

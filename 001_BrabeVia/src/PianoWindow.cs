@@ -51,11 +51,11 @@ namespace BrabeVia
         /// <summary>
         /// Lyric of a note added with the mouse.
         /// </summary>
-        public static string DefaultLyric = "a";
+        private const string DefaultLyric = "a";
         /// <summary>
         /// A press this close to a cut mark of the wave view (canvas units) takes the mark.
         /// </summary>
-        public static float CURDistance = 4;
+        private const float CURDistance = 4;
 
         private enum EditMode { None, NewNote, Curve, PIT, CUR }
         private EditMode mode = EditMode.None;
@@ -66,9 +66,9 @@ namespace BrabeVia
         private int newEnd;
         private int newPitch;
 
-        // 参数曲线：lanes 0-7 are DYN, STR, BRI, VOC, BRE, GEN, GWL, XSY
+        // 参数曲线
         private NoteTrack editTrack;
-        private List<int> editLanes = new List<int>();
+        private List<CurveLane> editLanes = new List<CurveLane>();
         private List<List<byte>> origins = new List<List<byte>>();
         private List<short> originPIT;
         private int lastPos;
@@ -128,21 +128,11 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// Snaps down to the piano grid (1920 / PianoQuantificationLevel pos), counted from the
-        /// start of the time signature the pos lies in.
+        /// Snaps down to the piano grid (1920 / PianoQuantificationLevel pos).
         /// </summary>
         private int Quantize(float pos)
         {
-            int i = VSEditor.EditProject.Beats.Count - 1;
-            for (; i > 0; i--)
-            {
-                if (pos >= VSEditor.EditProject.Beats[i].Pos)
-                {
-                    break;
-                }
-            }
-            double step = 1920d / VSEditor.PianoQuantificationLevel;
-            return (int)(VSEditor.EditProject.Beats[i].Pos + Math.Floor((pos - VSEditor.EditProject.Beats[i].Pos) / step) * step);
+            return (int)VSEditor.Pos2QuantificationPos(pos, VSEditor.PianoQuantificationLevel);
         }
 
         private int QuantificationStep => 1920 / VSEditor.PianoQuantificationLevel;
@@ -176,12 +166,12 @@ namespace BrabeVia
             }
             editLanes.Clear();
             origins.Clear();
-            for (int lane = 0; lane < 8; lane++)
+            foreach (CurveLane lane in Lanes)
             {
-                if (IsEdit(lane) && VSEditor.IsIn(position, Lane(lane).rectTransform))
+                if (lane.IsEdit() && VSEditor.IsIn(position, lane.View.rectTransform))
                 {
                     editLanes.Add(lane);
-                    origins.Add(new List<byte>(Curve(lane)));
+                    origins.Add(new List<byte>(lane.Curve(editTrack)));
                 }
             }
             int pos = ScreenToPos(position);
@@ -294,7 +284,7 @@ namespace BrabeVia
         /// Adds a note to the edited track, undoable. A note the track refuses (another starts at
         /// the same pos) is not recorded.
         /// </summary>
-        public void AddNote(int pos, int duration, Pitch pitch)
+        private void AddNote(int pos, int duration, Pitch pitch)
         {
             Note note = new Note(pos, duration, pitch, DefaultLyric, VSEditor.EditProject.DefaultTrill);
             VSEditor.EditTrack.InsertNote(note);
@@ -345,27 +335,25 @@ namespace BrabeVia
         /// <summary>
         /// Delete: the selected notes leave the track, undoable (the undo selects them again).
         /// </summary>
-        public void DeleteSelectedNotes()
+        private void DeleteSelectedNotes()
         {
             List<Note> notes = VSEditor.SelectedNotes.Distinct().ToList();
             if (notes.Count == 0)
             {
                 return;
             }
-            NoteTrack track = notes[0].track;
+            // The selection can hold a note twice (undoing a delete reselects the note even with
+            // isSelected off, and a Ctrl+click then adds it again); the handle's Redo takes each
+            // note out once, so the selection is emptied whole here.
             VSEditor.SelectedNotes.Clear();
             if (notes.Count == 1)
             {
-                track.RemoveNote(notes[0]);
-                new DeleteNoteHandle(notes[0]);
+                new DeleteNoteHandle(notes[0]).Redo();
             }
             else
             {
-                track.RemoveNotes(notes);
-                new DeleteNotesHandle(notes);
+                new DeleteNotesHandle(notes).Redo();
             }
-            VSEditor.PianoWindowRender.DrawNotes();
-            track.TrackBox.Draw();
         }
 
         /// <summary>
@@ -383,7 +371,7 @@ namespace BrabeVia
         /// Ctrl+V: the copied notes, with the first at the grid step under the mouse (which must be
         /// over the roll); each pasted note is undone on its own.
         /// </summary>
-        public void Paste(Vector2 mouse)
+        private void Paste(Vector2 mouse)
         {
             if (copy == null || !VSEditor.IsIn(mouse, VSEditor.PianoWindowRender.View))
             {
@@ -431,34 +419,13 @@ namespace BrabeVia
                 {
                     return;
                 }
-                string origin = note.lyric;
-                track.RemoveNote(note);
-                note.lyric = words[0];
-                track.InsertNote(note);
-                new ChangeLyricHandle(note, origin, words[0]);
+                new ChangeLyricHandle(note, note.lyric, words[0]).Redo();
             }
             else
             {
                 List<Note> notes = track.Notes.Skip(index).Take(words.Length).ToList();
-                List<string> origins = notes.Select(n => n.lyric).ToList();
-                List<string> currents = words.Take(notes.Count).ToList();
-                // All notes leave before any lyric changes and come back afterwards, as
-                // ChangeLyricsHandle does it.
-                foreach (Note n in notes)
-                {
-                    track.RemoveNote(n);
-                }
-                for (int i = 0; i < notes.Count; i++)
-                {
-                    notes[i].lyric = currents[i];
-                }
-                foreach (Note n in notes)
-                {
-                    track.InsertNote(n);
-                }
-                new ChangeLyricsHandle(notes, origins, currents);
+                new ChangeLyricsHandle(notes, notes.Select(n => n.lyric).ToList(), words.Take(notes.Count).ToList()).Redo();
             }
-            VSEditor.PianoWindowRender.DrawNotes();
         }
 
         /// <summary>
@@ -485,80 +452,46 @@ namespace BrabeVia
         #endregion
 
         #region 参数曲线
-        private bool IsEdit(int lane)
+        /// <summary>
+        /// One parameter lane below the roll: its view, its curve and default value in a track,
+        /// and the handle that records (and applies, on Redo) a drawn slice of the curve.
+        /// </summary>
+        private class CurveLane
         {
-            switch (lane)
+            public readonly Graphic View;
+            public readonly Func<bool> IsEdit;
+            public readonly Action Draw;
+            public readonly Func<NoteTrack, List<byte>> Curve;
+            public readonly Func<NoteTrack, byte> Default;
+            public readonly Func<List<byte>, List<byte>, int, NoteTrack, HandleManager.Handle> NewHandle;
+
+            public CurveLane(Graphic view, Func<bool> isEdit, Action draw, Func<NoteTrack, List<byte>> curve, Func<NoteTrack, byte> @default, Func<List<byte>, List<byte>, int, NoteTrack, HandleManager.Handle> newHandle)
             {
-                case 0: return DYN.isEdit;
-                case 1: return STR.isEdit;
-                case 2: return BRI.isEdit;
-                case 3: return VOC.isEdit;
-                case 4: return BRE.isEdit;
-                case 5: return GEN.isEdit;
-                case 6: return GWL.isEdit;
-                default: return XSY.isEdit;
+                View = view;
+                IsEdit = isEdit;
+                Draw = draw;
+                Curve = curve;
+                Default = @default;
+                NewHandle = newHandle;
             }
         }
 
-        private Graphic Lane(int lane)
-        {
-            switch (lane)
-            {
-                case 0: return DYN;
-                case 1: return STR;
-                case 2: return BRI;
-                case 3: return VOC;
-                case 4: return BRE;
-                case 5: return GEN;
-                case 6: return GWL;
-                default: return XSY;
-            }
-        }
+        private CurveLane[] lanes;
 
-        private List<byte> Curve(int lane)
+        /// <summary>
+        /// The lanes, built at their first use.
+        /// </summary>
+        private CurveLane[] Lanes => lanes ??= new[]
         {
-            switch (lane)
-            {
-                case 0: return editTrack.DYN;
-                case 1: return editTrack.STR;
-                case 2: return editTrack.BRI;
-                case 3: return editTrack.VOC;
-                case 4: return editTrack.BRE;
-                case 5: return editTrack.GEN;
-                case 6: return editTrack.GWL;
-                default: return editTrack.XSY;
-            }
-        }
-
-        private byte Default(int lane)
-        {
-            switch (lane)
-            {
-                case 0: return editTrack.DefaultDYN;
-                case 1: return editTrack.DefaultSTR;
-                case 2: return editTrack.DefaultBRI;
-                case 3: return editTrack.DefaultVOC;
-                case 4: return editTrack.DefaultBRE;
-                case 5: return editTrack.DefaultGEN;
-                case 6: return editTrack.DefaultGWL;
-                default: return editTrack.DefaultXSY;
-            }
-        }
-
-        private void DrawLane(int lane)
-        {
-            switch (lane)
-            {
-                case 0: DYN.Draw(); break;
-                case 1: STR.Draw(); break;
-                case 2: BRI.Draw(); break;
-                case 3: VOC.Draw(); break;
-                case 4: BRE.Draw(); break;
-                case 5: GEN.Draw(); break;
-                case 6: GWL.Draw(); break;
-                default: XSY.Draw(); break;
-            }
-        }
+            new CurveLane(DYN, () => DYN.isEdit, DYN.Draw, t => t.DYN, t => t.DefaultDYN, (o, c, i, t) => new DrawDYNHandle(o, c, i, t)),
+            new CurveLane(STR, () => STR.isEdit, STR.Draw, t => t.STR, t => t.DefaultSTR, (o, c, i, t) => new DrawSTRHandle(o, c, i, t)),
+            new CurveLane(BRI, () => BRI.isEdit, BRI.Draw, t => t.BRI, t => t.DefaultBRI, (o, c, i, t) => new DrawBRIHandle(o, c, i, t)),
+            new CurveLane(VOC, () => VOC.isEdit, VOC.Draw, t => t.VOC, t => t.DefaultVOC, (o, c, i, t) => new DrawVOCHandle(o, c, i, t)),
+            new CurveLane(BRE, () => BRE.isEdit, BRE.Draw, t => t.BRE, t => t.DefaultBRE, (o, c, i, t) => new DrawBREHandle(o, c, i, t)),
+            new CurveLane(GEN, () => GEN.isEdit, GEN.Draw, t => t.GEN, t => t.DefaultGEN, (o, c, i, t) => new DrawGENHandle(o, c, i, t)),
+            new CurveLane(GWL, () => GWL.isEdit, GWL.Draw, t => t.GWL, t => t.DefaultGWL, (o, c, i, t) => new DrawGWLHandle(o, c, i, t)),
+            new CurveLane(XSY, () => XSY.isEdit, XSY.Draw, t => t.XSY, t => t.DefaultXSY, (o, c, i, t) => new DrawXSYHandle(o, c, i, t)),
+        };
 
         /// <summary>
         /// Writes every edited lane from the last drag point to this one: the mouse height on the
@@ -566,23 +499,22 @@ namespace BrabeVia
         /// </summary>
         private void WriteCurves(int pos, Vector2 position)
         {
-            for (int e = 0; e < editLanes.Count; e++)
+            foreach (CurveLane lane in editLanes)
             {
-                int lane = editLanes[e];
-                List<byte> curve = Curve(lane);
-                float value = LaneValue(position, Lane(lane).rectTransform, VSEditor.CanvasScaler.scaleFactor);
+                List<byte> curve = lane.Curve(editTrack);
+                float value = LaneValue(position, lane.View.rectTransform, VSEditor.CanvasScaler.scaleFactor);
                 float last = curve[lastPos];
                 int step = pos >= lastPos ? 1 : -1;
                 for (int p = lastPos; ; p += step)
                 {
                     float t = pos == lastPos ? 1 : (float)(p - lastPos) / (pos - lastPos);
-                    curve[p] = clear ? Default(lane) : (byte)Mathf.RoundToInt(Mathf.Lerp(last, value, t));
+                    curve[p] = clear ? lane.Default(editTrack) : (byte)Mathf.RoundToInt(Mathf.Lerp(last, value, t));
                     if (p == pos)
                     {
                         break;
                     }
                 }
-                DrawLane(lane);
+                lane.Draw();
             }
             lastPos = pos;
             minPos = Math.Min(minPos, pos);
@@ -608,38 +540,16 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// Release of a lane drag: the drawn slice of each lane is recorded in its Draw*Handle and
-        /// the track follows the change as the handle's Redo makes it follow.
+        /// Release of a lane drag: the drawn slice [minPos, maxPos] of each lane is recorded in its
+        /// Draw*Handle, whose Redo (writing the slice again) makes the track follow the change.
         /// </summary>
         private void EndCurves()
         {
             int count = maxPos - minPos + 1;
             for (int e = 0; e < editLanes.Count; e++)
             {
-                int lane = editLanes[e];
-                List<byte> origin = origins[e].GetRange(minPos, count);
-                List<byte> current = clear ? null : Curve(lane).GetRange(minPos, count);
-                switch (lane)
-                {
-                    case 0: new DrawDYNHandle(origin, current, minPos, editTrack); break;
-                    case 1: new DrawSTRHandle(origin, current, minPos, editTrack); break;
-                    case 2: new DrawBRIHandle(origin, current, minPos, editTrack); break;
-                    case 3: new DrawVOCHandle(origin, current, minPos, editTrack); break;
-                    case 4: new DrawBREHandle(origin, current, minPos, editTrack); break;
-                    case 5: new DrawGENHandle(origin, current, minPos, editTrack); break;
-                    case 6: new DrawGWLHandle(origin, current, minPos, editTrack); break;
-                    default: new DrawXSYHandle(origin, current, minPos, editTrack); break;
-                }
-                // DYN, VOC and BRE are applied at mixing, the others when syllables render; GWL
-                // also changes the frequency.
-                if (lane == 6)
-                {
-                    editTrack.ReFrequency(editTrack.project.Pos2Index(minPos), editTrack.project.Pos2Index(minPos + count));
-                }
-                if (lane == 1 || lane == 2 || lane == 5 || lane == 6 || lane == 7)
-                {
-                    editTrack.CorrectRender(minPos, minPos + count);
-                }
+                List<byte> current = clear ? null : editLanes[e].Curve(editTrack).GetRange(minPos, count);
+                editLanes[e].NewHandle(origins[e].GetRange(minPos, count), current, minPos, editTrack).Redo();
             }
             VSEditor.NoteTrackWaveRender.Draw();
         }
@@ -647,10 +557,7 @@ namespace BrabeVia
         private void EndPIT()
         {
             int count = maxPos - minPos + 1;
-            new DrawPITHandle(originPIT.GetRange(minPos, count), clear ? null : editTrack.PIT.GetRange(minPos, count), minPos, editTrack);
-            editTrack.ReFrequency(editTrack.project.Pos2Index(minPos), editTrack.project.Pos2Index(minPos + count));
-            editTrack.CorrectRender(minPos, minPos + count);
-            PIT.Draw();
+            new DrawPITHandle(originPIT.GetRange(minPos, count), clear ? null : editTrack.PIT.GetRange(minPos, count), minPos, editTrack).Redo();
         }
         #endregion
 

@@ -673,13 +673,10 @@ namespace BrabeVia
                 if (sign.StartsWith("/"))
                 {
                     string root = sign.Substring(1);
-                    if (roots.Count == 0 || roots.Pop() != root)
-                        throw new FormatException("不匹配的结束标记" + sign);
+                    roots.Pop();
                     // 与Trill.DefaultTrill相同的默认颤音使用同一个对象，编辑器新建的音符也就使用工程的默认颤音
                     if (root == "DefaultTrill")
                         info.DefaultTrill = SameTrill(trill, Trill.DefaultTrill);
-                    else if (root == "Note" && note.lyric == null)
-                        throw new FormatException("音符没有歌词");
                     else if (root == "Note" && note.trill == null)
                         note.trill = info.DefaultTrill;
                     else if (root == "Sequence" && track is MonoTrackInfo mono)
@@ -689,8 +686,6 @@ namespace BrabeVia
                 }
                 else if (!UTF8XML.IsEnd(line, sign))
                 {
-                    if (roots.Count == 0 && sign != "VSPX")
-                        throw new FormatException("不是vspx文件");
                     roots.Push(sign);
                     switch (sign)
                     {
@@ -793,7 +788,8 @@ namespace BrabeVia
                     }
                 }
             }
-            if (roots.Count != 0 || info.SamplesPerSec <= 0 || info.Duration <= 0 || info.Tempos.Count == 0 || info.Beats.Count == 0)
+            // 截断的文件有未结束的元素
+            if (roots.Count != 0)
                 throw new FormatException("文件不完整");
             return info;
         }
@@ -1284,10 +1280,14 @@ namespace BrabeVia
 					index = i;
 					progress = i * 1.0f / total;
 					// A note track's sound is there once its render thread has rendered every
-					// syllable, as its own export waits for.
+					// syllable it mixes (not those of "+" and "-" notes), as its own export waits for.
 					if (Tracks[i] is NoteTrack noteTrack)
-						while (noteTrack.Notes.Exists(n => n.Syllables.Exists(g => g.Exists(s => !s.IsRendered))))
-							System.Threading.Thread.Sleep(10);
+						foreach (Note note in noteTrack.Notes)
+							if (note.lyric != "+" && note.lyric != "-")
+								foreach (List<Syllable> syllables in note.Syllables)
+									foreach (Syllable syllable in syllables)
+										while (!syllable.IsRendered)
+											System.Threading.Thread.Sleep(10);
 					inData.Add(Tracks[i].GetFloatData(0, maxData));
                 }
             }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -63,10 +62,8 @@ namespace BrabeVia
             }
             SRDXPath.text = path;
             List<string> samples = new List<string>();
-            foreach (var file in Directory.GetFiles(Path.GetDirectoryName(Path.GetFullPath(path)), "*.vsdxindex"))
-                if (Path.GetExtension(file) == ".vsdxindex")
-                    samples.Add(Path.GetFileNameWithoutExtension(file));
-            samples.Sort(StringComparer.Ordinal);
+            foreach (var file in Singer.GetFiles(Path.GetDirectoryName(Path.GetFullPath(path)), "*.vsdxindex"))
+                samples.Add(Path.GetFileNameWithoutExtension(file));
             Samples = samples;
             Map = map;
             for (int i = 0; i < Pitchs.Count; i++)

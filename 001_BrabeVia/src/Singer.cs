@@ -56,24 +56,24 @@ namespace BrabeVia
         {
             this.folder = folder.TrimEnd('/', '\\');
             Name = Path.GetFileName(this.folder);
-            foreach (string file in GetFiles("*.lsd"))
+            foreach (string file in GetFiles(this.folder, "*.lsd"))
             {
                 LSDs.Add(Path.GetFileNameWithoutExtension(file), LSD.OpenLSD(file));
             }
-            foreach (string file in GetFiles("*.vsdxindex"))
+            foreach (string file in GetFiles(this.folder, "*.vsdxindex"))
             {
                 samples.Add(Path.GetFileNameWithoutExtension(file));
             }
-            string[] srdx = GetFiles("*.srdx");
+            string[] srdx = GetFiles(this.folder, "*.srdx");
             SetPitchSamples(srdx.Length == 0 ? null : ReadSRDX(srdx[0]));
             Head = ReadHead();
         }
 
         /// <summary>
-        /// 文件夹中符合pattern的文件，按文件名顺序。
+        /// 文件夹中符合pattern的文件，按文件名顺序（SRDXTool也用它列出样本）。
         /// 只取扩展名完全相同的文件（Directory.GetFiles的"*.vsdx"也会匹配"x.vsdx+"之类更长的扩展名）。
         /// </summary>
-        string[] GetFiles(string pattern)
+        public static string[] GetFiles(string folder, string pattern)
         {
             string extension = pattern.Substring(1);
             List<string> files = new List<string>();
@@ -127,8 +127,8 @@ namespace BrabeVia
         /// </summary>
         Sprite ReadHead()
         {
-            List<string> images = new List<string>(GetFiles("*.png"));
-            images.AddRange(GetFiles("*.jpg"));
+            List<string> images = new List<string>(GetFiles(folder, "*.png"));
+            images.AddRange(GetFiles(folder, "*.jpg"));
             images.Sort(StringComparer.Ordinal);
             Texture2D texture;
             if (images.Count == 0)

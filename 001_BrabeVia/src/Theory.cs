@@ -23,34 +23,12 @@ namespace BrabeVia
         /// </summary>
         public static Pitch GetPitch(string name)
         {
-            name = name.Trim();
-            if (name.Length < 2)
+            // "C#4"与枚举名"Cs4"只差'#'；首字母不分大小写。IsDefined只认名字，数字和逗号组合都不算
+            string key = name.Trim().Replace('#', 's');
+            if (key.Length == 0)
                 return Pitch.Count;
-            string note = char.ToUpperInvariant(name[0]).ToString();
-            int i = 1;
-            if (name[1] == '#' || name[1] == 's')
-            {
-                note += "#";
-                i = 2;
-            }
-            int index = Array.IndexOf(Names, note);
-            if (index == -1)
-                return Pitch.Count;
-            // 八度只允许一到两位数字
-            string octaveText = name.Substring(i);
-            if (octaveText.Length == 0 || octaveText.Length > 2)
-                return Pitch.Count;
-            int octave = 0;
-            foreach (char c in octaveText)
-            {
-                if (c < '0' || c > '9')
-                    return Pitch.Count;
-                octave = octave * 10 + (c - '0');
-            }
-            int value = octave * 12 + index;
-            if (value >= (int)Pitch.Count)
-                return Pitch.Count;
-            return (Pitch)value;
+            key = char.ToUpperInvariant(key[0]) + key.Substring(1);
+            return Enum.IsDefined(typeof(Pitch), key) ? (Pitch)Enum.Parse(typeof(Pitch), key) : Pitch.Count;
         }
 
         /// <summary>
@@ -75,7 +53,7 @@ namespace BrabeVia
         /// </summary>
         public static float GetFrequency(Pitch pitch)
         {
-            return A4Frequency * (float)Math.Pow(2, ((int)pitch * 100 - A4Cents) / 1200d);
+            return GetFrequency((short)((int)pitch * 100));
         }
 
         /// <summary>

@@ -94,8 +94,9 @@ namespace BrabeVia
                 return;
             }
             List<Sequence> sequences = VSEditor.SelectedSequences;
-            float pos = SequencePos[sequences.IndexOf(DownSequence)] + VSEditor.TrackMouseX2Pos(Input.mousePosition.x) - DownPos;
-            float offset = (BrabeVia.VSEditor.Alt ? pos : VSEditor.Pos2TrackQuantificationPos(pos)) - SequencePos[sequences.IndexOf(DownSequence)];
+            float downStart = SequencePos[sequences.IndexOf(DownSequence)];
+            float pos = downStart + VSEditor.TrackMouseX2Pos(Input.mousePosition.x) - DownPos;
+            float offset = (BrabeVia.VSEditor.Alt ? pos : VSEditor.Pos2TrackQuantificationPos(pos)) - downStart;
             offset = Mathf.Max(offset, -SequencePos.Min());
             for (int i = 0; i < sequences.Count; i++)
             {

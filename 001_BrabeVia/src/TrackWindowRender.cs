@@ -720,8 +720,16 @@ namespace BrabeVia
 
       static VSDX()
       {
-         // 初始化VSDX
+         // 初始化VSDX：两者内容相同，但是不同的对象，因为Syllable.Render按引用区分二者，并改写空白VSDX。
+         DefaultVSDX = Zero();
+         BlankVSDX = Zero();
+      }
 
+      /// <summary>
+      /// 两帧全为0的VSDX。
+      /// </summary>
+      private static VSDX Zero()
+      {
          // 峰/谷 和 频率 和 终点，个数相同，均为0
          List<float[]> peaks = new();
          // Both blank lists have two entries, so peaks, valleys, frequency and zEnd all keep the
@@ -742,7 +750,7 @@ namespace BrabeVia
          valleys.Add(new float[513]);
          valleys.Add(new float[513]);
 
-         BlankVSDX = new VSDX(peaks, frequency, zEnd, phases, pf, valleys);
+         return new VSDX(peaks, frequency, zEnd, phases, pf, valleys);
       }
 
       /// <summary>

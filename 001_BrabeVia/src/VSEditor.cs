@@ -214,10 +214,6 @@ namespace BrabeVia
             BPM.VSEditor = this;
             BEAT.VSEditor = this;
             Sample.PianoWindow = PianoWindow;
-            // A syllable with no voice bank renders the default sine; Syllable.Render tells it
-            // apart from the blank one by reference, so it is a VSDX of its own. It is made once:
-            // SymbolIndex.DefaultSymbolIndex keeps the one it was given in an earlier scene.
-            VSDX.DefaultVSDX ??= new VSDX(new List<float[]> { new float[513], new float[513] }, new List<float> { 0, 0 }, new List<float> { 0, 0 }, new float[1], 0, new List<float[]> { new float[513], new float[513] });
             // The project and the bar number pools are static; those of an earlier scene are gone.
             EditProject = null;
             EditTrack = null;
@@ -430,10 +426,17 @@ namespace BrabeVia
             return (float)TrackX2Pos((mouseX - TrackInterface.position.x) / CanvasScaler.scaleFactor);
         }
         /// <summary>
-        /// Snaps down to the track grid (1920 / TrackQuantificationLevel pos), counted from the
-        /// start of the time signature the pos lies in.
+        /// Snaps down to the track grid (1920 / TrackQuantificationLevel pos).
         /// </summary>
         public float Pos2TrackQuantificationPos(float pos)
+        {
+            return (float)Pos2QuantificationPos(pos, TrackQuantificationLevel);
+        }
+        /// <summary>
+        /// Snaps down to the grid of 1920 / level pos, counted from the start of the time
+        /// signature the pos lies in.
+        /// </summary>
+        public double Pos2QuantificationPos(float pos, int level)
         {
             int i = EditProject.Beats.Count - 1;
             for (; i > 0; i--)
@@ -443,8 +446,8 @@ namespace BrabeVia
                     break;
                 }
             }
-            double step = 1920d / TrackQuantificationLevel;
-            return (float)(EditProject.Beats[i].Pos + Math.Floor((pos - EditProject.Beats[i].Pos) / step) * step);
+            double step = 1920d / level;
+            return EditProject.Beats[i].Pos + Math.Floor((pos - EditProject.Beats[i].Pos) / step) * step;
         }
         /// <summary>
         /// Whether a screen point lies inside rect. Screen pixels are canvas units times the scale
@@ -629,18 +632,7 @@ namespace BrabeVia
                     track.pitch.Add(0);
                     track.frequency.Add(0);
                 }
-                while (track.PIT.Count <= Duration)
-                {
-                    track.PIT.Add(0);
-                    track.DYN.Add(track.DefaultDYN);
-                    track.STR.Add(track.DefaultSTR);
-                    track.BRI.Add(track.DefaultBRI);
-                    track.VOC.Add(track.DefaultVOC);
-                    track.BRE.Add(track.DefaultBRE);
-                    track.GEN.Add(track.DefaultGEN);
-                    track.GWL.Add(track.DefaultGWL);
-                    track.XSY.Add(track.DefaultXSY);
-                }
+                track.PadCurves(Duration + 1);
             }
         }
 
@@ -754,11 +746,7 @@ namespace BrabeVia
             {
                 return;
             }
-            foreach (Note note in SelectedNotes)
-            {
-                note.isSelected = false;
-            }
-            SelectedNotes.Clear();
+            PianoWindow.DeselectAllNotes();
             EditTrack = track;
             TrackChoose.value = NoteTracks.IndexOf(track);
             NewNotePreview.transform.Find("Back").GetComponent<Image>().color = track.Color;

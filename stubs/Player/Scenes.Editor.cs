@@ -246,10 +246,7 @@ namespace Player
                 waveRender.VSEditor = editor;
                 editor.NoteTrackWaveRender = waveRender;
                 GameObject record = Node("RecordWaveRender", lanes.transform, 0, 100, width, 200, 0, 0.5f);
-                RecordWaveRender recordRender = record.AddComponent<RecordWaveRender>();
-                recordRender.VSEditor = editor;
-                recordRender.Color = new Color(0.8f, 0.3f, 0.3f);
-                editor.RecordWaveRender = recordRender;
+                editor.RecordWaveRender = record.AddComponent<RecordWaveRender>();
 
                 // Show and Edit toggles of each lane, one row each, left of the lanes.
                 GameObject buttons = Node("ParameterButtons", window.transform, 0, 0, 60, 200);
@@ -617,16 +614,6 @@ namespace Player
 
             // ---- building blocks ----
 
-            private static RectTransform Place(GameObject go, float x, float y, float w, float h, float pivotX = 0, float pivotY = 0)
-            {
-                RectTransform rect = (RectTransform)go.transform;
-                rect.pivot = new Vector2(pivotX, pivotY);
-                rect.anchorMin = rect.anchorMax = rect.pivot;
-                rect.sizeDelta = new Vector2(w, h);
-                rect.anchoredPosition = new Vector2(x, y);
-                return rect;
-            }
-
             private static GameObject Node(string name, Transform parent, float x, float y, float w, float h, float pivotX = 0, float pivotY = 0)
             {
                 GameObject go = Ui(name, parent);
@@ -690,12 +677,6 @@ namespace Player
                 Image back = Img(name, parent, x, y, w, h, new Color(0.85f, 0.85f, 0.85f));
                 Label("Text", back.transform, 2, 0, w - 4, h, label);
                 return back.gameObject.AddComponent<UButton>();
-            }
-
-            /// <summary>A serialized field as the scene file sets it (private ones included).</summary>
-            private static void SetField(object target, string name, object value)
-            {
-                target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
             }
         }
     }

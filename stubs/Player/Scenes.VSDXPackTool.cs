@@ -17,13 +17,13 @@ namespace Player
         /// </summary>
         public static void VSDXPackTool()
         {
-            GameObject pack = V.Place(Ui("Pack", null, typeof(BrabeVia.VSDXPackTool)), 0, 0, 1920, 1080, 0, 0);
+            GameObject pack = Place(Ui("Pack", null, typeof(BrabeVia.VSDXPackTool)), 0, 0, 1920, 1080, 0, 0);
             BrabeVia.VSDXPackTool tool = pack.GetComponent<BrabeVia.VSDXPackTool>();
-            tool.VSDXMFName = V.Place(Ui("VSDXMFName", pack.transform, typeof(Text)), 20, 1020, 1400, 40, 0, 0).GetComponent<Text>();
-            tool.Info = V.Place(Ui("Info", pack.transform, typeof(Text)), 20, 960, 1400, 40, 0, 1).GetComponent<Text>();
-            tool.LoadButton = V.Place(Ui("Load", pack.transform, typeof(Button)), 1500, 1020, 160, 40, 0, 0);
+            tool.VSDXMFName = Place(Ui("VSDXMFName", pack.transform, typeof(Text)), 20, 1020, 1400, 40, 0, 0).GetComponent<Text>();
+            tool.Info = Place(Ui("Info", pack.transform, typeof(Text)), 20, 960, 1400, 40, 0, 1).GetComponent<Text>();
+            tool.LoadButton = Place(Ui("Load", pack.transform, typeof(Button)), 1500, 1020, 160, 40, 0, 0);
             tool.LoadButton.GetComponent<Button>().onClick.AddPersistentListener(tool.Load);
-            tool.StartButton = V.Place(Ui("Start", pack.transform, typeof(Button)), 1700, 1020, 160, 40, 0, 0);
+            tool.StartButton = Place(Ui("Start", pack.transform, typeof(Button)), 1700, 1020, 160, 40, 0, 0);
             tool.StartButton.GetComponent<Button>().onClick.AddPersistentListener(tool.StartPack);
 
             tool.HF = V.Field(pack.transform, "HF", 0, "440");
@@ -36,8 +36,8 @@ namespace Player
             tool.CutF = V.Field(pack.transform, "CutF", 5, "5000");
             tool.Lerp = V.Field(pack.transform, "Lerp", 6, "0.05");
             tool.Voiceless = V.Field(pack.transform, "Voiceless", 7, "k t p s h");
-            V.Place(Ui("ZEnd", pack.transform, typeof(Button)), 1500, 600, 160, 40, 0, 0).GetComponent<Button>().onClick.AddPersistentListener(tool.ChangeZEnd);
-            V.Place(Ui("ReZEnd", pack.transform, typeof(Button)), 1700, 600, 160, 40, 0, 0).GetComponent<Button>().onClick.AddPersistentListener(tool.ReZEnd);
+            Place(Ui("ZEnd", pack.transform, typeof(Button)), 1500, 600, 160, 40, 0, 0).GetComponent<Button>().onClick.AddPersistentListener(tool.ChangeZEnd);
+            Place(Ui("ReZEnd", pack.transform, typeof(Button)), 1700, 600, 160, 40, 0, 0).GetComponent<Button>().onClick.AddPersistentListener(tool.ReZEnd);
         }
     }
 
@@ -46,7 +46,7 @@ namespace Player
         /// <summary>An input field with its text, in the column of fields at the right.</summary>
         public static InputField Field(Transform parent, string name, int row, string text)
         {
-            InputField field = Place(Scenes.Ui(name, parent, typeof(InputField)), 1500, 940 - row * 40, 360, 36, 0, 0).GetComponent<InputField>();
+            InputField field = Scenes.Place(Scenes.Ui(name, parent, typeof(InputField)), 1500, 940 - row * 40, 360, 36, 0, 0).GetComponent<InputField>();
             field.text = text;
             return field;
         }

@@ -25,7 +25,7 @@ namespace Player
         public static void VSDXTool()
         {
             GameObject edit = Ui("Edit", null, typeof(BrabeVia.VSDXTool), typeof(AudioSource));
-            V.Place(edit, 0, 0, 1620, 1080, 0, 0);
+            Place(edit, 0, 0, 1620, 1080, 0, 0);
             BrabeVia.VSDXTool tool = edit.GetComponent<BrabeVia.VSDXTool>();
             tool.Audio = edit.GetComponent<AudioSource>();
             tool.MinColor = new Color(0, 0, 0, 1);
@@ -36,22 +36,22 @@ namespace Player
             tool.StretchCursor = new Texture2D(20, 20);
             tool.DefaultCursor = new Texture2D(20, 20);
 
-            tool.ScrollH = V.Place(Ui("ScrollH", edit.transform, typeof(Scrollbar)), 0, 0, 1620, 20, 0, 0).GetComponent<Scrollbar>();
+            tool.ScrollH = Place(Ui("ScrollH", edit.transform, typeof(Scrollbar)), 0, 0, 1620, 20, 0, 0).GetComponent<Scrollbar>();
             tool.ScrollH.onValueChanged.AddPersistentListener(v => tool.ChangeScrollH());
 
-            GameObject view = V.Place(Ui("ViewArea", edit.transform), 0, 20, 1620, 1020, 0, 0);
+            GameObject view = Place(Ui("ViewArea", edit.transform), 0, 20, 1620, 1020, 0, 0);
             tool.ViewArea = (RectTransform)view.transform;
-            GameObject fir = V.Place(Ui("FirInterface", view.transform), 0, 0, 1620, 512, 0, 0);
+            GameObject fir = Place(Ui("FirInterface", view.transform), 0, 0, 1620, 512, 0, 0);
             tool.FirInterface = (RectTransform)fir.transform;
-            V.SetField(tool, "FirImage", V.Place(Ui("FirImage", fir.transform, typeof(Image)), 0, 0, 1620, 512, 0, 0).GetComponent<Image>());
+            SetField(tool, "FirImage", Place(Ui("FirImage", fir.transform, typeof(Image)), 0, 0, 1620, 512, 0, 0).GetComponent<Image>());
             tool.ZEndCurve = V.Curve("ZEndCurve", fir.transform, new Color(0.3f, 0.6f, 1, 1));
             tool.FrequencyCurve = V.Curve("FrequencyCurve", fir.transform, new Color(0, 1, 0.4f, 1));
-            V.SetField(tool, "AverageLine", V.Place(Ui("AverageLine", fir.transform, typeof(Image)), 0, 0, 1620, 1, 0, 0.5f).transform);
-            GameObject wave = V.Place(Ui("WaveInterface", view.transform), 0, 512, 1620, 488, 0, 0);
+            SetField(tool, "AverageLine", Place(Ui("AverageLine", fir.transform, typeof(Image)), 0, 0, 1620, 1, 0, 0.5f).transform);
+            GameObject wave = Place(Ui("WaveInterface", view.transform), 0, 512, 1620, 488, 0, 0);
             tool.WaveInterface = (RectTransform)wave.transform;
-            tool.WavePart = (RectTransform)V.Place(Ui("WavePart", wave.transform, typeof(BrabeVia.WaveRenderer)), 0, 244, 1620, 488, 0, 0.5f).transform;
+            tool.WavePart = (RectTransform)Place(Ui("WavePart", wave.transform, typeof(BrabeVia.WaveRenderer)), 0, 244, 1620, 488, 0, 0.5f).transform;
 
-            GameObject inter = V.Place(Ui("Interface", view.transform), 0, 0, 1620, 0, 0, 0);
+            GameObject inter = Place(Ui("Interface", view.transform), 0, 0, 1620, 0, 0, 0);
             tool.Interface = (RectTransform)inter.transform;
             tool.Left = V.Shade("Left", inter.transform, 0);
             tool.Right = V.Shade("Right", inter.transform, 1);
@@ -66,54 +66,54 @@ namespace Player
             tool.SP = V.Mark("SP", inter.transform, tool, tool.MoveSP);
             tool.EP = V.Mark("EP", inter.transform, tool, tool.MoveEP);
 
-            GameObject bar = V.Place(Ui("Bar", null), 0, 1040, 1620, 40, 0, 0);
-            tool.SymbolText = V.Place(Ui("SymbolText", bar.transform, typeof(Text)), 0, 0, 300, 40, 0, 0).GetComponent<Text>();
-            GameObject fileName = V.Place(Ui("SymbolFileName", bar.transform, typeof(Text), typeof(Button)), 300, 0, 300, 40, 0, 0);
+            GameObject bar = Place(Ui("Bar", null), 0, 1040, 1620, 40, 0, 0);
+            tool.SymbolText = Place(Ui("SymbolText", bar.transform, typeof(Text)), 0, 0, 300, 40, 0, 0).GetComponent<Text>();
+            GameObject fileName = Place(Ui("SymbolFileName", bar.transform, typeof(Text), typeof(Button)), 300, 0, 300, 40, 0, 0);
             tool.SymbolFileName = fileName.GetComponent<Text>();
             fileName.GetComponent<Button>().onClick.AddPersistentListener(tool.ShowWaveSearch);
-            GameObject search = V.Place(Ui("Search", bar.transform, typeof(InputField), typeof(BrabeVia.OnInput)), 300, 0, 300, 40, 0, 0);
+            GameObject search = Place(Ui("Search", bar.transform, typeof(InputField), typeof(BrabeVia.OnInput)), 300, 0, 300, 40, 0, 0);
             tool.Search = search.GetComponent<InputField>();
             tool.Search.onValueChanged.AddPersistentListener(s => tool.OnSearchValueChange());
             tool.Search.onEndEdit.AddPersistentListener(s => tool.OnEndSearch());
             search.SetActive(false);
-            GameObject list = V.Place(Ui("WaveList", bar.transform, typeof(Image)), 300, -600, 300, 600, 0, 0);
+            GameObject list = Place(Ui("WaveList", bar.transform, typeof(Image)), 300, -600, 300, 600, 0, 0);
             tool.WaveList = list;
-            tool.WaveContent = V.Place(Ui("WaveContent", list.transform), 0, 600, 300, 0, 0, 1).transform;
+            tool.WaveContent = Place(Ui("WaveContent", list.transform), 0, 600, 300, 0, 0, 1).transform;
             list.SetActive(false);
-            Text scale = V.Place(Ui("FrequencyScale", bar.transform, typeof(Text), typeof(VSDXToolTrigger)), 700, 0, 100, 40, 0, 0).GetComponent<Text>();
+            Text scale = Place(Ui("FrequencyScale", bar.transform, typeof(Text), typeof(VSDXToolTrigger)), 700, 0, 100, 40, 0, 0).GetComponent<Text>();
             scale.text = "1";
-            V.SetField(tool, "FrequencyScale", scale);
+            SetField(tool, "FrequencyScale", scale);
             scale.GetComponent<VSDXToolTrigger>().PointerDown.AddPersistentListener(() => tool.DSP = 0);
             scale.GetComponent<VSDXToolTrigger>().Drag.AddPersistentListener(tool.ChangeFS);
-            Text average = V.Place(Ui("AverageFrequency", bar.transform, typeof(Text), typeof(VSDXToolTrigger)), 800, 0, 150, 40, 0, 0).GetComponent<Text>();
+            Text average = Place(Ui("AverageFrequency", bar.transform, typeof(Text), typeof(VSDXToolTrigger)), 800, 0, 150, 40, 0, 0).GetComponent<Text>();
             average.text = "0";
-            V.SetField(tool, "AverageFrequency", average);
+            SetField(tool, "AverageFrequency", average);
             average.GetComponent<VSDXToolTrigger>().PointerDown.AddPersistentListener(() => tool.DSP = 0);
             average.GetComponent<VSDXToolTrigger>().Drag.AddPersistentListener(tool.ChangeF);
-            V.Place(Ui("ReFrequency", bar.transform, typeof(Button)), 950, 0, 120, 40, 0, 0).GetComponent<Button>().onClick.AddPersistentListener(tool.ReFrequency);
-            V.Place(Ui("Play", bar.transform, typeof(Button)), 1100, 0, 80, 40, 0, 0).GetComponent<Button>().onClick.AddPersistentListener(tool.Play);
-            V.Place(Ui("Pause", bar.transform, typeof(Button)), 1180, 0, 80, 40, 0, 0).GetComponent<Button>().onClick.AddPersistentListener(tool.Pause);
+            Place(Ui("ReFrequency", bar.transform, typeof(Button)), 950, 0, 120, 40, 0, 0).GetComponent<Button>().onClick.AddPersistentListener(tool.ReFrequency);
+            Place(Ui("Play", bar.transform, typeof(Button)), 1100, 0, 80, 40, 0, 0).GetComponent<Button>().onClick.AddPersistentListener(tool.Play);
+            Place(Ui("Pause", bar.transform, typeof(Button)), 1180, 0, 80, 40, 0, 0).GetComponent<Button>().onClick.AddPersistentListener(tool.Pause);
 
-            GameObject files = V.Place(Ui("Files", null, typeof(Image)), 1620, 0, 300, 1080, 0, 0);
-            GameObject symbolSearch = V.Place(Ui("SymbolSearch", files.transform, typeof(InputField), typeof(BrabeVia.OnInput)), 0, 1040, 300, 40, 0, 0);
+            GameObject files = Place(Ui("Files", null, typeof(Image)), 1620, 0, 300, 1080, 0, 0);
+            GameObject symbolSearch = Place(Ui("SymbolSearch", files.transform, typeof(InputField), typeof(BrabeVia.OnInput)), 0, 1040, 300, 40, 0, 0);
             tool.SymbolSearch = symbolSearch.GetComponent<InputField>();
             tool.SymbolSearch.onValueChanged.AddPersistentListener(s => tool.OnSymbolSearchValueChange());
             tool.SymbolSearch.onEndEdit.AddPersistentListener(s => tool.OnSymbolSearchEnd());
-            tool.WaveFilesContent = V.Place(Ui("Content", files.transform), 0, 1040, 300, 0, 0, 1).transform;
-            GameObject divider = V.Place(Ui("Divider", null, typeof(Image), typeof(BrabeVia.HorizontalMove)), 1620, 0, 4, 1080, 0.5f, 0);
+            tool.WaveFilesContent = Place(Ui("Content", files.transform), 0, 1040, 300, 0, 0, 1).transform;
+            GameObject divider = Place(Ui("Divider", null, typeof(Image), typeof(BrabeVia.HorizontalMove)), 1620, 0, 4, 1080, 0.5f, 0);
             BrabeVia.HorizontalMove move = divider.GetComponent<BrabeVia.HorizontalMove>();
             move.WaveEidtWindow = (RectTransform)edit.transform;
             move.WaveFileWindow = (RectTransform)files.transform;
-            V.SetField(tool, "Move", move);
+            SetField(tool, "Move", move);
 
-            GameObject symbol = V.Place(Prefab("P_Symbol", typeof(Image), typeof(BrabeVia.Symbol)), 0, 0, 300, 24, 0, 1);
-            symbol.GetComponent<BrabeVia.Symbol>().text = V.Place(Ui("Text", symbol.transform, typeof(Text)), 0, 0, 300, 24, 0, 1).GetComponent<Text>();
+            GameObject symbol = Place(Prefab("P_Symbol", typeof(Image), typeof(BrabeVia.Symbol)), 0, 0, 300, 24, 0, 1);
+            symbol.GetComponent<BrabeVia.Symbol>().text = Place(Ui("Text", symbol.transform, typeof(Text)), 0, 0, 300, 24, 0, 1).GetComponent<Text>();
             tool.P_Symbol = symbol;
-            GameObject waveName = V.Place(Prefab("P_WaveName", typeof(Image), typeof(BrabeVia.WaveName)), 0, 0, 300, 24, 0, 1);
-            waveName.GetComponent<BrabeVia.WaveName>().text = V.Place(Ui("Text", waveName.transform, typeof(Text)), 0, 0, 300, 24, 0, 1).GetComponent<Text>();
+            GameObject waveName = Place(Prefab("P_WaveName", typeof(Image), typeof(BrabeVia.WaveName)), 0, 0, 300, 24, 0, 1);
+            waveName.GetComponent<BrabeVia.WaveName>().text = Place(Ui("Text", waveName.transform, typeof(Text)), 0, 0, 300, 24, 0, 1).GetComponent<Text>();
             tool.P_WaveName = waveName;
-            GameObject pitch = V.Place(Prefab("P_Pitch", typeof(Image)), 0, 0, 1620, 1, 0, 0.5f);
-            V.Place(Ui("Text", pitch.transform, typeof(Text)), 0, 0, 40, 14, 0, 0);
+            GameObject pitch = Place(Prefab("P_Pitch", typeof(Image)), 0, 0, 1620, 1, 0, 0.5f);
+            Place(Ui("Text", pitch.transform, typeof(Text)), 0, 0, 40, 14, 0, 0);
             tool.P_Pitch = pitch;
         }
     }
@@ -121,45 +121,29 @@ namespace Player
     /// <summary>Layout and wiring helpers of the voice-bank tool scenes (VSDXTool, VSDXPackTool).</summary>
     public static partial class VoiceBankUi
     {
-        /// <summary>Position (its anchoredPosition in the parent), size and pivot of a UI object.</summary>
-        public static GameObject Place(GameObject go, float x, float y, float w, float h, float pivotX, float pivotY)
-        {
-            RectTransform rt = (RectTransform)go.transform;
-            rt.pivot = new Vector2(pivotX, pivotY);
-            rt.sizeDelta = new Vector2(w, h);
-            rt.anchoredPosition = new Vector2(x, y);
-            return go;
-        }
-
-        /// <summary>A serialized private field, as the inspector sets it.</summary>
-        public static void SetField(object target, string name, object value)
-        {
-            target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
-        }
-
         public static BrabeVia.WaveRenderer Curve(string name, Transform parent, Color color)
         {
-            BrabeVia.WaveRenderer curve = Place(Scenes.Ui(name, parent, typeof(BrabeVia.WaveRenderer)), 0, 0, 1620, 512, 0, 0).GetComponent<BrabeVia.WaveRenderer>();
+            BrabeVia.WaveRenderer curve = Scenes.Place(Scenes.Ui(name, parent, typeof(BrabeVia.WaveRenderer)), 0, 0, 1620, 512, 0, 0).GetComponent<BrabeVia.WaveRenderer>();
             curve.color = color;
             return curve;
         }
 
         public static RectTransform Shade(string name, Transform parent, float pivotX)
         {
-            GameObject go = Place(Scenes.Ui(name, parent, typeof(Image)), 0, 0, 0, 1000, pivotX, 0);
+            GameObject go = Scenes.Place(Scenes.Ui(name, parent, typeof(Image)), 0, 0, 0, 1000, pivotX, 0);
             go.GetComponent<Image>().color = new Color(0, 0, 0, 0.3f);
             return (RectTransform)go.transform;
         }
 
         public static RectTransform Line(string name, Transform parent)
         {
-            return (RectTransform)Place(Scenes.Ui(name, parent, typeof(Image)), 0, 0, 2, 1000, 0.5f, 0).transform;
+            return (RectTransform)Scenes.Place(Scenes.Ui(name, parent, typeof(Image)), 0, 0, 2, 1000, 0.5f, 0).transform;
         }
 
         /// <summary>A mark: pressing it keeps the grab offset (BeginDrag), dragging moves it, hovering shows the stretch cursor.</summary>
         public static RectTransform Mark(string name, Transform parent, BrabeVia.VSDXTool tool, UnityAction move)
         {
-            GameObject go = Place(Scenes.Ui(name, parent, typeof(Image), typeof(VSDXToolTrigger)), 0, 0, 6, 1000, 0.5f, 0);
+            GameObject go = Scenes.Place(Scenes.Ui(name, parent, typeof(Image), typeof(VSDXToolTrigger)), 0, 0, 6, 1000, 0.5f, 0);
             RectTransform rt = (RectTransform)go.transform;
             VSDXToolTrigger trigger = go.GetComponent<VSDXToolTrigger>();
             trigger.PointerEnter.AddPersistentListener(tool.SetStretchCursor);

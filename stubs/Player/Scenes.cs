@@ -1,6 +1,7 @@
 // Stand-in for the game engine's player: the scenes of the programs (the objects and components each one starts with).
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 namespace Player
@@ -62,6 +63,26 @@ namespace Player
                 root.SetActive(false);
             }
             return Ui(name, root.transform, components);
+        }
+
+        /// <summary>
+        /// Position (its anchoredPosition in the parent), size and pivot of a UI object; the anchors
+        /// sit on the pivot.
+        /// </summary>
+        public static GameObject Place(GameObject go, float x, float y, float w, float h, float pivotX = 0, float pivotY = 0)
+        {
+            RectTransform rect = (RectTransform)go.transform;
+            rect.pivot = new Vector2(pivotX, pivotY);
+            rect.anchorMin = rect.anchorMax = rect.pivot;
+            rect.sizeDelta = new Vector2(w, h);
+            rect.anchoredPosition = new Vector2(x, y);
+            return go;
+        }
+
+        /// <summary>A serialized field as the scene file sets it (private ones included).</summary>
+        public static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -64,44 +65,79 @@ namespace BrabeVia.Tests
         static string X(float x) => x.ToString(CultureInfo.InvariantCulture);
         static IEnumerable<string> Lyrics => Track.Notes.Select(n => n.lyric);
 
+        const int Fs = 44100, G = 63;
+
         /// <summary>
-        /// A singer folder with samples s1 and s2 in the packer's layout (VSDXPackTool.Write): six
-        /// symbols each, 24 frames whose pitch swings ±50 cents around 220 Hz; marks CP, PP, SP,
-        /// EP, Overlap in frames.
+        /// A singer folder with samples s1 and s2 packed by VSDXPackTool from generated recordings
+        /// Bank/s1 and Bank/s2: a.wav, a tone whose pitch swings ±50 cents around 220 Hz (packed
+        /// frame j: 220·2^(sin j / 24)), its a.vssf with that f0 and ZEnd 16000, and six symbols
+        /// marked CP, PP, SP, EP, Overlap at samples 512·(G + mark), so that the packed marks
+        /// (hops from 512·G) are the given ones. G = 63: there each mark of these tests has a
+        /// time in ms that lands exactly.
         /// </summary>
         static string Bank(float[] s1, float[] s2)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "BrabeViaBank" + Guid.NewGuid().ToString("N"), "Bank");
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "Bank.lsd"), "a\n#a\nka\nk#a\n");
+            string root = Path.Combine(Path.GetTempPath(), "BrabeViaBank" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(root, "Bank");
+            Application.RootPath = root;
+            Func<double, double> f0 = frame => 220 * Math.Pow(2, Math.Sin(frame) / 24);
             foreach (var (name, marks) in new[] { ("s1", s1), ("s2", s2) })
             {
-                using (BinaryWriter data = new BinaryWriter(File.Create(Path.Combine(dir, name + ".vsdx"))))
-                using (BinaryWriter index = new BinaryWriter(File.Create(Path.Combine(dir, name + ".vsdxindex"))))
+                string rec = Path.Combine(dir, name), vsdxmf = Path.Combine(rec, name + ".vsdxmf");
+                Directory.CreateDirectory(rec);
+                List<float> wav = new List<float>();
+                double phase = 0;
+                for (int i = 0; i < 90 * 512; i++)
                 {
-                    foreach (string symbol in new[] { " a", "a ", "a a", " k", "k a", "a k" })
-                    {
-                        int start = (int)data.BaseStream.Position;
-                        data.Write(24);
-                        for (int j = 0; j < 24; j++)
-                        {
-                            data.Write((float)(220 * Math.Pow(2, Math.Sin(j) / 24)));
-                            data.Write(16000f);
-                            for (int k = 0; k < 513; k++)
-                                data.Write(1f);
-                        }
-                        data.Write(0f);
-                        index.Write(symbol);
-                        index.Write(0);
-                        index.Write(start);
-                        index.Write((int)data.BaseStream.Position - start);
-                        index.Write(44100);
-                        foreach (float mark in marks)
-                            index.Write(mark);
-                    }
+                    phase += 2 * Math.PI * f0(i / 512.0 - G) / Fs;
+                    wav.Add((float)Math.Round(6000 * Enumerable.Range(1, 5).Sum(h => Math.Sin(h * phase) / h)));
                 }
+                new MonoStream(Fs, 16, wav).WriteWAV(Path.Combine(rec, "a.wav"));
+                // Index j of the vssf is centred at (j + 1)·512, the packer's frame j + 1 - G.
+                new VSSF(Enumerable.Range(0, 88).Select(j => (float)f0(j + 1 - G)).ToList(), Enumerable.Repeat(16000f, 88).ToList()).Write(Path.Combine(rec, "a.vssf"));
+                float[] ms = marks.Select(m => Ms((int)(512 * (G + m)))).ToArray();
+                VSDXMF.WriteVSDXMF(new[] { " a", "a ", "a a", " k", "k a", "a k" }.Select(s => new VSDXMF(s, "a.wav", ms[0], ms[1], ms[2], ms[3], ms[4])).ToList(), vsdxmf);
+                Player.Host.Run("vsdxpacktool", 2, new Feed(Pack(vsdxmf)), TextWriter.Null);
+                Assert.Equal("打包成功！", PackInfo);
             }
+            File.WriteAllText(Path.Combine(dir, "Bank.lsd"), "a\n#a\nka\nk#a\n");
             return dir;
+        }
+
+        /// <summary>
+        /// A time in ms that WriteVSDXMF's 7 digits carry to this sample exactly, as the packer
+        /// reads it (ms / 1000 · 44100 in float).
+        /// </summary>
+        static float Ms(int sample)
+        {
+            double step = Math.Pow(10, Math.Floor(Math.Log10(sample / 44.1)) - 6);
+            return Enumerable.Range(-3, 7).Select(k => Convert.ToSingle(Convert.ToString((float)((Math.Round(sample / 44.1 / step) + k) * step))))
+                .First(ms => ms / 1000F * Fs == sample);
+        }
+
+        static string PackInfo => Engine.Find("Pack/Info").GetComponent<Text>().text;
+
+        /// <summary>The packer's lines: load the marker file, start, frames until it is written.</summary>
+        static IEnumerable<string> Pack(string vsdxmf)
+        {
+            yield return "click Pack/Load";
+            yield return vsdxmf;
+            yield return "click Pack/Start";
+            for (int i = 0; i < 3000 && PackInfo != "打包成功！"; i++)
+            {
+                Thread.Sleep(5);
+                yield return "frames 1";
+            }
+        }
+
+        /// <summary>Input lines taken one at a time, each when the host asks for it.</summary>
+        sealed class Feed : TextReader
+        {
+            readonly IEnumerator<string> lines;
+
+            public Feed(IEnumerable<string> lines) => this.lines = lines.GetEnumerator();
+
+            public override string ReadLine() => lines.MoveNext() ? lines.Current : null;
         }
 
         [Fact]
@@ -220,8 +256,8 @@ namespace BrabeVia.Tests
         [Fact]
         public void SyllableTimingSamplesSymbolsAndShakeWithUndo()
         {
-            // s1: CP 2 > Overlap 1, so a syllable before one of its symbols has a gap in Shake.
-            string bank = Bank(new[] { 2f, 3, 5, 20, 1 }, new[] { 1f, 4, 8, 16, 2 });
+            // s1: CP 0.5 > Overlap 0, so a syllable before one of its symbols has a gap in Shake.
+            string bank = Bank(new[] { 0.5f, 3, 5, 20, 0 }, new[] { 0f, 4, 8, 16, 2 });
             string[] lines = { "drag " + View + " 252 310 340 310", "type " + Buttons + "WaveEdit on" };
             Assert.DoesNotContain("Exception", Session(bank, lines, () =>
             {
@@ -245,7 +281,7 @@ namespace BrabeVia.Tests
                 string cell = Lanes + "XSY/P_Sample(Clone)#";
                 Do("type " + Buttons + "XSYShow on", "click " + cell + "0/SampleText", "type " + cell + "0/SampleList/SampleChoose s2");
                 Assert.Equal("s2", a.symbolIndex.sample);
-                Assert.Equal(new[] { 1f, 4 }, a.headPoints.Select(p => p.y));
+                Assert.Equal(new[] { 0f, 4 }, a.headPoints.Select(p => p.y));
                 Do("click " + cell + "1/SymbolText", "type " + Notes + "SymbolInput k a");
                 Assert.Equal("k a", a.nextSymbol);
                 Assert.Same(singer.GetSymbolIndex("s1", "k a"), a.nextSymbolIndex);
