@@ -32,41 +32,9 @@ namespace BrabeVia.Tests
             return output.ToString();
         }
 
-        /// <summary>
-        /// Starts the editor in a new folder as the host does, runs the lines, then more lines in
-        /// check, and ends it as the host does (quit), whatever check does; returns the log. The
-        /// render threads end on quit, so no line may follow it.
-        /// </summary>
-        static string Session(string[] lines, Action check)
-        {
-            Application.RootPath = NewRoot();
-            StringWriter log = new StringWriter();
-            Engine.Log = log;
-            try
-            {
-                Engine.Reset();
-                Engine.LoadScene(Player.Scenes.Editor);
-                Engine.RunFrames(2);
-                Do(lines);
-                check();
-            }
-            finally
-            {
-                Engine.SendApplicationQuit();
-                Engine.Log = Console.Out;
-            }
-            return log.ToString();
-        }
-
-        static void Do(params string[] lines)
-        {
-            foreach (string line in lines)
-            {
-                Player.Host.Execute(line);
-            }
-        }
-
-        static VSEditor Editor => Engine.Find("Canvas").GetComponent<VSEditor>();
+        static string Session(string[] lines, Action check) => EditorSession.Run(null, () => { Do(lines); check(); });
+        static void Do(params string[] lines) => EditorSession.Do(lines);
+        static VSEditor Editor => EditorSession.Editor;
 
         static T Get<T>(string path) => Engine.Find(path).GetComponent<T>();
 

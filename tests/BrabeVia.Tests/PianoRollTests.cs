@@ -25,41 +25,10 @@ namespace BrabeVia.Tests
         static readonly string[] Undo = { "hold LeftControl", "key Z", "release LeftControl" };
         static readonly string[] Redo = { "hold LeftControl", "key Y", "release LeftControl" };
 
-        /// <summary>
-        /// Starts the editor in a new root (with this singer folder, or the shipped one), runs the
-        /// lines, then check, and quits (the render threads end); returns the log.
-        /// </summary>
-        static string Session(string singer, string[] lines, Action check)
-        {
-            Application.RootPath = Path.Combine(Path.GetTempPath(), "BrabeViaPiano" + Guid.NewGuid().ToString("N"));
-            if (singer != null)
-                File.WriteAllText(Path.Combine(Application.persistentDataPath, "Setting.ini"), "SingerPath=" + singer + "\r\n");
-            StringWriter log = new StringWriter();
-            Engine.Log = log;
-            try
-            {
-                Engine.Reset();
-                Engine.LoadScene(Player.Scenes.Editor);
-                Engine.RunFrames(2);
-                Do(lines);
-                check();
-            }
-            finally
-            {
-                Engine.SendApplicationQuit();
-                Engine.Log = Console.Out;
-            }
-            return log.ToString();
-        }
-
-        static void Do(params string[] lines)
-        {
-            foreach (string line in lines)
-                Player.Host.Execute(line);
-        }
-
+        static string Session(string singer, string[] lines, Action check) => EditorSession.Run(singer, () => { Do(lines); check(); });
+        static void Do(params string[] lines) => EditorSession.Do(lines);
         static NoteTrack Track => VSEditor.EditTrack;
-        static VSEditor Editor => Engine.Find("Canvas").GetComponent<VSEditor>();
+        static VSEditor Editor => EditorSession.Editor;
         static string Note(int i) => Notes + "P_Note(Clone)#" + i;
         static string[] Select(params int[] notes) => new[] { "click " + Note(notes[0]), "hold LeftControl" }.Concat(notes.Skip(1).Select(i => "click " + Note(i))).Concat(new[] { "release LeftControl" }).ToArray();
         static string X(float x) => x.ToString(CultureInfo.InvariantCulture);

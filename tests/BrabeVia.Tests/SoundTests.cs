@@ -16,59 +16,11 @@ namespace BrabeVia.Tests
         const string Rows = "Canvas/TrackWindow/TrackInterface/P_TrackBox(Clone)";
         const string Panels = "Canvas/TrackList/TrackPanelContent/P_TrackPanel(Clone)";
         const int Fs = 44100;
-        static string dir;
 
-        /// <summary>
-        /// The editor in a new folder as the host starts it; check runs in it, then it quits (which
-        /// ends the render threads); returns the log.
-        /// </summary>
-        static string Session(Action check)
-        {
-            dir = Path.Combine(Path.GetTempPath(), "BrabeViaSound" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            Application.RootPath = dir;
-            StringWriter log = new StringWriter();
-            Engine.Log = log;
-            TextWriter stdout = Console.Out;
-            Console.SetOut(log);
-            try
-            {
-                Engine.Reset();
-                Engine.LoadScene(Player.Scenes.Editor);
-                Engine.RunFrames(2);
-                check();
-            }
-            finally
-            {
-                Engine.SendApplicationQuit();
-                Engine.Log = stdout;
-                Console.SetOut(stdout);
-            }
-            return log.ToString();
-        }
-
-        /// <summary>Host lines; a line after a file dialog's line is its path; "wait" waits 0.6 s.</summary>
-        static void Do(params string[] lines)
-        {
-            TextReader stdin = Console.In;
-            Console.SetIn(new StringReader(string.Join("\n", lines.Skip(1)) + "\n"));
-            try
-            {
-                for (string line = lines[0]; line != null; line = Console.In.ReadLine())
-                {
-                    if (line == "wait")
-                        Thread.Sleep(600);
-                    else
-                        Player.Host.Execute(line);
-                }
-            }
-            finally
-            {
-                Console.SetIn(stdin);
-            }
-        }
-
-        static VSEditor Editor => Engine.Find("Canvas").GetComponent<VSEditor>();
+        static string dir => Application.RootPath;
+        static string Session(Action check) => EditorSession.Run(null, check);
+        static void Do(params string[] lines) => EditorSession.Do(lines);
+        static VSEditor Editor => EditorSession.Editor;
 
         static string[] Menu(string menu, string entry) => new[] { "click Canvas/Menu/" + menu, "click Canvas/Menu/" + menu + "/Panel/" + entry };
 

@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+
+namespace BrabeVia.Tests
+{
+    /// <summary>The editor as the host starts it (Player editor), for the tests that drive it.</summary>
+    static class EditorSession
+    {
+        public static VSEditor Editor => Engine.Find("Canvas").GetComponent<VSEditor>();
+
+        /// <summary>
+        /// Starts the editor in a new folder (with this singer folder in its settings, or the
+        /// shipped one), runs check in it, then quits as the host does, which ends the render
+        /// threads; returns the log (console output included). No line may follow the quit.
+        /// </summary>
+        public static string Run(string singer, Action check)
+        {
+            Application.RootPath = Path.Combine(Path.GetTempPath(), "BrabeViaEditor" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Application.RootPath);
+            if (singer != null)
+                File.WriteAllText(Path.Combine(Application.persistentDataPath, "Setting.ini"), "SingerPath=" + singer + "\r\n");
+            StringWriter log = new StringWriter();
+            TextWriter stdout = Console.Out;
+            Engine.Log = log;
+            Console.SetOut(log);
+            try
+            {
+                Engine.Reset();
+                Engine.LoadScene(Player.Scenes.Editor);
+                Engine.RunFrames(2);
+                check();
+            }
+            finally
+            {
+                Engine.SendApplicationQuit();
+                Engine.Log = stdout;
+                Console.SetOut(stdout);
+            }
+            return log.ToString();
+        }
+
+        /// <summary>Host lines; a line after a file dialog's line is its path; "wait" waits 0.6 s.</summary>
+        public static void Do(params string[] lines)
+        {
+            TextReader stdin = Console.In;
+            Console.SetIn(new StringReader(string.Join("\n", lines.Skip(1)) + "\n"));
+            try
+            {
+                for (string line = lines.FirstOrDefault(); line != null; line = Console.In.ReadLine())
+                {
+                    if (line == "wait")
+                        Thread.Sleep(600);
+                    else
+                        Player.Host.Execute(line);
+                }
+            }
+            finally
+            {
+                Console.SetIn(stdin);
+            }
+        }
+    }
+}
