@@ -1,14 +1,14 @@
 namespace BrabeVia
 {
     /// <summary>
-    /// 音频轨基类（单声道音轨、立体声音轨）
+    /// Base of audio tracks (mono and stereo tracks)
     /// </summary>
     public abstract class AudioTrack : Track
     {
         protected AudioTrack(string name, Project project) : base(name, project) { }
 
         /// <summary>
-        /// 让用户选择音频文件，放在pos（tick）处
+        /// Lets the user pick an audio file and places it at pos (tick)
         /// </summary>
         public abstract void AddAudio(float pos);
     }

@@ -1,8 +1,8 @@
 namespace BrabeVia
 {
     /// <summary>
-    /// 拍号标记。从第barIndex小节开始，每小节beatPerBar拍，以barDivide分音符为一拍。
-    /// Pos（tick）由Project.CorrectBeatIndex计算，第一个拍号为0。
+    /// Time-signature marker. From bar barIndex on, beatPerBar beats a bar, a beat being a 1/barDivide note.
+    /// Project.CorrectBeatIndex computes Pos (tick); the first one's is 0.
     /// </summary>
     public class Beat
     {
@@ -10,7 +10,7 @@ namespace BrabeVia
         public int beatPerBar;
         public int barDivide;
         /// <summary>
-        /// 开始位置（tick）
+        /// Start (tick)
         /// </summary>
         public int Pos;
 

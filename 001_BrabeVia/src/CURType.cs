@@ -1,7 +1,7 @@
 namespace BrabeVia
 {
     /// <summary>
-    /// 音节曲线的部分：头部（前一个音节的尾）、自身、尾部
+    /// Part of a syllable curve: head (the previous syllable's tail), self, tail
     /// </summary>
     public enum CURType
     {

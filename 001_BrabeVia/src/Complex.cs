@@ -3,7 +3,7 @@ using System;
 namespace BrabeVia
 {
     /// <summary>
-    /// 单精度复数，用于频谱（FFT2048 的结果、噪声谱、IFFT 的输入）。默认值为 0。
+    /// Single-precision complex number for spectra (FFT2048 output, noise spectra, IFFT input). Defaults to 0.
     /// </summary>
     public struct Complex
     {
@@ -17,7 +17,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 模（幅度）：sqrt(real² + imag²)
+        /// Modulus (magnitude): sqrt(real² + imag²)
         /// </summary>
         public float Norm
         {
@@ -25,7 +25,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 复数乘实数：实部与虚部各乘以 v
+        /// Complex times real: real and imaginary parts each times v
         /// </summary>
         public static Complex operator *(Complex c, float v)
         {

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 namespace BrabeVia
 {
     /// <summary>
-    /// The wave search of a tool (VSDXTool's #region 搜索): a search field, the list of wave names
+    /// The wave search of a tool (VSDXTool's search region): a search field, the list of wave names
     /// under it, and the action that applies the name in the field. WaveName rows use it.
     /// </summary>
     public interface IWaveSearchTool

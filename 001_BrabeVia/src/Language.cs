@@ -1,7 +1,7 @@
 namespace BrabeVia
 {
     /// <summary>
-    /// 读音库的语言（LSD.GetLanguage）
+    /// Language of a dictionary (LSD.GetLanguage)
     /// </summary>
     public enum Language
     {

@@ -1,7 +1,7 @@
 namespace BrabeVia
 {
     /// <summary>
-    /// 虚线的方向
+    /// Direction of a dotted line
     /// </summary>
     public enum LineType
     {

@@ -3,7 +3,7 @@ using System.IO;
 namespace BrabeVia
 {
     /// <summary>
-    /// 单声道音频序列
+    /// Mono audio sequence
     /// </summary>
     public class MonoSequence : Sequence
     {
@@ -17,7 +17,7 @@ namespace BrabeVia
         protected override int Length => pcm.Length;
 
         /// <summary>
-        /// 读取单声道wav或mp3，放在pos（tick）处；不是单声道音频时返回null
+        /// Reads a mono wav or mp3 and places it at pos (tick); null if the audio is not mono
         /// </summary>
         public static MonoSequence Create(MonoTrack track, float pos, string path)
         {
@@ -25,7 +25,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 由工程文件中的序列信息创建；音频无法读取时返回null
+        /// Created from the sequence info of a project file; null if the audio can't be read
         /// </summary>
         public static MonoSequence Create(MonoTrack track, MonoSequenceInfo info)
         {
@@ -37,7 +37,7 @@ namespace BrabeVia
             MonoAudio pcm = MonoAudio.Read(path, Track.VSEditor);
             if (pcm == null)
                 return null;
-            // 重采样到工程的采样率
+            // Resample to the project's rate
             if (pcm.SamplesPerSec != track.project.samplesPerSec)
                 pcm.ReSample(track.project.samplesPerSec);
             MonoSequence sequence = new MonoSequence(track.project, pcm, name, path);

@@ -1,12 +1,12 @@
 namespace BrabeVia
 {
     /// <summary>
-    /// 单声道音频序列信息（工程文件中的Sequence）
+    /// Mono audio sequence info (a Sequence in the project file)
     /// </summary>
     public class MonoSequenceInfo
     {
         /// <summary>
-        /// 开始位置（tick）
+        /// Start (tick)
         /// </summary>
         public float pos;
         public string name;

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 namespace BrabeVia
 {
     /// <summary>
-    /// 钢琴窗：the piano roll's parameter lanes, overlays and the sample/symbol editors of the
+    /// The piano roll's parameter lanes, overlays and the sample/symbol editors of the
     /// syllable boundaries, and the editing done with the mouse and keys over them:
     /// a left press on an empty place of the roll adds a note (dragging stretches it over the
     /// grid); a lane whose Edit toggle is on is drawn with a left drag and cleared to its default
@@ -61,12 +61,12 @@ namespace BrabeVia
         private EditMode mode = EditMode.None;
         private bool clear;
 
-        // 新音符
+        // New note
         private int newPos;
         private int newEnd;
         private int newPitch;
 
-        // 参数曲线
+        // Parameter curves
         private NoteTrack editTrack;
         private List<CurveLane> editLanes = new List<CurveLane>();
         private List<List<byte>> origins = new List<List<byte>>();
@@ -76,7 +76,7 @@ namespace BrabeVia
         private int minPos;
         private int maxPos;
 
-        // 切割线
+        // Cut marks
         private NoteTrackWaveRender.CURMove CURLong;
         private NoteTrackWaveRender.CURPointMove CURShort;
 

@@ -1,8 +1,8 @@
 namespace BrabeVia
 {
     /// <summary>
-    /// 音高，半音为单位，C0 = 0（16.35Hz）到G10 = 127，A4 = 57（440Hz）。升号写作s（Cs4即C#4）。
-    /// 数值加12即MIDI音符号。Count不是音高，表示无效。
+    /// Pitch in semitones, C0 = 0 (16.35Hz) to G10 = 127, A4 = 57 (440Hz). Sharps are written s (Cs4 is C#4).
+    /// Value + 12 is the MIDI note number. Count is not a pitch; it means invalid.
     /// </summary>
     public enum Pitch
     {

@@ -462,13 +462,13 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 导入的工程（svp、vsqx、mid）的采样率
+        /// Sample rate of imported projects (svp, vsqx, mid)
         /// </summary>
         const int ImportSamplesPerSec = 44100;
 
         /// <summary>
-        /// 文件菜单“打开”：选择工程文件（vspx、vsqx、svp、mid），读取后替换打开的工程（Load），返回新的工程。
-        /// 取消时什么都不做；文件无法读取时显示原因，打开的工程不变；这两种情况返回null。
+        /// File menu "Open": picks a project file (vspx, vsqx, svp, mid), reads it, replaces the open project (Load), returns the new one.
+        /// Cancel does nothing; an unreadable file shows why and keeps the open project; both return null.
         /// </summary>
         public static Project Open()
         {
@@ -485,7 +485,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 文件菜单“保存”：保存到Path；新建或导入的工程没有Path，同“另存为”。
+        /// File menu "Save": saves to Path; a new or imported project has no Path, so it does "Save As".
         /// </summary>
         public void Save()
         {
@@ -496,7 +496,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 文件菜单“另存为”：选择路径保存为vspx，之后“保存”写到这个路径。
+        /// File menu "Save As": saves as vspx to a chosen path, which "Save" then writes to.
         /// </summary>
         public void SaveAs()
         {
@@ -520,7 +520,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 文件菜单“导出svp”。
+        /// File menu "Export svp".
         /// </summary>
         public void ExportSVP()
         {
@@ -538,9 +538,9 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 用读取的工程信息替换编辑器中打开的工程：结束旧的音符轨，删除旧音轨的面板和音轨框，设置工程长度，
-        /// 新建工程和音轨（音轨的信息构造函数调用VSEditor.InstantiateTrack），启动音符轨的渲染，编辑第一个音符轨。
-        /// 工程里的歌手没有载入时改用第一个歌手；没有歌手而工程有音符轨时不替换，返回null。
+        /// Replaces the editor's open project with the read info: ends the old note tracks, deletes the old panels and track boxes, sets the length,
+        /// makes the project and tracks (their info constructors call VSEditor.InstantiateTrack), starts note-track rendering, edits the first note track.
+        /// A project singer that isn't loaded becomes the first singer; with no singers and a note track, nothing is replaced and null returned.
         /// </summary>
         public static Project Load(ProjectInfo info)
         {
@@ -557,12 +557,12 @@ namespace BrabeVia
                             return null;
                         }
                         singer = VSEditor.Singers[0];
-                        // 导入的工程没有歌手名，不提示
+                        // Imported projects have no singer name: no message
                         if (noteTrackInfo.Singer != "")
                             VSEditor.ShowMessage("没有歌手" + noteTrackInfo.Singer + "，改用" + singer.Name);
                         noteTrackInfo.Singer = singer.Name;
                     }
-                    // 没有该读音库时使用歌手的第一个读音库
+                    // Without that dictionary, the singer's first one
                     if (!singer.LSDs.ContainsKey(noteTrackInfo.LSD))
                         noteTrackInfo.LSD = "";
                 }
@@ -583,7 +583,7 @@ namespace BrabeVia
             VSEditor.SelectedTracks.Clear();
             VSEditor.SelectedSequences.Clear();
             VSEditor.EditTrack = null;
-            // 音符轨的曲线和采样点列表按工程长度建立
+            // Note tracks' curves and sample lists are built for the project length
             VSEditor.Duration = info.Duration;
             Project project = new Project(info);
             VSEditor.EditProject = project;
@@ -598,7 +598,7 @@ namespace BrabeVia
             }
             foreach (NoteTrack noteTrack in VSEditor.NoteTracks)
             {
-                // 导入的工程（svp、vsqx、mid）没有音节信息，音节按音符重新排列
+                // Imported projects (svp, vsqx, mid) have no syllable info; syllables are laid out from the notes
                 if (info.Path == "")
                     noteTrack.ReNotes();
                 noteTrack.Start();
@@ -611,8 +611,8 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 读取工程文件，按扩展名选择读取方式：vspx（SaveVSPX写的格式）、svp、vsqx或mid。
-        /// 文件无法读取或格式不对时返回null，message为原因。
+        /// Reads a project file by extension: vspx (SaveVSPX's format), svp, vsqx or mid.
+        /// Null if the file can't be read or is malformed, with the reason in message.
         /// </summary>
         public static ProjectInfo ReadProjectInfo(string path, out string message)
         {
@@ -638,7 +638,7 @@ namespace BrabeVia
                         message = "不支持的文件类型：" + path;
                         return null;
                 }
-                // 速度不大于0时ReBPMIndex停不下来；速度表从0开始（Pos2Index）
+                // ReBPMIndex never ends on a tempo of 0 or less; tempos start at 0 (Pos2Index)
                 if (info.Tempos[0].pos != 0 || info.Tempos.Exists(t => t.bpm <= 0) || info.Beats.Exists(b => b.beatPerBar <= 0 || b.barDivide <= 0))
                     throw new FormatException("无效的速度或拍号");
                 return info;
@@ -651,13 +651,13 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 读取SaveVSPX写的vspx：一行一个元素，容器元素的开始和结束各占一行，值由UTF8XML的按行读取函数取出。
-        /// 没有trill的音符使用工程的默认颤音（同一个对象），参数曲线按工程长度填满默认值后写入保存的值。
+        /// Reads a vspx written by SaveVSPX: one element a line, a container's start and end on lines of their own, values read by UTF8XML's line readers.
+        /// Notes without trill use the project's default vibrato (the same object); curves are filled with defaults to the project length, then the saved values written.
         /// </summary>
         static ProjectInfo ReadVSPX(string path)
         {
             ProjectInfo info = new ProjectInfo { Path = path };
-            // 当前所在的容器元素
+            // Containers we are in
             Stack<string> roots = new Stack<string>();
             TrackInfo track = null;
             NoteInfo note = null;
@@ -674,7 +674,7 @@ namespace BrabeVia
                 {
                     string root = sign.Substring(1);
                     roots.Pop();
-                    // 与Trill.DefaultTrill相同的默认颤音使用同一个对象，编辑器新建的音符也就使用工程的默认颤音
+                    // A default vibrato equal to Trill.DefaultTrill uses that object, so notes the editor adds use the project's default
                     if (root == "DefaultTrill")
                         info.DefaultTrill = SameTrill(trill, Trill.DefaultTrill);
                     else if (root == "Note" && note.trill == null)
@@ -775,7 +775,7 @@ namespace BrabeVia
                         case "Sequence/pos": sequencePos = UTF8XML.GetSingle(line, sign); break;
                         case "Sequence/name": sequenceName = UTF8XML.GetCDATA(line); break;
                         case "Sequence/path": sequencePath = UTF8XML.GetCDATA(line); break;
-                        // 稀疏保存的参数：t为位置，v为值
+                        // Sparsely saved parameters: t is the position, v the value
                         case "Parameter/P": ((NoteTrackInfo)track).PIT[UTF8XML.GetInt32(line, "t")] = UTF8XML.GetShort(line, "v"); break;
                         case "Parameter/D": ((NoteTrackInfo)track).DYN[UTF8XML.GetInt32(line, "t")] = UTF8XML.GetByte(line, "v"); break;
                         case "Parameter/S": ((NoteTrackInfo)track).STR[UTF8XML.GetInt32(line, "t")] = UTF8XML.GetByte(line, "v"); break;
@@ -788,7 +788,7 @@ namespace BrabeVia
                     }
                 }
             }
-            // 截断的文件有未结束的元素
+            // A truncated file has unclosed elements
             if (roots.Count != 0)
                 throw new FormatException("文件不完整");
             return info;
@@ -800,7 +800,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 音符轨的参数曲线填满count个默认值（PIT为0）
+        /// Fills a note track's parameter curves with count defaults (PIT 0)
         /// </summary>
         static void FillCurves(NoteTrackInfo track, int count)
         {
@@ -816,7 +816,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 导入svp：svp的时间以blick计（每tick 1470000），音高比Pitch大12；组（group）的音符和曲线按组的偏移放入音轨。
+        /// Imports svp: time in blicks (1470000 a tick), pitch 12 above Pitch; a group's notes and curves go into the track at the group's offset.
         /// </summary>
         static ProjectInfo ReadSVP(string path)
         {
@@ -864,7 +864,7 @@ namespace BrabeVia
             {
                 int pos = Blick2Tick(svNote.onset + blickOffset);
                 SynthesizerV.SVNote.Attributes a = svNote.attributes;
-                // dF0Vbr是振幅的两倍，pF0Vbr以弧度计
+                // dF0Vbr is twice the amplitude, pF0Vbr is in radians
                 Trill trill = new Trill((float)a.tF0VbrStart, (float)(a.dF0Vbr / 2), (float)a.fF0Vbr, (float)(a.pF0Vbr / Math.PI));
                 track.NoteInfos.Add(new NoteInfo
                 {
@@ -878,7 +878,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 与默认颤音相同的颤音换成默认颤音对象，保存时就不会单独写出
+        /// A vibrato equal to the default becomes the default object, so saving doesn't write it out
         /// </summary>
         static Trill SameTrill(Trill trill, Trill defaultTrill)
         {
@@ -898,7 +898,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 把导入的曲线中不是默认值的点写入音轨的曲线；curve为null表示没有这条曲线
+        /// Writes an imported curve's non-default points into the track's curve; null curve means none
         /// </summary>
         static void Overlay<T>(List<T> list, List<T> curve, T defaultValue) where T : IEquatable<T>
         {
@@ -912,7 +912,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// MIDI音符号转音高（Pitch比MIDI音符号小12）
+        /// MIDI note number to pitch (Pitch is 12 below it)
         /// </summary>
         static Pitch Midi2Pitch(int noteNumber)
         {
@@ -923,9 +923,9 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 导入的工程：补上开头的速度（120）和拍号（4/4），音符排序并去掉重叠（同NoteTrack.InsertNote），
-        /// 工程长度从编辑器的初始长度61440按30720加长到最后的音符之后至少还有30720，没有音符轨时加一个空的音符轨，
-        /// 参数曲线填满默认值。返回曲线的长度（工程长度 + 1）。
+        /// Imported projects: adds a starting tempo (120) and time signature (4/4), sorts notes and removes overlaps (as NoteTrack.InsertNote),
+        /// grows the length from the editor's initial 61440 by 30720 until at least 30720 follow the last note, adds an empty note track if none,
+        /// fills curves with defaults. Returns the curve length (project length + 1).
         /// </summary>
         static int FinishImport(ProjectInfo info)
         {
@@ -946,7 +946,7 @@ namespace BrabeVia
                     if (track.NoteInfos.Count != 0)
                     {
                         NoteInfo last = track.NoteInfos[track.NoteInfos.Count - 1];
-                        // 同一位置只留第一个音符，越界的前一个音符修剪到该音符开始处
+                        // Keep only the first note at a position; a previous note running over is cut to this note's start
                         if (last.pos == note.pos)
                             continue;
                         if (last.pos + last.duration > note.pos)
@@ -965,9 +965,9 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 导入vsqx（VOCALOID3的vsq3和VOCALOID4的vsq4，元素名两种写法都认）：
-        /// masterTrack的速度（bpm * 100）和拍号，每个vsTrack的各个part中的音符（位置、长度、MIDI音符号、歌词）
-        /// 和控制曲线PIT、PBS、DYN（经VSQXParameter换算）。vsqx与tick同为每四分音符480，位置不加换算。
+        /// Imports vsqx (VOCALOID3's vsq3 and VOCALOID4's vsq4, both element namings):
+        /// masterTrack's tempos (bpm * 100) and time signatures, the notes of each vsTrack's parts (position, length, MIDI note, lyric)
+        /// and control curves PIT, PBS, DYN (via VSQXParameter). vsqx, like ticks, has 480 a quarter note: positions are not converted.
         /// </summary>
         static ProjectInfo ReadVSQX(string path)
         {
@@ -1003,7 +1003,7 @@ namespace BrabeVia
                             trill = info.DefaultTrill
                         });
                     }
-                    // vsq3：<mCtrl><posTick/><attr id="PIT">值</attr></mCtrl>；vsq4：<cc><t/><v id="P">值</v></cc>
+                    // vsq3: <mCtrl><posTick/><attr id="PIT">value</attr></mCtrl>; vsq4: <cc><t/><v id="P">value</v></cc>
                     foreach (XmlElement control in XmlChildren(part, "mCtrl").Concat(XmlChildren(part, "cc")))
                     {
                         XmlElement value = XmlChildren(control, "attr").Concat(XmlChildren(control, "v")).First();
@@ -1039,7 +1039,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 子元素的文本，vsq3和vsq4的元素名各给一个
+        /// Text of a child element, given its vsq3 and vsq4 names
         /// </summary>
         static string XmlValue(XmlNode node, string vsq3, string vsq4)
         {
@@ -1055,14 +1055,14 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 导入MIDI：速度、拍号和每个有音符的MIDI轨的音符（歌词为a），时间换算为每四分音符480 tick。
+        /// Imports MIDI: tempos, time signatures and the notes (lyric a) of each MIDI track with notes, time converted to 480 ticks a quarter note.
         /// </summary>
         static ProjectInfo ReadMID(string path)
         {
             MidiFile midi = new MidiFile(path, false);
             double scale = 480d / midi.DeltaTicksPerQuarterNote;
             ProjectInfo info = new ProjectInfo();
-            // 上一个拍号的位置（tick），之前没有拍号时按4/4算小节
+            // Position (tick) of the last time signature; bars count as 4/4 before any
             int beatPos = 0;
             for (int t = 0; t < midi.Tracks; t++)
             {
@@ -1078,7 +1078,7 @@ namespace BrabeVia
                     {
                         Beat last = info.Beats.Count == 0 ? new Beat(0, 4, 4) : info.Beats[info.Beats.Count - 1];
                         int barIndex = last.barIndex + (int)Math.Round((pos - beatPos) / (1920d * last.beatPerBar / last.barDivide));
-                        // Denominator是2的指数
+                        // Denominator is a power-of-2 exponent
                         info.Beats.Add(new Beat(barIndex, timeSignature.Numerator, 1 << timeSignature.Denominator));
                         beatPos = pos;
                     }

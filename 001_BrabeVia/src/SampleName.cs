@@ -4,7 +4,7 @@ using UnityEngine.UI;
 namespace BrabeVia
 {
     /// <summary>
-    /// The sample list of SRDXTool, a Dropdown inside SRDXTool.DropList. Option 0 ("无") clears
+    /// The sample list of SRDXTool, a Dropdown inside SRDXTool.DropList. Option 0 (none) clears
     /// the sample, option i+1 is SRDXTool.Samples[i]; a pick goes to every selected row.
     /// </summary>
     [RequireComponent(typeof(Dropdown))]

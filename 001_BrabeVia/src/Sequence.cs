@@ -1,8 +1,8 @@
 namespace BrabeVia
 {
     /// <summary>
-    /// 音频序列（音频轨上的一段音频）基类。
-    /// 设置StartPos（tick）时按工程的速度表重新计算采样点位置，速度改变后执行 StartPos = StartPos 即可重新放置。
+    /// Base of audio sequences (a clip on an audio track).
+    /// Setting StartPos (tick) recomputes the sample positions from the project's tempos; after a tempo change, StartPos = StartPos re-places it.
     /// </summary>
     public abstract class Sequence
     {
@@ -10,23 +10,23 @@ namespace BrabeVia
         float startPos;
         public bool isSelected;
         /// <summary>
-        /// 文件名
+        /// File name
         /// </summary>
         public string name;
         /// <summary>
-        /// 音频文件路径
+        /// Audio file path
         /// </summary>
         public string path;
         /// <summary>
-        /// 开始的采样点序号
+        /// Start sample index
         /// </summary>
         public int Index { get; private set; }
         /// <summary>
-        /// 结束的采样点序号（不含）
+        /// End sample index (exclusive)
         /// </summary>
         public int EI { get; private set; }
         /// <summary>
-        /// 结束位置（tick）
+        /// End (tick)
         /// </summary>
         public float EndPos { get; private set; }
 
@@ -38,12 +38,12 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 采样点个数（已重采样到工程的采样率）
+        /// Sample count (resampled to the project's rate)
         /// </summary>
         protected abstract int Length { get; }
 
         /// <summary>
-        /// 开始位置（tick）
+        /// Start (tick)
         /// </summary>
         public float StartPos
         {

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace BrabeVia
 {
     /// <summary>
-    /// 颜色选择器的回调：预览、确认和取消时都会以当前颜色调用
+    /// Color picker callback: called with the current color on preview, confirm and cancel
     /// </summary>
     public delegate void SetColor(Color color);
 }

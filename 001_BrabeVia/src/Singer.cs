@@ -7,50 +7,50 @@ using UnityEngine;
 namespace BrabeVia
 {
     /// <summary>
-    /// 歌手（声库）。一个歌手就是一个文件夹，文件夹名即歌手名，里面放：
+    /// A singer (voice bank): a folder, whose name is the singer's name, holding:
     /// <list type="bullet">
-    /// <item>音源：&lt;样本名&gt;.vsdxindex、&lt;样本名&gt;.vsdx，可选&lt;样本名&gt;.vsdx+（VSDXPackTool打包录音文件夹得到的三个文件，样本名即录音文件夹名）。
-    /// 所有.vsdxindex的文件名（不含扩展名）按序号顺序组成samples。</item>
-    /// <item>读音库：至少一个*.lsd（LSD.OpenLSD的格式），文件名（不含扩展名）为LSDs的键，按文件名顺序加入，第一个是音轨的默认读音库。</item>
-    /// <item>歌手配置：可选*.srdx（有多个时用文件名顺序的第一个），音高到样本的对应，格式见ReadSRDX。
-    /// 没有配置的音高使用最近的有配置的音高的样本（距离相同取低音）；没有配置文件或配置里没有可用的行时全部音高使用第一个样本；
-    /// 没有样本时GetSymbolIndex(Pitch, string)返回SymbolIndex.DefaultSymbolIndex。</item>
-    /// <item>头像：可选，文件名顺序第一个*.png或*.jpg；没有时为空白（透明）的1x1头像。</item>
+    /// <item>Sources: &lt;sample&gt;.vsdxindex, &lt;sample&gt;.vsdx, optional &lt;sample&gt;.vsdx+ (the three files VSDXPackTool packs from a recording folder, named after it).
+    /// samples is the names of all .vsdxindex files (no extension) in ordinal order.</item>
+    /// <item>Dictionaries: at least one *.lsd (LSD.OpenLSD's format), keyed in LSDs by file name (no extension), added in file-name order; the first is a track's default.</item>
+    /// <item>Singer setting: optional *.srdx (the first in file-name order if several), mapping pitches to samples; format in ReadSRDX.
+    /// An unset pitch uses the sample of the nearest set pitch (the lower on a tie); with no setting file or no usable line, all pitches use the first sample;
+    /// with no samples GetSymbolIndex(Pitch, string) returns SymbolIndex.DefaultSymbolIndex.</item>
+    /// <item>Head image: optional, the first *.png or *.jpg in file-name order; else a blank (transparent) 1x1 head.</item>
     /// </list>
-    /// 文件名顺序指序号（ordinal）比较的顺序。
+    /// File-name order is ordinal comparison order.
     /// </summary>
     public class Singer
     {
         /// <summary>
-        /// 歌手名（文件夹名）
+        /// Singer name (folder name)
         /// </summary>
         public string Name;
         /// <summary>
-        /// 歌手文件夹
+        /// Singer folder
         /// </summary>
         readonly string folder;
         public Sprite Head;
         public Color Color = new Color32(0, 96, 191, 255);
         public Color SelectedColor = new Color32(64, 160, 255, 255);
         /// <summary>
-        /// 读音库，键为lsd文件名（不含扩展名）
+        /// Dictionaries, keyed by lsd file name (no extension)
         /// </summary>
         public Dictionary<string, LSD> LSDs = new Dictionary<string, LSD>();
         /// <summary>
-        /// 样本名（vsdxindex文件名，不含扩展名）
+        /// Sample names (vsdxindex file names, no extension)
         /// </summary>
         public List<string> samples = new List<string>();
         /// <summary>
-        /// 每个音高使用的样本，null表示没有样本
+        /// Sample used by each pitch, null for none
         /// </summary>
         readonly string[] pitchSamples = new string[(int)Pitch.Count];
         /// <summary>
-        /// 已读取的样本索引
+        /// Sample indexes read so far
         /// </summary>
         readonly Dictionary<string, VSDXIndex> VSDXIndexs = new Dictionary<string, VSDXIndex>();
 
         /// <summary>
-        /// 读取歌手文件夹
+        /// Reads a singer folder
         /// </summary>
         public Singer(string folder)
         {
@@ -70,8 +70,8 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 文件夹中符合pattern的文件，按文件名顺序（SRDXTool也用它列出样本）。
-        /// 只取扩展名完全相同的文件（Directory.GetFiles的"*.vsdx"也会匹配"x.vsdx+"之类更长的扩展名）。
+        /// Files in the folder matching pattern, in file-name order (SRDXTool lists samples with it too).
+        /// Only exact extensions (Directory.GetFiles' "*.vsdx" also matches longer ones such as "x.vsdx+").
         /// </summary>
         public static string[] GetFiles(string folder, string pattern)
         {
@@ -87,13 +87,13 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 由歌手配置得到每个音高使用的样本
+        /// The sample each pitch uses, from the singer setting
         /// </summary>
         void SetPitchSamples(Dictionary<Pitch, string> map)
         {
             if (samples.Count == 0)
                 return;
-            // 配置了样本的音高（只取存在的样本）
+            // Pitches set to a sample (existing samples only)
             List<int> pitchs = new List<int>();
             if (map != null)
             {
@@ -111,7 +111,7 @@ namespace BrabeVia
                     pitchSamples[p] = samples[0];
                     continue;
                 }
-                // 最近的配置音高，距离相同时取低音
+                // Nearest set pitch, the lower on a tie
                 int nearest = pitchs[0];
                 foreach (int q in pitchs)
                 {
@@ -123,7 +123,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 读取头像，没有图片时返回空白头像
+        /// Reads the head image; a blank head if there is no image
         /// </summary>
         Sprite ReadHead()
         {
@@ -146,7 +146,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 歌词转符号串（'#'分隔的符号组，组内以空格分隔），lsd为读音库名
+        /// Lyric to symbol string (symbol groups split by '#', spaces within a group); lsd is the dictionary name
         /// </summary>
         public string GetSymbols(string lyric, string lsd)
         {
@@ -154,7 +154,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 读取（并缓存）样本的索引
+        /// Reads (and caches) a sample's index
         /// </summary>
         VSDXIndex GetVSDXIndex(string sample)
         {
@@ -170,8 +170,8 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 音高对应样本中的符号索引，symbol为"前符号 后符号"。
-        /// 不会返回null：没有样本时返回SymbolIndex.DefaultSymbolIndex，样本中没有该符号时返回SymbolIndex.BlankSymbolIndex。
+        /// Symbol index in the pitch's sample; symbol is "first second".
+        /// Never null: SymbolIndex.DefaultSymbolIndex with no sample, SymbolIndex.BlankSymbolIndex if the sample lacks the symbol.
         /// </summary>
         public SymbolIndex GetSymbolIndex(Pitch pitch, string symbol)
         {
@@ -182,7 +182,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 指定样本中的符号索引；歌手没有该样本时返回null，样本中没有该符号时返回SymbolIndex.BlankSymbolIndex
+        /// Symbol index in the given sample; null if the singer lacks the sample, SymbolIndex.BlankSymbolIndex if the sample lacks the symbol
         /// </summary>
         public SymbolIndex GetSymbolIndex(string sample, string symbol)
         {
@@ -192,9 +192,9 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 读取符号索引对应的频谱数据。
-        /// 数据在&lt;样本名&gt;.vsdx的dataIndex处，共dataCount字节：int帧数N，N帧[float基频, float浊音截止频率, float[513]峰]，float相位个数。
-        /// &lt;样本名&gt;.vsdx+的同一位置是同样的布局，峰换成谷，相位个数后面跟相位；没有.vsdx+时谷为null。
+        /// Reads the spectral data of a symbol index.
+        /// The data is dataCount bytes at dataIndex of &lt;sample&gt;.vsdx: int frame count N, N frames [float pitch, float voiced cutoff, float[513] peaks], float phase count.
+        /// &lt;sample&gt;.vsdx+ has the same layout there, valleys for peaks, phases after the phase count; without .vsdx+ valleys are null.
         /// </summary>
         public VSDX GetVSDX(SymbolIndex symbolIndex)
         {
@@ -225,7 +225,7 @@ namespace BrabeVia
                     int count = br.ReadInt32();
                     for (int i = 0; i < count; i++)
                     {
-                        // 基频和浊音截止频率与.vsdx相同
+                        // Pitch and voiced cutoff are the same as in .vsdx
                         br.ReadSingle();
                         br.ReadSingle();
                         valleys.Add(ReadFloats(br, 513));
@@ -237,7 +237,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 读取文件中dataIndex处的dataCount字节
+        /// Reads dataCount bytes at dataIndex of the file
         /// </summary>
         byte[] ReadData(string fileName, SymbolIndex symbolIndex)
         {
@@ -268,9 +268,9 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 读取歌手配置（.srdx）。UTF-8文本，每行一个音高：音名=样本名，如"C#4=a_C4"；
-        /// 音名为Theory.PitchString的写法（GetPitch能识别的都可以），样本名是第一个'='之后的全部文字，空行忽略。
-        /// 文件无法读取或有无法识别的行时返回null。
+        /// Reads a singer setting (.srdx). UTF-8 text, one pitch a line: name=sample, e.g. "C#4=a_C4";
+        /// names as Theory.PitchString writes them (any GetPitch reads), the sample is all text after the first '='; blank lines ignored.
+        /// Null if the file can't be read or has an unreadable line.
         /// </summary>
         public static Dictionary<Pitch, string> ReadSRDX(string path)
         {
@@ -297,7 +297,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 写入歌手配置（.srdx），按音高从低到高，样本名为空的音高不写。格式见ReadSRDX，换行为\r\n，无BOM。
+        /// Writes a singer setting (.srdx), pitches low to high, skipping empty samples. Format as ReadSRDX, \r\n line ends, no BOM.
         /// </summary>
         public static void WriteSRDX(string path, Dictionary<Pitch, string> map)
         {

@@ -3,7 +3,7 @@ using System.IO;
 namespace BrabeVia
 {
     /// <summary>
-    /// 立体声音频序列
+    /// Stereo audio sequence
     /// </summary>
     public class StereoSequence : Sequence
     {
@@ -17,7 +17,7 @@ namespace BrabeVia
         protected override int Length => pcm.Length;
 
         /// <summary>
-        /// 读取立体声wav，放在pos（tick）处；不是立体声wav时返回null
+        /// Reads a stereo wav and places it at pos (tick); null if it is not a stereo wav
         /// </summary>
         public static StereoSequence Create(StereoTrack track, float pos, string path)
         {
@@ -25,7 +25,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 由工程文件中的序列信息创建；音频无法读取时返回null
+        /// Created from the sequence info of a project file; null if the audio can't be read
         /// </summary>
         public static StereoSequence Create(StereoTrack track, StereoSequenceInfo info)
         {
@@ -37,7 +37,7 @@ namespace BrabeVia
             StereoAudio pcm = StereoAudio.ReadWAV(path);
             if (pcm == null)
                 return null;
-            // 重采样到工程的采样率
+            // Resample to the project's rate
             if (pcm.SamplesPerSec != track.project.samplesPerSec)
                 pcm.ReSample(track.project.samplesPerSec);
             StereoSequence sequence = new StereoSequence(track.project, pcm, name, path);

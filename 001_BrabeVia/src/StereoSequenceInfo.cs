@@ -1,12 +1,12 @@
 namespace BrabeVia
 {
     /// <summary>
-    /// 立体声音频序列信息（工程文件中的Sequence）
+    /// Stereo audio sequence info (a Sequence in the project file)
     /// </summary>
     public class StereoSequenceInfo
     {
         /// <summary>
-        /// 开始位置（tick）
+        /// Start (tick)
         /// </summary>
         public float pos;
         public string name;

@@ -3,27 +3,27 @@ using System;
 namespace BrabeVia
 {
     /// <summary>
-    /// 乐理换算。音高以音分（cent）计：Pitch的值 * 100，A4 = 5700音分 = 440Hz，十二平均律。
-    /// 音名写作"C4"、"C#4"，GetPitch也接受枚举名的写法"Cs4"。
+    /// Music-theory conversions. Pitch in cents: Pitch value * 100, A4 = 5700 cents = 440Hz, equal temperament.
+    /// Names are written "C4", "C#4"; GetPitch also takes the enum spelling "Cs4".
     /// </summary>
     public static class Theory
     {
         /// <summary>
-        /// A4的频率
+        /// Frequency of A4
         /// </summary>
         const float A4Frequency = 440f;
         /// <summary>
-        /// A4的音分
+        /// Cents of A4
         /// </summary>
         const int A4Cents = 5700;
         static readonly string[] Names = { "C", "C#", "D", "D#", "E", "F", "F#", "G", "G#", "A", "A#", "B" };
 
         /// <summary>
-        /// 音名转音高，无法识别时返回Pitch.Count
+        /// Name to pitch; Pitch.Count if not recognised
         /// </summary>
         public static Pitch GetPitch(string name)
         {
-            // "C#4"与枚举名"Cs4"只差'#'；首字母不分大小写。IsDefined只认名字，数字和逗号组合都不算
+            // "C#4" differs from enum name "Cs4" only by '#'; first letter any case. IsDefined takes names only, not numbers or comma lists
             string key = name.Trim().Replace('#', 's');
             if (key.Length == 0)
                 return Pitch.Count;
@@ -32,7 +32,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 音高转音名，如"C#4"
+        /// Pitch to name, e.g. "C#4"
         /// </summary>
         public static string PitchString(Pitch pitch)
         {
@@ -41,7 +41,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 音分转频率（Hz）
+        /// Cents to frequency (Hz)
         /// </summary>
         public static float GetFrequency(short cents)
         {
@@ -49,7 +49,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 音高转频率（Hz）
+        /// Pitch to frequency (Hz)
         /// </summary>
         public static float GetFrequency(Pitch pitch)
         {
@@ -57,7 +57,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 频率（Hz）转音分，四舍五入。没有音高的频率（0、负数或NaN）返回0。
+        /// Frequency (Hz) to cents, rounded. 0 for an unpitched frequency (0, negative or NaN).
         /// </summary>
         public static int GetPitchPercent(float frequency)
         {

@@ -4,24 +4,24 @@ using UnityEngine;
 namespace BrabeVia
 {
     /// <summary>
-    /// 音轨基类（音符轨、单声道音轨、立体声音轨）。
-    /// 增益、声像、静音、独奏保存在音轨面板的控件上（增益滑块 = 分贝 * 10，声像滑块 = 声像 * 100），
-    /// 所以必须先由VSEditor.InstantiateTrack创建TrackPanel，再读写这四个属性。
+    /// Base of tracks (note, mono and stereo tracks).
+    /// Gain, pan, mute and solo live in the track panel's controls (gain slider = dB * 10, pan slider = pan * 100),
+    /// so VSEditor.InstantiateTrack must create the TrackPanel before these four are used.
     /// </summary>
     public abstract class Track
     {
         public static VSEditor VSEditor;
         /// <summary>
-        /// 所属工程
+        /// Owning project
         /// </summary>
         public Project project;
         public string Name;
         /// <summary>
-        /// 音轨面板，由VSEditor.InstantiateTrack设置
+        /// Track panel, set by VSEditor.InstantiateTrack
         /// </summary>
         public TrackPanel TrackPanel;
         /// <summary>
-        /// 音轨显示框，由VSEditor.InstantiateTrack设置
+        /// Track box, set by VSEditor.InstantiateTrack
         /// </summary>
         public TrackBox TrackBox;
         public bool IsSelected;
@@ -33,7 +33,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 增益（分贝）
+        /// Gain (dB)
         /// </summary>
         public float Gain
         {
@@ -41,7 +41,7 @@ namespace BrabeVia
             set => TrackPanel.GainSlider.value = value * 10f;
         }
         /// <summary>
-        /// 声像，-1（左）到1（右）
+        /// Pan, -1 (left) to 1 (right)
         /// </summary>
         public float Pan
         {
@@ -59,21 +59,21 @@ namespace BrabeVia
             set => TrackPanel.Solo.isOn = value;
         }
         /// <summary>
-        /// 是否发声：工程中有独奏音轨时只有独奏音轨发声，否则未静音的音轨发声（独奏优先于静音，与NoteTrack.Render相同）。
-        /// 读取前先调用project.CorrectHasSolo。
+        /// Whether it sounds: with a solo track in the project only solo tracks do, else unmuted ones (solo beats mute, as in NoteTrack.Render).
+        /// Call project.CorrectHasSolo first.
         /// </summary>
         public bool HasVoice => project.HasSolo ? IsSolo : !IsMute;
 
         /// <summary>
-        /// 音轨长度（tick）
+        /// Track length (tick)
         /// </summary>
         public abstract int Duration { get; }
         /// <summary>
-        /// 音轨结束的采样点序号（不含）
+        /// Track end sample index (exclusive)
         /// </summary>
         public abstract int EI { get; }
         /// <summary>
-        /// 音轨头像
+        /// Track head image
         /// </summary>
         public abstract Sprite Head { get; }
         public abstract Color Color { get; set; }
@@ -81,19 +81,19 @@ namespace BrabeVia
         public abstract Color SelectedColor { get; set; }
         public abstract void OnSelectedColorChange(Color color);
         /// <summary>
-        /// 音符或音频序列的个数
+        /// Number of notes or audio sequences
         /// </summary>
         public abstract int Total { get; }
         /// <summary>
-        /// 音轨框中可见范围（left到right，像素）的绘制四边形
+        /// Quads drawn for the visible range of the track box (left to right, pixels)
         /// </summary>
         public abstract List<UIVertex[]> GetVertices(float left, float right);
         /// <summary>
-        /// 从第index个采样点开始num个采样点的立体声交错数据（左、右、左、右……），长度2 * num
+        /// Interleaved stereo data (L, R, L, R...) of num samples from sample index, length 2 * num
         /// </summary>
         public abstract float[] GetFloatData(int index, int num);
         /// <summary>
-        /// 导出音轨为wav，info、index、total、progress报告进度
+        /// Exports the track as wav; info, index, total, progress report progress
         /// </summary>
         public abstract void WriteWAV(string path, out string info, out int index, out int total, out float progress);
     }

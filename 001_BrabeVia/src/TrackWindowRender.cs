@@ -720,13 +720,13 @@ namespace BrabeVia
 
       static VSDX()
       {
-         // 初始化VSDX：两者内容相同，但是不同的对象，因为Syllable.Render按引用区分二者，并改写空白VSDX。
+         // Initialise VSDX: both have the same content but are different objects, since Syllable.Render tells them apart by reference and rewrites the blank VSDX.
          DefaultVSDX = Zero();
          BlankVSDX = Zero();
       }
 
       /// <summary>
-      /// 两帧全为0的VSDX。
+      /// A VSDX of two all-zero frames.
       /// </summary>
       private static VSDX Zero()
       {

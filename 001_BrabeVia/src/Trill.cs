@@ -1,29 +1,29 @@
 namespace BrabeVia
 {
     /// <summary>
-    /// 颤音参数。音符共用同一个默认颤音对象，保存工程时以引用比较判断是否为默认颤音。
+    /// Vibrato parameters. Notes share one default vibrato object; saving tells it apart by reference.
     /// </summary>
     public class Trill
     {
         /// <summary>
-        /// 默认颤音：音符开始0.25秒后，振幅半音的一半，5.5Hz，相位0
+        /// Default vibrato: from 0.25 s into the note, amplitude half a semitone, 5.5Hz, phase 0
         /// </summary>
         public static Trill DefaultTrill = new Trill(0.25f, 0.5f, 5.5f, 0f);
 
         /// <summary>
-        /// 颤音开始时间（秒，从音符开始算起）
+        /// Vibrato start (seconds from the note's start)
         /// </summary>
         public float pos;
         /// <summary>
-        /// 振幅（半音），为0时没有颤音
+        /// Amplitude (semitones); 0 is no vibrato
         /// </summary>
         public float amplitude;
         /// <summary>
-        /// 颤音频率（Hz）
+        /// Vibrato frequency (Hz)
         /// </summary>
         public float frequency;
         /// <summary>
-        /// 初始相位（以π为单位）
+        /// Initial phase (in units of π)
         /// </summary>
         public float phase;
 

@@ -5,59 +5,59 @@ using UnityEngine;
 namespace BrabeVia
 {
     /// <summary>
-    /// 数学与信号处理核心（静态）。
-    /// 刻度约定：音频为 16 位刻度（±32768）；分析用 2048 点 Blackman 窗 + FFT2048，峰值包络为原始 FFT 幅度；
-    /// 合成时 Peaks（= 峰值/2）× Sin（幅度 maxSin）即还原原正弦的幅度；IFFT 的刻度为 maxSin/2，
-    /// 使得某个频点的值 P（及其共轭镜像）合成出幅度 P·maxSin 的正弦，与谐波合成一致。
+    /// Maths and signal-processing core (static).
+    /// Scales: audio is on a 16-bit scale (±32768); analysis uses a 2048-point Blackman window + FFT2048, the peak envelope is the raw FFT magnitude;
+    /// in synthesis Peaks (= peak/2) × Sin (amplitude maxSin) restores the original sine's amplitude; the IFFT's scale is maxSin/2,
+    /// so a bin of value P (and its conjugate mirror) makes a sine of amplitude P·maxSin, as harmonic synthesis does.
     /// </summary>
     public static class VSMath
     {
         #region 由 Init 建立的表
         /// <summary>
-        /// 当前采样率
+        /// Current sample rate
         /// </summary>
         public static int SamplesPerSec { get; private set; }
         /// <summary>
-        /// 1024 点频谱每赫兹的频点数：1024 / SamplesPerSec
+        /// Bins per hertz of a 1024-point spectrum: 1024 / SamplesPerSec
         /// </summary>
         public static float hr { get; private set; }
         /// <summary>
-        /// 正弦表的幅度：4 / Σw（2048 点 Blackman 窗），FFT2048 幅度 × maxSin / 2 即正弦幅度
+        /// Sine table amplitude: 4 / Σw (2048-point Blackman window); FFT2048 magnitude × maxSin / 2 is the sine's amplitude
         /// </summary>
         public static float maxSin { get; private set; }
         /// <summary>
-        /// 噪声谱的个数
+        /// Number of noise spectra
         /// </summary>
         public static int NoiseCount { get; private set; }
         /// <summary>
-        /// NoiseCount 个 1024 点随机相位噪声谱：单位幅度，共轭对称（[1024-i] = conj([i])），[0] = 0，[512] = ±1
+        /// NoiseCount 1024-point random-phase noise spectra: unit magnitude, conjugate-symmetric ([1024-i] = conj([i])), [0] = 0, [512] = ±1
         /// </summary>
         public static Complex[][] Noises { get; private set; }
         /// <summary>
-        /// 256 行噪声权重：第 q 行的第 i-1 个值是频点 i 的权重；行长之后的频点权重为 1
+        /// 256 rows of noise weights: value i-1 of row q weights bin i; bins past the row's end weigh 1
         /// </summary>
         public static float[][] Q { get; private set; }
         /// <summary>
-        /// 1024 点合成窗（周期 Hann，即两项余弦窗），跳步 512 叠加后恒为 1
+        /// 1024-point synthesis window (periodic Hann, a two-term cosine window); overlapped at hop 512 it sums to 1
         /// </summary>
         public static float[] Blackman2CosWin { get; private set; }
 
         /// <summary>
-        /// 正弦表：sinTable[k] = maxSin·sin(2πk/SamplesPerSec)，多一个点用于插值回绕
+        /// Sine table: sinTable[k] = maxSin·sin(2πk/SamplesPerSec), one extra point for interpolation at the wrap
         /// </summary>
         private static float[] sinTable;
         /// <summary>
-        /// 噪声包络刻度：使方差 σ² 的白噪声经 GetPeakAndValley/2 存储、再经 IFFT+Hann 叠加后仍约为 σ
+        /// Noise envelope scale: white noise of variance σ², stored via GetPeakAndValley/2 and overlapped via IFFT+Hann, stays about σ
         /// </summary>
         private static float noiseScale;
 
         /// <summary>
-        /// 噪声谱个数与随机种子（固定，使每次渲染一致）
+        /// Number of noise spectra and random seed (fixed, so every render is the same)
         /// </summary>
         private const int noiseCount = 64;
         private const int noiseSeed = 20200707;
         /// <summary>
-        /// Q 表：谐波带以下保留的噪声比例，以及从该比例升到 1 的过渡宽度（频点）
+        /// Q table: share of noise kept below the harmonic band, and the width (bins) of the ramp from it up to 1
         /// </summary>
         private const float qFloor = 1 / 32f;
         private const float qRamp = 8f;
@@ -67,7 +67,7 @@ namespace BrabeVia
             SamplesPerSec = samplesPerSec;
             hr = 1024f / samplesPerSec;
 
-            // 分析窗（2048 点 Blackman）的和 Σw 与平方和 Σw²
+            // Sum Σw and square sum Σw² of the analysis window (2048-point Blackman)
             List<float> window = BlackmanWin(2048);
             float winSum = 0, winSquareSum = 0;
             for (int i = 0; i < window.Count; i++)
@@ -75,29 +75,29 @@ namespace BrabeVia
                 winSum += window[i];
                 winSquareSum += window[i] * window[i];
             }
-            // 幅度 A 的正弦在 FFT2048 中的峰值为 A·Σw/2，存储值为其一半，故 maxSin = 4/Σw
+            // A sine of amplitude A peaks at A·Σw/2 in FFT2048, half of that is stored, so maxSin = 4/Σw
             maxSin = 4f / winSum;
-            // 噪声：|X|均方根 = σ·sqrt(Σw²)；合成均方根 = sqrt(0.75)·(maxSin/2)·32·(包络/2)，两者相等得此刻度
+            // Noise: RMS of |X| = σ·sqrt(Σw²); synthesis RMS = sqrt(0.75)·(maxSin/2)·32·(envelope/2); equal RMS gives this scale
             noiseScale = winSum / (float)Math.Sqrt(winSquareSum * 1024 * 0.75);
 
-            // 正弦表，一个周期 = SamplesPerSec 个点
+            // Sine table, one period = SamplesPerSec points
             sinTable = new float[samplesPerSec + 1];
             for (int i = 0; i <= samplesPerSec; i++)
                 sinTable[i] = maxSin * (float)Math.Sin(2 * Math.PI * i / samplesPerSec);
 
-            // 合成窗：w(n) = 0.5 - 0.5·cos(2πn/1024)
+            // Synthesis window: w(n) = 0.5 - 0.5·cos(2πn/1024)
             Blackman2CosWin = new float[1024];
             for (int i = 0; i < 1024; i++)
                 Blackman2CosWin[i] = 0.5f - 0.5f * (float)Math.Cos(2 * Math.PI * i / 1024);
 
-            // 随机相位噪声谱（固定种子）
+            // Random-phase noise spectra (fixed seed)
             NoiseCount = noiseCount;
             Noises = new Complex[noiseCount][];
             System.Random random = new System.Random(noiseSeed);
             for (int n = 0; n < noiseCount; n++)
             {
                 Complex[] noise = new Complex[1024];
-                // 直流为 0，避免噪声帧带来直流偏移
+                // DC is 0, so noise frames add no DC offset
                 noise[0] = new Complex(0, 0);
                 for (int i = 1; i < 512; i++)
                 {
@@ -109,8 +109,8 @@ namespace BrabeVia
                 Noises[n] = noise;
             }
 
-            // Q 表：第 q 行对应浊音截止 ZE = 16000·(255-q)/255 Hz（Syllable 中 q = 255 - min(1, ZE/16000)·(255-GWL)），
-            // 截止频点 c = ZE·hr 以下只保留 qFloor 的噪声，在 [c-qRamp, c] 上线性升到 1
+            // Q table: row q is for voiced cutoff ZE = 16000·(255-q)/255 Hz (Syllable has q = 255 - min(1, ZE/16000)·(255-GWL)),
+            // below cutoff bin c = ZE·hr only qFloor of the noise is kept, rising linearly to 1 over [c-qRamp, c]
             Q = new float[256][];
             for (int q = 0; q < 256; q++)
             {
@@ -126,7 +126,7 @@ namespace BrabeVia
 
         #region 通用
         /// <summary>
-        /// 线性插值：a + (b - a)·t
+        /// Linear interpolation: a + (b - a)·t
         /// </summary>
         public static float LineLerp(float a, float b, float t)
         {
@@ -138,7 +138,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 限制在 [min, max] 之内
+        /// Clamps to [min, max]
         /// </summary>
         public static int LimitRange(int value, int min, int max)
         {
@@ -154,7 +154,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 非负取模：结果在 [0, b)
+        /// Non-negative modulo: result in [0, b)
         /// </summary>
         public static int Mod(int a, int b)
         {
@@ -167,7 +167,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 求和
+        /// Sum
         /// </summary>
         public static float Sum(float[] values)
         {
@@ -185,7 +185,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 平均频率：只计大于 0 的值（0 为补位或无声帧），全为 0 时返回 0
+        /// Average frequency of the values above 0 (0 is padding or a silent frame); 0 if all are 0
         /// </summary>
         public static float Average(List<float> frequency)
         {
@@ -203,7 +203,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 浊音帧（zEnd > 0）的平均频率；没有浊音帧时退回所有正值的平均，全为 0 时返回 0
+        /// Average frequency of voiced frames (zEnd > 0); without any, of all positive values; 0 if all are 0
         /// </summary>
         public static float Average(List<float> frequency, List<float> zEnd)
         {
@@ -226,7 +226,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 新列表：a 之后接 b
+        /// New list: a followed by b
         /// </summary>
         public static List<Syllable> ConnectList(List<Syllable> a, List<Syllable> b)
         {
@@ -238,7 +238,7 @@ namespace BrabeVia
 
         #region 曲线
         /// <summary>
-        /// 折线在 x 处的 y 值（点按 x 排列），两端之外取端点值
+        /// y of the polyline at x (points sorted by x); outside the ends, the end value
         /// </summary>
         public static float GetValue(List<Vector2> points, float x)
         {
@@ -256,7 +256,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// y 从 [0,1] 映射到 [from, to]：y' = from + y·(to - from)，x 不变
+        /// Maps y from [0,1] to [from, to]: y' = from + y·(to - from), x unchanged
         /// </summary>
         public static List<Vector2> ToScaled(List<Vector2> points, float from, float to)
         {
@@ -267,7 +267,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// y 归一化到 [0,1]：首点为 0、末点为 1（ToScaled 的逆），首末相同时为 0，x 不变
+        /// Normalises y to [0,1]: first point 0, last 1 (inverse of ToScaled), 0 if first equals last; x unchanged
         /// </summary>
         public static List<Vector2> ToNormalized(List<Vector2> points)
         {
@@ -275,7 +275,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// y 归一化到 [0,height]：首点为 0、末点为 height，x 不变
+        /// Normalises y to [0,height]: first point 0, last height; x unchanged
         /// </summary>
         public static List<Vector2> ToNormalized(List<Vector2> points, float height)
         {
@@ -290,7 +290,7 @@ namespace BrabeVia
 
         #region 绘制
         /// <summary>
-        /// 矩形四顶点，绕矩形依次为 (x0,y0) (x1,y0) (x1,y1) (x0,y1)
+        /// A rectangle's four vertices, in order around it: (x0,y0) (x1,y0) (x1,y1) (x0,y1)
         /// </summary>
         public static UIVertex[] GetQuad(float x0, float x1, float y0, float y1, Color color)
         {
@@ -304,7 +304,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 从 from 到 to、宽 width 的粗线段：两端各沿法线偏移 ±width/2，绕矩形依次排列
+        /// Thick segment from from to to, width wide: each end offset ±width/2 along the normal, in order around it
         /// </summary>
         public static UIVertex[] GetQuad(Vector2 from, Vector2 to, Color color, float width)
         {
@@ -332,7 +332,7 @@ namespace BrabeVia
 
         #region 参数曲线（字节）
         /// <summary>
-        /// 力度：线性增益 (dyn/128)²，128 为 1，0 为静音，255 约 +12 dB
+        /// Dynamics: linear gain (dyn/128)², 1 at 128, silent at 0, about +12 dB at 255
         /// </summary>
         public static float DYN(byte dyn)
         {
@@ -341,7 +341,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// DYN 的逆（分贝）：dyn = 128·10^(dB/40)，取整并限制在 0..255
+        /// Inverse of DYN (decibels): dyn = 128·10^(dB/40), rounded and clamped to 0..255
         /// </summary>
         public static byte SVLoudness2DYN(double loudness)
         {
@@ -349,7 +349,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 气声（清音部分）增益：2^((bre-128)/64)，128 为 1，范围约 ±12 dB
+        /// Breath (unvoiced part) gain: 2^((bre-128)/64), 1 at 128, range about ±12 dB
         /// </summary>
         public static float BRE(byte bre)
         {
@@ -357,7 +357,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 浊音增益：voc/255，气声高于 128 时再乘 2^(-(bre-128)/128)（气声越重浊音越弱，255 时减半）
+        /// Voiced gain: voc/255, times 2^(-(bre-128)/128) when breath is above 128 (more breath, weaker voice; half at 255)
         /// </summary>
         public static float VOC(byte voc, byte bre)
         {
@@ -365,7 +365,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 嘶吼的音高抖动（音分）：±50·gwl/255 音分的粗糙低频调制，gwl 为 0 时为 0
+        /// Growl pitch jitter (cents): a rough low-frequency modulation of ±50·gwl/255 cents; 0 when gwl is 0
         /// </summary>
         public static float GWL(byte gwl, int sampleIndex)
         {
@@ -373,7 +373,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 嘶吼的浊音幅度调制：1 - 0.5·gwl/255·(0.5 + 0.5·调制)，gwl 为 0 时为 1
+        /// Growl amplitude modulation of the voice: 1 - 0.5·gwl/255·(0.5 + 0.5·modulation); 1 when gwl is 0
         /// </summary>
         public static float AIR(byte gwl, int sampleIndex)
         {
@@ -381,7 +381,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 嘶吼调制信号（-1..1）：0.6·sin(2π·29t) + 0.4·sin(2π·47t)，t 为秒
+        /// Growl modulation signal (-1..1): 0.6·sin(2π·29t) + 0.4·sin(2π·47t), t in seconds
         /// </summary>
         private static float Growl(int sampleIndex)
         {
@@ -390,7 +390,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 性别（共振峰移动）：输出频点 bin 读取源频点 bin·2^((gen-128)/256)（128 不变，越大共振峰越低），上限 511.999
+        /// Gender (formant shift): output bin reads source bin·2^((gen-128)/256) (no change at 128, higher is lower formants), at most 511.999
         /// </summary>
         public static float GEN(byte gen, float bin)
         {
@@ -399,7 +399,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 第 0..count 次谐波（频率 i·averageF）经 GEN 后的 1024 点频点位置
+        /// 1024-point bin positions after GEN of harmonics 0..count (frequency i·averageF)
         /// </summary>
         public static float[] GEN(byte gen, float averageF, int count)
         {
@@ -410,7 +410,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 亮度：高架滤波，增益 1 + (G-1)·f²/(f²+2000²)，G = 2^((bri-128)/64)（约 ±12 dB），f = i·averageF，原地修改第 1.. 次谐波
+        /// Brightness: high shelf, gain 1 + (G-1)·f²/(f²+2000²), G = 2^((bri-128)/64) (about ±12 dB), f = i·averageF; changes harmonics 1.. in place
         /// </summary>
         public static void BRI(byte bri, float averageF, float[] harmonics)
         {
@@ -423,7 +423,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 张力：第 harmonic 次谐波乘 harmonic^((str-128)/256)（255 时每倍频程约 +3 dB，0 时约 -3 dB）
+        /// Tension: harmonic number harmonic times harmonic^((str-128)/256) (about +3 dB per octave at 255, -3 dB at 0)
         /// </summary>
         public static float STR(byte str, int harmonic)
         {
@@ -433,7 +433,7 @@ namespace BrabeVia
 
         #region 合成
         /// <summary>
-        /// 查表正弦：maxSin·sin(2π·phase/SamplesPerSec)，phase 以“累计赫兹”为单位，任意大小都回绕
+        /// Table sine: maxSin·sin(2π·phase/SamplesPerSec), phase in accumulated hertz, wrapped at any size
         /// </summary>
         public static float Sin(float phase)
         {
@@ -445,7 +445,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 变调平衡：比录音高 pfpc 音分时每个谐波乘 2^(pfpc/2400)（等功率补偿：高一个八度谐波数减半），限制在 ±2 个八度
+        /// Pitch-shift balance: pfpc cents above the recording, each harmonic times 2^(pfpc/2400) (equal power: an octave up halves the harmonics), clamped to ±2 octaves
         /// </summary>
         public static float Balance(int pfpc, int harmonic)
         {
@@ -453,7 +453,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 截止比：min(1, 唱出频率/录音频率)，低于录音音高时谐波数按比例减少
+        /// Cutoff ratio: min(1, sung frequency/recorded frequency); below the recorded pitch the harmonics shrink in proportion
         /// </summary>
         public static float CR(float ratio)
         {
@@ -461,7 +461,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 低于录音音高时的高频衰减：harmonic^(0.5·log2(cr))（每低一个八度，谐波每倍频程约 -3 dB），cr = 1 时为 1
+        /// High roll-off below the recorded pitch: harmonic^(0.5·log2(cr)) (each octave down, about -3 dB per octave), 1 when cr = 1
         /// </summary>
         public static float Drop(int harmonic, float cr)
         {
@@ -469,7 +469,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 逆 FFT（点数 = spectrum.Length，合成时为 1024），取实部，乘 maxSin/2
+        /// Inverse FFT (spectrum.Length points, 1024 in synthesis), real part, times maxSin/2
         /// </summary>
         public static List<float> IFFT(Complex[] spectrum)
         {
@@ -492,7 +492,7 @@ namespace BrabeVia
 
         #region 分析
         /// <summary>
-        /// 周期 Blackman 窗：0.42 - 0.5·cos(2πn/N) + 0.08·cos(4πn/N)
+        /// Periodic Blackman window: 0.42 - 0.5·cos(2πn/N) + 0.08·cos(4πn/N)
         /// </summary>
         public static List<float> BlackmanWin(int length)
         {
@@ -503,7 +503,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 帧数：(n - win)/hop + 1
+        /// Frame count: (n - win)/hop + 1
         /// </summary>
         public static int GetFrameCount(int sampleCount, int winLen, int hop)
         {
@@ -511,7 +511,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 取 data[start..start+count)，超出数据的部分补 0
+        /// data[start..start+count), 0 past the data
         /// </summary>
         public static List<float> GetRange(List<float> data, int start, int count)
         {
@@ -522,7 +522,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 逐点相乘
+        /// Pointwise product
         /// </summary>
         public static List<float> Multiply(List<float> window, List<float> data)
         {
@@ -533,7 +533,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 2048 点正向 FFT（不缩放）：X[k] = Σ x[n]·e^(-2πikn/2048)
+        /// 2048-point forward FFT (unscaled): X[k] = Σ x[n]·e^(-2πikn/2048)
         /// </summary>
         public static Complex[] FFT2048(List<float> data)
         {
@@ -549,9 +549,9 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 峰值包络与谷值包络（spectrum.Length/2 + 1 个频点）。
-        /// 浊音带（f > 0 且频率不高于 zEnd）内：峰值为各次谐波峰（对数抛物线插值）的原始幅度连线，谷值为相邻谐波间最小幅度·noiseScale/√2 的连线；
-        /// 其余（含 f ≤ 0）：整体包络 = ±8 频点内的均方根幅度·noiseScale，谷值为其 1/√2
+        /// Peak and valley envelopes (spectrum.Length/2 + 1 bins).
+        /// In the voiced band (f > 0, up to zEnd): peak joins the raw magnitudes of the harmonic peaks (log-parabolic interpolation), valley joins the minimum magnitude·noiseScale/√2 between neighbouring harmonics;
+        /// elsewhere (and when f ≤ 0): overall envelope = RMS magnitude within ±8 bins·noiseScale, valley 1/√2 of it
         /// </summary>
         public static (float[] peak, float[] valley) GetPeakAndValley(Complex[] spectrum, float f, int samplesPerSec, float zEnd)
         {
@@ -560,7 +560,7 @@ namespace BrabeVia
             for (int i = 0; i <= half; i++)
                 mag[i] = spectrum[i].Norm;
 
-            // 整体包络（平滑后的均方根幅度）
+            // Overall envelope (smoothed RMS magnitude)
             double[] prefix = new double[half + 2];
             for (int i = 0; i <= half; i++)
                 prefix[i + 1] = prefix[i] + (double)mag[i] * mag[i];
@@ -578,7 +578,7 @@ namespace BrabeVia
             if (f <= 0 || zEnd <= f)
                 return (peak, valley);
 
-            // 浊音带：谐波峰
+            // Voiced band: harmonic peaks
             float binPerHz = spectrum.Length / (float)samplesPerSec;
             float f0Bin = f * binPerHz;
             float top = Math.Min(zEnd, samplesPerSec / 2f) * binPerHz;
@@ -594,7 +594,7 @@ namespace BrabeVia
                 int m = lo;
                 for (int i = lo + 1; i <= hi; i++)
                     if (mag[i] > mag[m]) m = i;
-                // 对数幅度的抛物线插值：p = 0.5(a-c)/(a-2b+c)，峰值 = exp(b - 0.25(a-c)p)
+                // Parabolic interpolation of log magnitude: p = 0.5(a-c)/(a-2b+c), peak = exp(b - 0.25(a-c)p)
                 double a = Math.Log(mag[m - 1] + 1e-20), b = Math.Log(mag[m] + 1e-20), c = Math.Log(mag[m + 1] + 1e-20);
                 double d = a - 2 * b + c;
                 double p = d < 0 ? LimitRange(0.5 * (a - c) / d, -0.5, 0.5) : 0;
@@ -604,7 +604,7 @@ namespace BrabeVia
             if (peakX.Count == 0)
                 return (peak, valley);
 
-            // 浊音带：谐波之间的谷
+            // Voiced band: valleys between harmonics
             List<float> valleyX = new List<float>(), valleyY = new List<float>();
             for (int k = 0; k + 1 < peakX.Count; k++)
             {
@@ -617,7 +617,7 @@ namespace BrabeVia
             }
             if (valleyX.Count == 0)
             {
-                // 只有一个谐波时取带内最小幅度
+                // With one harmonic, the band's minimum magnitude
                 int m = 1;
                 for (int i = 2; i <= top && i <= half; i++)
                     if (mag[i] < mag[m]) m = i;
@@ -635,7 +635,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 折线插值（x 递增，逐点递增地调用），两端之外取端点值；k 为最后一个 xs[k] &lt; x 的点，从 -1 开始
+        /// Polyline interpolation (x increasing, called with increasing x), end values outside; k is the last point with xs[k] &lt; x, from -1
         /// </summary>
         private static float Interpolate(List<float> xs, List<float> ys, ref int k, float x)
         {
@@ -649,8 +649,8 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 基频轨迹：每 512 点一帧，第 j 帧以 (j+1)·512 为中心取 2048 点，在 [f/√2, f·√2] 内找归一化自相关的最大值（抛物线插值）；
-        /// 能量过低或相关 &lt; 0.5 的帧沿用上一帧（开头用 f）；结果限制在 [fs/1024, fs/2]
+        /// Pitch track: a frame per 512 points, frame j takes 2048 points centred on (j+1)·512 and finds the peak of normalised autocorrelation in [f/√2, f·√2] (parabolic interpolation);
+        /// frames too quiet or with correlation &lt; 0.5 keep the previous frame's (f at the start); results clamped to [fs/1024, fs/2]
         /// </summary>
         public static List<float> GetFrequency(List<float> data, float f, int samplesPerSec)
         {
@@ -683,13 +683,13 @@ namespace BrabeVia
                     x[i] -= mean;
                     prefix[i + 1] = prefix[i] + x[i] * x[i];
                 }
-                // 均方根小于 1（16 位刻度）视为静音
+                // RMS below 1 (16-bit scale) is silence
                 if (prefix[winLen] / winLen < 1)
                 {
                     result.Add(last);
                     continue;
                 }
-                // 归一化自相关 r(τ) = Σx[n]x[n+τ] / sqrt(Σx[n]²·Σx[n+τ]²)
+                // Normalised autocorrelation r(τ) = Σx[n]x[n+τ] / sqrt(Σx[n]²·Σx[n+τ]²)
                 for (int lag = minLag - 1; lag <= maxLag + 1; lag++)
                 {
                     double sum = 0;
@@ -715,7 +715,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 重采样：Hann 窗 sinc 插值，每侧 quality 个过零点，降采样时截止频率为 toFs/2；按权重和归一化。长度 = n·toFs/fromFs
+        /// Resampling: Hann-windowed sinc, quality zero crossings a side, cutoff toFs/2 when downsampling; normalised by weight sum. Length = n·toFs/fromFs
         /// </summary>
         public static float[] ReSample(float[] data, int fromFs, int toFs, int quality)
         {
@@ -745,12 +745,12 @@ namespace BrabeVia
         #endregion
 
         /// <summary>
-        /// 原地基 2 FFT（长度为 2 的幂），sign = -1 正变换，+1 逆变换（不缩放）
+        /// In-place radix-2 FFT (length a power of 2), sign = -1 forward, +1 inverse (unscaled)
         /// </summary>
         private static void FFT(double[] re, double[] im, int sign)
         {
             int n = re.Length;
-            // 位反转重排
+            // Bit-reversal reordering
             for (int i = 1, j = 0; i < n; i++)
             {
                 int bit = n >> 1;
@@ -763,7 +763,7 @@ namespace BrabeVia
                     t = im[i]; im[i] = im[j]; im[j] = t;
                 }
             }
-            // 蝶形运算
+            // Butterflies
             for (int len = 2; len <= n; len <<= 1)
             {
                 double angle = sign * 2 * Math.PI / len;

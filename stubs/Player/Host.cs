@@ -293,7 +293,6 @@ namespace Player
                 Send<IPointerExitHandler>(tr.gameObject, h => h.OnPointerExit(e));
             }
             hovered = go;
-            e.pointerEnter = go;
             for (Transform tr = go != null ? go.transform : null; tr != null; tr = tr.parent)
             {
                 if (common != null && tr == common.transform)
@@ -324,7 +323,6 @@ namespace Player
             for (int s = 1; s <= steps; s++)
             {
                 Vector2 p = from + (to - from) * ((float)s / steps);
-                e.delta = p - e.position;
                 e.position = p;
                 Input.mousePosition = p;
                 if (e.pointerDrag != null)
@@ -359,10 +357,8 @@ namespace Player
             {
                 button = button,
                 position = pos,
-                pressPosition = pos,
                 clickCount = clickCount,
                 eligibleForClick = true,
-                pointerEnter = go,
             };
             Input.SetMouseButton((int)button, true);
             GameObject press = SendUp<IPointerDownHandler>(go, h => h.OnPointerDown(e));
@@ -396,7 +392,7 @@ namespace Player
             MoveTo(go, pos);
             Vector2 delta = new Vector2(0, dy);
             Input.mouseScrollDelta = delta;
-            PointerEventData e = new PointerEventData { position = pos, scrollDelta = delta, pointerEnter = go };
+            PointerEventData e = new PointerEventData { position = pos, scrollDelta = delta };
             SendUp<IScrollHandler>(go, h => h.OnScroll(e));
             Engine.FlushDestroyed();
             Engine.RunFrame();
@@ -607,10 +603,6 @@ namespace Player
             if (c is Graphic graphic)
             {
                 s += " verts=" + graphic.BuiltMesh.currentVertCount;
-            }
-            if (c is Behaviour behaviour && !behaviour.enabled)
-            {
-                s += " disabled";
             }
             return s;
         }

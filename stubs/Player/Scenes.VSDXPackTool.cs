@@ -1,5 +1,4 @@
 // Stand-in for the game engine's player: the scene of the VSDXPackTool program.
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 using V = Player.VoiceBankUi;

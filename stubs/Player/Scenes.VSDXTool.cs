@@ -1,5 +1,4 @@
 // Stand-in for the game engine's player: the scene of the VSDXTool program.
-using System;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

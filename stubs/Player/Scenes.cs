@@ -17,7 +17,6 @@ namespace Player
     {
         public static readonly Dictionary<string, Action> All = new Dictionary<string, Action>(StringComparer.OrdinalIgnoreCase)
         {
-            { "empty", Empty },
             { "editor", Editor },
             { "vsdxtool", VSDXTool },
             { "vsdxpacktool", VSDXPackTool },
@@ -27,11 +26,6 @@ namespace Player
         };
 
         public static IEnumerable<string> Names => All.Keys;
-
-        /// <summary>No objects at all.</summary>
-        public static void Empty()
-        {
-        }
 
         // ---- helpers for scene builders ----
 
@@ -65,15 +59,11 @@ namespace Player
             return Ui(name, root.transform, components);
         }
 
-        /// <summary>
-        /// Position (its anchoredPosition in the parent), size and pivot of a UI object; the anchors
-        /// sit on the pivot.
-        /// </summary>
+        /// <summary>Position (its anchoredPosition in the parent), size and pivot of a UI object.</summary>
         public static GameObject Place(GameObject go, float x, float y, float w, float h, float pivotX = 0, float pivotY = 0)
         {
             RectTransform rect = (RectTransform)go.transform;
             rect.pivot = new Vector2(pivotX, pivotY);
-            rect.anchorMin = rect.anchorMax = rect.pivot;
             rect.sizeDelta = new Vector2(w, h);
             rect.anchoredPosition = new Vector2(x, y);
             return go;

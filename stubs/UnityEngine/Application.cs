@@ -5,9 +5,8 @@ using System.IO;
 namespace UnityEngine
 {
     /// <summary>
-    /// Paths are folders under RootPath (default: the current directory), with '/' separators:
-    /// dataPath = Root/Data, streamingAssetsPath = Root/Data/StreamingAssets,
-    /// persistentDataPath = Root/PersistentData (created when asked), temporaryCachePath = Root/Temp.
+    /// persistentDataPath is Root/PersistentData under RootPath (default: the current directory),
+    /// with '/' separators, created when asked.
     /// </summary>
     public static class Application
     {
@@ -21,10 +20,6 @@ namespace UnityEngine
 
         private static string Root => RootPath.Replace('\\', '/').TrimEnd('/');
 
-        public static string dataPath => Root + "/Data";
-        public static string streamingAssetsPath => dataPath + "/StreamingAssets";
-        public static string temporaryCachePath => Root + "/Temp";
-
         public static string persistentDataPath
         {
             get
@@ -34,8 +29,6 @@ namespace UnityEngine
                 return path;
             }
         }
-
-        public static bool isPlaying => true;
 
         /// <summary>Asks the host to stop after the current event (Engine.QuitRequested).</summary>
         public static void Quit()

@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public enum AudioType
     {
-        UNKNOWN,
         WAV,
         MPEG,
     }
@@ -19,7 +18,6 @@ namespace UnityEngine
         public int samples { get; private set; }
         public int channels { get; private set; }
         public int frequency { get; private set; }
-        public float length => frequency > 0 ? (float)samples / frequency : 0;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {

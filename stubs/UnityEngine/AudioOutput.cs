@@ -6,12 +6,12 @@ namespace UnityEngine
 {
     /// <summary>
     /// One output for the process: 44100 Hz, 2 channels. Each pull of a block, for every active
-    /// enabled AudioSource: a buffer of zeros gets the source's clip samples when it plays, then
-    /// every enabled MonoBehaviour on the same GameObject that declares
+    /// AudioSource: a buffer of zeros gets the source's clip samples when it plays, then
+    /// every MonoBehaviour on the same GameObject that declares
     /// OnAudioFilterRead(float[] data, int channels) is called with it, in component order
     /// (whether the source plays or not); the buffers of all sources are summed.
     /// What was pulled is appended to Samples (interleaved) until Clear().
-    /// Engine.RunFrame pulls the frame's elapsed time (Time.deltaTime) in 1024-frame blocks;
+    /// Engine.RunFrame pulls the frame's elapsed time (Engine.FrameTime) in 1024-frame blocks;
     /// Pull can also be called directly. Everything runs on the caller's thread.
     /// </summary>
     public static class AudioOutput
@@ -54,10 +54,6 @@ namespace UnityEngine
             {
                 foreach (AudioSource source in go.GetComponents<AudioSource>())
                 {
-                    if (!source.enabled)
-                    {
-                        continue;
-                    }
                     Array.Clear(data, 0, data.Length);
                     source.Render(data, Channels, SampleRate);
                     foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())

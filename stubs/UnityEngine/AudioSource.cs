@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     /// <summary>
     /// Plays its clip from the current position (time / timeSamples) when AudioOutput pulls
-    /// samples. Stop() and the end of a non-looping clip go back to 0; Pause() keeps the position.
+    /// samples. The end of the clip goes back to 0; Pause() keeps the position.
     /// </summary>
     public sealed class AudioSource : Behaviour
     {
@@ -13,9 +13,6 @@ namespace UnityEngine
         internal double m_Position;
         [System.NonSerialized]
         private bool m_Playing;
-
-        public bool loop;
-        public float volume = 1;
 
         public AudioClip clip
         {
@@ -36,11 +33,7 @@ namespace UnityEngine
             set => m_Position = value;
         }
 
-        public float time
-        {
-            get => m_Clip != null ? (float)(m_Position / m_Clip.frequency) : 0;
-            set => m_Position = m_Clip != null ? (double)value * m_Clip.frequency : 0;
-        }
+        public float time => m_Clip != null ? (float)(m_Position / m_Clip.frequency) : 0;
 
         public void Play()
         {
@@ -50,17 +43,6 @@ namespace UnityEngine
         public void Pause()
         {
             m_Playing = false;
-        }
-
-        public void UnPause()
-        {
-            m_Playing = true;
-        }
-
-        public void Stop()
-        {
-            m_Playing = false;
-            m_Position = 0;
         }
 
         /// <summary>Writes the clip into data (interleaved, outputChannels) at the output rate, advancing the position.</summary>
@@ -76,21 +58,14 @@ namespace UnityEngine
             {
                 if (m_Position >= m_Clip.samples)
                 {
-                    if (loop && m_Clip.samples > 0)
-                    {
-                        m_Position -= m_Clip.samples;
-                    }
-                    else
-                    {
-                        m_Playing = false;
-                        m_Position = 0;
-                        return;
-                    }
+                    m_Playing = false;
+                    m_Position = 0;
+                    return;
                 }
                 int frame = (int)m_Position;
                 for (int c = 0; c < outputChannels; c++)
                 {
-                    data[i * outputChannels + c] = m_Clip.Sample(frame, c) * volume;
+                    data[i * outputChannels + c] = m_Clip.Sample(frame, c);
                 }
                 m_Position += step;
             }

@@ -5,6 +5,5 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1;
         public bool blocksRaycasts { get; set; } = true;
-        public bool interactable { get; set; } = true;
     }
 }

@@ -17,20 +17,13 @@ namespace UnityEngine
     /// </summary>
     internal static class Clone
     {
-        internal static Object Instantiate(Object original, Transform parent, bool worldSpace)
+        internal static Object Instantiate(Object original, Transform parent)
         {
             if ((object)original == null || original.m_Destroyed)
             {
                 throw new ArgumentException("The Object you want to instantiate is null.");
             }
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source == null)
-            {
-                Object shallow = (Object)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(original, null);
-                shallow.m_DestroyPending = false;
-                shallow.name = original.name + "(Clone)";
-                return shallow;
-            }
 
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
             GameObject copy = CreateTree(source, map);
@@ -43,12 +36,7 @@ namespace UnityEngine
             }
             copy.name = source.name + "(Clone)";
 
-            Vector3 world = source.transform.position;
-            copy.transform.Attach(parent, -1);
-            if (worldSpace)
-            {
-                copy.transform.position = world;
-            }
+            copy.transform.Attach(parent);
             if (copy.activeInHierarchy)
             {
                 Engine.HierarchyActiveChanged(copy, true);

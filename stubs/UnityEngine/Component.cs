@@ -12,27 +12,8 @@ namespace UnityEngine
         public Transform transform => m_GameObject?.m_Transform;
 
         /// <summary>The GameObject's name.</summary>
-        public override string name
-        {
-            get => m_GameObject != null ? m_GameObject.name : base.name;
-            set
-            {
-                if (m_GameObject != null)
-                {
-                    m_GameObject.name = value;
-                }
-                else
-                {
-                    base.name = value;
-                }
-            }
-        }
+        public override string name => m_GameObject != null ? m_GameObject.name : base.name;
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
     }
 }

@@ -12,29 +12,29 @@ namespace UnityEngine
     /// <summary>
     /// The engine's main loop, driven by the host (there is no engine of its own here).
     /// RunFrame() runs one frame in the engine's order:
-    ///   1. Time advances (Time.deltaTime = FrameTime, or the real elapsed time when FrameTime is 0);
-    ///   2. Start on every enabled behaviour of an active object that has not started;
-    ///   3. Update on every active enabled started behaviour (tree order: roots, then children depth-first);
-    ///   4. one step of each running coroutine (yield null, nested IEnumerator, Coroutine,
-    ///      WaitForSeconds, AsyncOperation);
+    ///   1. Time.frameCount advances;
+    ///   2. Start on every behaviour of an active object that has not started;
+    ///   3. Update on every active started behaviour (tree order: roots, then children depth-first);
+    ///   4. one step of each running coroutine (yield null, AsyncOperation);
     ///   5. LateUpdate;
-    ///   6. canvas rebuild: OnPopulateMesh on every dirty active enabled Graphic;
-    ///   7. audio: AudioOutput pulls the frame's elapsed time in 1024-frame blocks;
-    ///   8. the frame's key and mouse "down"/"up" states and the scroll delta are cleared.
-    /// LoadScene(build) stands in for loading a scene file: while build runs, Awake/OnEnable wait,
+    ///   6. canvas rebuild: OnPopulateMesh on every dirty active Graphic;
+    ///   7. audio: AudioOutput pulls FrameTime seconds in 1024-frame blocks;
+    ///   8. the frame's key and mouse "down" states and the scroll delta are cleared.
+    /// LoadScene(build) stands in for loading a scene file: while build runs, Awake waits,
     /// and each component added gets its null serialized fields (public or [SerializeField]:
     /// string, array, List, UnityEvent) filled as the engine's deserializer would; then the
-    /// waiting behaviours get Awake/OnEnable in order.
-    /// Objects given to Destroy go at the end of each phase. Awake and OnEnable run at once when a
+    /// waiting behaviours get Awake in order.
+    /// Objects given to Destroy go at the end of each phase. Awake runs at once when a
     /// MonoBehaviour is added to an active object, when an inactive one becomes active, and on
-    /// Instantiate. An exception thrown by a message is written to Log and the loop goes on.
+    /// Instantiate; OnDisable when an active one becomes inactive. An exception thrown by a
+    /// message is written to Log and the loop goes on.
     /// </summary>
     public static class Engine
     {
         /// <summary>Where Debug.Log and exceptions of messages go (the console by default).</summary>
         public static TextWriter Log = Console.Out;
 
-        /// <summary>Seconds of game time per frame; 0 takes the real elapsed time (at most 1/3 s).</summary>
+        /// <summary>Seconds of game time per frame.</summary>
         public static float FrameTime = 1f / 60f;
 
         /// <summary>Set by Application.Quit(); the host ends its loop when it sees it.</summary>
@@ -52,30 +52,17 @@ namespace UnityEngine
         /// <summary>The root objects of the scene, in order.</summary>
         public static IReadOnlyList<GameObject> Roots => roots;
 
-        internal static void AddRoot(GameObject go, int index = -1)
+        internal static void AddRoot(GameObject go)
         {
-            if (roots.Contains(go))
-            {
-                return;
-            }
-            if (index < 0 || index > roots.Count)
+            if (!roots.Contains(go))
             {
                 roots.Add(go);
-            }
-            else
-            {
-                roots.Insert(index, go);
             }
         }
 
         internal static void RemoveRoot(GameObject go)
         {
             roots.Remove(go);
-        }
-
-        internal static int RootIndex(GameObject go)
-        {
-            return roots.IndexOf(go);
         }
 
         /// <summary>
@@ -177,7 +164,7 @@ namespace UnityEngine
 
         private static bool Runs(MonoBehaviour mb)
         {
-            return !mb.m_Destroyed && mb.enabled && mb.gameObject.activeInHierarchy;
+            return !mb.m_Destroyed && mb.gameObject.activeInHierarchy;
         }
 
         public static void RunFrames(int count)
@@ -190,18 +177,14 @@ namespace UnityEngine
 
         public static void RunFrame()
         {
-            Time.BeginFrame(FrameTime);
+            Time.BeginFrame();
 
             foreach (MonoBehaviour mb in ActiveBehaviours())
             {
                 if (Runs(mb) && mb.m_Awoken && !mb.m_Started)
                 {
                     mb.m_Started = true;
-                    object result = Send(mb, "Start");
-                    if (result is IEnumerator routine && Runs(mb))
-                    {
-                        StartCoroutine(mb, routine);
-                    }
+                    Send(mb, "Start");
                 }
             }
 
@@ -225,13 +208,13 @@ namespace UnityEngine
             FlushDestroyed();
 
             RebuildCanvas();
-            AudioOutput.Advance(Time.deltaTime);
+            AudioOutput.Advance(FrameTime);
             FlushDestroyed();
             Input.EndFrame();
         }
 
         /// <summary>
-        /// Runs build as a scene load: Awake/OnEnable of what it creates run after it returns (or
+        /// Runs build as a scene load: Awake of what it creates runs after it returns (or
         /// throws), and components added meanwhile get their serialized fields filled.
         /// </summary>
         public static void LoadScene(Action build)
@@ -289,7 +272,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Calls OnPopulateMesh on every dirty Graphic that is active and enabled.</summary>
+        /// <summary>Calls OnPopulateMesh on every dirty Graphic that is active.</summary>
         public static void RebuildCanvas()
         {
             foreach (GameObject go in ActiveObjects())
@@ -320,7 +303,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys the whole scene (OnDisable/OnDestroy sent) and clears the loop's state.</summary>
+        /// <summary>Destroys the whole scene (OnDisable sent) and clears the loop's state.</summary>
         public static void Reset()
         {
             foreach (GameObject root in roots.ToArray())
@@ -408,7 +391,7 @@ namespace UnityEngine
 
         // ---- activation ----
 
-        /// <summary>Awake (the first time) and OnEnable (when enabled) for a behaviour of an active object.</summary>
+        /// <summary>Awake (the first time) for a behaviour of an active object; its Graphic is marked dirty.</summary>
         internal static void Activate(MonoBehaviour mb)
         {
             if (mb.m_Destroyed || !mb.gameObject.activeInHierarchy)
@@ -428,11 +411,10 @@ namespace UnityEngine
                 mb.m_Awoken = true;
                 Send(mb, "Awake");
             }
-            if (mb.enabled && !mb.m_EnableSent && !mb.m_Destroyed && mb.gameObject.activeInHierarchy)
+            if (!mb.m_EnableSent && !mb.m_Destroyed && mb.gameObject.activeInHierarchy)
             {
                 mb.m_EnableSent = true;
-                (mb as Graphic)?.SetAllDirty();
-                Send(mb, "OnEnable");
+                (mb as Graphic)?.SetVerticesDirty();
             }
         }
 
@@ -476,36 +458,15 @@ namespace UnityEngine
             }
         }
 
-        internal static void EnabledChanged(MonoBehaviour mb)
-        {
-            if (mb.m_Destroyed || mb.gameObject == null || !mb.gameObject.activeInHierarchy)
-            {
-                return;
-            }
-            if (mb.enabled)
-            {
-                Activate(mb);
-            }
-            else if (mb.m_EnableSent)
-            {
-                mb.m_EnableSent = false;
-                Send(mb, "OnDisable");
-            }
-        }
-
         // ---- destruction ----
 
-        internal static void Destroy(Object obj, bool immediate)
+        internal static void Destroy(Object obj)
         {
             if ((object)obj == null || obj.m_Destroyed)
             {
                 return;
             }
-            if (immediate)
-            {
-                DoDestroy(obj);
-            }
-            else if (!obj.m_DestroyPending)
+            if (!obj.m_DestroyPending)
             {
                 obj.m_DestroyPending = true;
                 pendingDestroy.Add(obj);
@@ -538,7 +499,6 @@ namespace UnityEngine
                 {
                     HierarchyActiveChanged(go, false);
                 }
-                SendDestroy(go);
                 Transform parent = go.transform.m_Parent;
                 if (parent != null)
                 {
@@ -560,10 +520,6 @@ namespace UnityEngine
                 if (c is MonoBehaviour mb)
                 {
                     Deactivate(mb);
-                    if (mb.m_Awoken)
-                    {
-                        Send(mb, "OnDestroy");
-                    }
                 }
                 c.gameObject?.m_Components.Remove(c);
                 c.m_Destroyed = true;
@@ -571,22 +527,6 @@ namespace UnityEngine
             else
             {
                 obj.m_Destroyed = true;
-            }
-        }
-
-        private static void SendDestroy(GameObject go)
-        {
-            foreach (Component c in go.m_Components.ToArray())
-            {
-                if (c is MonoBehaviour mb && mb.m_Awoken && !mb.m_Destroyed)
-                {
-                    StopCoroutines(mb);
-                    Send(mb, "OnDestroy");
-                }
-            }
-            foreach (Transform child in go.transform.m_Children.ToArray())
-            {
-                SendDestroy(child.gameObject);
             }
         }
 
@@ -655,49 +595,24 @@ namespace UnityEngine
         {
             co.m_LastStepFrame = Time.frameCount;
             co.m_WaitUntil = null;
-            while (!co.m_Done)
+            bool more;
+            try
             {
-                IEnumerator top = co.m_Stack.Peek();
-                bool more;
-                try
-                {
-                    more = top.MoveNext();
-                }
-                catch (Exception e)
-                {
-                    ReportException(e);
-                    co.m_Done = true;
-                    return;
-                }
-                if (!more)
-                {
-                    co.m_Stack.Pop();
-                    if (co.m_Stack.Count == 0)
-                    {
-                        co.m_Done = true;
-                    }
-                    continue;
-                }
-                object yielded = top.Current;
-                if (yielded is IEnumerator inner)
-                {
-                    co.m_Stack.Push(inner);
-                    continue;
-                }
-                if (yielded is Coroutine other)
-                {
-                    co.m_WaitUntil = () => other.m_Done;
-                }
-                else if (yielded is WaitForSeconds wait)
-                {
-                    float end = Time.time + wait.m_Seconds;
-                    co.m_WaitUntil = () => Time.time >= end;
-                }
-                else if (yielded is AsyncOperation operation)
-                {
-                    co.m_WaitUntil = () => operation.isDone;
-                }
+                more = co.m_Routine.MoveNext();
+            }
+            catch (Exception e)
+            {
+                ReportException(e);
+                co.m_Done = true;
                 return;
+            }
+            if (!more)
+            {
+                co.m_Done = true;
+            }
+            else if (co.m_Routine.Current is AsyncOperation operation)
+            {
+                co.m_WaitUntil = () => operation.isDone;
             }
         }
     }

@@ -1,7 +1,6 @@
 // Stand-in for the game engine (UnityEngine): an object of the scene, holding a Transform and components.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -15,10 +14,6 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true;
 
         /// <summary>A new active root object with a Transform.</summary>
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -44,7 +39,6 @@ namespace UnityEngine
         }
 
         public Transform transform => m_Transform;
-        public GameObject gameObject => this;
         public bool activeSelf => m_ActiveSelf;
 
         public bool activeInHierarchy
@@ -62,7 +56,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Changes activeSelf; when that changes activeInHierarchy, the behaviours below get Awake
-        /// (first time) and OnEnable, or OnDisable.
+        /// (first time), or OnDisable.
         /// </summary>
         public void SetActive(bool value)
         {
@@ -86,7 +80,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Adds a component (first the ones its RequireComponent attributes name). On an active
-        /// object a MonoBehaviour gets Awake, then OnEnable, at once. Adding a RectTransform
+        /// object a MonoBehaviour gets Awake at once. Adding a RectTransform
         /// replaces the Transform.
         /// </summary>
         public Component AddComponent(Type componentType)
@@ -101,12 +95,10 @@ namespace UnityEngine
             }
             foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                Type required = require.m_Type0;
+                if (required != componentType && GetComponent(required) == null)
                 {
-                    if (required != null && required != componentType && GetComponent(required) == null)
-                    {
-                        AddComponent(required);
-                    }
+                    AddComponent(required);
                 }
             }
             Component component = (Component)Activator.CreateInstance(componentType, true);
@@ -187,59 +179,6 @@ namespace UnityEngine
             {
                 Collect(child.m_GameObject, includeInactive, list);
             }
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                T found = t.m_GameObject.GetComponent<T>();
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return default(T);
-        }
-
-        /// <summary>An active object by name, or by '/'-separated path from a root.</summary>
-        public static GameObject Find(string name)
-        {
-            if (name.Contains("/"))
-            {
-                GameObject go = Engine.Find(name.TrimStart('/'));
-                return go != null && go.activeInHierarchy ? go : null;
-            }
-            foreach (GameObject root in Engine.Roots)
-            {
-                GameObject go = FindActive(root, name);
-                if (go != null)
-                {
-                    return go;
-                }
-            }
-            return null;
-        }
-
-        private static GameObject FindActive(GameObject go, string name)
-        {
-            if (!go.activeInHierarchy)
-            {
-                return null;
-            }
-            if (go.name == name)
-            {
-                return go;
-            }
-            foreach (Transform child in go.m_Transform.m_Children)
-            {
-                GameObject found = FindActive(child.m_GameObject, name);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
         }
     }
 }

@@ -1,6 +1,4 @@
 // Stand-in for the game engine (UnityEngine): loading PNG/JPEG bytes into a Texture2D (size only; no pixel decoding).
-using System;
-
 namespace UnityEngine
 {
     public static class ImageConversion

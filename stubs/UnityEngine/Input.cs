@@ -5,18 +5,16 @@ namespace UnityEngine
 {
     /// <summary>
     /// The host sets the state with SetKey / SetMouseButton and the mousePosition and
-    /// mouseScrollDelta setters; a key or button pressed (released) since the last frame reads as
-    /// "down" ("up") for the next frame only, and the scroll delta also lasts one frame.
+    /// mouseScrollDelta setters; a key or button pressed since the last frame reads as
+    /// "down" for the next frame only, and the scroll delta also lasts one frame.
     /// Mouse buttons: 0 left, 1 right, 2 middle.
     /// </summary>
     public static class Input
     {
         private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
         private static readonly bool[] mouseHeld = new bool[3];
         private static readonly bool[] mouseDown = new bool[3];
-        private static readonly bool[] mouseUp = new bool[3];
 
         /// <summary>In screen pixels, (0, 0) at the bottom-left.</summary>
         public static Vector3 mousePosition { get; set; }
@@ -25,12 +23,8 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         public static bool GetMouseButton(int button) => button >= 0 && button < 3 && mouseHeld[button];
         public static bool GetMouseButtonDown(int button) => button >= 0 && button < 3 && mouseDown[button];
-        public static bool GetMouseButtonUp(int button) => button >= 0 && button < 3 && mouseUp[button];
-        public static bool anyKey => held.Count > 0 || mouseHeld[0] || mouseHeld[1] || mouseHeld[2];
-        public static bool anyKeyDown => down.Count > 0 || mouseDown[0] || mouseDown[1] || mouseDown[2];
 
         /// <summary>Host: presses or releases a key.</summary>
         public static void SetKey(KeyCode key, bool pressed)
@@ -39,9 +33,9 @@ namespace UnityEngine
             {
                 down.Add(key);
             }
-            else if (!pressed && held.Remove(key))
+            else if (!pressed)
             {
-                up.Add(key);
+                held.Remove(key);
             }
         }
 
@@ -53,10 +47,9 @@ namespace UnityEngine
                 mouseHeld[button] = true;
                 mouseDown[button] = true;
             }
-            else if (!pressed && mouseHeld[button])
+            else if (!pressed)
             {
                 mouseHeld[button] = false;
-                mouseUp[button] = true;
             }
         }
 
@@ -64,11 +57,9 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             down.Clear();
-            up.Clear();
             for (int i = 0; i < 3; i++)
             {
                 mouseDown[i] = false;
-                mouseUp[i] = false;
             }
             mouseScrollDelta = Vector2.zero;
         }

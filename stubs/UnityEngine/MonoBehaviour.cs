@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     /// <summary>
     /// Messages found by reflection, private or public, the most-derived declaration called once:
-    /// Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit,
+    /// Awake, Start, Update, LateUpdate, OnDisable, OnApplicationQuit,
     /// OnAudioFilterRead(float[] data, int channels). See Engine for when each runs.
     /// </summary>
     public class MonoBehaviour : Behaviour
@@ -26,19 +26,6 @@ namespace UnityEngine
                 throw new ArgumentNullException(nameof(routine));
             }
             return Engine.StartCoroutine(this, routine);
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null)
-            {
-                routine.m_Done = true;
-            }
-        }
-
-        public void StopAllCoroutines()
-        {
-            Engine.StopCoroutines(this);
         }
     }
 }

@@ -20,52 +20,20 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// A copy of original. For a GameObject or a Component: the whole GameObject with its
+        /// A copy of original (a GameObject or a Component): the whole GameObject with its
         /// children and components and their field values; references to objects inside the copied
-        /// hierarchy point to the copies. The copy is named "name(Clone)"; Awake/OnEnable run on it
+        /// hierarchy point to the copies. The copy is named "name(Clone)"; Awake runs on it
         /// when it is active.
         /// </summary>
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Clone.Instantiate(original, null, false);
-        }
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return (T)Clone.Instantiate(original, parent, false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
-        {
-            return (T)Clone.Instantiate(original, parent, instantiateInWorldSpace);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            T copy = (T)Clone.Instantiate(original, parent, false);
-            Transform t = copy is GameObject go ? go.transform : (copy as Component)?.transform;
-            if (t != null)
-            {
-                t.position = position;
-                t.localRotation = rotation;
-            }
-            return copy;
+            return (T)Clone.Instantiate(original, parent);
         }
 
         /// <summary>Destroyed after the current phase of the frame (or the current host event).</summary>
         public static void Destroy(Object obj)
         {
-            Engine.Destroy(obj, false);
-        }
-
-        public static void Destroy(Object obj, float t)
-        {
-            Engine.Destroy(obj, false);
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            Engine.Destroy(obj, true);
+            Engine.Destroy(obj);
         }
 
         public static bool operator ==(Object x, Object y)
@@ -98,11 +66,6 @@ namespace UnityEngine
         public override int GetHashCode()
         {
             return RuntimeHelpers.GetHashCode(this);
-        }
-
-        public override string ToString()
-        {
-            return name + " (" + GetType().FullName + ")";
         }
     }
 }

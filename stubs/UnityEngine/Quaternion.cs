@@ -1,6 +1,5 @@
 // Stand-in for the game engine (UnityEngine): a rotation quaternion (Euler construction only).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -40,9 +39,5 @@ namespace UnityEngine
             return Euler(euler.x, euler.y, euler.z);
         }
 
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
-        }
     }
 }

@@ -13,8 +13,6 @@ namespace UnityEngine
         [SerializeField]
         private Vector2 m_SizeDelta = new Vector2(100, 100);
         [SerializeField]
-        private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
-        [SerializeField]
         private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
         [SerializeField]
         private Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
@@ -29,12 +27,6 @@ namespace UnityEngine
         {
             get => m_SizeDelta;
             set => SetAndDirty(ref m_SizeDelta, value);
-        }
-
-        public Vector2 anchorMin
-        {
-            get => m_AnchorMin;
-            set => SetAndDirty(ref m_AnchorMin, value);
         }
 
         public Vector2 anchorMax

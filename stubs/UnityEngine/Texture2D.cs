@@ -3,18 +3,10 @@ using System;
 
 namespace UnityEngine
 {
-    public enum FilterMode
-    {
-        Point,
-        Bilinear,
-        Trilinear,
-    }
-
     public class Texture : Object
     {
         public virtual int width { get; protected set; }
         public virtual int height { get; protected set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     }
 
     /// <summary>Pixels row by row from the bottom-left; Apply() does nothing (no GPU).</summary>
@@ -46,14 +38,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Coordinates outside are clamped to the edge.</summary>
-        public Color GetPixel(int x, int y)
-        {
-            x = Mathf.Clamp(x, 0, width - 1);
-            y = Mathf.Clamp(y, 0, height - 1);
-            return pixels[y * width + x];
-        }
-
         public void SetPixels(Color[] colors)
         {
             if (colors.Length != pixels.Length)
@@ -61,11 +45,6 @@ namespace UnityEngine
                 throw new ArgumentException("SetPixels: the array must have width * height colours.");
             }
             Array.Copy(colors, pixels, pixels.Length);
-        }
-
-        public Color[] GetPixels()
-        {
-            return (Color[])pixels.Clone();
         }
 
         public void Apply()

@@ -22,25 +22,13 @@ namespace UnityEngine
         [SerializeField]
         internal Vector3 m_LocalScale = Vector3.one;
 
-        public Transform parent
-        {
-            get => m_Parent;
-            set => SetParent(value);
-        }
-
-        public Transform root => m_Parent == null ? this : m_Parent.root;
+        public Transform parent => m_Parent;
         public int childCount => m_Children.Count;
-
-        public Vector3 localPosition
-        {
-            get => m_LocalPosition;
-            set => SetLocalPosition(value);
-        }
 
         public Vector3 position
         {
             get => m_Parent == null ? m_LocalPosition : m_Parent.position + m_LocalPosition;
-            set => SetLocalPosition(m_Parent == null ? value : value - m_Parent.position);
+            set => m_LocalPosition = m_Parent == null ? value : value - m_Parent.position;
         }
 
         public Quaternion localRotation
@@ -53,11 +41,6 @@ namespace UnityEngine
         {
             get => m_LocalScale;
             set => m_LocalScale = value;
-        }
-
-        internal virtual void SetLocalPosition(Vector3 value)
-        {
-            m_LocalPosition = value;
         }
 
         public Transform GetChild(int index)
@@ -84,7 +67,7 @@ namespace UnityEngine
             }
             bool wasActive = m_GameObject.activeInHierarchy;
             Vector3 world = position;
-            Attach(parent, -1);
+            Attach(parent);
             if (worldPositionStays)
             {
                 position = world;
@@ -96,8 +79,8 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Links this under parent (or as a root) at index (-1: last), with no messages.</summary>
-        internal void Attach(Transform parent, int index)
+        /// <summary>Links this last under parent (or as the last root), with no messages.</summary>
+        internal void Attach(Transform parent)
         {
             if (m_Parent != null)
             {
@@ -110,41 +93,17 @@ namespace UnityEngine
             m_Parent = parent;
             if (parent != null)
             {
-                if (index < 0 || index > parent.m_Children.Count)
-                {
-                    parent.m_Children.Add(this);
-                }
-                else
-                {
-                    parent.m_Children.Insert(index, this);
-                }
+                parent.m_Children.Add(this);
             }
             else
             {
-                Engine.AddRoot(m_GameObject, index);
+                Engine.AddRoot(m_GameObject);
             }
-        }
-
-        private List<Transform> Siblings => m_Parent != null ? m_Parent.m_Children : null;
-
-        public int GetSiblingIndex()
-        {
-            return m_Parent != null ? m_Parent.m_Children.IndexOf(this) : Engine.RootIndex(m_GameObject);
-        }
-
-        public void SetSiblingIndex(int index)
-        {
-            Attach(m_Parent, index);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            Attach(m_Parent, 0);
         }
 
         public void SetAsLastSibling()
         {
-            Attach(m_Parent, -1);
+            Attach(m_Parent);
         }
 
         public bool IsChildOf(Transform parent)

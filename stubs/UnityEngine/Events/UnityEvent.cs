@@ -6,13 +6,12 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     /// <summary>
     /// Two kinds of listeners, as in the engine: persistent ones (what the inspector wires in a
     /// scene; the host's scene builders add them with AddPersistentListener) and runtime ones
     /// (AddListener). Invoke calls the persistent ones first, then the runtime ones, in order
-    /// of adding, on a snapshot of the lists. RemoveAllListeners removes only runtime ones.
+    /// of adding, on a snapshot of the lists.
     /// Instantiate copies the persistent ones, retargeted to the copy; runtime ones are not copied.
     /// </summary>
     [Serializable]
@@ -23,30 +22,11 @@ namespace UnityEngine.Events
         [NonSerialized]
         internal List<Delegate> m_Runtime = new List<Delegate>();
 
-        public int GetPersistentEventCount()
-        {
-            return m_Persistent.Count;
-        }
-
-        public void RemoveAllListeners()
-        {
-            m_Runtime.Clear();
-        }
-
         protected void AddDelegate(Delegate d, bool persistent)
         {
             if (d != null)
             {
                 (persistent ? m_Persistent : m_Runtime).Add(d);
-            }
-        }
-
-        protected void RemoveDelegate(Delegate d)
-        {
-            int i = m_Runtime.LastIndexOf(d);
-            if (i >= 0)
-            {
-                m_Runtime.RemoveAt(i);
             }
         }
 
@@ -74,9 +54,8 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => AddDelegate(call, false);
-        public void RemoveListener(UnityAction call) => RemoveDelegate(call);
 
-        /// <summary>Host: a listener as wired in the inspector (kept by RemoveAllListeners, copied by Instantiate).</summary>
+        /// <summary>Host: a listener as wired in the inspector (copied by Instantiate).</summary>
         public void AddPersistentListener(UnityAction call) => AddDelegate(call, true);
 
         public void Invoke()
@@ -92,9 +71,8 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => AddDelegate(call, false);
-        public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
 
-        /// <summary>Host: a listener as wired in the inspector (kept by RemoveAllListeners, copied by Instantiate).</summary>
+        /// <summary>Host: a listener as wired in the inspector (copied by Instantiate).</summary>
         public void AddPersistentListener(UnityAction<T0> call) => AddDelegate(call, true);
 
         public void Invoke(T0 arg0)
@@ -102,24 +80,6 @@ namespace UnityEngine.Events
             foreach (Delegate d in Snapshot())
             {
                 ((UnityAction<T0>)d)(arg0);
-            }
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) => AddDelegate(call, false);
-        public void RemoveListener(UnityAction<T0, T1> call) => RemoveDelegate(call);
-
-        /// <summary>Host: a listener as wired in the inspector (kept by RemoveAllListeners, copied by Instantiate).</summary>
-        public void AddPersistentListener(UnityAction<T0, T1> call) => AddDelegate(call, true);
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (Delegate d in Snapshot())
-            {
-                ((UnityAction<T0, T1>)d)(arg0, arg1);
             }
         }
     }

@@ -9,13 +9,9 @@ namespace UnityEngine.Networking
 {
     internal static class AudioFile
     {
-        /// <summary>A clip named after the file; UNKNOWN chooses by extension.</summary>
+        /// <summary>A clip named after the file.</summary>
         internal static AudioClip Read(string path, AudioType type)
         {
-            if (type == AudioType.UNKNOWN)
-            {
-                type = Path.GetExtension(path).ToLowerInvariant() == ".mp3" ? AudioType.MPEG : AudioType.WAV;
-            }
             string name = Path.GetFileNameWithoutExtension(path);
             return type == AudioType.MPEG ? ReadMP3(path, name) : ReadWAV(path, name);
         }

@@ -8,17 +8,13 @@ namespace UnityEngine.Networking
     /// Only local files: the url is a plain path or a file:// URI. SendWebRequest does the whole
     /// work synchronously and returns an operation that is already done (a coroutine yielding it
     /// resumes on the next frame). A missing file sets isNetworkError; a file that cannot be
-    /// decoded sets error only.
+    /// decoded leaves the content null.
     /// </summary>
     public class UnityWebRequest : IDisposable
     {
-        public string url { get; set; }
-        public DownloadHandler downloadHandler { get; set; }
-        public bool isDone { get; private set; }
+        public string url { get; }
+        public DownloadHandler downloadHandler { get; }
         public bool isNetworkError { get; private set; }
-        public bool isHttpError { get; private set; }
-        public string error { get; private set; }
-        public long responseCode { get; private set; }
 
         public UnityWebRequest(string url, DownloadHandler downloadHandler)
         {
@@ -46,31 +42,22 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             string path = url == null ? null : LocalPath(url);
-            if (path == null)
+            if (path == null || !File.Exists(path))
             {
                 isNetworkError = true;
-                error = "Only local files can be requested here: " + url;
-            }
-            else if (!File.Exists(path))
-            {
-                isNetworkError = true;
-                responseCode = 404;
-                error = "Cannot connect to destination host (no file " + path + ")";
             }
             else
             {
-                responseCode = 200;
                 try
                 {
                     downloadHandler?.Receive(path);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    error = e.Message;
+                    // A file that cannot be decoded leaves the content null.
                 }
             }
-            isDone = true;
-            return new UnityWebRequestAsyncOperation(this);
+            return new UnityWebRequestAsyncOperation();
         }
 
         public void Dispose()
@@ -80,11 +67,8 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; private set; }
-
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request)
+        internal UnityWebRequestAsyncOperation()
         {
-            webRequest = request;
             isDone = true;
         }
     }

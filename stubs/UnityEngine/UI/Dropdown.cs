@@ -18,39 +18,16 @@ namespace UnityEngine.UI
         {
             [SerializeField]
             private string m_Text;
-            [SerializeField]
-            private Sprite m_Image;
-
-            public OptionData()
-            {
-            }
 
             public OptionData(string text)
             {
                 m_Text = text;
             }
 
-            public OptionData(Sprite image)
-            {
-                m_Image = image;
-            }
-
-            public OptionData(string text, Sprite image)
-            {
-                m_Text = text;
-                m_Image = image;
-            }
-
             public string text
             {
                 get => m_Text;
                 set => m_Text = value;
-            }
-
-            public Sprite image
-            {
-                get => m_Image;
-                set => m_Image = value;
             }
         }
 
@@ -116,31 +93,9 @@ namespace UnityEngine.UI
             }
         }
 
-        public void AddOptions(List<OptionData> options)
-        {
-            m_Options.AddRange(options);
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<string> options)
-        {
-            foreach (string s in options)
-            {
-                m_Options.Add(new OptionData(s));
-            }
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            m_Options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
-        }
-
         public void Show()
         {
-            if (IsActive() && IsInteractable())
+            if (IsActive())
             {
                 m_Expanded = true;
             }

@@ -5,9 +5,9 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     /// <summary>
-    /// Dirty when enabled, when its colour changes, on SetVerticesDirty/SetAllDirty and when its
+    /// Dirty when activated, when its colour changes, on SetVerticesDirty and when its
     /// RectTransform's size or pivot changes. At the end of each frame (Engine.RebuildCanvas) a
-    /// dirty active enabled Graphic gets OnPopulateMesh with its own VertexHelper, cleared first;
+    /// dirty active Graphic gets OnPopulateMesh with its own VertexHelper, cleared first;
     /// the result stays readable in BuiltMesh.
     /// </summary>
     [RequireComponent(typeof(RectTransform))]
@@ -15,14 +15,10 @@ namespace UnityEngine.UI
     {
         [SerializeField]
         private Color m_Color = Color.white;
-        [SerializeField]
-        private bool m_RaycastTarget = true;
         [NonSerialized]
         internal bool m_Dirty = true;
         [NonSerialized]
         private VertexHelper m_Mesh = new VertexHelper();
-        [NonSerialized]
-        private int m_RebuildCount;
 
         public virtual Color color
         {
@@ -38,35 +34,14 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual bool raycastTarget
-        {
-            get => m_RaycastTarget;
-            set => m_RaycastTarget = value;
-        }
-
         public RectTransform rectTransform => transform as RectTransform;
 
         /// <summary>Stand-in: the mesh of the last rebuild.</summary>
         public VertexHelper BuiltMesh => m_Mesh;
 
-        /// <summary>Stand-in: how many times OnPopulateMesh has run.</summary>
-        public int RebuildCount => m_RebuildCount;
-
-        /// <summary>Stand-in: waiting for the next canvas rebuild.</summary>
-        public bool IsDirty => m_Dirty;
-
-        public virtual void SetAllDirty()
-        {
-            SetVerticesDirty();
-        }
-
         public virtual void SetVerticesDirty()
         {
             m_Dirty = true;
-        }
-
-        public virtual void SetMaterialDirty()
-        {
         }
 
         /// <summary>Default mesh: one quad over the rect in the graphic's colour.</summary>
@@ -95,7 +70,6 @@ namespace UnityEngine.UI
             RectTransform rt = rectTransform;
             if (rt != null && rt.rect.width >= 0 && rt.rect.height >= 0)
             {
-                m_RebuildCount++;
                 OnPopulateMesh(m_Mesh);
             }
         }
@@ -103,6 +77,5 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 }

@@ -16,7 +16,7 @@ namespace UnityEngine.UI
                     return;
                 }
                 m_Sprite = value;
-                SetAllDirty();
+                SetVerticesDirty();
             }
         }
     }

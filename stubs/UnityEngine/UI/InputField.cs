@@ -20,11 +20,9 @@ namespace UnityEngine.UI
             Autocorrected,
             IntegerNumber,
             DecimalNumber,
-            Alphanumeric,
             Name,
             EmailAddress,
             Password,
-            Pin,
             Custom,
         }
 
@@ -53,7 +51,7 @@ namespace UnityEngine.UI
         public string text
         {
             get => m_Text;
-            set => SetText(value, true);
+            set => SetText(value);
         }
 
         public ContentType contentType
@@ -64,12 +62,7 @@ namespace UnityEngine.UI
 
         public bool isFocused => m_Focused;
 
-        public void SetTextWithoutNotify(string input)
-        {
-            SetText(input, false);
-        }
-
-        private void SetText(string value, bool sendCallback)
+        private void SetText(string value)
         {
             value = Filter(value ?? "");
             if (m_Text == value)
@@ -81,16 +74,13 @@ namespace UnityEngine.UI
             {
                 textComponent.text = m_Text;
             }
-            if (sendCallback)
-            {
-                onValueChanged.Invoke(m_Text);
-            }
+            onValueChanged.Invoke(m_Text);
         }
 
         /// <summary>Keeps the characters the content type allows.</summary>
         private string Filter(string input)
         {
-            if (m_ContentType != ContentType.IntegerNumber && m_ContentType != ContentType.DecimalNumber && m_ContentType != ContentType.Alphanumeric && m_ContentType != ContentType.Pin)
+            if (m_ContentType != ContentType.IntegerNumber && m_ContentType != ContentType.DecimalNumber)
             {
                 return input;
             }
@@ -102,7 +92,7 @@ namespace UnityEngine.UI
                 {
                     sb.Append(ch);
                 }
-                else if (ch == '-' && sb.Length == 0 && (m_ContentType == ContentType.IntegerNumber || m_ContentType == ContentType.DecimalNumber))
+                else if (ch == '-' && sb.Length == 0)
                 {
                     sb.Append(ch);
                 }
@@ -111,17 +101,13 @@ namespace UnityEngine.UI
                     dot = true;
                     sb.Append(ch);
                 }
-                else if (char.IsLetter(ch) && m_ContentType == ContentType.Alphanumeric)
-                {
-                    sb.Append(ch);
-                }
             }
             return sb.ToString();
         }
 
         public void ActivateInputField()
         {
-            if (IsActive() && IsInteractable())
+            if (IsActive())
             {
                 m_Focused = true;
             }

@@ -22,7 +22,7 @@ namespace UnityEngine.UI
         public float value
         {
             get => m_Value;
-            set => Set(value, true);
+            set => Set(value);
         }
 
         public float size
@@ -31,12 +31,7 @@ namespace UnityEngine.UI
             set => m_Size = Mathf.Clamp01(value);
         }
 
-        public void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
-        }
-
-        private void Set(float input, bool sendCallback)
+        private void Set(float input)
         {
             float v = Mathf.Clamp01(input);
             if (m_Value == v)
@@ -44,10 +39,7 @@ namespace UnityEngine.UI
                 return;
             }
             m_Value = v;
-            if (sendCallback)
-            {
-                onValueChanged.Invoke(v);
-            }
+            onValueChanged.Invoke(v);
         }
     }
 }

@@ -38,7 +38,7 @@ namespace UnityEngine.UI
                     return;
                 }
                 m_MinValue = value;
-                Set(m_Value, true);
+                Set(m_Value);
             }
         }
 
@@ -52,7 +52,7 @@ namespace UnityEngine.UI
                     return;
                 }
                 m_MaxValue = value;
-                Set(m_Value, true);
+                Set(m_Value);
             }
         }
 
@@ -66,25 +66,14 @@ namespace UnityEngine.UI
                     return;
                 }
                 m_WholeNumbers = value;
-                Set(m_Value, true);
+                Set(m_Value);
             }
         }
 
         public virtual float value
         {
             get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
-            set => Set(value, true);
-        }
-
-        public float normalizedValue
-        {
-            get => m_MaxValue == m_MinValue ? 0 : Mathf.Clamp01((value - m_MinValue) / (m_MaxValue - m_MinValue));
-            set => this.value = m_MinValue + (m_MaxValue - m_MinValue) * value;
-        }
-
-        public void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
+            set => Set(value);
         }
 
         private float ClampValue(float input)
@@ -93,7 +82,7 @@ namespace UnityEngine.UI
             return m_WholeNumbers ? Mathf.Round(v) : v;
         }
 
-        private void Set(float input, bool sendCallback)
+        private void Set(float input)
         {
             float v = ClampValue(input);
             if (m_Value == v)
@@ -101,10 +90,7 @@ namespace UnityEngine.UI
                 return;
             }
             m_Value = v;
-            if (sendCallback)
-            {
-                onValueChanged.Invoke(v);
-            }
+            onValueChanged.Invoke(v);
         }
 
         public override void OnPointerDown(PointerEventData eventData)
@@ -125,7 +111,7 @@ namespace UnityEngine.UI
                 return;
             }
             float left = rt.position.x + rt.rect.xMin;
-            normalizedValue = Mathf.Clamp01((eventData.position.x - left) / rt.rect.width);
+            value = m_MinValue + (m_MaxValue - m_MinValue) * Mathf.Clamp01((eventData.position.x - left) / rt.rect.width);
         }
     }
 }

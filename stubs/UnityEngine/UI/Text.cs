@@ -29,20 +29,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public int fontSize
-        {
-            get => m_FontSize;
-            set
-            {
-                if (m_FontSize == value)
-                {
-                    return;
-                }
-                m_FontSize = value;
-                SetVerticesDirty();
-            }
-        }
-
         private string[] Lines => m_Text.Replace("\r\n", "\n").Split('\n');
 
         public float preferredWidth

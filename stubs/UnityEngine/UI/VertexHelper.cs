@@ -1,23 +1,18 @@
 // Stand-in for the game engine (UnityEngine.UI): the vertex and index lists a Graphic builds in OnPopulateMesh.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.UI
 {
-    /// <summary>Keeps what was added; Vertices and Indices read it back (the host and tests use them).</summary>
-    public class VertexHelper : IDisposable
+    /// <summary>Keeps what was added; Vertices reads it back (the tests use it).</summary>
+    public class VertexHelper
     {
         private readonly List<UIVertex> vertices = new List<UIVertex>();
         private readonly List<int> indices = new List<int>();
 
         public int currentVertCount => vertices.Count;
-        public int currentIndexCount => indices.Count;
 
         /// <summary>Stand-in: the vertices built so far.</summary>
         public IReadOnlyList<UIVertex> Vertices => vertices;
-
-        /// <summary>Stand-in: the triangle indices built so far (three per triangle).</summary>
-        public IReadOnlyList<int> Indices => indices;
 
         public void Clear()
         {
@@ -27,12 +22,7 @@ namespace UnityEngine.UI
 
         public void AddVert(Vector3 position, Color32 color, Vector2 uv0)
         {
-            vertices.Add(new UIVertex { position = position, normal = new Vector3(0, 0, -1), color = color, uv0 = uv0 });
-        }
-
-        public void AddVert(UIVertex v)
-        {
-            vertices.Add(v);
+            vertices.Add(new UIVertex { position = position, color = color });
         }
 
         public void AddTriangle(int idx0, int idx1, int idx2)
@@ -52,21 +42,6 @@ namespace UnityEngine.UI
             }
             AddTriangle(start, start + 1, start + 2);
             AddTriangle(start + 2, start + 3, start);
-        }
-
-        public void PopulateUIVertex(ref UIVertex vertex, int i)
-        {
-            vertex = vertices[i];
-        }
-
-        public void SetUIVertex(UIVertex vertex, int i)
-        {
-            vertices[i] = vertex;
-        }
-
-        public void Dispose()
-        {
-            Clear();
         }
     }
 }
