@@ -15,11 +15,11 @@ namespace BrabeVia
     ///   ConvertCV             pronunciation → "C V" through the dictionary
     ///   DeleteUseless         keep only "A B" entries whose parts are both in the dictionary
     ///   DeleteRepeat          keep the last of each repeated symbol
-    /// The command name is not case-sensitive. Everything after '=' is the argument, taken as
-    /// written (spaces count: "RemoveSuffix= " drops the end sounds "a "). A symbol never holds a
-    /// ',' (the .vsdxmf is comma-separated), so ',' separates RePlace's two arguments. Blank lines
-    /// and lines starting with ';' do nothing; they stay in the list, so command index + 1 is its
-    /// line number. An unknown command or a missing argument fails when the command runs (Do).
+    /// Everything after '=' is the argument, taken as written (spaces count: "RemoveSuffix= "
+    /// drops the end sounds "a "). A symbol never holds a ',' (the .vsdxmf is comma-separated),
+    /// so ',' separates RePlace's two arguments. Blank lines do nothing; they stay in the list,
+    /// so command index + 1 is its line number. An unknown command or a missing argument fails
+    /// when the command runs (Do).
     /// </summary>
     public class AutoMarkerBatch
     {
@@ -49,7 +49,7 @@ namespace BrabeVia
             List<AutoMarkerBatch> batch = new List<AutoMarkerBatch>();
             foreach (var line in lines)
             {
-                if (line.Trim() == "" || line.TrimStart()[0] == ';')
+                if (line.Trim() == "")
                 {
                     batch.Add(new AutoMarkerBatch("", null));
                     continue;
@@ -65,35 +65,35 @@ namespace BrabeVia
 
         public void Do(OTOConverter converter)
         {
-            switch (command.ToLowerInvariant())
+            switch (command)
             {
                 case "":
                     break;
-                case "deleteprefix":
+                case "DeletePrefix":
                     converter.DeletePrefix(Argument);
                     break;
-                case "deletesuffix":
+                case "DeleteSuffix":
                     converter.DeleteSuffix(Argument);
                     break;
-                case "removeprefix":
+                case "RemovePrefix":
                     converter.RemovePrefix(Argument);
                     break;
-                case "removesuffix":
+                case "RemoveSuffix":
                     converter.RemoveSuffix(Argument);
                     break;
-                case "replace":
+                case "RePlace":
                     int comma = Argument.IndexOf(',');
                     if (comma < 0)
                         throw new FormatException("RePlace needs origin,current");
                     converter.RePlace(Argument.Substring(0, comma), Argument.Substring(comma + 1));
                     break;
-                case "convertcv":
+                case "ConvertCV":
                     converter.ConvertCV();
                     break;
-                case "deleteuseless":
+                case "DeleteUseless":
                     converter.DeleteUseless();
                     break;
-                case "deleterepeat":
+                case "DeleteRepeat":
                     converter.DeleteRepeat();
                     break;
                 default:

@@ -204,6 +204,18 @@ namespace BrabeVia
             ini += "\r\n";
             #endregion
             #region TrackAxisRender
+            ini += "TrackAxisBack";
+            ini += "=";
+            ini += VSEditor.TrackAxisRender.Back.ToString();
+            ini += "\r\n";
+            ini += "TrackAxisBarLine";
+            ini += "=";
+            ini += VSEditor.TrackAxisRender.BarLine.ToString();
+            ini += "\r\n";
+            ini += "TrackAxisBeatLine";
+            ini += "=";
+            ini += VSEditor.TrackAxisRender.BeatLine.ToString();
+            ini += "\r\n";
             ini += "TrackAxisQuantificationLine";
             ini += "=";
             ini += VSEditor.TrackAxisRender.QuantificationLine.ToString();

@@ -53,7 +53,7 @@ namespace BrabeVia {
         private static List<Handle> Handles = new List<Handle>();
 
         /// <summary>
-        /// 打开另一个工程时清空撤销记录
+        /// Clears the undo history when another project is opened
         /// </summary>
         public static void Clear()
         {
@@ -291,6 +291,7 @@ namespace BrabeVia {
             {
                 VSEditor.NoteTracks.Add((NoteTrack)track);
                 VSEditor.TrackChoose.options.Add(new UnityEngine.UI.Dropdown.OptionData(track.Name));
+                VSEditor.TrackChoose.RefreshShownValue();
                 ((NoteTrack)track).Runable--;
             }
             // The track comes back as the last row; the rows are placed again.
@@ -317,6 +318,7 @@ namespace BrabeVia {
             {
                 VSEditor.NoteTracks.Add((NoteTrack)track);
                 VSEditor.TrackChoose.options.Add(new UnityEngine.UI.Dropdown.OptionData(track.Name));
+                VSEditor.TrackChoose.RefreshShownValue();
                 ((NoteTrack)track).Runable--;
             }
             VSEditor.LayoutTracks();

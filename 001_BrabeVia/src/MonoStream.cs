@@ -45,7 +45,7 @@ namespace BrabeVia
                     using (BinaryReader binReader = new BinaryReader(fs, Encoding.UTF8))
                     {
                         binReader.ReadBytes(12);
-                        while (!((Encoding.UTF8.GetString(binReader.ReadBytes(1)) == "f") && (Encoding.UTF8.GetString(binReader.ReadBytes(3)) == "mt "))) ;
+                        while (!((binReader.ReadByte() == 'f') && (Encoding.UTF8.GetString(binReader.ReadBytes(3)) == "mt "))) ;
                         binReader.ReadBytes(4);
                         short AudioFormat = binReader.ReadInt16();
                         // Only single-channel files are accepted.
@@ -53,7 +53,7 @@ namespace BrabeVia
                         int SampleRate = binReader.ReadInt32();
                         binReader.ReadBytes(6);
                         short bitsPerSample = binReader.ReadInt16();
-                        while (!((Encoding.UTF8.GetString(binReader.ReadBytes(1)) == "d") && (Encoding.UTF8.GetString(binReader.ReadBytes(3)) == "ata"))) ;
+                        while (!((binReader.ReadByte() == 'd') && (Encoding.UTF8.GetString(binReader.ReadBytes(3)) == "ata"))) ;
 
                         int sampleBytes = bitsPerSample / 8;
                         if (sampleBytes <= 0) { return null; }

@@ -55,14 +55,30 @@ namespace BrabeVia
             // Same shift for every note, e.g. group starts at 480, pasting at 960 gives d = 480.
             int d = pos - StartPos;
             List<Note> copies = new List<Note>();
-            for (int i = 0; i < Notes.Count; i++)
+            if ((object)track == (object)Track)
             {
-                Note note = Notes[i];
-                Note copy = new Note(note.pos + d, note.duration, note.pitch, note.lyric, note.trill);
-                track.InsertNote(copy);
-                if (track.Notes.Contains(copy))
+                for(int i = 0; i < Notes.Count; i++)
                 {
-                    copies.Add(copy);
+                    Note note = Notes[i];
+                    Note copy = new Note(note.pos + d, note.duration, note.pitch, note.lyric, note.trill);
+                    track.InsertNote(copy);
+                    if (track.Notes.Contains(copy))
+                    {
+                        copies.Add(copy);
+                    }
+                }
+            }
+            else
+            {
+                for (int i = 0; i < Notes.Count; i++)
+                {
+                    Note note = Notes[i];
+                    Note copy = new Note(note.pos + d, note.duration, note.pitch, note.lyric, note.trill);
+                    track.InsertNote(copy);
+                    if (track.Notes.Contains(copy))
+                    {
+                        copies.Add(copy);
+                    }
                 }
             }
             return copies;

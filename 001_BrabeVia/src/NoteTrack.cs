@@ -167,7 +167,7 @@ namespace BrabeVia
         }
 
         /// <summary>
-        /// 参数曲线用默认值（PIT为0）补足到count个
+        /// Pads the parameter curves with defaults (PIT 0) to count values
         /// </summary>
         public void PadCurves(int count)
         {
@@ -1331,9 +1331,10 @@ namespace BrabeVia
             // such as InsertNotes calling InsertNote, or InsertNote trimming through RemoveNote,
             // rely on this counting.
             Runable++;
-            // Waits until the render thread reports it is idle. Render only clears IsRun on a loop
-            // pass where Runable is nonzero, so this can return only after the thread has seen the
-            // incremented count, which keeps edits from racing a syllable render in progress.
+            // Waits until the render thread reports it is idle. Render clears IsRun on a loop pass
+            // where Runable is nonzero, or when the thread ends, so this can return only after the
+            // thread has seen the incremented count or stopped, which keeps edits from racing a
+            // syllable render in progress.
             while (IsRun)
             {
                 Thread.Yield();

@@ -91,18 +91,7 @@ namespace UTAU
             }
             catch (DecoderFallbackException)
             {
-                Encoding shiftJIS;
-                try
-                {
-                    shiftJIS = Encoding.GetEncoding(932);
-                }
-                catch
-                {
-                    // No Shift-JIS on this runtime: the text is read as UTF-8 with replacement
-                    // characters.
-                    return Encoding.UTF8.GetString(bytes);
-                }
-                return shiftJIS.GetString(bytes);
+                return Encoding.GetEncoding(932).GetString(bytes);
             }
         }
 

@@ -81,7 +81,7 @@ namespace BrabeVia {
                 using (BinaryReader aReader = new BinaryReader(aFile, Encoding.UTF8)) {
                     aReader.ReadBytes(12);
                     do {
-                    } while (Encoding.UTF8.GetString(aReader.ReadBytes(1)) != "f" ||
+                    } while (aReader.ReadByte() != 'f' ||
                              Encoding.UTF8.GetString(aReader.ReadBytes(3)) != "mt ");
                     // Skips the chunk size and format tag to reach the channel count.
                     aReader.ReadBytes(6);
@@ -90,7 +90,7 @@ namespace BrabeVia {
                     aReader.ReadBytes(6);
                     short BitRate = aReader.ReadInt16(); //采样bit
                     do {
-                    } while (Encoding.UTF8.GetString(aReader.ReadBytes(1)) != "d" ||
+                    } while (aReader.ReadByte() != 'd' ||
                              Encoding.UTF8.GetString(aReader.ReadBytes(3)) != "ata");
                     int Count = aReader.ReadInt32();
                     // Data bytes over bytes per sample over channels gives frames; e.g. 176400
@@ -105,7 +105,7 @@ namespace BrabeVia {
                 using (BinaryReader aReader = new BinaryReader(aFile, Encoding.UTF8)) {
                     aReader.ReadBytes(12);
                     do {
-                    } while (Encoding.UTF8.GetString(aReader.ReadBytes(1)) != "f" ||
+                    } while (aReader.ReadByte() != 'f' ||
                              Encoding.UTF8.GetString(aReader.ReadBytes(3)) != "mt ");
                     aReader.ReadBytes(6);
                     short ChannelNum = aReader.ReadInt16();
@@ -113,7 +113,7 @@ namespace BrabeVia {
                     aReader.ReadBytes(6);
                     short BitRate = aReader.ReadInt16(); //采样bit
                     do {
-                    } while (Encoding.UTF8.GetString(aReader.ReadBytes(1)) != "d" ||
+                    } while (aReader.ReadByte() != 'd' ||
                              Encoding.UTF8.GetString(aReader.ReadBytes(3)) != "ata");
                     return aReader.ReadInt32() / (BitRate / 8) / ChannelNum;
                 }
@@ -125,7 +125,7 @@ namespace BrabeVia {
                 using (BinaryReader aReader = new BinaryReader(aFile, Encoding.UTF8)) {
                     aReader.ReadBytes(12);
                     do {
-                    } while (Encoding.UTF8.GetString(aReader.ReadBytes(1)) != "f" ||
+                    } while (aReader.ReadByte() != 'f' ||
                              Encoding.UTF8.GetString(aReader.ReadBytes(3)) != "mt ");
                     aReader.ReadBytes(6);
                     return aReader.ReadInt16();

@@ -42,7 +42,7 @@ namespace BrabeVia
                     {
                         // Skips the RIFF tag, the file size and the "WAVE" tag.
                         binReader.ReadBytes(12);
-                        while (!((Encoding.UTF8.GetString(binReader.ReadBytes(1)) == "f") && (Encoding.UTF8.GetString(binReader.ReadBytes(3)) == "mt "))) ;
+                        while (!((binReader.ReadByte() == 'f') && (Encoding.UTF8.GetString(binReader.ReadBytes(3)) == "mt "))) ;
                         binReader.ReadBytes(4);
                         short AudioFormat = binReader.ReadInt16();
                         // Only two-channel files are accepted.
@@ -50,7 +50,7 @@ namespace BrabeVia
                         int SampleRate = binReader.ReadInt32();
                         binReader.ReadBytes(6);
                         short bitsPerSample = binReader.ReadInt16();
-                        while (!((Encoding.UTF8.GetString(binReader.ReadBytes(1)) == "d") && (Encoding.UTF8.GetString(binReader.ReadBytes(3)) == "ata"))) ;
+                        while (!((binReader.ReadByte() == 'd') && (Encoding.UTF8.GetString(binReader.ReadBytes(3)) == "ata"))) ;
 
                         // A frame holds both channels, so its size is twice bitsPerSample/8.
                         int frameBytes = bitsPerSample / 4;

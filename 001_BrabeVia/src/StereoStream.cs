@@ -43,7 +43,7 @@ namespace BrabeVia
                     {
                         // Skips the RIFF header: the "RIFF" tag, the chunk size and "WAVE".
                         binReader.ReadBytes(12);
-                        while (!((Encoding.UTF8.GetString(binReader.ReadBytes(1)) == "f") && (Encoding.UTF8.GetString(binReader.ReadBytes(3)) == "mt "))) ;
+                        while (!((binReader.ReadByte() == 'f') && (Encoding.UTF8.GetString(binReader.ReadBytes(3)) == "mt "))) ;
                         // Skips the fmt chunk size, assuming the fields below follow at once.
                         binReader.ReadBytes(4);
                         short AudioFormat = binReader.ReadInt16();
@@ -52,7 +52,7 @@ namespace BrabeVia
                         // Skips the byte rate and block align to reach the bit depth.
                         binReader.ReadBytes(6);
                         short bitsPerSample = binReader.ReadInt16();
-                        while (!((Encoding.UTF8.GetString(binReader.ReadBytes(1)) == "d") && (Encoding.UTF8.GetString(binReader.ReadBytes(3)) == "ata"))) ;
+                        while (!((binReader.ReadByte() == 'd') && (Encoding.UTF8.GetString(binReader.ReadBytes(3)) == "ata"))) ;
 
                         // Bytes per stereo frame, two samples of bitsPerSample/8 each; 16-bit
                         // gives 4.

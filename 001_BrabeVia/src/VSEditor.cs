@@ -9,7 +9,7 @@ using UnityEngine.UI;
 namespace BrabeVia
 {
     /// <summary>
-    /// 编辑器：the start of the editor and the hub every view reaches. It owns the edited project and
+    /// The start of the editor and the hub every view reaches. It owns the edited project and
     /// track, the view scales and the coordinate conversions, the selections, the track rows and
     /// the tempo and time-signature markers.
     /// Positions ("pos") are project ticks, 1920 to a whole note. Piano x and track x are in the
@@ -715,6 +715,9 @@ namespace BrabeVia
                 {
                     ChangeEditTrack(NoteTracks[0]);
                 }
+                // The edited track's option may have moved down.
+                TrackChoose.value = NoteTracks.IndexOf(EditTrack);
+                TrackChoose.RefreshShownValue();
             }
             LayoutTracks();
             TrackWindowRender.Draw();
@@ -756,7 +759,7 @@ namespace BrabeVia
 
         /// <summary>
         /// Reads the singers of UserSingerPaths, one folder each. A folder that cannot be read is
-        /// reported and skipped.
+        /// reported and skipped; with none read, the shipped singer (DefaultSingerPath) is used.
         /// </summary>
         public void LoadSingers()
         {
@@ -771,6 +774,10 @@ namespace BrabeVia
                 {
                     ShowMessage("无法读取歌手：" + path + "（" + e.Message + "）");
                 }
+            }
+            if (Singers.Count == 0)
+            {
+                Singers.Add(new Singer(DefaultSingerPath));
             }
         }
 

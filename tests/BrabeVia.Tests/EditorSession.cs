@@ -42,6 +42,19 @@ namespace BrabeVia.Tests
             return log.ToString();
         }
 
+        /// <summary>
+        /// Waits (at most 60 s) until the track's render thread has rendered every syllable. No
+        /// frame runs meanwhile: the wave view, redrawn after each note edit, reads what that
+        /// thread writes.
+        /// </summary>
+        public static void WaitRendered(NoteTrack track)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(60); !Rendered(track) && DateTime.Now < end; Thread.Sleep(10)) ;
+            Xunit.Assert.True(Rendered(track));
+        }
+
+        static bool Rendered(NoteTrack track) => track.Notes.All(n => n.Syllables.All(g => g.All(s => s.IsRendered)));
+
         /// <summary>Host lines; a line after a file dialog's line is its path; "wait" waits 0.6 s.</summary>
         public static void Do(params string[] lines)
         {

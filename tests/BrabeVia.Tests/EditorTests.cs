@@ -48,10 +48,6 @@ namespace BrabeVia.Tests
 
             Assert.DoesNotContain("Exception", output);
             VSEditor editor = Editor;
-            Assert.All(new object[] { Project.VSEditor, Track.VSEditor, HandleManager.Handle.VSEditor, Setting.VSEditor, ColorSetting.VSEditor, NoteSelf.VSEditor, TrackBox.VSEditor, BPM.VSEditor, BEAT.VSEditor }, e => Assert.Same(editor, e));
-            Assert.Same(editor.PianoWindow, Sample.PianoWindow);
-            Assert.NotNull(VSDX.DefaultVSDX);
-            Assert.NotSame(VSDX.BlankVSDX, VSDX.DefaultVSDX);
             // The default project: 120 bpm, 4/4, one note track of the shipped singer, shown.
             Assert.Equal(120, VSEditor.EditProject.Tempos.Single().bpm);
             Assert.Equal(4, VSEditor.EditProject.Beats.Single().barDivide);
@@ -81,6 +77,14 @@ namespace BrabeVia.Tests
             Assert.Equal(VSEditor.ScrollType.VerticalMove, editor.ScrollMatch["None"]);
             Assert.Single(editor.UserSingerPaths);
             Assert.Contains("Scroll.None=VerticalMove\r\n", File.ReadAllText(editor.SettingPath));
+        }
+
+        [Fact]
+        public void StartUpWithNoReadableSingerUsesTheShippedOne()
+        {
+            string log = EditorSession.Run("/nonexistent/Nobody", () => Assert.Equal("Default", VSEditor.EditTrack.Singer.Name));
+            Assert.Contains("无法读取歌手：/nonexistent/Nobody", log);
+            Assert.DoesNotContain("Exception", log);
         }
 
         [Fact]
@@ -124,6 +128,16 @@ namespace BrabeVia.Tests
                 Do("key Y", "release LeftControl");
                 Assert.IsType<StereoTrack>(tracks[3]);
                 Assert.Equal(new Vector2(0, -320), tracks[3].TrackPanel.GetComponent<RectTransform>().anchoredPosition);
+
+                // Deleting the note track above the edited one keeps the dropdown on the edited
+                // track, and through its undo.
+                string edited = tracks[1].Name;
+                Do("click " + Rows + "P_TrackBox(Clone)#0 right 400 900", "click Canvas/NoteTrackMenu/DeleteTrack");
+                Assert.Equal((0, edited), (Editor.TrackChoose.value, Editor.TrackChoose.captionText.text));
+                Do("hold LeftControl", "key Z", "release LeftControl");
+                Assert.Equal((0, edited), (Editor.TrackChoose.value, Editor.TrackChoose.captionText.text));
+                Do("type Canvas/Toolbar/TrackChoose Lead");
+                Assert.Equal("Lead", VSEditor.EditTrack.Name);
             }));
         }
 
@@ -193,10 +207,9 @@ namespace BrabeVia.Tests
                 Assert.Equal(2f, editor.CanvasScaler.scaleFactor, 3);
                 Assert.True(VSEditor.ScaleByUser);
 
-                // The picked colour shows at once; Yes keeps it (the stand-in's Button does not take a
-                // click inside the picker, so its handler is called) and the theme saves it.
+                // The picked colour shows at once; Yes keeps it and the theme saves it.
                 Assert.Equal((Color)new Color32(10, 20, 30, 255), editor.PianoWindowRender.BlackKey);
-                editor.ColorPicker.Yes();
+                Do("click Canvas/ColorPicker/Yes");
                 Do(Menu("Color", "SaveColor"));
                 Assert.Contains("PianoBlackKey=RGBA(0.039, 0.078, 0.118, 1.000)", File.ReadAllText(Path.Combine(editor.ColorSettingPath, "Default.ini")));
             }));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace BrabeVia.Tests
@@ -72,14 +71,14 @@ namespace BrabeVia.Tests
         public void AutoBatchCleansTheListAndImportsItIntoTheMarkerFile()
         {
             File.WriteAllText(P("in.vsdxmf"), "ka,ka.wav,1,2,3,4,5\r\n_ka,ka.wav,1,2,3,4,5\r\nk a,ka.wav,6,7,8,9,10\r\nki,ki.wav,1,2,3,4,5\r\na,a.wav,1,2,3,4,5\r\n");
-            // Line 5 is an unknown command: the rest of the batch is not run.
-            File.WriteAllText(P("auto.ini"), "; clean\nRemovePrefix=_\nConvertCV\nDeleteRepeat\nBogus\nDeleteUseless\n");
+            // Line 4 is an unknown command: the rest of the batch is not run.
+            File.WriteAllText(P("auto.ini"), "RemovePrefix=_\nConvertCV\nDeleteRepeat\nBogus\nDeleteUseless\n");
             File.WriteAllText(P("useless.ini"), "DeleteUseless\nRePlace=i,a\n");
             string output = Run("vsdxmftool", P("test.lsd"), P("in.vsdxmf"), "click VSDXMFTool/ShowConverter",
                 "click OTOConverter/LoadAuto", P("auto.ini"), "click OTOConverter/SaveToVSDXMF", P("step.vsdxmf"),
                 "click OTOConverter/LoadAuto", P("useless.ini"), "click OTOConverter/ImportToVSDXMF");
             Assert.DoesNotContain("Exception", output);
-            Assert.Contains("第5行命令出错!", Engine.Find("OTOConverter/Message").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Contains("第4行命令出错!", Engine.Find("OTOConverter/Message").GetComponent<UnityEngine.UI.Text>().text);
             // ka → k a, then the earlier of the two "k a" goes; "a" has no consonant and stays until DeleteUseless.
             Assert.Equal("k a,ka.wav,6,7,8,9,10\nk i,ki.wav,1,2,3,4,5\na,a.wav,1,2,3,4,5\n", Text(VSDXMF.ReadVSDXMF(P("step.vsdxmf"))));
             // The import overwrites the opened file.
@@ -100,14 +99,6 @@ namespace BrabeVia.Tests
             Assert.Equal("ka ka,# ka,0,0,0,0,0\na ka,ka.wav,12,62,82,402,32\nki ka,# ka,0,0,0,0,0\n", Text(template.GetRange(4, 3)));
             Assert.Equal("ka ,ka.wav,0,0,0,0,0\n", Text(template.GetRange(20, 1)));
             Assert.DoesNotContain(template, v => v.Symbol == "zz");
-        }
-
-        /// <summary>A left press and release on a row (the host reaches only the first of the rows by name).</summary>
-        static void Press(PitchSample row)
-        {
-            PointerEventData e = new PointerEventData { button = PointerEventData.InputButton.Left };
-            row.OnPointerDown(e);
-            row.OnPointerUp(e);
         }
 
         [Fact]
@@ -131,11 +122,11 @@ namespace BrabeVia.Tests
             Assert.Equal(new List<string> { "s1", "s2" }, tool.Samples);
             // C0 (clicked) and C4 (ctrl) get s2; then G8 alone gets s1.
             Player.Host.Execute("hold LeftControl");
-            Press(tool.Pitchs[48]);
+            Player.Host.Execute("click SRDXTool/Pitchs/P_PitchSample(Clone)#48");
             Player.Host.Execute("release LeftControl");
             Player.Host.Execute("click SRDXTool/Pitchs/P_PitchSample(Clone) right");
             Player.Host.Execute("type SRDXTool/DropList/SampleName s2");
-            Press(tool.Pitchs[103]);
+            Player.Host.Execute("click SRDXTool/Pitchs/P_PitchSample(Clone)#103");
             Player.Host.Execute("click SRDXTool/Pitchs/P_PitchSample(Clone) right");
             Player.Host.Execute("type SRDXTool/DropList/SampleName s1");
             Assert.Equal(new List<PitchSample> { tool.Pitchs[103] }, tool.SelectPitchSample);

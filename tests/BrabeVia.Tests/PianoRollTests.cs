@@ -25,7 +25,18 @@ namespace BrabeVia.Tests
         static readonly string[] Undo = { "hold LeftControl", "key Z", "release LeftControl" };
         static readonly string[] Redo = { "hold LeftControl", "key Y", "release LeftControl" };
 
-        static string Session(string singer, string[] lines, Action check) => EditorSession.Run(singer, () => { Do(lines); check(); });
+        /// <summary>
+        /// The wave view, redrawn after each edit, reads what the render thread writes, so the
+        /// thread is held while the host draws (nothing here needs the rendered sound).
+        /// </summary>
+        static string Session(string singer, string[] lines, Action check) => EditorSession.Run(singer, () =>
+        {
+            NoteTrack track = Track;
+            track.Pause();
+            Do(lines);
+            check();
+            track.Runable--;
+        });
         static void Do(params string[] lines) => EditorSession.Do(lines);
         static NoteTrack Track => VSEditor.EditTrack;
         static VSEditor Editor => EditorSession.Editor;
@@ -286,11 +297,14 @@ namespace BrabeVia.Tests
                 Assert.Same(k, first.Syllables[3].Single().nextSyllable);
                 Assert.Empty(first.Syllables[3].Single().tailPoints);
                 Assert.True(k.points.Count > 1 && k.points.Last().x == 3360);
-                // Rendering the second "+" note renders the group it takes.
-                Track.Pause();
-                Track.Notes[2].Render();
+                // Rendering the second "+" note renders the group it takes (here, with the track
+                // muted its thread stays idle when released).
+                Do("type Canvas/TrackList/TrackPanelContent/P_TrackPanel(Clone)#0/Mute on");
                 Track.Runable--;
+                Track.Notes[2].Render();
+                Track.Runable++;
                 Assert.True(first.Syllables[3].Single().IsRendered);
+                Assert.False(first.Syllables[2].Single().IsRendered);
                 Do(Select(1, 2));
                 Do("click Canvas/Menu/Edit", "click Canvas/Menu/Edit/Panel/Shake");
                 Assert.Contains(Enumerable.Range(2400, 480), p => Track.PIT[p] != 0);

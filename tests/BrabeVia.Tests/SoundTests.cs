@@ -45,8 +45,6 @@ namespace BrabeVia.Tests
             Assert.True(done());
         }
 
-        static bool Rendered(NoteTrack track) => track.Notes.All(n => n.Syllables.All(g => g.All(s => s.IsRendered)));
-
         static double Rms(float[] data, int channels, double from, double to) =>
             Math.Sqrt(Enumerable.Range((int)(from * Fs), (int)((to - from) * Fs)).Average(i => (double)data[i * channels] * data[i * channels]));
 
@@ -54,7 +52,11 @@ namespace BrabeVia.Tests
         static void MakeProject()
         {
             Do(Menu("Track", "NewMonoTrack").Concat(AddClip(1, 1920, Wav("clip.wav", Fs / 2, 1000, 8000))).ToArray());
+            // The wave view draws the new note while the render thread is held, not as it renders.
+            VSEditor.EditTrack.Pause();
             VSEditor.EditTrack.InsertNote(new Note(480, 480, Pitch.A4, "a", Trill.DefaultTrill));
+            Do("frames 1");
+            VSEditor.EditTrack.Runable--;
         }
 
         [Fact]
@@ -68,11 +70,11 @@ namespace BrabeVia.Tests
                 second = Editor.NoteTracks[1];
                 Assert.True(first.RENDER.IsAlive && second.RENDER.IsAlive);
                 first.InsertNote(new Note(480, 480, Pitch.A4, "a", Trill.DefaultTrill));
-                WaitFor(() => Rendered(first));
+                EditorSession.WaitRendered(first);
                 // An edit pauses the thread; what it changes is rendered after it.
                 first.InsertNote(new Note(960, 960, Pitch.C4, "ka", Trill.DefaultTrill));
                 Assert.Equal(0, first.Runable);
-                WaitFor(() => Rendered(first));
+                EditorSession.WaitRendered(first);
                 // The singer has no voice bank: each vowel is the default sine at its note's pitch.
                 foreach ((Syllable s, double hz) in new[] { (first.Notes[0].Syllables[1][0], 440.0), (first.Notes[1].Syllables[1].Last(), 261.6) })
                 {
@@ -92,7 +94,7 @@ namespace BrabeVia.Tests
             Assert.DoesNotContain("Exception", Session(() =>
             {
                 MakeProject();
-                WaitFor(() => Rendered(VSEditor.EditTrack));
+                EditorSession.WaitRendered(VSEditor.EditTrack);
                 VSEditor editor = Editor;
                 // A click on the ruler's bar numbers puts the cursor on the grid (a quarter: pos 480).
                 Do("click Canvas/TrackAxis/TrackAxisInterface/BarIndex left 313 990");
@@ -225,6 +227,23 @@ namespace BrabeVia.Tests
                 Do(Menu("Track", "NewMonoTrack").Concat(AddClip(1, 0, path)).ToArray());
                 Assert.Empty(((MonoTrack)VSEditor.EditProject.Tracks[1]).Sequences);
                 Assert.Equal("非法的单声道音频！", Editor.Message.text);
+            });
+            Assert.DoesNotContain("Exception", log);
+        }
+
+        [Fact]
+        public void AGarbledWavIsRefusedWithoutHanging()
+        {
+            string log = Session(() =>
+            {
+                string mono = Path.Combine(dir, "g.wav"), stereo = Path.Combine(dir, "text.wav");
+                File.WriteAllBytes(mono, Enumerable.Range(0, 3000).Select(i => (byte)(i * 7919 % 251)).ToArray());
+                File.WriteAllText(stereo, "not a wave\n");
+                Do(Menu("Track", "NewMonoTrack").Concat(Menu("Track", "NewStereoTrack")).Concat(AddClip(1, 0, mono)).ToArray());
+                Assert.Equal("非法的单声道音频！", Editor.Message.text);
+                Do(AddClip(2, 0, stereo));
+                Assert.Equal("非法的立体声音频！", Editor.Message.text);
+                Assert.Empty(((MonoTrack)VSEditor.EditProject.Tracks[1]).Sequences);
             });
             Assert.DoesNotContain("Exception", log);
         }

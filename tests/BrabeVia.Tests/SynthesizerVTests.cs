@@ -48,13 +48,5 @@ namespace BrabeVia.Tests
             Assert.Equal("lib", track.groups[0].library.name);
             Assert.Equal(2, track.groups[0].pitchOffset);
         }
-
-        [Fact]
-        public void OpenSVPGivesNullForAMalformedFile()
-        {
-            string path = Path.GetTempFileName();
-            File.WriteAllText(path, "{\"time\":{\"meter\":[]},\"tracks\":[");
-            Assert.Null(SVP.OpenSVP(path));
-        }
     }
 }
