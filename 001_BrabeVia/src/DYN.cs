@@ -11,7 +11,15 @@ namespace BrabeVia
         public Toggle Edit;
         public Color Color;
 
-        private bool isShow
+        /// <summary>
+        /// The edited track's curve this lane draws; GEN, GWL and XSY draw theirs the same way.
+        /// </summary>
+        protected virtual List<byte> Values => VSEditor.EditTrack.DYN;
+
+        /// <summary>
+        /// Public because CUR also rebuilds the cut markers while XSY is shown.
+        /// </summary>
+        public bool isShow
         {
             get
             {
@@ -65,7 +73,7 @@ namespace BrabeVia
                     List<Vector2> points = new List<Vector2>();
                     for (int i = i0; i < i1; i++)
                     {
-                        points.Add(new Vector2(VSEditor.Pos2PianoX(i) - pianoX, VSEditor.EditTrack.DYN[i] * r));
+                        points.Add(new Vector2(VSEditor.Pos2PianoX(i) - pianoX, Values[i] * r));
                     }
                     for (int i = 0; i < points.Count - 1; i++)
                     {
@@ -78,7 +86,7 @@ namespace BrabeVia
                     int i0 = (int)VSEditor.PianoX2Pos(pianoX);
                     int i1 = i0 + 1;
                     float x0 = pianoX;
-                    byte min = VSEditor.EditTrack.DYN[i1];
+                    byte min = Values[i1];
                     byte max = min;
                     while (x0 < pianoMaxX - size)
                     {
@@ -86,18 +94,18 @@ namespace BrabeVia
                         // gaps.
                         i1--;
                         i0 = (int)VSEditor.PianoX2Pos(x0 + size);
-                        min = VSEditor.EditTrack.DYN[i1];
+                        min = Values[i1];
                         max = min;
                         i1++;
                         while (i1 <= i0)
                         {
-                            if (VSEditor.EditTrack.DYN[i1] < min)
+                            if (Values[i1] < min)
                             {
-                                min = VSEditor.EditTrack.DYN[i1];
+                                min = Values[i1];
                             }
-                            if (VSEditor.EditTrack.DYN[i1] > max)
+                            if (Values[i1] > max)
                             {
-                                max = VSEditor.EditTrack.DYN[i1];
+                                max = Values[i1];
                             }
                             i1++;
                         }
@@ -108,13 +116,13 @@ namespace BrabeVia
                     int i2 = (int)VSEditor.PianoX2Pos((int)pianoMaxX);
                     while (i1 <= i2)
                     {
-                        if (VSEditor.EditTrack.DYN[i1] < min)
+                        if (Values[i1] < min)
                         {
-                            min = VSEditor.EditTrack.DYN[i1];
+                            min = Values[i1];
                         }
-                        if (VSEditor.EditTrack.DYN[i1] > max)
+                        if (Values[i1] > max)
                         {
-                            max = VSEditor.EditTrack.DYN[i1];
+                            max = Values[i1];
                         }
                         i1++;
                     }
@@ -126,7 +134,7 @@ namespace BrabeVia
         /// <summary>
         /// Switching the colour each call marks the graphic dirty so the mesh is rebuilt.
         /// </summary>
-        public void Draw()
+        public virtual void Draw()
         {
             color = state ? Color.white : Color.black;
             state = !state;
