@@ -663,9 +663,7 @@ namespace BrabeVia
             if (sampleSinger != singer)
             {
                 sampleSinger = singer;
-                isSampleUser = false;
                 SampleChoose.options = singer.samples.Select(s => new Dropdown.OptionData(s)).ToList();
-                isSampleUser = true;
             }
         }
 

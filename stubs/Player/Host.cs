@@ -122,7 +122,12 @@ namespace Player
                         {
                             int i = 2;
                             GameObject go = Target(t);
-                            if (go == null || !Button(t, ref i, out PointerEventData.InputButton button) || !Position(t, ref i, go, out Vector2 pos) || !End(t, i, line))
+                            if (go == null || !Button(t, ref i, out PointerEventData.InputButton button))
+                            {
+                                break;
+                            }
+                            Position(t, ref i, go, out Vector2 pos);
+                            if (!End(t, i, line))
                             {
                                 break;
                             }
@@ -167,7 +172,12 @@ namespace Player
                         {
                             int i = 2;
                             GameObject go = Target(t);
-                            if (go != null && Position(t, ref i, go, out Vector2 pos) && End(t, i, line))
+                            if (go == null)
+                            {
+                                break;
+                            }
+                            Position(t, ref i, go, out Vector2 pos);
+                            if (End(t, i, line))
                             {
                                 MoveTo(go, pos);
                                 Engine.RunFrame();
@@ -187,7 +197,8 @@ namespace Player
                                 break;
                             }
                             int i = 3;
-                            if (Position(t, ref i, go, out Vector2 pos) && End(t, i, line))
+                            Position(t, ref i, go, out Vector2 pos);
+                            if (End(t, i, line))
                             {
                                 Scroll(go, pos, dy);
                             }
@@ -505,8 +516,6 @@ namespace Player
                 Engine.RunFrame();
                 field.text = text;
                 field.DeactivateInputField();
-                Engine.FlushDestroyed();
-                Engine.RunFrame();
             }
             else if (dropdown != null)
             {
@@ -524,8 +533,6 @@ namespace Player
                 Engine.RunFrame();
                 dropdown.value = index;
                 dropdown.Hide();
-                Engine.FlushDestroyed();
-                Engine.RunFrame();
             }
             else if ((slider != null || scrollbar != null) && Number(text, out float v))
             {
@@ -537,19 +544,18 @@ namespace Player
                 {
                     scrollbar.value = v;
                 }
-                Engine.FlushDestroyed();
-                Engine.RunFrame();
             }
             else if (toggle != null && (text == "on" || text == "off" || text == "true" || text == "false"))
             {
                 toggle.isOn = text == "on" || text == "true";
-                Engine.FlushDestroyed();
-                Engine.RunFrame();
             }
             else
             {
                 Out.WriteLine("cannot type into " + Engine.PathOf(go) + ": " + line);
+                return;
             }
+            Engine.FlushDestroyed();
+            Engine.RunFrame();
         }
 
         // ---- tree ----
@@ -718,7 +724,7 @@ namespace Player
             return true;
         }
 
-        private static bool Position(List<string> t, ref int i, GameObject go, out Vector2 pos)
+        private static void Position(List<string> t, ref int i, GameObject go, out Vector2 pos)
         {
             pos = Centre(go);
             if (i + 1 < t.Count && Number(t[i], out float x) && Number(t[i + 1], out float y))
@@ -726,7 +732,6 @@ namespace Player
                 pos = new Vector2(x, y);
                 i += 2;
             }
-            return true;
         }
 
         private static bool End(List<string> t, int i, string line)

@@ -607,19 +607,9 @@ namespace Player
             private static void GainSliderChange(TrackPanel panel, float value) => panel.OnGainSliderChange();
             private static void PanSliderChange(TrackPanel panel, float value) => panel.OnPanSliderChange();
 
-            private static UnityAction<T> Bind<TTarget, T>(TTarget target, Action<TTarget, T> call)
-            {
-                return (UnityAction<T>)Delegate.CreateDelegate(typeof(UnityAction<T>), target, call.Method);
-            }
-
             // ---- building blocks ----
 
-            private static GameObject Node(string name, Transform parent, float x, float y, float w, float h, float pivotX = 0, float pivotY = 0)
-            {
-                GameObject go = Ui(name, parent);
-                Place(go, x, y, w, h, pivotX, pivotY);
-                return go;
-            }
+            private static GameObject Node(string name, Transform parent, float x, float y, float w, float h, float pivotX = 0, float pivotY = 0) => Place(Ui(name, parent), x, y, w, h, pivotX, pivotY);
 
             private static Image Img(string name, Transform parent, float x, float y, float w, float h, Color color, float pivotX = 0, float pivotY = 0)
             {

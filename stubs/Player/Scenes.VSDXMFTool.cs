@@ -1,6 +1,4 @@
 // Stand-in for the game engine's player: the scene of the VSDXMFTool program (the marker-file tool and its OTOConverter panel).
-using System;
-using System.Reflection;
 using BrabeVia;
 using UnityEngine;
 using UnityEngine.Events;
@@ -96,8 +94,7 @@ namespace Player
             {
                 // Bound to the row, as the inspector binds a method without arguments to onEndEdit, so the
                 // copies of the template call their own row.
-                MethodInfo end = typeof(MarkerToolParts).GetMethod(nameof(MarkerEndEdit), BindingFlags.NonPublic | BindingFlags.Static);
-                marker.Symbol.onEndEdit.AddPersistentListener((UnityAction<string>)Delegate.CreateDelegate(typeof(UnityAction<string>), marker, end));
+                marker.Symbol.onEndEdit.AddPersistentListener(Scenes.Bind<Marker, string>(marker, MarkerEndEdit));
             }
             return row;
         }

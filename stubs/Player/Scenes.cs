@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Events;
 
 namespace Player
 {
@@ -73,6 +74,12 @@ namespace Player
         public static void SetField(object target, string name, object value)
         {
             target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+        }
+
+        /// <summary>A listener bound to target, as the inspector binds a method of it: call gets target first.</summary>
+        public static UnityAction<T> Bind<TTarget, T>(TTarget target, Action<TTarget, T> call)
+        {
+            return (UnityAction<T>)Delegate.CreateDelegate(typeof(UnityAction<T>), target, call.Method);
         }
     }
 }

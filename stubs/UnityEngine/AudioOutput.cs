@@ -11,8 +11,8 @@ namespace UnityEngine
     /// OnAudioFilterRead(float[] data, int channels) is called with it, in component order
     /// (whether the source plays or not); the buffers of all sources are summed.
     /// What was pulled is appended to Samples (interleaved) until Clear().
-    /// Engine.RunFrame pulls the frame's elapsed time (Engine.FrameTime) in 1024-frame blocks;
-    /// Pull can also be called directly. Everything runs on the caller's thread.
+    /// Engine.RunFrame pulls the frame's elapsed time (Engine.FrameTime) in 1024-frame blocks.
+    /// Everything runs on the caller's thread.
     /// </summary>
     public static class AudioOutput
     {
@@ -45,8 +45,8 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Pulls exactly this many frames (in one call per source) and returns them interleaved.</summary>
-        public static float[] Pull(int frames)
+        /// <summary>Pulls exactly this many frames (in one call per source) into Samples.</summary>
+        private static void Pull(int frames)
         {
             float[] mix = new float[frames * Channels];
             float[] data = new float[frames * Channels];
@@ -58,7 +58,7 @@ namespace UnityEngine
                     source.Render(data, Channels, SampleRate);
                     foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
                     {
-                        if (mb.isActiveAndEnabled && Engine.HasMessage(mb, "OnAudioFilterRead"))
+                        if (mb.isActiveAndEnabled)
                         {
                             Engine.Send(mb, "OnAudioFilterRead", data, Channels);
                         }
@@ -70,7 +70,6 @@ namespace UnityEngine
                 }
             }
             Samples.AddRange(mix);
-            return mix;
         }
     }
 }

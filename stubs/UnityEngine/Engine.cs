@@ -81,10 +81,6 @@ namespace UnityEngine
                 {
                     name = part.Substring(0, hash);
                 }
-                else
-                {
-                    n = 0;
-                }
                 IEnumerable<GameObject> candidates = current == null ? roots : ChildrenOf(current);
                 current = null;
                 foreach (GameObject go in candidates)
@@ -188,29 +184,28 @@ namespace UnityEngine
                 }
             }
 
-            foreach (MonoBehaviour mb in ActiveBehaviours())
-            {
-                if (Runs(mb) && mb.m_Started)
-                {
-                    Send(mb, "Update");
-                }
-            }
+            SendToStarted("Update");
             StepCoroutines();
             FlushDestroyed();
 
-            foreach (MonoBehaviour mb in ActiveBehaviours())
-            {
-                if (Runs(mb) && mb.m_Started)
-                {
-                    Send(mb, "LateUpdate");
-                }
-            }
+            SendToStarted("LateUpdate");
             FlushDestroyed();
 
             RebuildCanvas();
             AudioOutput.Advance(FrameTime);
             FlushDestroyed();
             Input.EndFrame();
+        }
+
+        private static void SendToStarted(string message)
+        {
+            foreach (MonoBehaviour mb in ActiveBehaviours())
+            {
+                if (Runs(mb) && mb.m_Started)
+                {
+                    Send(mb, message);
+                }
+            }
         }
 
         /// <summary>
@@ -273,22 +268,19 @@ namespace UnityEngine
         }
 
         /// <summary>Calls OnPopulateMesh on every dirty Graphic that is active.</summary>
-        public static void RebuildCanvas()
+        private static void RebuildCanvas()
         {
-            foreach (GameObject go in ActiveObjects())
+            foreach (MonoBehaviour mb in ActiveBehaviours())
             {
-                foreach (Component c in go.m_Components.ToArray())
+                if (mb is Graphic graphic && graphic.isActiveAndEnabled && graphic.m_Dirty)
                 {
-                    if (c is Graphic graphic && graphic.isActiveAndEnabled && graphic.m_Dirty)
+                    try
                     {
-                        try
-                        {
-                            graphic.Rebuild();
-                        }
-                        catch (Exception e)
-                        {
-                            ReportException(e);
-                        }
+                        graphic.Rebuild();
+                    }
+                    catch (Exception e)
+                    {
+                        ReportException(e);
                     }
                 }
             }
@@ -362,12 +354,6 @@ namespace UnityEngine
                 messages[key] = found;
                 return found;
             }
-        }
-
-        /// <summary>True when the behaviour's class declares that message.</summary>
-        public static bool HasMessage(MonoBehaviour mb, string name)
-        {
-            return FindMessage(mb.GetType(), name, name == "OnAudioFilterRead" ? filterArgs : noArgs) != null;
         }
 
         /// <summary>Calls the message on the behaviour if its class declares it; exceptions are reported.</summary>

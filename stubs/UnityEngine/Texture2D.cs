@@ -16,9 +16,7 @@ namespace UnityEngine
 
         public Texture2D(int width, int height)
         {
-            base.width = width;
-            base.height = height;
-            pixels = new Color[width * height];
+            Resize(width, height);
         }
 
         /// <summary>New size; the pixels are cleared.</summary>
