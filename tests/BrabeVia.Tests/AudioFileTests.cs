@@ -53,6 +53,12 @@ namespace BrabeVia.Tests
                 Assert.Null(MonoStream.ReadWAV(path));
                 AssertHeader(path, 2, 44100);
             }
+
+            // A mixdown louder than the file clips instead of wrapping round.
+            PCM.WriteSteteoWAV(new float[] { 40000, -40000, 32767.5f, -5 }, 44100, 16, mix);
+            StereoAudio loud = StereoAudio.ReadWAV(mix);
+            Assert.Equal(new float[] { 32767, 32767 }, loud.leftData);
+            Assert.Equal(new float[] { -32768, -5 }, loud.rightData);
         }
 
         static string WriteWav(short tag, short channels, short bits, byte[] data)

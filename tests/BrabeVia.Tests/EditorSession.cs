@@ -1,15 +1,42 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace BrabeVia.Tests
 {
-    /// <summary>The editor as the host starts it (Player editor), for the tests that drive it.</summary>
+    /// <summary>The editor as the host starts it (Player editor), for the tests that drive it; and the host's input lines.</summary>
     static class EditorSession
     {
         public static VSEditor Editor => Engine.Find("Canvas").GetComponent<VSEditor>();
+
+        public static T Get<T>(string path) => Engine.Find(path).GetComponent<T>();
+
+        public static string[] Menu(string menu, string entry) => new[] { "click Canvas/Menu/" + menu, "click Canvas/Menu/" + menu + "/Panel/" + entry };
+
+        /// <summary>The packer's (VSDXPackTool's) message.</summary>
+        public static string InfoText => Get<Text>("Pack/Info").text;
+
+        /// <summary>A new temp folder for the editor.</summary>
+        public static string NewRoot()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "BrabeViaEditor" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(root);
+            return root;
+        }
+
+        /// <summary>Loads the editor scene in a new engine and runs its first two frames, as the host does.</summary>
+        public static VSEditor Start()
+        {
+            Engine.Reset();
+            Engine.LoadScene(Player.Scenes.Editor);
+            Engine.RunFrames(2);
+            return Editor;
+        }
 
         /// <summary>
         /// Starts the editor in a new folder (with this singer folder in its settings, or the
@@ -18,8 +45,7 @@ namespace BrabeVia.Tests
         /// </summary>
         public static string Run(string singer, Action check)
         {
-            Application.RootPath = Path.Combine(Path.GetTempPath(), "BrabeViaEditor" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Application.RootPath);
+            Application.RootPath = NewRoot();
             if (singer != null)
                 File.WriteAllText(Path.Combine(Application.persistentDataPath, "Setting.ini"), "SingerPath=" + singer + "\r\n");
             StringWriter log = new StringWriter();
@@ -28,9 +54,7 @@ namespace BrabeVia.Tests
             Console.SetOut(log);
             try
             {
-                Engine.Reset();
-                Engine.LoadScene(Player.Scenes.Editor);
-                Engine.RunFrames(2);
+                Start();
                 check();
             }
             finally
@@ -73,6 +97,33 @@ namespace BrabeVia.Tests
             finally
             {
                 Console.SetIn(stdin);
+            }
+        }
+
+        /// <summary>Input lines for Host.Run; "wait" runs frames until done() (at most 60 s).</summary>
+        public sealed class Lines : TextReader
+        {
+            readonly Queue<string> lines;
+            readonly Func<bool> done;
+            readonly Stopwatch clock = Stopwatch.StartNew();
+
+            public Lines(Func<bool> done, params string[] lines)
+            {
+                this.lines = new Queue<string>(lines);
+                this.done = done;
+            }
+
+            public override string ReadLine()
+            {
+                if (lines.Count == 0)
+                    return null;
+                if (lines.Peek() == "wait" && !done() && clock.Elapsed.TotalSeconds < 60)
+                {
+                    Thread.Sleep(5);
+                    return "frames 1";
+                }
+                string line = lines.Dequeue();
+                return line == "wait" ? "frames 1" : line;
             }
         }
     }

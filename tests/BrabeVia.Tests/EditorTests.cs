@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static BrabeVia.Tests.EditorSession;
 
 namespace BrabeVia.Tests
 {
@@ -16,13 +17,6 @@ namespace BrabeVia.Tests
         const string Rows = "Canvas/TrackWindow/TrackInterface/";
         const string Axis = "Canvas/TrackAxis/TrackAxisInterface/";
 
-        static string NewRoot()
-        {
-            string root = Path.Combine(Path.GetTempPath(), "BrabeViaEditor" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(root);
-            return root;
-        }
-
         /// <summary>Runs the editor in root with these lines; returns what it printed.</summary>
         static string Run(string root, params string[] lines)
         {
@@ -33,12 +27,6 @@ namespace BrabeVia.Tests
         }
 
         static string Session(string[] lines, Action check) => EditorSession.Run(null, () => { Do(lines); check(); });
-        static void Do(params string[] lines) => EditorSession.Do(lines);
-        static VSEditor Editor => EditorSession.Editor;
-
-        static T Get<T>(string path) => Engine.Find(path).GetComponent<T>();
-
-        static string[] Menu(string menu, string entry) => new[] { "click Canvas/Menu/" + menu, "click Canvas/Menu/" + menu + "/Panel/" + entry };
 
         [Fact]
         public void StartUpSetsTheEditorUpFromTheSettingsAndWritesThemOnQuit()

@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using UnityEngine;
 using Xunit;
+using static BrabeVia.Tests.EditorSession;
 
 namespace BrabeVia.Tests
 {
@@ -121,25 +122,11 @@ namespace BrabeVia.Tests
             SRDXTool tool = Engine.Find("SRDXTool").GetComponent<SRDXTool>();
             Assert.Equal(new List<string> { "s1", "s2" }, tool.Samples);
             // C0 (clicked) and C4 (ctrl) get s2; then G8 alone gets s1.
-            Player.Host.Execute("hold LeftControl");
-            Player.Host.Execute("click SRDXTool/Pitchs/P_PitchSample(Clone)#48");
-            Player.Host.Execute("release LeftControl");
-            Player.Host.Execute("click SRDXTool/Pitchs/P_PitchSample(Clone) right");
-            Player.Host.Execute("type SRDXTool/DropList/SampleName s2");
-            Player.Host.Execute("click SRDXTool/Pitchs/P_PitchSample(Clone)#103");
-            Player.Host.Execute("click SRDXTool/Pitchs/P_PitchSample(Clone) right");
-            Player.Host.Execute("type SRDXTool/DropList/SampleName s1");
+            Do("hold LeftControl", "click SRDXTool/Pitchs/P_PitchSample(Clone)#48", "release LeftControl",
+                "click SRDXTool/Pitchs/P_PitchSample(Clone) right", "type SRDXTool/DropList/SampleName s2",
+                "click SRDXTool/Pitchs/P_PitchSample(Clone)#103", "click SRDXTool/Pitchs/P_PitchSample(Clone) right", "type SRDXTool/DropList/SampleName s1");
             Assert.Equal(new List<PitchSample> { tool.Pitchs[103] }, tool.SelectPitchSample);
-            TextReader stdin = Console.In;
-            Console.SetIn(new StringReader(srdx + "\n"));
-            try
-            {
-                Player.Host.Execute("click SRDXTool/Save");
-            }
-            finally
-            {
-                Console.SetIn(stdin);
-            }
+            Do("click SRDXTool/Save", srdx);
             Assert.Equal("C0=s2\r\nC4=s2\r\nG8=s1\r\n", File.ReadAllText(srdx));
             Singer read = new Singer(singer);
             // Pitches without a sample take the nearest configured one.

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static BrabeVia.Tests.EditorSession;
 
 namespace BrabeVia.Tests
 {
@@ -37,9 +37,7 @@ namespace BrabeVia.Tests
             check();
             track.Runable--;
         });
-        static void Do(params string[] lines) => EditorSession.Do(lines);
         static NoteTrack Track => VSEditor.EditTrack;
-        static VSEditor Editor => EditorSession.Editor;
         static string Note(int i) => Notes + "P_Note(Clone)#" + i;
         static string[] Select(params int[] notes) => new[] { "click " + Note(notes[0]), "hold LeftControl" }.Concat(notes.Skip(1).Select(i => "click " + Note(i))).Concat(new[] { "release LeftControl" }).ToArray();
         static string X(float x) => x.ToString(CultureInfo.InvariantCulture);
@@ -77,8 +75,8 @@ namespace BrabeVia.Tests
                 new VSSF(Enumerable.Range(0, 88).Select(j => (float)f0(j + 1 - G)).ToList(), Enumerable.Repeat(16000f, 88).ToList()).Write(Path.Combine(rec, "a.vssf"));
                 float[] ms = marks.Select(m => Ms((int)(512 * (G + m)))).ToArray();
                 VSDXMF.WriteVSDXMF(new[] { " a", "a ", "a a", " k", "k a", "a k" }.Select(s => new VSDXMF(s, "a.wav", ms[0], ms[1], ms[2], ms[3], ms[4])).ToList(), vsdxmf);
-                Player.Host.Run("vsdxpacktool", 2, new Feed(Pack(vsdxmf)), TextWriter.Null);
-                Assert.Equal("打包成功！", PackInfo);
+                Player.Host.Run("vsdxpacktool", 2, new Lines(() => InfoText == "打包成功！", "click Pack/Load", vsdxmf, "click Pack/Start", "wait"), TextWriter.Null);
+                Assert.Equal("打包成功！", InfoText);
             }
             File.WriteAllText(Path.Combine(dir, "Bank.lsd"), "a\n#a\nka\nk#a\n");
             return dir;
@@ -93,31 +91,6 @@ namespace BrabeVia.Tests
             double step = Math.Pow(10, Math.Floor(Math.Log10(sample / 44.1)) - 6);
             return Enumerable.Range(-3, 7).Select(k => Convert.ToSingle(Convert.ToString((float)((Math.Round(sample / 44.1 / step) + k) * step))))
                 .First(ms => ms / 1000F * Fs == sample);
-        }
-
-        static string PackInfo => Engine.Find("Pack/Info").GetComponent<Text>().text;
-
-        /// <summary>The packer's lines: load the marker file, start, frames until it is written.</summary>
-        static IEnumerable<string> Pack(string vsdxmf)
-        {
-            yield return "click Pack/Load";
-            yield return vsdxmf;
-            yield return "click Pack/Start";
-            for (int i = 0; i < 3000 && PackInfo != "打包成功！"; i++)
-            {
-                Thread.Sleep(5);
-                yield return "frames 1";
-            }
-        }
-
-        /// <summary>Input lines taken one at a time, each when the host asks for it.</summary>
-        sealed class Feed : TextReader
-        {
-            readonly IEnumerator<string> lines;
-
-            public Feed(IEnumerable<string> lines) => this.lines = lines.GetEnumerator();
-
-            public override string ReadLine() => lines.MoveNext() ? lines.Current : null;
         }
 
         [Fact]
@@ -182,23 +155,21 @@ namespace BrabeVia.Tests
             }));
         }
 
-        static T Get<T>(string path) => Engine.Find(path).GetComponent<T>();
-
         [Fact]
         public void CurvesAreDrawnAndClearedInEditModeWithUndo()
         {
             // A second note track exists first, so switching to it before an undo is possible; a
             // note "a" at 1920 and a lone "-" at 2880.
-            string[] lines =
+            string[] lines = Menu("Track", "NewNoteTrack").Concat(new[]
             {
-                "click Canvas/Menu/Track", "click Canvas/Menu/Track/Panel/NewNoteTrack", "type Canvas/Toolbar/TrackChoose Track1",
+                "type Canvas/Toolbar/TrackChoose Track1",
                 "click " + View + " 252 310", "click " + View + " 348 310", "dblclick " + Note(1), "type " + Lyric + " -",
                 "type " + Buttons + "DYNEdit on", "type " + Buttons + "STREdit on",
                 // From pos 2000 at height 150 of 200 (191) down to pos 2400 at 50 (64).
                 "drag " + Lanes + "DYN 260 150 300 50 4",
                 // A right drag clears pos 2100-2200 to the defaults.
                 "drag " + Lanes + "DYN right 270 150 280 50 2",
-            };
+            }).ToArray();
             Assert.DoesNotContain("Exception", Session(null, lines, () =>
             {
                 NoteTrack track = Track;
@@ -269,7 +240,8 @@ namespace BrabeVia.Tests
 
                 // Shake adds the recorded pitch under the selected note; undo takes it off exactly.
                 List<short> before = Track.PIT.ToList();
-                Do("click " + Note(0), "click Canvas/Menu/Edit", "click Canvas/Menu/Edit/Panel/Shake");
+                Do("click " + Note(0));
+                Do(Menu("Edit", "Shake"));
                 List<short> shaken = Track.PIT.ToList();
                 Assert.True(shaken.Count(v => v != 0) > 500);
                 Do(Undo);
@@ -306,7 +278,7 @@ namespace BrabeVia.Tests
                 Assert.True(first.Syllables[3].Single().IsRendered);
                 Assert.False(first.Syllables[2].Single().IsRendered);
                 Do(Select(1, 2));
-                Do("click Canvas/Menu/Edit", "click Canvas/Menu/Edit/Panel/Shake");
+                Do(Menu("Edit", "Shake"));
                 Assert.Contains(Enumerable.Range(2400, 480), p => Track.PIT[p] != 0);
                 Assert.Contains(Enumerable.Range(2880, 400), p => Track.PIT[p] != 0);
                 Assert.All(Enumerable.Range(1800, 500), p => Assert.Equal(0, Track.PIT[p]));

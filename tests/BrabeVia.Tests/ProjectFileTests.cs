@@ -26,10 +26,7 @@ namespace BrabeVia.Tests
         VSEditor StartEditor()
         {
             Application.RootPath = dir;
-            Engine.Reset();
-            Engine.LoadScene(Player.Scenes.Editor);
-            Engine.RunFrames(2);
-            return Engine.Find("Canvas").GetComponent<VSEditor>();
+            return EditorSession.Start();
         }
 
         // A File-menu entry with the path the user types into its file dialog.
@@ -249,10 +246,8 @@ namespace BrabeVia.Tests
         [Fact]
         public void SvpGroupsPlaceTheirLibraryAtEachOffset()
         {
-            const string empty = "{\"mode\":\"linear\",\"points\":[]}";
-            string Group(string notes, string pitch) => "{\"name\":\"g\",\"uuid\":\"lib\",\"parameters\":{\"pitchDelta\":" + pitch +
-                ",\"vibratoEnv\":" + empty + ",\"loudness\":" + empty + ",\"tension\":" + empty + ",\"breathiness\":" + empty +
-                ",\"voicing\":" + empty + ",\"gender\":" + empty + "},\"notes\":[" + notes + "]}";
+            const string empty = SynthesizerVTests.Curve;
+            string Group(string notes, string pitch) => "{\"name\":\"g\",\"uuid\":\"lib\",\"parameters\":" + SynthesizerVTests.Parameters(pitch) + ",\"notes\":[" + notes + "]}";
             // One tick is 1470000 blicks; a quarter note 705600000.
             string note = "{\"onset\":0,\"duration\":705600000,\"lyrics\":\"la\",\"phonemes\":\"\",\"pitch\":60,\"attributes\":{}}";
             string curve = "{\"mode\":\"linear\",\"points\":[0,0.0,705600000,100.0]}";

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static BrabeVia.Tests.EditorSession;
 
 namespace BrabeVia.Tests
 {
@@ -19,10 +20,6 @@ namespace BrabeVia.Tests
 
         static string dir => Application.RootPath;
         static string Session(Action check) => EditorSession.Run(null, check);
-        static void Do(params string[] lines) => EditorSession.Do(lines);
-        static VSEditor Editor => EditorSession.Editor;
-
-        static string[] Menu(string menu, string entry) => new[] { "click Canvas/Menu/" + menu, "click Canvas/Menu/" + menu + "/Panel/" + entry };
 
         /// <summary>A double click on a row at pos (snapped to the beat) opening its file dialog.</summary>
         static string[] AddClip(int row, int pos, string path)
@@ -146,8 +143,8 @@ namespace BrabeVia.Tests
                     Do(Menu("ExportWAV", entry).Concat(new[] { path }).ToArray());
                     WaitFor(() => !Engine.Find("Canvas/ProgressWindow").activeSelf);
                     // The window's last frame shows the thread's last progress.
-                    Assert.Equal("正在写入文件……", Engine.Find("Canvas/ProgressWindow/Info").GetComponent<UnityEngine.UI.Text>().text);
-                    Assert.Equal(entry == "Mix" ? "2 / 2" : "90 / 100", Engine.Find("Canvas/ProgressWindow/Value").GetComponent<UnityEngine.UI.Text>().text);
+                    Assert.Equal("正在写入文件……", Get<UnityEngine.UI.Text>("Canvas/ProgressWindow/Info").text);
+                    Assert.Equal(entry == "Mix" ? "2 / 2" : "90 / 100", Get<UnityEngine.UI.Text>("Canvas/ProgressWindow/Value").text);
                     Assert.Equal("已导出：" + path, Editor.Message.text);
                 }
             });
@@ -166,16 +163,6 @@ namespace BrabeVia.Tests
             Assert.True(t.data.Select((v, i) => Math.Abs(v - m.leftData[i])).Max() <= 1);
             Assert.Equal(t.data, h.data);
             Assert.All(n.data, v => Assert.Equal(0, v));
-        }
-
-        [Fact]
-        public void AMixdownLouderThanTheFileClipsInsteadOfWrappingRound()
-        {
-            string path = Path.Combine(Path.GetTempPath(), "mix-" + Guid.NewGuid().ToString("N") + ".wav");
-            PCM.WriteSteteoWAV(new float[] { 40000, -40000, 32767.5f, -5 }, Fs, 16, path);
-            StereoAudio audio = StereoAudio.ReadWAV(path);
-            Assert.Equal(new float[] { 32767, 32767 }, audio.leftData);
-            Assert.Equal(new float[] { -32768, -5 }, audio.rightData);
         }
 
         [Fact]

@@ -6,8 +6,8 @@ namespace BrabeVia.Tests
 {
     public class SynthesizerVTests
     {
-        const string Curve = "{\"mode\":\"linear\",\"points\":[]}";
-        static string Parameters(string pitch) =>
+        internal const string Curve = "{\"mode\":\"linear\",\"points\":[]}";
+        internal static string Parameters(string pitch) =>
             "{\"pitchDelta\":" + pitch + ",\"vibratoEnv\":" + Curve + ",\"loudness\":" + Curve + ",\"tension\":" + Curve +
             ",\"breathiness\":" + Curve + ",\"voicing\":" + Curve + ",\"gender\":" + Curve + "}";
         static string Note(long onset, string lyric, int pitch) =>

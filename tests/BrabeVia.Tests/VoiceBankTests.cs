@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
+using static BrabeVia.Tests.EditorSession;
 
 namespace BrabeVia.Tests
 {
@@ -40,41 +38,12 @@ namespace BrabeVia.Tests
             return rec;
         }
 
-        /// <summary>Input lines for Host.Run; "wait" runs frames until done() (at most 60 s).</summary>
-        sealed class Lines : TextReader
-        {
-            readonly Queue<string> lines;
-            readonly Func<bool> done;
-            readonly Stopwatch clock = Stopwatch.StartNew();
-
-            public Lines(Func<bool> done, params string[] lines)
-            {
-                this.lines = new Queue<string>(lines);
-                this.done = done;
-            }
-
-            public override string ReadLine()
-            {
-                if (lines.Count == 0)
-                    return null;
-                if (lines.Peek() == "wait" && !done() && clock.Elapsed.TotalSeconds < 60)
-                {
-                    Thread.Sleep(5);
-                    return "frames 1";
-                }
-                string line = lines.Dequeue();
-                return line == "wait" ? "frames 1" : line;
-            }
-        }
-
         static string Run(string program, Func<bool> done, params string[] lines)
         {
             StringWriter output = new StringWriter();
             Player.Host.Run(program, 2, new Lines(done, lines), output);
             return output.ToString();
         }
-
-        static string InfoText => Engine.Find("Pack/Info").GetComponent<Text>().text;
 
         /// <summary>Mouse x of a time in ms on VSDXTool's view: the whole padded wave (26624 samples) fits 1620 px.</summary>
         static string X(float ms)
