@@ -12,7 +12,7 @@ namespace UnityEngine
     /// <summary>
     /// The engine's main loop, driven by the host (there is no engine of its own here).
     /// RunFrame() runs one frame in the engine's order:
-    ///   1. Time.frameCount advances;
+    ///   1. Time.frameCount advances, and the clock by FrameTime;
     ///   2. Start on every behaviour of an active object that has not started;
     ///   3. Update on every active started behaviour (tree order: roots, then children depth-first);
     ///   4. one step of each running coroutine (yield null, AsyncOperation);
@@ -173,7 +173,7 @@ namespace UnityEngine
 
         public static void RunFrame()
         {
-            Time.BeginFrame();
+            Time.BeginFrame(FrameTime);
 
             foreach (MonoBehaviour mb in ActiveBehaviours())
             {

@@ -79,7 +79,7 @@ namespace BrabeVia.Tests
 
         static bool Rendered(NoteTrack track) => track.Notes.All(n => n.Syllables.All(g => g.All(s => s.IsRendered)));
 
-        /// <summary>Host lines; a line after a file dialog's line is its path; "wait" waits 0.6 s.</summary>
+        /// <summary>Host lines; a line after a file dialog's line is its path; "wait" runs 0.6 s of frames.</summary>
         public static void Do(params string[] lines)
         {
             TextReader stdin = Console.In;
@@ -89,7 +89,7 @@ namespace BrabeVia.Tests
                 for (string line = lines.FirstOrDefault(); line != null; line = Console.In.ReadLine())
                 {
                     if (line == "wait")
-                        Thread.Sleep(600);
+                        Engine.RunFrames((int)(0.6f / Engine.FrameTime));
                     else
                         Player.Host.Execute(line);
                 }
