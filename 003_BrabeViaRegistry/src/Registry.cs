@@ -45,16 +45,21 @@ namespace BrabeVia.Registry
                         if (object.Equals(rgkeyCommand.GetValue(""), command))
                         {
                             //注册表写入正确，不再注册
+                            rgkeyCommand.Close();
+                            rgkeyExeFileType.Close();
+                            rgkeyFileFormatKey.Close();
                             return;
                         }
                     }
                 }
+                rgkeyFileFormatKey.Close();
             }
             //a unknown content of the known keys, or no these keys,we should delete and recreate the keys
             Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree(fileFormatKey, false);
             // The extension key is deleted first so stale subkeys from another owner don't linger.
             rgkeyFileFormatKey = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(fileFormatKey);
             rgkeyFileFormatKey.SetValue("", exeFileType);
+            rgkeyFileFormatKey.Close();
 
             Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree(exeFileType, false);
             // The ProgId tree is rebuilt from scratch, dropping an old icon or values no longer
@@ -67,12 +72,15 @@ namespace BrabeVia.Registry
             {
                 RegistryKey rgkeyIcon = rgkeyFileFormatKey.CreateSubKey("DefaultIcon");
                 rgkeyIcon.SetValue("", icoPath);
+                rgkeyIcon.Close();
             }
 
             // CreateSubKey builds all three nested levels in one call.
+            RegistryKey rgkeyProgId = rgkeyFileFormatKey;
             rgkeyFileFormatKey = rgkeyFileFormatKey.CreateSubKey("shell\\open\\command");
             rgkeyFileFormatKey.SetValue("", command);
             rgkeyFileFormatKey.Close();
+            rgkeyProgId.Close();
         }
     }
 }
