@@ -89,6 +89,14 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
     private bool IsUser = true;
 
     public Image SVImage;
+    /// <summary>
+    /// The gradient textures, each made once with its sprite and redrawn in place.
+    /// </summary>
+    private Texture2D SVTexture;
+    private Texture2D RTexture;
+    private Texture2D GTexture;
+    private Texture2D BTexture;
+    private Texture2D ATexture;
 
     private void Awake()
     {
@@ -160,11 +168,11 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
                 {
                     texture.SetPixel(i, j, Color.black);
                 }
-                else if (Mathf.Abs(sqrMagnitude - MaxR) < MaxR)
+                else if (Mathf.Abs(sqrMagnitude - MaxR) < 1)
                 {
                     texture.SetPixel(i, j, new Color(0, 0, 0, 1 - Mathf.Abs(sqrMagnitude - MaxR)));
                 }
-                else if (Mathf.Abs(MinR - sqrMagnitude) < MinR)
+                else if (Mathf.Abs(MinR - sqrMagnitude) < 1)
                 {
                     texture.SetPixel(i, j, new Color(0, 0, 0, 1 - Mathf.Abs(MinR - sqrMagnitude)));
                 }
@@ -192,11 +200,11 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
                 {
                     texture.SetPixel(i, j, Color.black);
                 }
-                else if (Mathf.Abs(sqrMagnitude - MaxR) < MaxR)
+                else if (Mathf.Abs(sqrMagnitude - MaxR) < 1)
                 {
                     texture.SetPixel(i, j, new Color(0, 0, 0, 1 - Mathf.Abs(sqrMagnitude - MaxR)));
                 }
-                else if (Mathf.Abs(MinR - sqrMagnitude) < MinR)
+                else if (Mathf.Abs(MinR - sqrMagnitude) < 1)
                 {
                     texture.SetPixel(i, j, new Color(0, 0, 0, 1 - Mathf.Abs(MinR - sqrMagnitude)));
                 }
@@ -242,13 +250,14 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
     {
         if (HMoveAble)
         {
+            IsUser = false;
             // Hue in whole degrees, 0 to 359, taken from the cursor angle around the ring centre.
             int H = (int)VSMath.Mod(Vector2.SignedAngle(Vector2.right, Input.mousePosition - HPoint.position), 360f);
             HPoint.localRotation = Quaternion.Euler(new Vector3(0, 0, H));
             // Written before the conversion below so the H getter reads the new value.
             HText.text = H.ToString();
-            // Slider writes below set IsUser-guarded handlers going; IsUser is left true here, so
-            // those handlers also run and recompute HSV from RGB.
+            // IsUser is held false so the field and slider handlers do not recompute HSV from RGB,
+            // which at zero saturation or value would reset the hue to 0.
             Color32 ResultColor =
                 Color.HSVToRGB(H / 360f, S / 100f, V / 100f);
             RSlider.value = ResultColor.r;
@@ -260,10 +269,12 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
             DrawR();
             DrawG();
             DrawB();
+            DrawA();
             DrawSV();
             // Alpha is kept from its slider because hue changes only alter RGB.
             ColorSample.color = new Color32(ResultColor.r, ResultColor.g, ResultColor.b, A);
             TempSetColor(ColorSample.color);
+            IsUser = true;
         }
     }
 
@@ -292,6 +303,7 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
     {
         if (SVMoveAble)
         {
+            IsUser = false;
             Vector2 mousePos = (Input.mousePosition - SVImage.GetComponent<RectTransform>().position) / scale;
             // Clamped so dragging past the edge pins S and V at 0 or 100 rather than ending the
             // drag.
@@ -310,8 +322,11 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
             DrawR();
             DrawG();
             DrawB();
+            DrawA();
+            MoveSV();
             ColorSample.color = new Color32(ResultColor.r, ResultColor.g, ResultColor.b, A);
             TempSetColor(ColorSample.color);
+            IsUser = true;
         }
     }
 
@@ -323,12 +338,14 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
     }
 
     /// <summary>
-    /// Rebuilt for each hue change; the x axis carries saturation and the y axis value, each 0 to
-    /// 99 percent across its 100 pixels.
+    /// Redrawn for each hue change into one texture and sprite made on the first call; the x axis
+    /// carries saturation and the y axis value, each 0 to 99 percent across its 100 pixels.
     /// </summary>
     public void DrawSV()
     {
-        Texture2D texture = new Texture2D(100, 100);
+        if (SVTexture == null)
+            SVImage.sprite = Sprite.Create(SVTexture = new Texture2D(100, 100), new Rect(0, 0, 100, 100), Vector2.zero);
+        Texture2D texture = SVTexture;
         float h = H / 360f;
         for (int i = 0; i < 100; i++)
         {
@@ -338,7 +355,6 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
             }
         }
         texture.Apply();
-        SVImage.sprite = Sprite.Create(texture, new Rect(0, 0, 100, 100), Vector2.zero);
     }
 
     /// <summary>
@@ -347,7 +363,9 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
     /// </summary>
     public void DrawR()
     {
-        Texture2D texture = new Texture2D(256, 1);
+        if (RTexture == null)
+            RImage.sprite = Sprite.Create(RTexture = new Texture2D(256, 1), new Rect(0, 0, 256, 1), Vector2.zero);
+        Texture2D texture = RTexture;
         byte g = (byte)GSlider.value;
         byte b = (byte)BSlider.value;
         for (int i = 0; i < 256; i++)
@@ -355,12 +373,13 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
             texture.SetPixel(i, 0, new Color32((byte)i, g, b, 255));
         }
         texture.Apply();
-        RImage.sprite = Sprite.Create(texture, new Rect(0, 0, 256, 1), Vector2.zero);
     }
 
     public void DrawG()
     {
-        Texture2D texture = new Texture2D(256, 1);
+        if (GTexture == null)
+            GImage.sprite = Sprite.Create(GTexture = new Texture2D(256, 1), new Rect(0, 0, 256, 1), Vector2.zero);
+        Texture2D texture = GTexture;
         byte r = (byte)RSlider.value;
         byte b = (byte)BSlider.value;
         for (int i = 0; i < 256; i++)
@@ -368,12 +387,13 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
             texture.SetPixel(i, 0, new Color32(r, (byte)i, b, 255));
         }
         texture.Apply();
-        GImage.sprite = Sprite.Create(texture, new Rect(0, 0, 256, 1), Vector2.zero);
     }
 
     public void DrawB()
     {
-        Texture2D texture = new Texture2D(256, 1);
+        if (BTexture == null)
+            BImage.sprite = Sprite.Create(BTexture = new Texture2D(256, 1), new Rect(0, 0, 256, 1), Vector2.zero);
+        Texture2D texture = BTexture;
         byte r = (byte)RSlider.value;
         byte g = (byte)GSlider.value;
         for (int i = 0; i < 256; i++)
@@ -381,12 +401,13 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
             texture.SetPixel(i, 0, new Color32(r, g, (byte)i, 255));
         }
         texture.Apply();
-        BImage.sprite = Sprite.Create(texture, new Rect(0, 0, 256, 1), Vector2.zero);
     }
 
     public void DrawA()
     {
-        Texture2D texture = new Texture2D(256, 1);
+        if (ATexture == null)
+            AImage.sprite = Sprite.Create(ATexture = new Texture2D(256, 1), new Rect(0, 0, 256, 1), Vector2.zero);
+        Texture2D texture = ATexture;
         byte r = (byte)RSlider.value;
         byte g = (byte)GSlider.value;
         byte b = (byte)BSlider.value;
@@ -395,7 +416,6 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
             texture.SetPixel(i, 0, new Color32(r, g, b, (byte)i));
         }
         texture.Apply();
-        AImage.sprite = Sprite.Create(texture, new Rect(0, 0, 256, 1), Vector2.zero);
     }
 
     public void OnRSliderChange()
@@ -490,7 +510,7 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
 
     public void OnRInputChange()
     {
-        if (IsUser)
+        if (IsUser && RText.text != "-")
         {
             IsUser = false;
             // An empty field counts as 0, and values are clamped to 0..255; non-numeric text makes
@@ -517,7 +537,7 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
 
     public void OnGInputChange()
     {
-        if (IsUser)
+        if (IsUser && GText.text != "-")
         {
             IsUser = false;
             GSlider.value = VSMath.LimitRange(GText.text == "" ? 0 : Convert.ToInt32(GText.text), 0, 255);
@@ -542,7 +562,7 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
 
     public void OnBInputChange()
     {
-        if (IsUser)
+        if (IsUser && BText.text != "-")
         {
             IsUser = false;
             BSlider.value = VSMath.LimitRange(BText.text == "" ? 0 : Convert.ToInt32(BText.text), 0, 255);
@@ -567,7 +587,7 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
 
     public void OnAInputChange()
     {
-        if (IsUser)
+        if (IsUser && AText.text != "-")
         {
             IsUser = false;
             ASlider.value = VSMath.LimitRange(AText.text == "" ? 0 : Convert.ToInt32(AText.text), 0, 255);
@@ -580,7 +600,8 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
 
     public void OnHInputChange()
     {
-        if (IsUser)
+        // A lone '-' is a negative number being typed; it is left for the next keystroke.
+        if (IsUser && HText.text != "-")
         {
             IsUser = false;
             // Hue wraps instead of clamping, so 370 becomes 10 and -10 becomes 350, assuming
@@ -609,7 +630,7 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
 
     public void OnSInputChange()
     {
-        if (IsUser)
+        if (IsUser && SText.text != "-")
         {
             IsUser = false;
             // The local S shadows the property, so the conversion uses the clamped input while H
@@ -637,7 +658,7 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
 
     public void OnVInputChange()
     {
-        if (IsUser)
+        if (IsUser && VText.text != "-")
         {
             IsUser = false;
             int V = VSMath.LimitRange(VText.text == "" ? 0 : Convert.ToInt32(VText.text), 0, 100);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
@@ -314,8 +315,9 @@ namespace BrabeVia
         {
             string[] colors = color.Split(',', '(', ')');
             // Convert.ToSingle accepts the leading space after each comma. Values were saved with
-            // three decimals, so a save and reload can round them.
-            return new Color(Convert.ToSingle(colors[1]), Convert.ToSingle(colors[2]), Convert.ToSingle(colors[3]), Convert.ToSingle(colors[4]));
+            // three decimals and '.', so they are read in the invariant culture, and a save and
+            // reload can round them.
+            return new Color(Convert.ToSingle(colors[1], CultureInfo.InvariantCulture), Convert.ToSingle(colors[2], CultureInfo.InvariantCulture), Convert.ToSingle(colors[3], CultureInfo.InvariantCulture), Convert.ToSingle(colors[4], CultureInfo.InvariantCulture));
         }
     }
 }

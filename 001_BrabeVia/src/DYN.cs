@@ -112,7 +112,10 @@ namespace BrabeVia
                         vh.AddUIVertexQuad(VSMath.GetQuad(x0 - pianoX, x0 + size - pianoX, max * r + size2, min * r - size2, Color));
                         x0 += size;
                     }
-                    // The last partial column takes the rest of the samples up to the right edge.
+                    // The last partial column takes the rest of the samples up to the right edge,
+                    // starting again from the last sample of the previous column.
+                    min = Values[i1 - 1];
+                    max = min;
                     int i2 = (int)VSEditor.PianoX2Pos((int)pianoMaxX);
                     while (i1 <= i2)
                     {

@@ -124,7 +124,8 @@ namespace BrabeVia
                     binWriter.Write(Encoding.UTF8.GetBytes("WAVE"));//Format
                     binWriter.Write(Encoding.UTF8.GetBytes("fmt "));//Subchunk1ID
                     binWriter.Write(16);//Subchunk1Size
-                    binWriter.Write((short)1);//AudioFormat
+                    // 32-bit samples are written as IEEE floats (tag 3) on -1..1, the rest as integer PCM.
+                    binWriter.Write((short)(bitsPerSample == 32 ? 3 : 1));//AudioFormat
                     binWriter.Write((short)1);//NumChannels
                     binWriter.Write(samplesPerSec);//SampleRate
                     binWriter.Write(samplesPerSec * bitsPerSample / 8);//ByteRate
@@ -140,12 +141,12 @@ namespace BrabeVia
                     else if (bitsPerSample == 32)
                     {
                         int Length = data.Length;
-                        for (int i = 0; i < Length; i++) { binWriter.Write(data[i]); }
+                        for (int i = 0; i < Length; i++) { binWriter.Write(data[i] / 32768f); }
                     }
                     else if (bitsPerSample == 8)
                     {
                         int Length = data.Length;
-                        for (int i = 0; i < Length; i++) { binWriter.Write((byte)(data[i])); }
+                        for (int i = 0; i < Length; i++) { binWriter.Write((byte)(data[i] / 256 + 128)); }
                     }
                 }
             }
@@ -179,11 +180,11 @@ namespace BrabeVia
                             }
                         case 2:
                             {
-                                float[] clipData = new float[myClip.samples];
+                                float[] clipData = new float[myClip.samples * 2];
                                 myClip.GetData(clipData, 0);
-                                // Treats the buffer as interleaved and takes half for each
-                                // channel.
-                                int len = myClip.samples / 2;
+                                // The buffer is interleaved: one left and one right value per
+                                // sample frame.
+                                int len = myClip.samples;
                                 float[] leftdata = new float[len];
                                 float[] rightdata = new float[len];
                                 for (int i = 0; i < len; i++)

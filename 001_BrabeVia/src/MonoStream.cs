@@ -95,7 +95,8 @@ namespace BrabeVia
                     binWriter.Write(Encoding.UTF8.GetBytes("WAVE"));//Format
                     binWriter.Write(Encoding.UTF8.GetBytes("fmt "));//Subchunk1ID
                     binWriter.Write(16);//Subchunk1Size
-                    binWriter.Write((short)1);//AudioFormat
+                    // 32-bit samples are written as IEEE floats (tag 3) on -1..1, the rest as integer PCM.
+                    binWriter.Write((short)(bitsPerSample == 32 ? 3 : 1));//AudioFormat
                     binWriter.Write((short)1);//NumChannels
                     binWriter.Write(samplesPerSec);//SampleRate
                     binWriter.Write(samplesPerSec * bitsPerSample / 8);//ByteRate
@@ -111,11 +112,11 @@ namespace BrabeVia
                     }
                     else if (bitsPerSample == 32)
                     {
-                        for (int i = 0; i < Length; i++) { binWriter.Write(data[i]); }
+                        for (int i = 0; i < Length; i++) { binWriter.Write(data[i] / 32768f); }
                     }
                     else if (bitsPerSample == 8)
                     {
-                        for (int i = 0; i < Length; i++) { binWriter.Write((byte)(data[i])); }
+                        for (int i = 0; i < Length; i++) { binWriter.Write((byte)(data[i] / 256 + 128)); }
                     }
                 }
             }

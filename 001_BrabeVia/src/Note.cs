@@ -169,10 +169,9 @@ namespace BrabeVia {
                     }
                 }
             }
-            j--;
-            // After the loop j is never Notes.Count, so this branch cannot be taken; the other
-            // branches read track[j - 1], which needs j ≥ 1.
+            // After the loop j is Notes.Count, a "+" note left without a group, or the next note.
             if (j == track.Notes.Count) {
+                j--;
                 SymbolIndex symbolIndex = track.Singer.GetSymbolIndex(track.Notes[j].pitch, label + " ");
                 lastSyllable.nextSymbolIndex = symbolIndex;
                 lastSyllable.nextSyllable = null;
@@ -185,14 +184,14 @@ namespace BrabeVia {
                     j++;
                 } while (j != track.Notes.Count);
                 if (j == track.Notes.Count) j--;
-                SymbolIndex symbolIndex = track.Singer.GetSymbolIndex(track.Notes[j].pitch, label + " ");
+                SymbolIndex symbolIndex = track.Singer.GetSymbolIndex(track.Notes[j - 1].pitch, label + " ");
                 lastSyllable.nextSymbolIndex = symbolIndex;
                 lastSyllable.nextSyllable = null;
             } else {
                 // Only a gap before the next note gets an ending transition here; a joined note
                 // keeps the link it already has.
                 if (track[j].pos != track[j - 1].pos + track[j - 1].duration) {
-                    SymbolIndex symbolIndex = track.Singer.GetSymbolIndex(track.Notes[j].pitch, label + " ");
+                    SymbolIndex symbolIndex = track.Singer.GetSymbolIndex(track.Notes[j - 1].pitch, label + " ");
                     lastSyllable.nextSymbolIndex = symbolIndex;
                     lastSyllable.nextSyllable = null;
                 }
@@ -443,9 +442,9 @@ namespace BrabeVia {
                             if (nextSyllable != null) {
                                 nextSyllable.symbolIndex = symbol;
                                 nextSyllable.lastSyllable = lastSyllable;
-                                // The next note's group 0 is re-timed here, but the other path
-                                // re-times group 1; keep the two in step when changing either.
-                                track.Notes[j].ReCUR(0);
+                                // As in the other path, the next note's group 1 is re-timed (its
+                                // group 0 is timed with this chain's last group).
+                                track.Notes[j].ReCUR(1);
                             }
                         }
                         // With a preceding syllable, the owner of that syllable's group is

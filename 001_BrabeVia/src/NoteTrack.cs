@@ -434,7 +434,7 @@ namespace BrabeVia
             {
                 SetNotFrq(i - 1);
                 int id = GetParentNote(i - 1);
-                if (id != -1 && Notes[id].pos + Notes[id].duration == note.pos)
+                if (id != -1 && Notes[i - 1].pos + Notes[i - 1].duration == note.pos)
                 {
                     Notes[id].ReSyllables();
                 }
@@ -810,15 +810,14 @@ namespace BrabeVia
         /// <returns></returns>
         public List<Syllable> GetSyllables(int noteIndex, out int syllableIndex)
         {
-            if (Notes[noteIndex].lyric == "-")
+            if (noteIndex != -1 && Notes[noteIndex].lyric == "-")
             {
                 return GetSyllables(noteIndex - 1, out syllableIndex);
             }
             else
             {
                 syllableIndex = -1;
-                // The -1 test comes after the "-" recursion, so a "-" at index 0 reaches here with
-                // -1. The Notes[-1] read in the second overload below happens before its check.
+                // A "-" at index 0 recurses with -1, which has no syllables.
                 if (noteIndex == -1)
                 {
                     return null;
@@ -845,7 +844,7 @@ namespace BrabeVia
         }
         public List<Syllable> GetSyllables(int noteIndex)
         {
-            if (Notes[noteIndex].lyric == "-")
+            if (noteIndex != -1 && Notes[noteIndex].lyric == "-")
             {
                 return GetSyllables(noteIndex - 1);
             }
@@ -1330,11 +1329,11 @@ namespace BrabeVia
             // Runable-- on every return path, or rendering stays blocked for good. Nested calls
             // such as InsertNotes calling InsertNote, or InsertNote trimming through RemoveNote,
             // rely on this counting.
-            Runable++;
-            // Waits until the render thread reports it is idle. Render clears IsRun on a loop pass
-            // where Runable is nonzero, or when the thread ends, so this can return only after the
-            // thread has seen the incremented count or stopped, which keeps edits from racing a
-            // syllable render in progress.
+            Interlocked.Increment(ref Runable);
+            // Waits until the render thread reports it is idle. Render raises IsRun before it
+            // reads Runable and clears it on a pass where Runable is nonzero, or when the thread
+            // ends, so this can return only after the thread has seen the incremented count or
+            // stopped, which keeps edits from racing a syllable render in progress.
             while (IsRun)
             {
                 Thread.Yield();
@@ -1365,10 +1364,13 @@ namespace BrabeVia
             while (IsStart)
             {
                 Thread.Sleep(10);
+                // IsRun is raised before Runable is read, each behind a full fence as in Pause,
+                // so either this pass sees Pause's count or Pause sees IsRun and waits.
+                IsRun = true;
+                Thread.MemoryBarrier();
                 // Muted tracks are not rendered unless they are soloed.
                 if (Runable==0 && (IsSolo || !IsMute))
                 {
-                    IsRun = true;
                     // IsRun stays true while the list is empty. A Pause issued then spins until
                     // the next pass reaches the else branch, which cannot happen while Runable is
                     // 0, but Pause has already raised it, so the next pass clears IsRun.

@@ -375,12 +375,11 @@ namespace BrabeVia
             // Maps 16-bit full scale onto the rect height, so ±32768 fills it.
             float scale = GetComponent<RectTransform>().rect.height / 65536f;
 
-            for (int i = 0; i < point.Count; i++) {
-                // Every column takes at least one sample even if point[i] is not ahead of index;
-                // this reads past the buffer when a column holds no samples.
-                float max = data[index];
+            for (int i = 0; count > 0 && i < point.Count; i++) {
+                // A column holding no samples of its own shows the sample it lies in (the last
+                // one past the end of the buffer).
+                float max = data[Math.Min(index, count - 1)];
                 float min = max;
-                index++;
                 for (; index < point[i]; index++) {
                     float p = data[index];
                     if (p > max) {

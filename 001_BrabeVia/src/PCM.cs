@@ -44,7 +44,7 @@ namespace BrabeVia {
                     while (true) {
                         // Scans byte by byte for "fmt "; a file without it reaches end of stream
                         // and fails.
-                        aReader.Read(b1, 0, 1);
+                        b1[0] = aReader.ReadByte();
                         //找到了f字头
                         if (Encoding.UTF8.GetString(b1) == "f") {
                             aReader.Read(b3, 0, 3);
@@ -58,9 +58,8 @@ namespace BrabeVia {
                     //获取fmt块剩下数据长度
                     aReader.Read(b4, 0, 4);
                     byte[] fmtLengthByteArray = new byte[BitConverter.ToInt32(b4, 0)];
-                    // Skips the rest of fmt up to the channel field after reading the format tag;
-                    // assumes a fmt chunk of at least 16 bytes.
-                    aReader.Read(fmtLengthByteArray, 0, BitConverter.ToInt32(b4, 0) - 14);
+                    // Skips the format tag to reach the channel field, whatever the fmt chunk's size.
+                    aReader.Read(fmtLengthByteArray, 0, 2);
 
                     //通道数
                     int channels = aReader.ReadInt16();
@@ -153,7 +152,8 @@ namespace BrabeVia {
                     aWriter.Write(Encoding.UTF8.GetBytes("WAVE")); //表示wav文件格式
                     aWriter.Write(Encoding.UTF8.GetBytes("fmt ")); //文件格式块
                     aWriter.Write(16); //此块中的字节数
-                    aWriter.Write((short) 1); //编码方式
+                    // 32-bit samples are written as IEEE floats (tag 3) on -1..1, the rest as integer PCM.
+                    aWriter.Write((short) (bitsPerSample == 32 ? 3 : 1)); //编码方式
                     aWriter.Write((short) 2); //声道数
                     aWriter.Write(samplesPerSec); //采样频率
                     aWriter.Write(samplesPerSec * 2 * bitsPerSample / 8); //波形数据传输速率
@@ -169,11 +169,12 @@ namespace BrabeVia {
                         }
                     } else if (bitsPerSample == 32) {
                         for (int i = 0; i < data.Length; i++) {
-                            aWriter.Write(data[i]);
+                            aWriter.Write(data[i] / 32768f);
                         }
                     } else if (bitsPerSample == 8) {
                         for (int i = 0; i < data.Length; i++) {
-                            aWriter.Write((byte) data[i]);
+                            // Unsigned, centred on 128 (one step per 256 of the 16-bit scale), clipped like 16-bit.
+                            aWriter.Write((byte) Math.Max(0, Math.Min(255, data[i] / 256 + 128)));
                         }
                     }
                 }

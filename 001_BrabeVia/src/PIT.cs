@@ -92,7 +92,9 @@ namespace BrabeVia
                         x += PIT_width;
                     }
                     // Adds the positions before Right that the loop did not reach into the last,
-                    // narrower bar.
+                    // narrower bar, which starts again from the last value of the previous one.
+                    min = 0.01f * (VSEditor.EditTrack.pitch[VSEditor.EditProject.Pos2Index(j - 1)] + VSEditor.EditTrack.PIT[j - 1]);
+                    max = min;
                     for (i = (int)VSEditor.PianoX2Pos((int)Right); j < i; ++j)
                     {
                         float y = 0.01f * (VSEditor.EditTrack.pitch[VSEditor.EditProject.Pos2Index(j)] + VSEditor.EditTrack.PIT[j]);

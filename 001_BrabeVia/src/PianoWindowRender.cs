@@ -402,7 +402,7 @@ namespace BrabeVia //名称空间：BrabeVia
             List<float> positionX = new();
             List<int> numberIndex = new();
             float left = -Self.anchoredPosition.x - 20;
-            float right = left + View.rect.width;
+            float right = left + View.rect.width + 20;
             double leftPos = VSEditor.PianoX2Pos(left);
             double rightPos = VSEditor.PianoX2Pos(right);
             int a = VSEditor.EditProject.Beats.Count - 1;

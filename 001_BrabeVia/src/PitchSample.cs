@@ -119,8 +119,8 @@ namespace BrabeVia //名称空间：BrabeVia
         }
         /// <summary>
         /// An empty name marks the row as unassigned and draws it white. Any other name marks it
-        /// assigned and draws it black. The stored Color is the colour the row returns to when
-        /// deselected.
+        /// assigned and draws it black; a selected row keeps its selection colour. The stored Color
+        /// is the colour the row returns to when deselected.
         /// </summary>
         public void SetSample(string samplename)
         {
@@ -128,7 +128,7 @@ namespace BrabeVia //名称空间：BrabeVia
             {
                 isFinished = false;
                 Color = Color.white;
-                GetComponent<Image>().color = Color.white;
+                GetComponent<Image>().color = isSelected ? SelectColor : Color;
                 transform.Find("Pitch").GetComponent<Text>().color = Color.black;
                 transform.Find("Sample").GetComponent<Text>().color = Color.black;
             }
@@ -136,7 +136,7 @@ namespace BrabeVia //名称空间：BrabeVia
             {
                 isFinished = true;
                 Color = Color.black;
-                GetComponent<Image>().color = Color.black;
+                GetComponent<Image>().color = isSelected ? SelectColor : Color;
                 transform.Find("Pitch").GetComponent<Text>().color = Color.white;
                 transform.Find("Sample").GetComponent<Text>().color = Color.white;
             }

@@ -35,7 +35,7 @@ namespace BrabeVia
                             // Loudness as -32·log10 of the scaled magnitude, clamped to 0..255;
                             // louder gives smaller bytes. A scaled 0.1 gives 32, and anything at
                             // or below 1e-8 gives 255.
-                            var write_out = (byte)VSMath.LimitRange(-(int)(Mathf.Log10(stft[i][j].Norm * lim) * 32), 0, 255);
+                            var write_out = (byte)VSMath.LimitRange(-Mathf.Log10(stft[i][j].Norm * lim) * 32, 0f, 255f);
                             //倒谱图(分贝)
                             sw.Write(write_out);
                             write[i, j - 1] = write_out;

@@ -121,11 +121,11 @@ namespace BrabeVia
                 }
             }
             // Unless the user set a scale, the DPI picks one against 96 dpi: 144 dpi gives a ratio
-            // of 1.5, about 3.44 on the slider.
+            // of 1.5, about 3.44 on the slider. An unknown DPI (0) leaves the scale as it is.
             if (!VSEditor.ScaleByUser)
             {
                 float initscale = Screen.dpi;
-                if (initscale != 96)
+                if (initscale != 96 && initscale > 0)
                     VSEditor.Scale.Slider.value = Mathf.Log(initscale / 96, Scale.sensitivity);
             }
         }

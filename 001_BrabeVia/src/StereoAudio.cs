@@ -116,7 +116,8 @@ namespace BrabeVia
                     binWriter.Write(Encoding.UTF8.GetBytes("WAVE"));//Format
                     binWriter.Write(Encoding.UTF8.GetBytes("fmt "));//Subchunk1ID
                     binWriter.Write(16);//Subchunk1Size
-                    binWriter.Write((short)1);//AudioFormat
+                    // 32-bit samples are written as IEEE floats (tag 3) on -1..1, the rest as integer PCM.
+                    binWriter.Write((short)(bitsPerSample == 32 ? 3 : 1));//AudioFormat
                     binWriter.Write((short)2);//NumChannels
                     binWriter.Write(samplesPerSec);//SampleRate
                     binWriter.Write(samplesPerSec * bitsPerSample / 4);//ByteRate
@@ -131,11 +132,11 @@ namespace BrabeVia
                     }
                     else if (bitsPerSample == 32)
                     {
-                        for (int i = 0; i < Length; i++) { binWriter.Write(leftData[i]); binWriter.Write(rightData[i]); }
+                        for (int i = 0; i < Length; i++) { binWriter.Write(leftData[i] / 32768f); binWriter.Write(rightData[i] / 32768f); }
                     }
                     else if (bitsPerSample == 8)
                     {
-                        for (int i = 0; i < Length; i++) { binWriter.Write((byte)(leftData[i])); binWriter.Write((byte)(rightData[i])); }
+                        for (int i = 0; i < Length; i++) { binWriter.Write((byte)(leftData[i] / 256 + 128)); binWriter.Write((byte)(rightData[i] / 256 + 128)); }
                     }
                 }
             }

@@ -69,10 +69,10 @@ namespace BrabeVia
                         {
                             for (int j = 0; j < Size; j++)
                             {
-                                // 8-bit samples are stored unsigned and kept as raw 0..255 values,
-                                // not centred on zero.
-                                left.Add((float)binReader.ReadByte());
-                                right.Add((float)binReader.ReadByte());
+                                // 8-bit samples are stored unsigned; centred on zero and brought
+                                // to the 16-bit scale.
+                                left.Add((binReader.ReadByte() - 128) * 256);
+                                right.Add((binReader.ReadByte() - 128) * 256);
                             }
                         }
                         else if (bitsPerSample == 16)
@@ -89,8 +89,8 @@ namespace BrabeVia
                             {
                                 for (int j = 0; j < Size; j++)
                                 {
-                                    left.Add(binReader.ReadInt32());
-                                    right.Add(binReader.ReadInt32());
+                                    left.Add(binReader.ReadInt32() / 65536f);
+                                    right.Add(binReader.ReadInt32() / 65536f);
                                 }
                             }
                             else
@@ -126,13 +126,12 @@ namespace BrabeVia
                     binWriter.Write(Encoding.UTF8.GetBytes("WAVE"));//Format
                     binWriter.Write(Encoding.UTF8.GetBytes("fmt "));//Subchunk1ID
                     binWriter.Write(16);//Subchunk1Size
-                    // Always written as integer PCM, even at 32 bits, where the loop below writes
-                    // floats.
-                    binWriter.Write((short)1);//AudioFormat
+                    // 32-bit samples are written as IEEE floats (tag 3) on -1..1, the rest as integer PCM.
+                    binWriter.Write((short)(bitsPerSample == 32 ? 3 : 1));//AudioFormat
                     binWriter.Write((short)2);//NumChannels
                     binWriter.Write(samplesPerSec);//SampleRate
-                    binWriter.Write(samplesPerSec * bitsPerSample / 8);//ByteRate
-                    binWriter.Write((short)(bitsPerSample / 8));//BlockAlign
+                    binWriter.Write(samplesPerSec * bitsPerSample / 4);//ByteRate
+                    binWriter.Write((short)(bitsPerSample / 4));//BlockAlign
                     binWriter.Write(bitsPerSample);//BitsPerSample
                     binWriter.Write(Encoding.UTF8.GetBytes("data"));//Subchunk2ID
                     binWriter.Write(Size);//Subchunk2Size
@@ -143,11 +142,11 @@ namespace BrabeVia
                     }
                     else if (bitsPerSample == 32)
                     {
-                        for (int i = 0; i < Length; i++) { binWriter.Write(leftData[i]); binWriter.Write(rightData[i]); }
+                        for (int i = 0; i < Length; i++) { binWriter.Write(leftData[i] / 32768f); binWriter.Write(rightData[i] / 32768f); }
                     }
                     else if (bitsPerSample == 8)
                     {
-                        for (int i = 0; i < Length; i++) { binWriter.Write((byte)(leftData[i])); binWriter.Write((byte)(rightData[i])); }
+                        for (int i = 0; i < Length; i++) { binWriter.Write((byte)(leftData[i] / 256 + 128)); binWriter.Write((byte)(rightData[i] / 256 + 128)); }
                     }
                 }
             }

@@ -3427,13 +3427,19 @@ namespace BrabeVia {
                     #endregion
                 }
             }
-            catch { }
+            catch
+            {
+                // Offsets written before the error are taken back out of PIT (the last one, if
+                // its PIT index threw, was never written), and nothing counts as shaken.
+                for (int i = 0; i < offsets.Count && index + i < track.PIT.Count; i++)
+                    track.PIT[index + i] -= offsets[i];
+                return null;
+            }
             #endregion
             #region Re-Interp
 
             // PIT must be updated before this call, because the sample frequency over the
-            // syllable, lead-in and tail is rebuilt from it. Offsets written before an exception
-            // in the block above still count.
+            // syllable, lead-in and tail is rebuilt from it.
             track.ReFrequency(
                 track.project.Pos2Index(lastSyllable == null ? headPoints[0].x : points[0].x),
                 track.project.Pos2Index(nextSyllable == null ? tailPoints[tailPoints.Count - 1].x : points[points.Count - 1].x)

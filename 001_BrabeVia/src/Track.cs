@@ -231,16 +231,17 @@ namespace BrabeVia
                     }
                     float[] data = Sequences[i].pcm.data;
                     // Sample offset into the clip for the first drawn column. When the clip starts
-                    // before the visible area (j is 0), this starts at the clip's first sample
-                    // rather than the sample at the left edge.
-                    int m = j == 0 ? 0 : indexes[j] - Sequences[i].Index;
+                    // inside the visible area this is the clip's first sample; when it starts
+                    // before the left edge (j is 0), it is the sample at the left edge.
+                    int m = j == 0 ? System.Math.Max(0, floatingIndex - Sequences[i].Index) : 0;
                     for (; j < indexes.Count; j++)
                     {
-                        // Stop once a column's end index passes the clip's end index, so m never
-                        // reads beyond the clip's data.
+                        // Stop once a column's end index passes the clip's end index, so e never
+                        // passes the clip's data. The step can carry m past its last sample when a
+                        // column holds fewer than AudioViewStep samples; the last one is read then.
                         if (Sequences[i].EI < indexes[j])
                             break;
-                        float data0 = data[m];
+                        float data0 = data[System.Math.Min(m, data.Length - 1)];
                         float data1 = data0;
                         int e = indexes[j] - Sequences[i].Index;
                         // Min and max are sampled every AudioViewStep samples instead of every
@@ -528,15 +529,15 @@ namespace BrabeVia
                     }
                     float[] left0 = Sequences[i].pcm.leftData;
                     float[] right0 = Sequences[i].pcm.rightData;
-                    // Same start-offset rule as in the mono waveform: when j is 0, drawing starts
-                    // at the clip's first sample.
-                    int m = j == 0 ? 0 : indexes[j] - Sequences[i].Index;
+                    // Same start-offset rule as in the mono waveform: the clip's first sample, or the
+                    // sample at the left edge when the clip starts before it.
+                    int m = j == 0 ? System.Math.Max(0, floatingIndex - Sequences[i].Index) : 0;
                     for (; j < indexes.Count; j++)
                     {
                         if (Sequences[i].EI < indexes[j])
                             break;
-                        float left1 = left0[m];
-                        float right1 = right0[m];
+                        float left1 = left0[System.Math.Min(m, left0.Length - 1)];
+                        float right1 = right0[System.Math.Min(m, right0.Length - 1)];
                         float left2 = left1;
                         float right2 = right1;
                         int e = indexes[j] - Sequences[i].Index;
@@ -754,10 +755,10 @@ namespace BrabeVia
                         }
                         val = PBS[j].y;
                     }
-                    // Padded to at least count so that PBSwithCount[i] below stays in range for
-                    // every i below count. Pitch points whose x is beyond count can still index
-                    // past it.
-                    while (PBSwithCount.Count < count)
+                    // Padded to at least count, and up to the furthest pitch point, so that
+                    // PBSwithCount[i] below stays in range for every i the pitch points reach.
+                    int end = System.Math.Max(count, System.Linq.Enumerable.Max(PIT, p => p.x));
+                    while (PBSwithCount.Count < end)
                     {
                         PBSwithCount.Add(val);
                     }
@@ -880,7 +881,7 @@ namespace BrabeVia
                             int eTime = System.Math.Min(count, (int)((parameter.points[k1].x + blickOffset) / 1470000));
                             // Two points that fall in the same slot give a distance of 0, but the
                             // inner loop then does not run, so there is no division by zero.
-                            double distance = eTime - sTime;
+                            double distance = (int)((parameter.points[k1].x + blickOffset) / 1470000) - sTime;
                             for (; k2 < eTime; k2++)
                             {
                                 result[k2] = VSMath.LineLerp(parameter.points[k1 - 1].y, parameter.points[k1].y, (k2 - sTime) / distance);

@@ -319,6 +319,7 @@ namespace BrabeVia
                     {
                         // A right-click always selects the clicked track or clip before opening
                         // the matching menu, so menu actions apply to what was clicked.
+                        DownPos = VSEditor.TrackMouseX2Pos(Input.mousePosition.x);
                         if (Track is NoteTrack)
                         {
                             VSEditor.DeselectAllSequence();
@@ -336,8 +337,6 @@ namespace BrabeVia
                             int i;
                             for (i = ((StereoTrack)Track).Sequences.Count - 1; i >= 0; i--)
                             {
-                                // DownPos is not updated on a right-click, so the hit test uses
-                                // the position of the last left press.
                                 if (DownPos > ((StereoTrack)Track).Sequences[i].StartPos && DownPos < ((StereoTrack)Track).Sequences[i].EndPos)
                                 {
                                     break;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Collections.Generic;
@@ -279,7 +280,7 @@ namespace BrabeVia
 
          // Starts 20 units to the left of the view, so that a bar number whose bar line is just
          // off screen can still show.
-         float left = -Self.anchoredPosition.x - 20f, right = left + View.rect.width;
+         float left = -Self.anchoredPosition.x - 20f, right = left + View.rect.width + 20f;
 
          double posMin = VSEditor.TrackX2Pos(left);
          double posMax = VSEditor.TrackX2Pos(right);
@@ -1013,11 +1014,10 @@ namespace BrabeVia
                {
                   // Each marker is written as one comma-separated UTF-8 line. Raw bytes are
                   // written, so there is no length prefix, and the numbers are formatted in the
-                  // current culture, so a comma decimal separator or a comma in a name breaks
-                  // ReadVSDXMF.
-                  bw.Write(Encoding.UTF8.GetBytes(vsdxmf.Symbol + "," + vsdxmf.FileName + "," + Convert.ToString(vsdxmf.CP) + "," +
-                                                  Convert.ToString(vsdxmf.PP) + "," + Convert.ToString(vsdxmf.SP) + "," +
-                                                  Convert.ToString(vsdxmf.EP) + "," + Convert.ToString(vsdxmf.Overlap) + "\r\n"));
+                  // invariant culture (a '.' decimal point); a comma in a name breaks ReadVSDXMF.
+                  bw.Write(Encoding.UTF8.GetBytes(vsdxmf.Symbol + "," + vsdxmf.FileName + "," + Convert.ToString(vsdxmf.CP, CultureInfo.InvariantCulture) + "," +
+                                                  Convert.ToString(vsdxmf.PP, CultureInfo.InvariantCulture) + "," + Convert.ToString(vsdxmf.SP, CultureInfo.InvariantCulture) + "," +
+                                                  Convert.ToString(vsdxmf.EP, CultureInfo.InvariantCulture) + "," + Convert.ToString(vsdxmf.Overlap, CultureInfo.InvariantCulture) + "\r\n"));
                }
             }
          }
@@ -1038,8 +1038,8 @@ namespace BrabeVia
                // Each line needs at least seven fields; a short line or a bad number throws, and
                // the whole read then returns null.
                string[] tmpString = allLines[i].Split(',');
-               vsdxmfs.Add(new VSDXMF(tmpString[0], tmpString[1], Convert.ToSingle(tmpString[2]), Convert.ToSingle(tmpString[3]),
-                                                      Convert.ToSingle(tmpString[4]), Convert.ToSingle(tmpString[5]), Convert.ToSingle(tmpString[6])));
+               vsdxmfs.Add(new VSDXMF(tmpString[0], tmpString[1], Convert.ToSingle(tmpString[2], CultureInfo.InvariantCulture), Convert.ToSingle(tmpString[3], CultureInfo.InvariantCulture),
+                                                      Convert.ToSingle(tmpString[4], CultureInfo.InvariantCulture), Convert.ToSingle(tmpString[5], CultureInfo.InvariantCulture), Convert.ToSingle(tmpString[6], CultureInfo.InvariantCulture)));
             }
 
             return vsdxmfs;

@@ -181,7 +181,7 @@ namespace BrabeVia
                 lf = Convert.ToSingle(LF.text);
                 // HF is the higher register, so it must be the lower switching frequency. Equal
                 // values are rejected.
-                if (hf > lf)
+                if (hf < lf)
                 {
                 }
                 else
@@ -205,8 +205,8 @@ namespace BrabeVia
                 {
                     VSDXMF temp = VSDXMFs[i];
                     // This checks only that a '#' reference leads, possibly through a chain, to a
-                    // real entry. A reference cycle would recurse without end.
-                    if (!TryGetIndex(temp))
+                    // real entry. A reference cycle fails the check like a missing target.
+                    if (!TryGetIndex(temp, 0))
                     {
                         InfoTemp += "<color=\"#" + ColorUtility.ToHtmlStringRGB(Color.red) + "\">请检查第" + (i + 1) + "条标记" + temp.Symbol + "的复制源！</color>\r\n";
                         // Every error adds 2, so about 50 messages fit before maxError cuts the
@@ -433,10 +433,9 @@ namespace BrabeVia
                             Error = "音频文件：" + VSDXMFs[PackIndex].FileName + "无效！";
                             return;
                         }
-                        // This compares against the field, which is never updated. So every file
-                        // whose rate is not 44100 re-inits VSMath, and a file at 44100 that comes
-                        // after one does not switch it back.
-                        if (stream.SamplesPerSec != SamplesPerSec)
+                        // This compares against the rate VSMath was last set to, so each file is
+                        // analysed at its own rate.
+                        if (stream.SamplesPerSec != VSMath.SamplesPerSec)
                         {
                             // VSMath appears to be shared static state. Re-initialising it here
                             // changes what the analysis uses for every file that follows.
@@ -544,7 +543,9 @@ namespace BrabeVia
             }
             catch (Exception e)
             {
-                Error = "打包第" + (PackIndex + 1) + "条标记" + VSDXMFs[PackIndex].Symbol + "时出错了！请叫阿福出来挨打！\r\n错误：" + e;
+                // Write leaves PackIndex at a list end, so the shown entry is capped as in Update.
+                int index = Math.Min(PackIndex, VSDXMFs.Count - 1);
+                Error = "打包第" + (index + 1) + "条标记" + VSDXMFs[index].Symbol + "时出错了！请叫阿福出来挨打！\r\n错误：" + e;
             }
         }
         private SymbolIndex GetIndex(VSDXMF vsdxmf)
@@ -569,16 +570,21 @@ namespace BrabeVia
                 return SymbolIndexs[vsdxmf.Symbol];
             }
         }
-        private bool TryGetIndex(VSDXMF vsdxmf)
+        private bool TryGetIndex(VSDXMF vsdxmf, int depth)
         {
             if (vsdxmf.FileName[0] == '#')
             {
+                //引用链长于列表，即循环引用
+                if (depth >= VSDXMFs.Count)
+                {
+                    return false;
+                }
                 foreach (VSDXMF temp in VSDXMFs)
                 {
                     string symbol = vsdxmf.FileName.Substring(1, vsdxmf.FileName.Length - 1);
                     if (temp.Symbol == symbol)
                     {
-                        return TryGetIndex(temp);
+                        return TryGetIndex(temp, depth + 1);
                     }
                 }
                 return false;

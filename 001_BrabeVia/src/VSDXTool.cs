@@ -55,6 +55,7 @@ namespace BrabeVia
         public Color MinColor;
         int ed;
         Fir FirTexture;
+        Texture2D FirSpriteTexture;
         static List<VSDXMF> VSDXMFs;
         string VSDXMFPath;
         [SerializeField]
@@ -271,7 +272,12 @@ namespace BrabeVia
                 FrequencyCurve.SetScaleAndOffset(new Vector2(ScaleX * 512f, FS * FirScaleY / UnitFrequency), new Vector2(-Interface.anchoredPosition.x / ScaleX / 512f, -FirScaleY));
                 ZEndCurve.SetScaleAndOffset(new Vector2(ScaleX * 512f, FirScaleY / UnitFrequency), new Vector2(-Interface.anchoredPosition.x / ScaleX / 512f, -FirScaleY));
                 AverageLine.anchoredPosition = new Vector2(0, f * FS * FirScaleY / UnitFrequency - FirScaleY);
-                Texture2D texture = FirTexture.Color2Texture(FirScaleY);
+                if (FirSpriteTexture != null)
+                {
+                    Destroy(FirImage.sprite);
+                    Destroy(FirSpriteTexture);
+                }
+                Texture2D texture = FirSpriteTexture = FirTexture.Color2Texture(FirScaleY);
                 FirImage.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
                 ChangeShowPitchIndex(ShowPitchIndex);
             }
@@ -281,8 +287,8 @@ namespace BrabeVia
             get => editWave;
             set
             {
-                // The math helpers, the unit frequency and the pitch labels are rebuilt only when
-                // the sample rate changes. Loading a file at the same rate skips this work.
+                // The math helpers, the unit frequency and the pitch label positions are redone only
+                // when the sample rate changes. Loading a file at the same rate skips this work.
                 if (editWave.SamplesPerSec != value.SamplesPerSec)
                 {
                     VSMath.Init(value.SamplesPerSec);
@@ -304,7 +310,12 @@ namespace BrabeVia
                 FirTexture = Fir.Read(SymbolIndex);
                 FrequencyCurve.SetValue(FirTexture.Frequency);
                 ZEndCurve.SetValue(FirTexture.ZEnd);
-                Texture2D texture = FirTexture.Color2Texture(FirScaleY);
+                if (FirSpriteTexture != null)
+                {
+                    Destroy(FirImage.sprite);
+                    Destroy(FirSpriteTexture);
+                }
+                Texture2D texture = FirSpriteTexture = FirTexture.Color2Texture(FirScaleY);
                 FirImage.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
                 f = VSMath.Average(FirTexture.Frequency);
             }
@@ -646,7 +657,7 @@ namespace BrabeVia
                         // removed, presumably a panel offset. The result is clamped between one
                         // unit and the Nyquist frequency.
                         for (int i = (int)Mathf.Ceil(min); i <= max; i++)
-                            FirTexture.Frequency[i] = VSMath.LimitRange(((dMax == 0 ? ed : VSMath.LineLerp(ed, st, (i - min) / dMax) - 20f) / firScaleY + 1) * UnitFrequency / FS, UnitFrequency, SamplesPerSec / 2);
+                            FirTexture.Frequency[i] = VSMath.LimitRange((((dMax == 0 ? ed : VSMath.LineLerp(ed, st, (i - min) / dMax)) - 20f) / firScaleY + 1) * UnitFrequency / FS, UnitFrequency, SamplesPerSec / 2);
                         // The pointer is saved as the new start point, so the next drag event
                         // draws a segment that continues from here.
                         DownIndex = index;
@@ -678,7 +689,7 @@ namespace BrabeVia
                         }
                         float dMax = max - min;
                         for (int i = (int)Mathf.Ceil(min); i <= max; i++)
-                            FirTexture.ZEnd[i] = VSMath.LimitRange(((dMax == 0 ? ed : VSMath.LineLerp(ed, st, (i - min) / dMax) - 20f) / firScaleY + 1) * UnitFrequency / FS, 0, SamplesPerSec / 2);
+                            FirTexture.ZEnd[i] = VSMath.LimitRange((((dMax == 0 ? ed : VSMath.LineLerp(ed, st, (i - min) / dMax)) - 20f) / firScaleY + 1) * UnitFrequency, 0, SamplesPerSec / 2);
                         DownIndex = index;
                         DownY = mouseY;
                         ZEndCurve.SetValue(FirTexture.ZEnd);
@@ -999,14 +1010,16 @@ namespace BrabeVia
 
         public bool LoadVSDXMF()
         {
-            VSDXMFPath = FileHandle.OpenFile("选择VSDXMF文件", Filter.VSDXMFFILTER);
-            if (VSDXMFPath != null)
+            string path = FileHandle.OpenFile("选择VSDXMF文件", Filter.VSDXMFFILTER);
+            if (path != null)
             {
-                VSDXMFs = VSDXMF.ReadVSDXMF(VSDXMFPath);
+                List<VSDXMF> vsdxmfs = VSDXMF.ReadVSDXMF(path);
                 // An empty or unreadable file opens the picker again, and this repeats until the
-                // user cancels.
-                if (VSDXMFs == null || VSDXMFs.Count == 0)
+                // user cancels. A cancel keeps the list that is open.
+                if (vsdxmfs == null || vsdxmfs.Count == 0)
                     return LoadVSDXMF();
+                VSDXMFPath = path;
+                VSDXMFs = vsdxmfs;
                 SymbolIndex = 0;
                 for (int i = Symbols.Count - 1; i >= 0; i--)
                 {
@@ -1035,6 +1048,11 @@ namespace BrabeVia
                 DirectoryInfo directoryInfo = new DirectoryInfo(new FileInfo(VSDXMFPath).Directory.FullName);
                 FolderPath = directoryInfo.FullName;
                 WaveFiles.Clear();
+                for (int i = WaveNameOptions.Count - 1; i >= 0; i--)
+                {
+                    Destroy(WaveNameOptions[i].gameObject);
+                }
+                WaveNameOptions.Clear();
                 foreach (var item in directoryInfo.GetFiles())
                     if (item.Extension == ".wav")
                     {
@@ -1066,7 +1084,7 @@ namespace BrabeVia
         }
         void ShowPitch()
         {
-            for (int i = 0; i < 128; i++)
+            for (int i = Pitchs.Count; i < 128; i++)
             {
                 GameObject pitch = Instantiate(P_Pitch, ViewArea);
                 pitch.transform.Find("Text").GetComponent<Text>().text = ((Pitch)i).ToString();
@@ -1089,6 +1107,8 @@ namespace BrabeVia
             using (UnityWebRequest audio = UnityWebRequestMultimedia.GetAudioClip(WavePath, AudioType.WAV))
             {
                 yield return audio.SendWebRequest();
+                if (Audio.clip != null)
+                    Destroy(Audio.clip);
                 Audio.clip = DownloadHandlerAudioClip.GetContent(audio);
                 // If the cursor is past the end marker, playback restarts from the last start
                 // point instead.
@@ -1111,9 +1131,8 @@ namespace BrabeVia
         }
         public double MouseX2MS(float x)
         {
-            // The pixel offset is clamped to 0..Length, but that limit is applied before dividing
-            // by ScaleX.
-            return VSMath.LimitRange(x - ViewWindowX - InterfaceX, 0, EditWave.Length) / ScaleX * 1000 / SamplesPerSec;
+            // The sample index under x is clamped to 0..Length.
+            return VSMath.LimitRange((x - ViewWindowX - InterfaceX) / ScaleX, 0, EditWave.Length) * 1000 / SamplesPerSec;
         }
         public float MS2Mouse(double ms)
         {

@@ -25,9 +25,9 @@ namespace Player
             tool.StartButton = Place(Ui("Start", pack.transform, typeof(Button)), 1700, 1020, 160, 40, 0, 0);
             tool.StartButton.GetComponent<Button>().onClick.AddPersistentListener(tool.StartPack);
 
-            tool.HF = V.Field(pack.transform, "HF", 0, "440");
+            tool.HF = V.Field(pack.transform, "HF", 0, "220");
             tool.HF.onEndEdit.AddPersistentListener(s => tool.OnHFInputEnd());
-            tool.LF = V.Field(pack.transform, "LF", 1, "220");
+            tool.LF = V.Field(pack.transform, "LF", 1, "440");
             tool.LF.onEndEdit.AddPersistentListener(s => tool.OnLFInputEnd());
             tool.LowCutF = V.Field(pack.transform, "LowCutF", 2, "100");
             tool.LowCutGain = V.Field(pack.transform, "LowCutGain", 3, "12");

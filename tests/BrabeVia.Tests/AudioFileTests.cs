@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace BrabeVia.Tests
@@ -43,7 +45,9 @@ namespace BrabeVia.Tests
             float[] interleaved = new float[10];
             for (int i = 0; i < 5; i++) { interleaved[2 * i] = left[i]; interleaved[2 * i + 1] = right[i]; }
             PCM.WriteSteteoWAV(interleaved, 44100, 16, mix);
-            foreach (string path in new[] { mix, stereo })
+            string stream = TempWav();
+            new StereoStream(44100, 16, new List<float>(left), new List<float>(right)).WriteWAV(stream);
+            foreach (string path in new[] { mix, stereo, stream })
             {
                 StereoAudio audio = StereoAudio.ReadWAV(path);
                 Assert.Equal(left, audio.leftData);
@@ -92,9 +96,47 @@ namespace BrabeVia.Tests
                 Array.Copy(samples, i * size, frames, 2 * i * size, size);
                 Array.Copy(samples, i * size, frames, (2 * i + 1) * size, size);
             }
-            StereoAudio stereo = StereoAudio.ReadWAV(WriteWav((short)tag, 2, (short)bits, frames));
+            string path = WriteWav((short)tag, 2, (short)bits, frames);
+            StereoAudio stereo = StereoAudio.ReadWAV(path);
+            StereoStream stream = StereoStream.ReadWAV(path);
             Assert.Equal(expected, stereo.leftData);
             Assert.Equal(expected, stereo.rightData);
+            Assert.Equal(expected, stream.leftData);
+            Assert.Equal(expected, stream.rightData);
+
+            // Written back at the same depth by each writer, the file reads back the same samples.
+            PCM.WriteSteteoWAV(expected.SelectMany(v => new[] { v, v }).ToArray(), 44100, (short)bits, path);
+            Assert.Equal(expected, StereoAudio.ReadWAV(path).rightData);
+            foreach (PCM pcm in new PCM[] { MonoAudio.ReadWAV(mono), MonoStream.ReadWAV(mono), stereo, stream })
+            {
+                pcm.WriteWAV(path);
+                PCM back = PCM.ReadWAV(path);
+                Assert.Equal(expected, back is StereoAudio s ? s.rightData : ((MonoAudio)back).data);
+            }
+        }
+
+        [Fact]
+        public void TheChannelCountPicksTheReaderAndAFileWithoutFmtIsRefused()
+        {
+            // An 18-byte fmt chunk (with its cbSize field) is read like a 16-byte one.
+            string path = TempWav();
+            new MonoAudio(22050, 16, new float[] { 1, -2, 3 }).WriteWAV(path);
+            List<byte> b = File.ReadAllBytes(path).ToList();
+            b.InsertRange(36, new byte[2]);
+            b[16] = 18; b[4] += 2;
+            File.WriteAllBytes(path, b.ToArray());
+            Assert.Equal(new float[] { 1, -2, 3 }, ((MonoAudio)PCM.ReadWAV(path)).data);
+
+            File.WriteAllText(path, "not a wave\n");
+            Assert.Throws<EndOfStreamException>(() => PCM.ReadWAV(path));
+        }
+
+        [Fact]
+        public void SilentSpectrumBinsAreStoredAsTheQuietest()
+        {
+            string path = TempWav();
+            Assert.All(Sceptrum.Write(new List<Complex[]> { new Complex[513] }, path).Cast<byte>(), v => Assert.Equal(255, v));
+            Assert.Equal(255, Sceptrum.Read(path)[0, 511]);
         }
     }
 }

@@ -121,6 +121,11 @@ namespace BrabeVia.Tests
             Assert.Equal(3840f, LastX(lead));
             Assert.True(b.StartPos > FirstX(bLead), "the lone note's lead-in still reaches into the removed note");
             Assert.Equal(4800f, LastX(b.Syllables[1][1]));
+
+            // A "-" as the first note continues nothing.
+            track.InsertNote(new Note(0, 480, Pitch.C4, "-", Trill.DefaultTrill));
+            Assert.Null(track.GetSyllables(0));
+            Assert.Null(track.GetSyllables(0, out _));
         }
 
         [Fact]

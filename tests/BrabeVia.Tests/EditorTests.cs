@@ -57,7 +57,11 @@ namespace BrabeVia.Tests
             string dark = Path.Combine(editor.ColorSettingPath, "Dark.ini");
             File.WriteAllText(dark, File.ReadAllText(Path.Combine(editor.ColorSettingPath, "Default.ini")).Replace("PianoBlackKey=RGBA(0.850, 0.850, 0.870, 1.000)", "PianoBlackKey=RGBA(0.100, 0.200, 0.300, 1.000)"));
             File.WriteAllText(editor.SettingPath, settings.Replace("ColorSetting=Default", "ColorSetting=Dark").Replace("Scroll.None=Scale", "Scroll.None=VerticalMove"));
-            Run(root);
+            // The theme reads the same under a culture with a decimal comma.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { Run(root); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
 
             editor = Editor;
             Assert.Equal(new Color(0.1f, 0.2f, 0.3f, 1), editor.PianoWindowRender.BlackKey);
@@ -116,6 +120,15 @@ namespace BrabeVia.Tests
                 Do("key Y", "release LeftControl");
                 Assert.IsType<StereoTrack>(tracks[3]);
                 Assert.Equal(new Vector2(0, -320), tracks[3].TrackPanel.GetComponent<RectTransform>().anchoredPosition);
+
+                // A 1 s clip at pos 1920 on the stereo row: a right click on it, after a left press
+                // on the empty row, selects the clip and opens the clip menu.
+                string wav = Path.Combine(Application.RootPath, "s.wav");
+                new StereoAudio(44100, 16, new float[44100], new float[44100]).WriteWAV(wav);
+                Do("wait", "dblclick " + Rows + "P_TrackBox(Clone)#3 left 349 660", wav, "wait",
+                    "click " + Rows + "P_TrackBox(Clone)#3 left 600 660", "click " + Rows + "P_TrackBox(Clone)#3 right 360 660");
+                Assert.True(Editor.SequenceMenu.activeSelf);
+                Assert.Same(((StereoTrack)tracks[3]).Sequences.Single(), Editor.SelectedSequences.Single());
 
                 // Deleting the note track above the edited one keeps the dropdown on the edited
                 // track, and through its undo.
@@ -200,6 +213,18 @@ namespace BrabeVia.Tests
                 Do("click Canvas/ColorPicker/Yes");
                 Do(Menu("Color", "SaveColor"));
                 Assert.Contains("PianoBlackKey=RGBA(0.039, 0.078, 0.118, 1.000)", File.ReadAllText(Path.Combine(editor.ColorSettingPath, "Default.ini")));
+
+                // A press on the square at the shown S 0, V 78 keeps hue 240; a lone '-' waits for
+                // its digits; the square is redrawn into the same sprite.
+                ColorPicker picker = editor.ColorPicker;
+                Do(Menu("Color", "PianoBlackKey").Concat(new[] { "type Canvas/ColorPicker/RText 200", "type Canvas/ColorPicker/GText 200", "type Canvas/ColorPicker/BText 201" }).ToArray());
+                Sprite square = picker.SVImage.sprite;
+                Vector3 sv = picker.SVImage.rectTransform.position;
+                Do("click Canvas/ColorPicker " + (int)sv.x + " " + (int)(sv.y + 78 * 2));
+                Assert.Equal("240", picker.HText.text);
+                Do("type Canvas/ColorPicker/HText -", "type Canvas/ColorPicker/HText -30");
+                Assert.Equal("330", picker.HText.text);
+                Assert.Same(square, picker.SVImage.sprite);
             }));
         }
     }

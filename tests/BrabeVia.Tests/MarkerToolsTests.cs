@@ -66,6 +66,20 @@ namespace BrabeVia.Tests
             Assert.DoesNotContain("Exception", output);
             Assert.Equal("ka.wav=k a,10.5,69.5,-389.625,49.75,19.5\r\na.wav=啊,5,35,-295,15,-2.5\r\n", File.ReadAllText(P("oto.ini")));
             Assert.Equal(Text(marks), Text(VSDXMF.ReadVSDXMF(P("back.vsdxmf"))));
+
+            // Where the culture writes "0,5" the file still holds "10.5" and reads back the same marks.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                VSDXMF.WriteVSDXMF(marks, P("de.vsdxmf"));
+                Assert.StartsWith("k a,ka.wav,10.5,60.25,80,400.125,30\r\n", File.ReadAllText(P("de.vsdxmf")));
+                Assert.Equal(Text(marks), Text(VSDXMF.ReadVSDXMF(P("de.vsdxmf"))));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

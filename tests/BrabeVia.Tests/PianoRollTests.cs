@@ -123,6 +123,9 @@ namespace BrabeVia.Tests
                 Do("click " + Note(0), "key Delete");
                 Assert.Equal(2880, Track.Notes.Single().pos);
                 Do(Undo);
+                // Redo takes the note out of the selection again, so the next undo selects it once.
+                Do(Redo.Concat(Undo).ToArray());
+                Assert.Single(Editor.SelectedNotes);
 
                 // A double click opens the lyric input; one word is one note's lyric, several go to
                 // the notes from there on.
@@ -201,6 +204,11 @@ namespace BrabeVia.Tests
                 Assert.Equal(440f, track.frequency[index], 1);
                 Do(Redo);
                 Assert.Equal(466.16f, track.frequency[index], 1);
+
+                // At 2000 bpm, zoomed in, a pixel holds less than a sample: the wave view still
+                // draws a column for every pixel.
+                Do("dblclick Canvas/TrackAxis/TrackAxisInterface/Tempo left 400 970", "type Canvas/TempoInput 2000", "scroll " + View + " 20 560 400");
+                Assert.Equal(4 * 1860, Get<NoteTrackWaveRender>(Lanes + "NoteTrackWaveRender").BuiltMesh.currentVertCount);
             }));
         }
 
@@ -256,6 +264,7 @@ namespace BrabeVia.Tests
         {
             // "#a#a#a + + a" on four joined notes: the "+" notes take groups 2 and 3 of the first.
             string bank = Bank(new[] { 0f, 2, 4, 20, 1 }, new[] { 0f, 2, 4, 20, 1 });
+            File.WriteAllText(Path.Combine(bank, "Bank.srdx"), "A4=s1\nC5=s2\n");
             string[] lines =
             {
                 "drag " + View + " 252 310 290 310", "drag " + View + " 300 310 338 310", "drag " + View + " 348 310 386 310", "drag " + View + " 396 310 434 310",
@@ -282,6 +291,27 @@ namespace BrabeVia.Tests
                 Assert.Contains(Enumerable.Range(2400, 480), p => Track.PIT[p] != 0);
                 Assert.Contains(Enumerable.Range(2880, 400), p => Track.PIT[p] != 0);
                 Assert.All(Enumerable.Range(1800, 500), p => Assert.Equal(0, Track.PIT[p]));
+
+                // Deleting "ka" rebuilds the chain through the "+" before it: the last group ends it.
+                Do("click " + Note(3), "key Delete");
+                Assert.Null(first.Syllables[3].Single().nextSyllable);
+                Do(Undo);
+                // "a" (no lead-in) after the "+": deleting the "+" and undoing it rejoins the vowel
+                // to the chain, which leaves it no lead-in of its own.
+                Do("dblclick " + Note(3), "type " + Lyric + " a", "click " + Note(2), "key Delete");
+                Assert.NotEmpty(Track.Notes[2].Syllables[1].Single().headPoints);
+                Do(Undo);
+                Assert.Equal("+", Track.Notes[2].lyric);
+                Assert.Empty(Track.Notes[3].Syllables[1].Single().headPoints);
+                // Built as a loaded project builds them: "a" ends the track, so its last syllable
+                // gets the ending transition; "#a#a" leaves the second "+" without a group, and the
+                // ending is sung at that "+" (A4, s1), not at the C5 (s2) note after it.
+                Track.Notes[3].GetSyllables(3);
+                Assert.Same(Track.Singer.GetSymbolIndex("s1", "a "), Track.Notes[3].Syllables[1].Single().nextSymbolIndex);
+                Track.Notes[3].pitch = Pitch.C5;
+                first.symbols = "#a#a";
+                first.GetSyllables(0);
+                Assert.Same(Track.Singer.GetSymbolIndex("s1", "a "), first.Syllables[2].Single().nextSymbolIndex);
             }));
         }
     }

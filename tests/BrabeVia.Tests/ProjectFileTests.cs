@@ -203,6 +203,9 @@ namespace BrabeVia.Tests
             // PIT 2048 of 8192 with a bend range of 4 semitones is 100 cents; DYN 100 doubles to 200.
             Assert.Equal(new short[] { 0, 100, 100 }, new[] { track.PIT[2159], track.PIT[2160], track.PIT[info.Duration] });
             Assert.Equal(new byte[] { 128, 200 }, new[] { track.DYN[2399], track.DYN[2400] });
+            // A pitch point past the project's end: the curve is read up to the end.
+            File.WriteAllText(path, File.ReadAllText(path).Replace("<mCtrl><posTick>480", "<mCtrl><posTick>70000</posTick><attr id=\"PIT\">0</attr></mCtrl><mCtrl><posTick>480"));
+            Assert.Equal(100, ((NoteTrackInfo)Read(path).TrackInfos[0]).PIT[info.Duration]);
         }
 
         [Fact]

@@ -189,6 +189,8 @@ namespace BrabeVia.Tests
                 Assert.InRange(stereo.Sequences[0].EI - stereo.Sequences[0].Index, Fs - 8, Fs + 8);
                 // Drawn in their rows: the clip's columns, 24 pixels per second.
                 Assert.Equal(4 + 4 * (12 + 3), mono.TrackBox.BuiltMesh.currentVertCount);
+                // The clip's first column spans its first samples: ±8000 is ±9.8 units.
+                Assert.InRange(mono.TrackBox.BuiltMesh.Vertices[6].position.y - mono.TrackBox.BuiltMesh.Vertices[4].position.y, 19, 20);
 
                 // Pressing the clip selects it; dragging it 1000 ticks right moves it 960 (snapped
                 // to the beat): from 2 s to 3 s.
@@ -201,6 +203,32 @@ namespace BrabeVia.Tests
                 Assert.Equal(0, mono.GetFloatData(Fs * 2, Fs).Max());
                 Assert.InRange(mono.GetFloatData(Fs * 3, Fs / 2).Max(), 7900, 8000);
                 Assert.Contains(mono.TrackBox.BuiltMesh.Vertices, v => v.position == new Vector3(72, 80) || v.position == new Vector3(84, 80));
+
+                // Zoomed in, the view starts inside the mono clip: its left column leaves out a peak
+                // at the clip's start; the stereo clip's first column holds its first sample.
+                mono.Sequences[0].pcm.data[0] = 30000;
+                stereo.Sequences[0].pcm.leftData[0] = 8000;
+                Do("scroll " + Rows + "#1 15 378 820");
+                Assert.DoesNotContain(mono.TrackBox.BuiltMesh.Vertices, v => v.position.y > 50 && v.position.y < 79);
+                Assert.Contains(stereo.TrackBox.BuiltMesh.Vertices, v => v.position.y > 64 && v.position.y < 66);
+            }));
+        }
+
+        [Fact]
+        public void ClipsAtAFastTempoAreDrawnZoomedInAtTheirEnd()
+        {
+            // At 1000 bpm from about pos 4000, 0.5 s clips at pos 4800 end near pos 8800; zoomed in
+            // there (then scrolled a pixel at a time) a pixel holds fewer samples than the
+            // waveform's read step.
+            Assert.DoesNotContain("Exception", Session(() =>
+            {
+                string s = Path.Combine(dir, "s.wav");
+                new StereoAudio(Fs, 16, new float[Fs / 2], Enumerable.Repeat(4000f, Fs / 2).ToArray()).WriteWAV(s);
+                Do(Menu("Track", "NewMonoTrack").Concat(Menu("Track", "NewStereoTrack"))
+                    .Concat(new[] { "dblclick Canvas/TrackAxis/TrackAxisInterface/Tempo left 400 970", "type Canvas/TempoInput 1000" })
+                    .Concat(AddClip(1, 4800, Wav("a.wav", Fs / 2, 1000, 8000))).Concat(AddClip(2, 4800, s)).Concat(new[] { "scroll " + Rows + "#1 30 520 820", "hold LeftControl" }).Concat(Enumerable.Repeat("scroll " + Rows + "#1 0.01 520 820", 6)).ToArray());
+                Assert.Single(((MonoTrack)VSEditor.EditProject.Tracks[1]).Sequences);
+                Assert.Single(((StereoTrack)VSEditor.EditProject.Tracks[2]).Sequences);
             }));
         }
 

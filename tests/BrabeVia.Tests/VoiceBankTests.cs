@@ -57,20 +57,21 @@ namespace BrabeVia.Tests
         public void MarkedAndPackedRecordingSingsANote()
         {
             string rec = MakeRecording(" a,b.wav,0,0,0,0,0\r\na ,a.wav,0,0,0,0,0\r\n");
-            File.Copy(Path.Combine(rec, "a.wav"), Path.Combine(rec, "b.wav"));
+            new MonoStream(22050, 16, MonoStream.ReadWAV(Path.Combine(rec, "a.wav")).Data).WriteWAV(Path.Combine(rec, "b.wav"));
             string bank = Path.GetDirectoryName(rec);
             string vsdxmf = Path.Combine(rec, "rec.vsdxmf");
 
             // VSDXTool: " a" gets a.wav through the wave search, then its five marks by the number
-            // keys (EP dragged into place); Tab saves and goes to "a ", whose marks Return saves;
-            // Space plays the wav.
+            // keys (EP dragged into place); Tab saves and goes to "a ", whose marks Return saves
+            // after a cancelled Ctrl+N; Space plays the wav. b.wav's other rate keeps 128 pitch labels.
             Run("vsdxtool", () => true, vsdxmf, "click Bar/SymbolFileName", "type Bar/Search a.wav",
                 At(30), "key Alpha1", At(35), "key Alpha2", At(60), "key Alpha3", At(150), "key Alpha4", At(290), "key Alpha5",
                 "drag Edit/ViewArea/Interface/EP " + X(290) + " 300 " + X(280) + " 300",
                 "key Tab",
                 At(300), "key Alpha1", At(310), "key Alpha2", At(320), "key Alpha3", At(400), "key Alpha4", At(520), "key Alpha5",
-                "key Return", "key Space", "frames 10");
+                "hold LeftControl", "key N", "", "release LeftControl", "key Return", "key Space", "frames 10");
             Assert.InRange(AudioOutput.Samples.Max(), 0.2f, 0.4f);
+            Assert.Equal(128, Engine.Find("Edit/ViewArea").transform.Cast<Transform>().Count(t => t.name == "P_Pitch(Clone)"));
             List<VSDXMF> marks = VSDXMF.ReadVSDXMF(vsdxmf);
             Assert.Equal("a.wav", marks[0].FileName);
             Assert.Equal(new[] { 30f, 60, 150, 280, 35, 300, 320, 400, 520, 310 },
@@ -127,12 +128,24 @@ namespace BrabeVia.Tests
         [Fact]
         public void PackerRefusesBadEntries()
         {
-            string rec = MakeRecording("ab,a.wav,30,60,150,280,35\r\n a,a.wav,60,30,150,280,35\r\n b,#x,0,0,0,0,0\r\n c,a.wav,30,60,150,280,35\r\n c,a.wav,30,60,150,280,35\r\n");
+            string rec = MakeRecording("ab,a.wav,30,60,150,280,35\r\n a,a.wav,60,30,150,280,35\r\n b,#x,0,0,0,0,0\r\n c,a.wav,30,60,150,280,35\r\n c,a.wav,30,60,150,280,35\r\n d,# d,0,0,0,0,0\r\n e,# f,0,0,0,0,0\r\n f,# e,0,0,0,0,0\r\n");
             Run("vsdxpacktool", () => true, "click Pack/Load", Path.Combine(rec, "rec.vsdxmf"), "click Pack/Start", "frames 2");
-            foreach (string message in new[] { "第1条标记ab名称不合法", "第2条标记 a位置不合法", "请检查第3条标记 b的复制源", "第4条标记 c缺失vssf文件：a.vssf", "第5条标记 c与第4条标记重复" })
+            foreach (string message in new[] { "第1条标记ab名称不合法", "第2条标记 a位置不合法", "请检查第3条标记 b的复制源", "第4条标记 c缺失vssf文件：a.vssf", "第5条标记 c与第4条标记重复", "请检查第6条标记 d的复制源", "请检查第8条标记 f的复制源" })
                 Assert.Contains(message, InfoText);
             Assert.True(Engine.Find("Pack/Start").activeSelf);
             Assert.False(File.Exists(rec + ".vsdxindex"));
+            // The higher register takes the smaller switching frequency.
+            Do("type Pack/HF 440", "type Pack/LF 220", "click Pack/Start");
+            Assert.Contains("高档位应输入更小的频率", InfoText);
+
+            // A 22050 Hz file, then a 44100 Hz one: the analysis follows each file's rate.
+            new MonoStream(Fs / 2, 16, MonoStream.ReadWAV(Path.Combine(rec, "a.wav")).Data).WriteWAV(Path.Combine(rec, "b.wav"));
+            foreach (string name in new[] { "a", "b" })
+                new VSSF(Enumerable.Repeat(220f, 60).ToList(), Enumerable.Repeat(5000f, 60).ToList()).Write(Path.Combine(rec, name + ".vssf"));
+            File.WriteAllText(Path.Combine(rec, "rec.vsdxmf"), " b,b.wav,30,60,150,280,35\r\n a,a.wav,30,60,150,280,35\r\n");
+            Run("vsdxpacktool", () => InfoText == "打包成功！", "click Pack/Load", Path.Combine(rec, "rec.vsdxmf"), "click Pack/Start", "wait");
+            Assert.Equal("打包成功！", InfoText);
+            Assert.Equal(Fs, VSMath.SamplesPerSec);
         }
     }
 }
