@@ -35,22 +35,23 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
     }
 
     /// <summary>
-    /// HSV values are parsed from the text fields; a field holding non-numeric text makes these
-    /// getters throw.
+    /// HSV values are parsed from the text fields; an empty field or a lone '-' (a negative
+    /// number being typed) counts as 0, as in the field handlers, and other non-numeric text
+    /// makes these getters throw.
     /// </summary>
     public int H
     {
-        get { return Convert.ToInt32(HText.text); }
+        get { return HText.text == "" || HText.text == "-" ? 0 : Convert.ToInt32(HText.text); }
     }
 
     public int S
     {
-        get { return Convert.ToInt32(SText.text); }
+        get { return SText.text == "" || SText.text == "-" ? 0 : Convert.ToInt32(SText.text); }
     }
 
     public int V
     {
-        get { return Convert.ToInt32(VText.text); }
+        get { return VText.text == "" || VText.text == "-" ? 0 : Convert.ToInt32(VText.text); }
     }
 
     public Image ColorSample;

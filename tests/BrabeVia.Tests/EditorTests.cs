@@ -224,6 +224,10 @@ namespace BrabeVia.Tests
                 Assert.Equal("240", picker.HText.text);
                 Do("type Canvas/ColorPicker/HText -", "type Canvas/ColorPicker/HText -30");
                 Assert.Equal("330", picker.HText.text);
+                // A '-' left in the hue field reads as 0 when the saturation changes, and the picker
+                // goes on answering: hue 120 is green.
+                Do("type Canvas/ColorPicker/HText -", "type Canvas/ColorPicker/SText 50", "type Canvas/ColorPicker/HText 120");
+                Assert.True(picker.GSlider.value > picker.RSlider.value);
                 Assert.Same(square, picker.SVImage.sprite);
             }));
         }
