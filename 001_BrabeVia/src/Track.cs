@@ -878,10 +878,11 @@ namespace BrabeVia
                         int k2 = System.Math.Max(0, sTime);
                         for (int k1 = 1; k1 < parameter.points.Count; k1++)
                         {
-                            int eTime = System.Math.Min(count, (int)((parameter.points[k1].x + blickOffset) / 1470000));
+                            int nTime = (int)((parameter.points[k1].x + blickOffset) / 1470000);
+                            int eTime = System.Math.Min(count, nTime);
                             // Two points that fall in the same slot give a distance of 0, but the
                             // inner loop then does not run, so there is no division by zero.
-                            double distance = (int)((parameter.points[k1].x + blickOffset) / 1470000) - sTime;
+                            double distance = nTime - sTime;
                             for (; k2 < eTime; k2++)
                             {
                                 result[k2] = VSMath.LineLerp(parameter.points[k1 - 1].y, parameter.points[k1].y, (k2 - sTime) / distance);

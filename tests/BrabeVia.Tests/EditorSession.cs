@@ -71,6 +71,15 @@ namespace BrabeVia.Tests
         /// frame runs meanwhile: the wave view, redrawn after each note edit, reads what that
         /// thread writes.
         /// </summary>
+        /// <summary>Runs the action with the thread's culture set to the named one.</summary>
+        public static void InCulture(string name, Action action)
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(name);
+            try { action(); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
         public static void WaitRendered(NoteTrack track)
         {
             for (DateTime end = DateTime.Now.AddSeconds(60); !Rendered(track) && DateTime.Now < end; Thread.Sleep(10)) ;

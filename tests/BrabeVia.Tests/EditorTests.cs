@@ -58,10 +58,7 @@ namespace BrabeVia.Tests
             File.WriteAllText(dark, File.ReadAllText(Path.Combine(editor.ColorSettingPath, "Default.ini")).Replace("PianoBlackKey=RGBA(0.850, 0.850, 0.870, 1.000)", "PianoBlackKey=RGBA(0.100, 0.200, 0.300, 1.000)"));
             File.WriteAllText(editor.SettingPath, settings.Replace("ColorSetting=Default", "ColorSetting=Dark").Replace("Scroll.None=Scale", "Scroll.None=VerticalMove"));
             // The theme reads the same under a culture with a decimal comma.
-            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-            try { Run(root); }
-            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            InCulture("de-DE", () => Run(root));
 
             editor = Editor;
             Assert.Equal(new Color(0.1f, 0.2f, 0.3f, 1), editor.PianoWindowRender.BlackKey);

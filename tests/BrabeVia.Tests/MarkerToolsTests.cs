@@ -68,18 +68,12 @@ namespace BrabeVia.Tests
             Assert.Equal(Text(marks), Text(VSDXMF.ReadVSDXMF(P("back.vsdxmf"))));
 
             // Where the culture writes "0,5" the file still holds "10.5" and reads back the same marks.
-            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-            try
+            InCulture("de-DE", () =>
             {
                 VSDXMF.WriteVSDXMF(marks, P("de.vsdxmf"));
                 Assert.StartsWith("k a,ka.wav,10.5,60.25,80,400.125,30\r\n", File.ReadAllText(P("de.vsdxmf")));
                 Assert.Equal(Text(marks), Text(VSDXMF.ReadVSDXMF(P("de.vsdxmf"))));
-            }
-            finally
-            {
-                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
-            }
+            });
         }
 
         [Fact]
