@@ -13,9 +13,9 @@ namespace BrabeVia.Registry
         /// </summary>
         /// <param name="format">文件后缀类型，不包含'.'</param>
         /// <param name="fileType">类型名称</param>
-        /// <param name="fileContent">文件正文</param>
+        /// <param name="contentType">文件的 Content Type</param>
         /// <param name="icoPath">图标路径，有附加参数请自己加</param>
-        public static void Registed(string format, string exePath, string fileType=null, string fileContent=null,
+        public static void Registed(string format, string exePath, string fileType=null, string contentType=null,
             string icoPath=null
             )
         {
@@ -64,22 +64,21 @@ namespace BrabeVia.Registry
             Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree(exeFileType, false);
             // The ProgId tree is rebuilt from scratch, dropping an old icon or values no longer
             // passed.
-            rgkeyFileFormatKey = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(exeFileType);
+            RegistryKey rgkeyProgId = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(exeFileType);
             
-            if(fileType!=null) rgkeyFileFormatKey.SetValue("文件类型", fileType);
-            if(fileContent!=null) rgkeyFileFormatKey.SetValue("Content Type", fileContent);
+            if(fileType!=null) rgkeyProgId.SetValue("文件类型", fileType);
+            if(contentType!=null) rgkeyProgId.SetValue("Content Type", contentType);
             if (icoPath != null)
             {
-                RegistryKey rgkeyIcon = rgkeyFileFormatKey.CreateSubKey("DefaultIcon");
+                RegistryKey rgkeyIcon = rgkeyProgId.CreateSubKey("DefaultIcon");
                 rgkeyIcon.SetValue("", icoPath);
                 rgkeyIcon.Close();
             }
 
             // CreateSubKey builds all three nested levels in one call.
-            RegistryKey rgkeyProgId = rgkeyFileFormatKey;
-            rgkeyFileFormatKey = rgkeyFileFormatKey.CreateSubKey("shell\\open\\command");
-            rgkeyFileFormatKey.SetValue("", command);
-            rgkeyFileFormatKey.Close();
+            RegistryKey rgkeyOpenCommand = rgkeyProgId.CreateSubKey("shell\\open\\command");
+            rgkeyOpenCommand.SetValue("", command);
+            rgkeyOpenCommand.Close();
             rgkeyProgId.Close();
         }
     }
