@@ -13,11 +13,11 @@ namespace SynthesizerV {
     /// </summary>
     public List<Group> groups = new List<Group>();
     public SVTrack(dynamic track) {
-      this.name = (track["name"]).ToString();
+      this.name = track["name"].ToString();
       // Each child token is serialized back to text and parsed again so the mixer and note-group
       // constructors receive a fresh dynamic object of their own.
-      this.mixer = new SVMixer(JsonConvert.DeserializeObject((track["mixer"]).ToString()));
-      this.mainGroup = new Library(JsonConvert.DeserializeObject((track["mainGroup"]).ToString()));
+      this.mixer = new SVMixer(JsonConvert.DeserializeObject(track["mixer"].ToString()));
+      this.mainGroup = new Library(JsonConvert.DeserializeObject(track["mainGroup"].ToString()));
     }
   }
 

@@ -35,7 +35,7 @@ namespace SynthesizerV
                     result.Beats.Add(new SVBeat((int)svpmeter[i]["index"], (int)svpmeter[i]["numerator"], (int)svpmeter[i]["denominator"]));
                 }
 
-                var svptempo = JsonConvert.DeserializeObject<object>(svptime["tempo"].ToString());
+                var svptempo = JsonConvert.DeserializeObject(svptime["tempo"].ToString());
                 for (int i = 0; i < svptempo.Count; i++)
                 {
                     result.Tempos.Add(new SVTempo((long)svptempo[i]["position"], (double)svptempo[i]["bpm"]));
