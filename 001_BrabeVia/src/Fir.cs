@@ -10,7 +10,7 @@ namespace BrabeVia
     /// Spectrogram of one wave of VSDXTool with its f0 (Frequency) and voicing-cutoff (ZEnd)
     /// curves. Column k of the spectrogram is a 1024-sample Blackman window centred at sample
     /// 512k+256, so the columns tile the wave (padded to a multiple of 512) in 512-sample steps.
-    /// Rows are bins 1..512 (bin i is i*fs/1024 Hz), kept as bytes as Sceptrum stores them: 0 is
+    /// Rows are bins 1..512 (bin i is i*fs/1024 Hz), kept as bytes as Spectrum stores them: 0 is
     /// loudest, 255 quietest. Curve index k is sample 512k; index 0 is a pad, so the .vssf (which
     /// starts at 512) is the curve without it.
     /// A background thread computes every wave of VSDXTool's marker list, starting at RenderIndex;
@@ -185,7 +185,7 @@ namespace BrabeVia
                     mean[i] += spectrum[2 * i].Norm / frames;
                 for (int j = 1; j <= HalfWinLen; j++)
                 {
-                    // As Sceptrum: -32·log10 of the scaled magnitude, clamped to 0..255. A zero
+                    // As Spectrum: -32·log10 of the scaled magnitude, clamped to 0..255. A zero
                     // magnitude (silence, padding) is the quietest value.
                     float norm = spectrum[2 * j].Norm * lim;
                     sceptrum[k, j - 1] = norm > 0 ? (byte)VSMath.LimitRange(-(int)(Mathf.Log10(norm) * 32), 0, 255) : (byte)255;

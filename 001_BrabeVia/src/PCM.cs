@@ -136,7 +136,7 @@ namespace BrabeVia {
         /// Writes a 44-byte header with fixed stereo layout; data holds interleaved samples, so its
         /// length counts both channels.
         /// </summary>
-        public static void WriteSteteoWAV(float[] data, int samplesPerSec, short bitsPerSample, string filePath) {
+        public static void WriteStereoWAV(float[] data, int samplesPerSec, short bitsPerSample, string filePath) {
             if (filePath == "") {
                 return;
             }

@@ -765,7 +765,7 @@ namespace BrabeVia
                                 throw new FormatException("无法识别的音高" + UTF8XML.GetString(line, sign));
                             break;
                         case "Note/lyric": note.lyric = UTF8XML.GetCDATA(line); break;
-                        case "head/p": syllable.headPointes.Add(GetPoint(line)); break;
+                        case "head/p": syllable.headPoints.Add(GetPoint(line)); break;
                         case "cur/p": syllable.points.Add(GetPoint(line)); break;
                         case "cur/sample": syllable.sample = UTF8XML.GetCDATA(line); break;
                         case "cur/symbol": syllable.symbol = UTF8XML.GetCDATA(line); break;
@@ -1303,7 +1303,7 @@ namespace BrabeVia
                     outData[i] += inData[j][i];
                 }
             }
-            PCM.WriteSteteoWAV(outData, samplesPerSec, VSEditor.BitPerSample, path);
+            PCM.WriteStereoWAV(outData, samplesPerSec, VSEditor.BitPerSample, path);
         }
 
         private struct UuidSet

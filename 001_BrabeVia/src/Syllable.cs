@@ -374,7 +374,7 @@ namespace BrabeVia {
                     GetTimeCount(this), track.project.Pos2Index(info.points[info.points.Count - 1].x)
                     - track.project.Pos2Index(info.points[0].x)) / 512f);
                 // The head curve is rescaled into CP..PP.
-                headPoints = VSMath.ToScaled(info.headPointes, symbolIndex.CP, symbolIndex.PP);
+                headPoints = VSMath.ToScaled(info.headPoints, symbolIndex.CP, symbolIndex.PP);
                 // The tail curve is rescaled into the next symbol's PP..EP.
                 tailPoints = VSMath.ToScaled(info.tailPoints, nextSymbolIndex.PP, nextSymbolIndex.EP);
             }

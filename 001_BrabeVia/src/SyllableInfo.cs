@@ -11,7 +11,7 @@ namespace BrabeVia
         public string symbol;
         public string nextSymbol;
         public List<UnityEngine.Vector2> points = new List<UnityEngine.Vector2>();
-        public List<UnityEngine.Vector2> headPointes = new List<UnityEngine.Vector2>();
+        public List<UnityEngine.Vector2> headPoints = new List<UnityEngine.Vector2>();
         public List<UnityEngine.Vector2> tailPoints = new List<UnityEngine.Vector2>();
         public string sample = "";
         public string nextSample = "";

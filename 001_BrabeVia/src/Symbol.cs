@@ -20,7 +20,7 @@ namespace BrabeVia
         public void OnPointerClick(PointerEventData eventData)
         {
             if (eventData.button == PointerEventData.InputButton.Left)
-                VSDXTool.ChangeEidtSymbol(this);
+                VSDXTool.ChangeEditSymbol(this);
         }
 
         public void OnEdit()

@@ -757,14 +757,14 @@ namespace BrabeVia
                     if (Ctrl)
                     {
                         if (SymbolIndex != 0)
-                            ChangeEidtSymbol(Symbols[SymbolIndex - 1]);
+                            ChangeEditSymbol(Symbols[SymbolIndex - 1]);
                     }
                     else
                     {
                         if (SymbolIndex != Symbols.Count - 1)
-                            ChangeEidtSymbol(Symbols[SymbolIndex + 1]);
+                            ChangeEditSymbol(Symbols[SymbolIndex + 1]);
                         else
-                            ChangeEidtSymbol(Symbols[0]);
+                            ChangeEditSymbol(Symbols[0]);
                     }
                 }
                 if (Input.GetMouseButton(0) && Alt)
@@ -819,7 +819,7 @@ namespace BrabeVia
                 {
                     if (item.VSDXMF.Symbol == SymbolSearch.text)
                     {
-                        ChangeEidtSymbol(item);
+                        ChangeEditSymbol(item);
                         break;
                     }
                 }
@@ -979,7 +979,7 @@ namespace BrabeVia
                     Pitchs[i].SetActive(false);
             }
         }
-        public void ChangeEidtSymbol(Symbol symbol)
+        public void ChangeEditSymbol(Symbol symbol)
         {
             Symbols[SymbolIndex].OnDeEdit();
             SymbolIndex = Symbols.IndexOf(symbol);
@@ -1063,7 +1063,7 @@ namespace BrabeVia
                     }
                 Fir.RenderIndex = WaveIndex;
                 Fir.Start();
-                ChangeEidtSymbol(Symbols[0]);
+                ChangeEditSymbol(Symbols[0]);
                 return true;
             }
             else

@@ -44,7 +44,7 @@ namespace BrabeVia.Tests
             new StereoAudio(44100, 16, left, right).WriteWAV(stereo);
             float[] interleaved = new float[10];
             for (int i = 0; i < 5; i++) { interleaved[2 * i] = left[i]; interleaved[2 * i + 1] = right[i]; }
-            PCM.WriteSteteoWAV(interleaved, 44100, 16, mix);
+            PCM.WriteStereoWAV(interleaved, 44100, 16, mix);
             string stream = TempWav();
             new StereoStream(44100, 16, new List<float>(left), new List<float>(right)).WriteWAV(stream);
             foreach (string path in new[] { mix, stereo, stream })
@@ -59,7 +59,7 @@ namespace BrabeVia.Tests
             }
 
             // A mixdown louder than the file clips instead of wrapping round.
-            PCM.WriteSteteoWAV(new float[] { 40000, -40000, 32767.5f, -5 }, 44100, 16, mix);
+            PCM.WriteStereoWAV(new float[] { 40000, -40000, 32767.5f, -5 }, 44100, 16, mix);
             StereoAudio loud = StereoAudio.ReadWAV(mix);
             Assert.Equal(new float[] { 32767, 32767 }, loud.leftData);
             Assert.Equal(new float[] { -32768, -5 }, loud.rightData);
@@ -105,7 +105,7 @@ namespace BrabeVia.Tests
             Assert.Equal(expected, stream.rightData);
 
             // Written back at the same depth by each writer, the file reads back the same samples.
-            PCM.WriteSteteoWAV(expected.SelectMany(v => new[] { v, v }).ToArray(), 44100, (short)bits, path);
+            PCM.WriteStereoWAV(expected.SelectMany(v => new[] { v, v }).ToArray(), 44100, (short)bits, path);
             Assert.Equal(expected, StereoAudio.ReadWAV(path).rightData);
             foreach (PCM pcm in new PCM[] { MonoAudio.ReadWAV(mono), MonoStream.ReadWAV(mono), stereo, stream })
             {
@@ -135,8 +135,8 @@ namespace BrabeVia.Tests
         public void SilentSpectrumBinsAreStoredAsTheQuietest()
         {
             string path = TempWav();
-            Assert.All(Sceptrum.Write(new List<Complex[]> { new Complex[513] }, path).Cast<byte>(), v => Assert.Equal(255, v));
-            Assert.Equal(255, Sceptrum.Read(path)[0, 511]);
+            Assert.All(Spectrum.Write(new List<Complex[]> { new Complex[513] }, path).Cast<byte>(), v => Assert.Equal(255, v));
+            Assert.Equal(255, Spectrum.Read(path)[0, 511]);
         }
     }
 }

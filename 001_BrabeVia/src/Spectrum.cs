@@ -9,7 +9,7 @@ namespace BrabeVia
     /// Spectrum file: an int32 bin count, an int32 frame count, then frames × bins bytes, one frame
     /// after another.
     /// </summary>
-    public static class Sceptrum
+    public static class Spectrum
     {
         /// <summary>
         /// Only half the bins are stored, since the rest mirror them; each frame must hold at least
