@@ -94,14 +94,14 @@ namespace BrabeVia {
         /// </summary>
         private float GetPhase()
         {
-            Syllable temp;
-            int i = GetZeroPhaseIndex(out temp);
+            Syllable head;
+            int i = GetZeroPhaseIndex(out head);
             float phase = 0;
             int pps = track.project.samplesPerSec;
             // This loads the head syllable's voice data when it is missing; the phase itself is
             // taken only from track.frequency.
-            if (temp.symbolIndex != SymbolIndex.DefaultSymbolIndex && temp.symbolIndex.VSDX == null)
-                temp.symbolIndex.VSDX = track.Singer.GetVSDX(temp.symbolIndex);
+            if (head.symbolIndex != SymbolIndex.DefaultSymbolIndex && head.symbolIndex.VSDX == null)
+                head.symbolIndex.VSDX = track.Singer.GetVSDX(head.symbolIndex);
             // Each sample's frequency is added once, up to but not including Start.
             while (i < Start)
             {
@@ -134,10 +134,10 @@ namespace BrabeVia {
         /// <summary>
         /// Stores the lyric text as syllable.
         /// </summary>
-        public Syllable(NoteTrack track, string symbol, SymbolIndex symbolIndex, Syllable lastSyllable)
+        public Syllable(NoteTrack track, string syllable, SymbolIndex symbolIndex, Syllable lastSyllable)
         {
             this.track = track;
-            syllable = symbol;
+            this.syllable = syllable;
             this.symbolIndex = symbolIndex;
             this.lastSyllable = lastSyllable;
         }
@@ -229,13 +229,13 @@ namespace BrabeVia {
             {
                 float time = GetTimeCount(this);
                 // The note start as a sample index, used for the length check.
-                int end2 = track.project.Pos2Index(posZero);
-                if (End - end2 - time <= 0)
+                int startIndex = track.project.Pos2Index(posZero);
+                if (End - startIndex - time <= 0)
                 {
                     points.Add(new Vector2(posZero, symbolIndex.PP));
                     // The curve stops at PP plus the actual length in frames. Example: PP 2 and
                     // 3000 samples end near frame 7.86.
-                    points.Add(new Vector2(end, symbolIndex.PP + Mathf.Min(time, End - end2) / 512f));
+                    points.Add(new Vector2(end, symbolIndex.PP + Mathf.Min(time, End - startIndex) / 512f));
                 }
                 else
                 {
@@ -243,7 +243,7 @@ namespace BrabeVia {
                     // Example: PP 2, SP 6, EP 10, next PP 3, next Overlap 1 over 8000 samples
                     // gives points (start, 2), (start + 2048, 6), (end - 1024, 10), (end, 12). The
                     // middle four frames span the remaining 4928 samples.
-                    points.Add(new Vector2((float)track.project.Index2Pos(end2 + (int)((symbolIndex.SP - symbolIndex.PP) * 512)), symbolIndex.SP));
+                    points.Add(new Vector2((float)track.project.Index2Pos(startIndex + (int)((symbolIndex.SP - symbolIndex.PP) * 512)), symbolIndex.SP));
                     points.Add(new Vector2((float)track.project.Index2Pos(End - (int)((nextSymbolIndex.PP - nextSymbolIndex.Overlap) * 512)), symbolIndex.EP));
                     // The end value is EP plus the next symbol's PP - Overlap, which equals PP +
                     // GetTimeCount/512; Render maps this last stretch onto the next symbol.
@@ -757,17 +757,17 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
                                                     // Bilinear read of the recorded spectrum. It
-                                                    // interpolates between bins hour and hour+1 by half,
+                                                    // interpolates between bins bin and bin+1 by fraction,
                                                     // and between frames index and index+1 by portion.
-                                                    // index + 1 must stay inside Peaks and hour + 1
+                                                    // index + 1 must stay inside Peaks and bin + 1
                                                     // inside a row.
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour],
-                                                        symbolIndex.VSDX.Peaks[index][hour + 1], half),
-                                                        VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour],
-                                                        symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin],
+                                                        symbolIndex.VSDX.Peaks[index][bin + 1], fraction),
+                                                        VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin],
+                                                        symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                                 }
                                                 float rs = height[i];
                                                 int pos = (int)rs;
@@ -798,12 +798,12 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour],
-                                                            symbolIndex.VSDX.Peaks[index][hour + 1], half),
-                                                        VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour],
-                                                            symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion)
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin],
+                                                            symbolIndex.VSDX.Peaks[index][bin + 1], fraction),
+                                                        VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin],
+                                                            symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion)
                                                         * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                                 }
                                                 float rs = height[i];
@@ -830,7 +830,7 @@ namespace BrabeVia {
                                             }
 
                                             // All harmonics are summed into one output sample.
-                                            Voiced.Add((float)VSMath.Sum(result));
+                                            Voiced.Add(VSMath.Sum(result));
                                             // The phase advances by one sample's frequency after
                                             // the sample is produced, matching GetPhase.
                                             phase += averageF;
@@ -980,9 +980,9 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], symbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], symbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                                 }
                                                 float rs = height[i];
                                                 int pos = (int)rs;
@@ -1008,9 +1008,9 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], symbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], symbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                                 }
                                                 float rs = height[i];
                                                 int pos = (int)rs;
@@ -1028,7 +1028,7 @@ namespace BrabeVia {
                                                     result[i] *= VSMath.STR(str, i);
                                             }
 
-                                            Voiced.Add((float)VSMath.Sum(result));
+                                            Voiced.Add(VSMath.Sum(result));
                                         }
                                         else if (time < st2)
                                         {
@@ -1067,9 +1067,9 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][hour], nextSymbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][hour], nextSymbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][bin], nextSymbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][bin], nextSymbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                                 }
                                                 float rs = height[i];
                                                 int pos = (int)rs;
@@ -1095,9 +1095,9 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][hour], nextSymbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][hour], nextSymbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][bin], nextSymbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][bin], nextSymbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                                 }
                                                 float rs = height[i];
                                                 int pos = (int)rs;
@@ -1114,7 +1114,7 @@ namespace BrabeVia {
                                                 for (int i = 1; i < count; i++)
                                                     result[i] *= VSMath.STR(str, i);
                                             }
-                                            Voiced.Add((float)VSMath.Sum(result));
+                                            Voiced.Add(VSMath.Sum(result));
                                         }
                                         // This shared advance covers the current, gap and next
                                         // branches; count < 1 paths advance separately before
@@ -1220,9 +1220,9 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][hour], nextSymbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][hour], nextSymbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][bin], nextSymbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][bin], nextSymbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                                 }
                                                 float rs = height[i];
                                                 int pos = (int)rs;
@@ -1248,9 +1248,9 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][hour], nextSymbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][hour], nextSymbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][bin], nextSymbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][bin], nextSymbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                                 }
                                                 float rs = height[i];
                                                 int pos = (int)rs;
@@ -1267,7 +1267,7 @@ namespace BrabeVia {
                                                 for (int i = 1; i < count; i++)
                                                     result[i] *= VSMath.STR(str, i);
                                             }
-                                            Voiced.Add((float)VSMath.Sum(result));
+                                            Voiced.Add(VSMath.Sum(result));
                                             phase += averageF;
                                             if (phase > track.project.samplesPerSec) phase -= track.project.samplesPerSec;
                                             if (track.Runable != 0) return false;
@@ -1369,9 +1369,9 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], symbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], symbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                                 }
                                                 float rs = height[i];
                                                 int pos = (int)rs;
@@ -1397,9 +1397,9 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], symbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], symbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                                 }
                                                 float rs = height[i];
                                                 int pos = (int)rs;
@@ -1416,7 +1416,7 @@ namespace BrabeVia {
                                                 for (int i = 1; i < count; i++)
                                                     result[i] *= VSMath.STR(str, i);
                                             }
-                                            Voiced.Add((float)VSMath.Sum(result));
+                                            Voiced.Add(VSMath.Sum(result));
                                             phase += averageF;
                                             if (phase > track.project.samplesPerSec) phase -= track.project.samplesPerSec;
                                             if (track.Runable != 0) return false;
@@ -1614,9 +1614,9 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], symbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], symbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                                     
                                                 }
                                                 float rs = height[i];
@@ -1643,9 +1643,9 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], symbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], symbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                                 }
                                                 float rs = height[i];
                                                 int pos = (int)rs;
@@ -1663,7 +1663,7 @@ namespace BrabeVia {
                                                     result[i] *= VSMath.STR(str, i);
                                             }
 
-                                            Voiced.Add((float)VSMath.Sum(result));
+                                            Voiced.Add(VSMath.Sum(result));
                                         }
                                         else if (time < posz)
                                         {
@@ -1678,8 +1678,8 @@ namespace BrabeVia {
                                             // The reference pitch and its percent are blended
                                             // between the symbols; pfpc is truncated to int after
                                             // blending.
-                                            float pf = VSMath.LineLerp((float)symbolIndex.VSDX.pf, (float)nextSymbolIndex.VSDX.pf, portion);
-                                            int pfpc = pitch - (int)VSMath.LineLerp((float)symbolIndex.VSDX.pfpc, (float)nextSymbolIndex.VSDX.pfpc, portion);
+                                            float pf = VSMath.LineLerp(symbolIndex.VSDX.pf, nextSymbolIndex.VSDX.pf, portion);
+                                            int pfpc = pitch - (int)VSMath.LineLerp(symbolIndex.VSDX.pfpc, nextSymbolIndex.VSDX.pfpc, portion);
                                             float ZE = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.ZEnd[index],
                                                 symbolIndex.VSDX.ZEnd[index + 1], rt), VSMath.LineLerp(nextSymbolIndex.VSDX.ZEnd[nextindex],
                                                     nextSymbolIndex.VSDX.ZEnd[nextindex + 1], nextPortion), portion);
@@ -1706,9 +1706,9 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], symbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), rt), VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[nextindex][hour], nextSymbolIndex.VSDX.Peaks[nextindex][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[nextindex + 1][hour], nextSymbolIndex.VSDX.Peaks[nextindex + 1][hour + 1], half), nextPortion), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], symbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), rt), VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[nextindex][bin], nextSymbolIndex.VSDX.Peaks[nextindex][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[nextindex + 1][bin], nextSymbolIndex.VSDX.Peaks[nextindex + 1][bin + 1], fraction), nextPortion), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                                 }
                                                 float rs = height[i];
                                                 int pos = (int)rs;
@@ -1734,9 +1734,9 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], symbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), rt), VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[nextindex][hour], nextSymbolIndex.VSDX.Peaks[nextindex][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[nextindex + 1][hour], nextSymbolIndex.VSDX.Peaks[nextindex + 1][hour + 1], half), nextPortion), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], symbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), rt), VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[nextindex][bin], nextSymbolIndex.VSDX.Peaks[nextindex][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[nextindex + 1][bin], nextSymbolIndex.VSDX.Peaks[nextindex + 1][bin + 1], fraction), nextPortion), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                                 }
                                                 float rs = height[i];
                                                 int pos = (int)rs;
@@ -1754,7 +1754,7 @@ namespace BrabeVia {
                                                     result[i] *= VSMath.STR(str, i);
                                             }
 
-                                            Voiced.Add((float)VSMath.Sum(result));
+                                            Voiced.Add(VSMath.Sum(result));
 
                                         }
                                         else
@@ -1788,9 +1788,9 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][hour], nextSymbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][hour], nextSymbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][bin], nextSymbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][bin], nextSymbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                                 }
                                                 float rs = height[i];
                                                 int pos = (int)rs;
@@ -1816,9 +1816,9 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][hour], nextSymbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][hour], nextSymbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][bin], nextSymbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][bin], nextSymbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                                 }
                                                 float rs = height[i];
                                                 int pos = (int)rs;
@@ -1835,7 +1835,7 @@ namespace BrabeVia {
                                                 for (int i = 1; i < count; i++)
                                                     result[i] *= VSMath.STR(str, i);
                                             }
-                                            Voiced.Add((float)VSMath.Sum(result));
+                                            Voiced.Add(VSMath.Sum(result));
                                         }
                                         // The phase advances once per sample for all three
                                         // regions.
@@ -1930,9 +1930,9 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][hour], nextSymbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][hour], nextSymbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][bin], nextSymbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][bin], nextSymbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                                 }
                                                 float rs = height[i];
                                                 int pos = (int)rs;
@@ -1958,9 +1958,9 @@ namespace BrabeVia {
                                                 for (; i < count; i++)
                                                 {
                                                     float dt = height[i];
-                                                    int hour = (int)dt;
-                                                    float half = dt - hour;
-                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][hour], nextSymbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][hour], nextSymbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
+                                                    int bin = (int)dt;
+                                                    float fraction = dt - bin;
+                                                    result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][bin], nextSymbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][bin], nextSymbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                                 }
                                                 float rs = height[i];
                                                 int pos = (int)rs;
@@ -1977,7 +1977,7 @@ namespace BrabeVia {
                                                 for (int i = 1; i < count; i++)
                                                     result[i] *= VSMath.STR(str, i);
                                             }
-                                            Voiced.Add((float)VSMath.Sum(result));
+                                            Voiced.Add(VSMath.Sum(result));
                                             phase += averageF;
                                             if (phase > track.project.samplesPerSec) phase -= track.project.samplesPerSec;
                                             if (track.Runable != 0) return false;
@@ -2073,9 +2073,9 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], symbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], symbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                             }
                                             float rs = height[i];
                                             int pos = (int)rs;
@@ -2101,9 +2101,9 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], symbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], symbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                             }
                                             float rs = height[i];
                                             int pos = (int)rs;
@@ -2120,7 +2120,7 @@ namespace BrabeVia {
                                             for (int i = 1; i < count; i++)
                                                 result[i] *= VSMath.STR(str, i);
                                         }
-                                        Voiced.Add((float)VSMath.Sum(result));
+                                        Voiced.Add(VSMath.Sum(result));
                                         phase += averageF;
                                         if (phase > track.project.samplesPerSec) phase -= track.project.samplesPerSec;
                                         if (track.Runable != 0) return false;
@@ -2233,9 +2233,9 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], symbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], symbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                                 
                                             }
                                             float rs = height[i];
@@ -2262,9 +2262,9 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], symbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], symbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                             }
                                             float rs = height[i];
                                             int pos = (int)rs;
@@ -2282,7 +2282,7 @@ namespace BrabeVia {
                                                 result[i] *= VSMath.STR(str, i);
                                         }
 
-                                        Voiced.Add((float)VSMath.Sum(result));
+                                        Voiced.Add(VSMath.Sum(result));
                                     }
                                     else if (time < st2)
                                     {
@@ -2318,9 +2318,9 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][hour], nextSymbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][hour], nextSymbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][bin], nextSymbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][bin], nextSymbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                             }
                                             float rs = height[i];
                                             int pos = (int)rs;
@@ -2347,9 +2347,9 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][hour], nextSymbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][hour], nextSymbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][bin], nextSymbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][bin], nextSymbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                             }
                                             float rs = height[i];
                                             int pos = (int)rs;
@@ -2366,7 +2366,7 @@ namespace BrabeVia {
                                             for (int i = 1; i < count; i++)
                                                 result[i] *= VSMath.STR(str, i);
                                         }
-                                        Voiced.Add((float)VSMath.Sum(result));
+                                        Voiced.Add(VSMath.Sum(result));
                                     }
                                     phase += averageF;
                                     if (phase > track.project.samplesPerSec) phase -= track.project.samplesPerSec;
@@ -2449,9 +2449,9 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][hour], nextSymbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][hour], nextSymbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][bin], nextSymbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][bin], nextSymbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                             }
                                             float rs = height[i];
                                             int pos = (int)rs;
@@ -2477,9 +2477,9 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][hour], nextSymbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][hour], nextSymbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][bin], nextSymbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][bin], nextSymbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                             }
                                             float rs = height[i];
                                             int pos = (int)rs;
@@ -2497,7 +2497,7 @@ namespace BrabeVia {
                                             for (int i = 1; i < count; i++)
                                                 result[i] *= VSMath.STR(str, i);
                                         }
-                                        Voiced.Add((float)VSMath.Sum(result));
+                                        Voiced.Add(VSMath.Sum(result));
                                         phase += averageF;
                                         if (phase > track.project.samplesPerSec) phase -= track.project.samplesPerSec;
                                         if (track.Runable != 0) return false;
@@ -2587,9 +2587,9 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], symbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], symbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                             }
                                             float rs = height[i];
                                             int pos = (int)rs;
@@ -2615,9 +2615,9 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], symbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], symbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                             }
                                             float rs = height[i];
                                             int pos = (int)rs;
@@ -2635,7 +2635,7 @@ namespace BrabeVia {
                                             for (int i = 1; i < count; i++)
                                                 result[i] *= VSMath.STR(str, i);
                                         }
-                                        Voiced.Add((float)VSMath.Sum(result));
+                                        Voiced.Add(VSMath.Sum(result));
                                         phase += averageF;
                                         if (phase > track.project.samplesPerSec) phase -= track.project.samplesPerSec;
                                         if (track.Runable != 0) return false;
@@ -2778,9 +2778,9 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], symbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], symbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                                 
                                             }
                                             float rs = height[i];
@@ -2807,9 +2807,9 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], symbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], symbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                             }
                                             float rs = height[i];
                                             int pos = (int)rs;
@@ -2827,7 +2827,7 @@ namespace BrabeVia {
                                                 result[i] *= VSMath.STR(str, i);
                                         }
 
-                                        Voiced.Add((float)VSMath.Sum(result));
+                                        Voiced.Add(VSMath.Sum(result));
                                     }
                                     else if (time < posz)
                                     {
@@ -2838,8 +2838,8 @@ namespace BrabeVia {
                                         int nextindex = (int)_time;
                                         float nextPortion = _time - nextindex;
                                         // The reference pitch is blended across the crossfade.
-                                        float pf = VSMath.LineLerp((float)symbolIndex.VSDX.pf, (float)nextSymbolIndex.VSDX.pf, portion);
-                                        int pfpc = pitch - (int)VSMath.LineLerp((float)symbolIndex.VSDX.pfpc, (float)nextSymbolIndex.VSDX.pfpc, portion);
+                                        float pf = VSMath.LineLerp(symbolIndex.VSDX.pf, nextSymbolIndex.VSDX.pf, portion);
+                                        int pfpc = pitch - (int)VSMath.LineLerp(symbolIndex.VSDX.pfpc, nextSymbolIndex.VSDX.pfpc, portion);
                                         float ZE = VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.ZEnd[index],
                                             symbolIndex.VSDX.ZEnd[index + 1], rt), VSMath.LineLerp(nextSymbolIndex.VSDX.ZEnd[nextindex],
                                                 nextSymbolIndex.VSDX.ZEnd[nextindex + 1], nextPortion), portion);
@@ -2866,13 +2866,13 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], 
-                                                    symbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], 
-                                                    symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), rt), VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[nextindex][hour], 
-                                                    nextSymbolIndex.VSDX.Peaks[nextindex][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[nextindex + 1][hour], 
-                                                    nextSymbolIndex.VSDX.Peaks[nextindex + 1][hour + 1], half), nextPortion), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], 
+                                                    symbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], 
+                                                    symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), rt), VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[nextindex][bin], 
+                                                    nextSymbolIndex.VSDX.Peaks[nextindex][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[nextindex + 1][bin], 
+                                                    nextSymbolIndex.VSDX.Peaks[nextindex + 1][bin + 1], fraction), nextPortion), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                             }
                                             float rs = height[i];
                                             int pos = (int)rs;
@@ -2898,12 +2898,12 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][hour], symbolIndex.VSDX.Peaks[index][hour + 1], half), 
-                                                    VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][hour], symbolIndex.VSDX.Peaks[index + 1][hour + 1], half), rt), 
-                                                    VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[nextindex][hour], nextSymbolIndex.VSDX.Peaks[nextindex][hour + 1], half), 
-                                                    VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[nextindex + 1][hour], nextSymbolIndex.VSDX.Peaks[nextindex + 1][hour + 1], half), nextPortion), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(VSMath.LineLerp(symbolIndex.VSDX.Peaks[index][bin], symbolIndex.VSDX.Peaks[index][bin + 1], fraction), 
+                                                    VSMath.LineLerp(symbolIndex.VSDX.Peaks[index + 1][bin], symbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), rt), 
+                                                    VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[nextindex][bin], nextSymbolIndex.VSDX.Peaks[nextindex][bin + 1], fraction), 
+                                                    VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[nextindex + 1][bin], nextSymbolIndex.VSDX.Peaks[nextindex + 1][bin + 1], fraction), nextPortion), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                             }
                                             float rs = height[i];
                                             int pos = (int)rs;
@@ -2924,7 +2924,7 @@ namespace BrabeVia {
                                                 result[i] *= VSMath.STR(str, i);
                                         }
 
-                                        Voiced.Add((float)VSMath.Sum(result));
+                                        Voiced.Add(VSMath.Sum(result));
 
                                     }
                                     else
@@ -2957,9 +2957,9 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][hour], nextSymbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][hour], nextSymbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][bin], nextSymbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][bin], nextSymbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                             }
                                             float rs = height[i];
                                             int pos = (int)rs;
@@ -2986,9 +2986,9 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][hour], nextSymbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][hour], nextSymbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][bin], nextSymbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][bin], nextSymbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                             }
                                             float rs = height[i];
                                             int pos = (int)rs;
@@ -3005,7 +3005,7 @@ namespace BrabeVia {
                                             for (int i = 1; i < count; i++)
                                                 result[i] *= VSMath.STR(str, i);
                                         }
-                                        Voiced.Add((float)VSMath.Sum(result));
+                                        Voiced.Add(VSMath.Sum(result));
                                     }
                                     phase += averageF;
                                     if (phase > track.project.samplesPerSec) phase -= track.project.samplesPerSec;
@@ -3088,9 +3088,9 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][hour], nextSymbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][hour], nextSymbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][bin], nextSymbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][bin], nextSymbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i);
                                             }
                                             float rs = height[i];
                                             int pos = (int)rs;
@@ -3116,9 +3116,9 @@ namespace BrabeVia {
                                             for (; i < count; i++)
                                             {
                                                 float dt = height[i];
-                                                int hour = (int)dt;
-                                                float half = dt - hour;
-                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][hour], nextSymbolIndex.VSDX.Peaks[index][hour + 1], half), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][hour], nextSymbolIndex.VSDX.Peaks[index + 1][hour + 1], half), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
+                                                int bin = (int)dt;
+                                                float fraction = dt - bin;
+                                                result[i] = VSMath.LineLerp(VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index][bin], nextSymbolIndex.VSDX.Peaks[index][bin + 1], fraction), VSMath.LineLerp(nextSymbolIndex.VSDX.Peaks[index + 1][bin], nextSymbolIndex.VSDX.Peaks[index + 1][bin + 1], fraction), portion) * VSMath.Sin(phase * i) * VSMath.Balance(pfpc, i) * VSMath.Drop(i, VSMath.CR(averageF / pf));
                                             }
                                             float rs = height[i];
                                             int pos = (int)rs;
@@ -3135,7 +3135,7 @@ namespace BrabeVia {
                                             for (int i = 1; i < count; i++)
                                                 result[i] *= VSMath.STR(str, i);
                                         }
-                                        Voiced.Add((float)VSMath.Sum(result));
+                                        Voiced.Add(VSMath.Sum(result));
                                         phase += averageF;
                                         if (phase > track.project.samplesPerSec) phase -= track.project.samplesPerSec;
                                         if (track.Runable != 0) return false;
