@@ -46,11 +46,11 @@ namespace BrabeVia
             }
             try
             {
-                LSD lSD = new LSD();
-                string[] ss = File.ReadAllLines(filePath);
-                int l = ss.Length;
+                LSD lsd = new LSD();
+                string[] lines = File.ReadAllLines(filePath);
+                int l = lines.Length;
                 int p = 0;
-                bool c = false;
+                bool inComment = false;
                 string pin = null;
                 while (true)
                 {
@@ -58,39 +58,39 @@ namespace BrabeVia
                     {
                         break;
                     }
-                    else if (ss[p] == "")
+                    else if (lines[p] == "")
                     {
                         p++;
                     }
-                    else if (ss[p] == "###")
+                    else if (lines[p] == "###")
                     {
-                        c = !c;
+                        inComment = !inComment;
                         p++;
                     }
-                    else if (c)
+                    else if (inComment)
                     {
                         p++;
                     }
                     else if (pin == null)
                     {
-                        pin = ss[p];
+                        pin = lines[p];
                         p++;
                     }
                     else
                     {
-                        if (!ss[p].Contains("#"))
+                        if (!lines[p].Contains("#"))
                         {
                             break;
                         }
-                        lSD.Add(pin, ss[p]);
+                        lsd.Add(pin, lines[p]);
                         pin = null;
                         p++;
                     }
                 }
                 // An empty symbol is always appended after parsing, even when the file contributed
                 // nothing.
-                lSD.Symbols.Add("");
-                return lSD;
+                lsd.Symbols.Add("");
+                return lsd;
             }
             catch
             {
@@ -124,14 +124,14 @@ namespace BrabeVia
                     strings.AddRange(GetSymbolInTurn(GetSymbol(item)));
                 }
             }
-            var phoneme = new List<string[]>();
-            phoneme.Add(new string[] { "", strings[0] });
+            var connects = new List<string[]>();
+            connects.Add(new string[] { "", strings[0] });
             for (int i = 0; i < strings.Count - 1; i++)
             {
-                phoneme.Add(new string[] { strings[i], strings[i + 1] });
+                connects.Add(new string[] { strings[i], strings[i + 1] });
             }
-            phoneme.Add(new string[] { strings[strings.Count - 1], "" });
-            return phoneme;
+            connects.Add(new string[] { strings[strings.Count - 1], "" });
+            return connects;
         }
         private List<string> GetSymbolConnects(List<string> symbols)
         {
@@ -174,13 +174,13 @@ namespace BrabeVia
             List<List<string>> symbols = new List<List<string>>();
             foreach (var item in Pronunciation2Symbol)
             {
-                List<string> ss = GetSymbolInTurn(item.Value);
-                symbols.Add(ss);
-                foreach (var i in GetSymbolConnects(ss))
+                List<string> parts = GetSymbolInTurn(item.Value);
+                symbols.Add(parts);
+                foreach (var connect in GetSymbolConnects(parts))
                 {
-                    if (!result.Contains(i))
+                    if (!result.Contains(connect))
                     {
-                        result.Add(i);
+                        result.Add(connect);
                     }
                 }
             }
@@ -203,10 +203,10 @@ namespace BrabeVia
             {
                 foreach (var item2 in starts)
                 {
-                    var ss = item + " " + item2;
-                    if (!result.Contains(ss))
+                    var connect = item + " " + item2;
+                    if (!result.Contains(connect))
                     {
-                        result.Add(ss);
+                        result.Add(connect);
                     }
                 }
             }

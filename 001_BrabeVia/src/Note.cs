@@ -275,11 +275,11 @@ namespace BrabeVia {
             l--;
             if (j == track.Notes.Count) {
                 j--;
-                string str = null;
+                string nextSymbol = null;
                 SymbolIndex symbolIndex;
                 if (l < syllableInfos.Count) {
-                    str = syllableInfos[l].nextSymbol;
-                    string sym = str ?? label + " ";
+                    nextSymbol = syllableInfos[l].nextSymbol;
+                    string sym = nextSymbol ?? label + " ";
                     symbolIndex = track.Singer.GetSymbolIndex(syllableInfos[l].nextSample, sym)
                         ?? track.Singer.GetSymbolIndex(track.Notes[j].pitch, sym)
                         ?? track.Singer.GetSymbolIndex(track.Notes[j].pitch, label + " ");
@@ -288,7 +288,7 @@ namespace BrabeVia {
                 }
                 lastSyllable.nextSymbolIndex = symbolIndex;
                 lastSyllable.nextSyllable = null;
-                lastSyllable.nextSymbol = str;
+                lastSyllable.nextSymbol = nextSymbol;
             } else if (track[j].lyric == "+") {
                 do {
                     Note note = track.Notes[j];
@@ -298,11 +298,11 @@ namespace BrabeVia {
                     j++;
                 } while (j != track.Notes.Count);
                 if (j == track.Notes.Count) j--;
-                string str = null;
+                string nextSymbol = null;
                 SymbolIndex symbolIndex;
                 if (l < syllableInfos.Count) {
-                    str = syllableInfos[l].nextSymbol;
-                    string sym = str ?? label + " ";
+                    nextSymbol = syllableInfos[l].nextSymbol;
+                    string sym = nextSymbol ?? label + " ";
                     symbolIndex = track.Singer.GetSymbolIndex(syllableInfos[l].nextSample, sym)
                         ?? track.Singer.GetSymbolIndex(track.Notes[j - 1].pitch, sym)
                         ?? track.Singer.GetSymbolIndex(track.Notes[j - 1].pitch, label + " ");
@@ -311,28 +311,28 @@ namespace BrabeVia {
                 }
                 lastSyllable.nextSymbolIndex = symbolIndex;
                 lastSyllable.nextSyllable = null;
-                lastSyllable.nextSymbol = str;
+                lastSyllable.nextSymbol = nextSymbol;
             } else {
                 // When the next note directly joins this one, the next note sets the link, so
                 // nothing is written here.
                 if (track[j].pos == track[j - 1].pos + track[j - 1].duration) {
                     return;
                 }
-                string str = null;
+                string nextSymbol = null;
                 if (l < syllableInfos.Count) {
-                    str = syllableInfos[l].nextSymbol;
-                    string sym = str ?? label + " ";
+                    nextSymbol = syllableInfos[l].nextSymbol;
+                    string sym = nextSymbol ?? label + " ";
                     SymbolIndex symbolIndex = track.Singer.GetSymbolIndex(syllableInfos[l].nextSample, sym)
                         ?? track.Singer.GetSymbolIndex(track.Notes[j - 1].pitch, sym)
                         ?? track.Singer.GetSymbolIndex(track.Notes[j - 1].pitch, label + " ");
                     lastSyllable.nextSymbolIndex = symbolIndex;
                     lastSyllable.nextSyllable = null;
-                    lastSyllable.nextSymbol = str;
+                    lastSyllable.nextSymbol = nextSymbol;
                 } else {
                     SymbolIndex symbolIndex = track.Singer.GetSymbolIndex(track.Notes[j - 1].pitch, label + " ");
                     lastSyllable.nextSymbolIndex = symbolIndex;
                     lastSyllable.nextSyllable = null;
-                    lastSyllable.nextSymbol = str;
+                    lastSyllable.nextSymbol = nextSymbol;
                 }
             }
         }
@@ -408,11 +408,11 @@ namespace BrabeVia {
                         }
                         string lastLabel = "";
                         Syllable nextSyllable = null;
-                        SymbolIndex symbol;
+                        SymbolIndex nextSymbolIndex;
                         if (j == track.Notes.Count) {
                             j -= 1;
-                            symbol = track.Singer.GetSymbolIndex(track.Notes[j].pitch, label + " ");
-                            lastSyllable.nextSymbolIndex = symbol;
+                            nextSymbolIndex = track.Singer.GetSymbolIndex(track.Notes[j].pitch, label + " ");
+                            lastSyllable.nextSymbolIndex = nextSymbolIndex;
                             lastSyllable.nextSyllable = nextSyllable;
                         } else if (track[j].lyric == "+") {
                             do {
@@ -423,8 +423,8 @@ namespace BrabeVia {
                                 j++;
                             } while (j != track.Notes.Count);
                             if (j == track.Notes.Count) j--;
-                            symbol = track.Singer.GetSymbolIndex(track.Notes[j - 1].pitch, label + " ");
-                            lastSyllable.nextSymbolIndex = symbol;
+                            nextSymbolIndex = track.Singer.GetSymbolIndex(track.Notes[j - 1].pitch, label + " ");
+                            lastSyllable.nextSymbolIndex = nextSymbolIndex;
                             lastSyllable.nextSyllable = nextSyllable;
                         } else {
                             // Only a note that starts exactly where the previous one ends shares
@@ -436,11 +436,11 @@ namespace BrabeVia {
                             if (nextSyllable != null) {
                                 lastLabel = nextSyllable.syllable;
                             }
-                            symbol = track.Singer.GetSymbolIndex(track.Notes[j - 1].pitch, label + " " + lastLabel);
-                            lastSyllable.nextSymbolIndex = symbol;
+                            nextSymbolIndex = track.Singer.GetSymbolIndex(track.Notes[j - 1].pitch, label + " " + lastLabel);
+                            lastSyllable.nextSymbolIndex = nextSymbolIndex;
                             lastSyllable.nextSyllable = nextSyllable;
                             if (nextSyllable != null) {
-                                nextSyllable.symbolIndex = symbol;
+                                nextSyllable.symbolIndex = nextSymbolIndex;
                                 nextSyllable.lastSyllable = lastSyllable;
                                 // As in the other path, the next note's group 1 is re-timed (its
                                 // group 0 is timed with this chain's last group).
@@ -517,11 +517,11 @@ namespace BrabeVia {
                 }
                 string lastLabel = "";
                 Syllable nextSyllable = null;
-                SymbolIndex symbol;
+                SymbolIndex nextSymbolIndex;
                 if (j == track.Notes.Count) {
                     j -= 1;
-                    symbol = track.Singer.GetSymbolIndex(track.Notes[j].pitch, label + " ");
-                    lastSyllable.nextSymbolIndex = symbol;
+                    nextSymbolIndex = track.Singer.GetSymbolIndex(track.Notes[j].pitch, label + " ");
+                    lastSyllable.nextSymbolIndex = nextSymbolIndex;
                     lastSyllable.nextSyllable = nextSyllable;
                 } else if (track[j].lyric == "+") {
                     do {
@@ -532,8 +532,8 @@ namespace BrabeVia {
                         j++;
                     } while (j != track.Notes.Count);
                     if (j == track.Notes.Count) j--;
-                    symbol = track.Singer.GetSymbolIndex(track.Notes[j - 1].pitch, label + " ");
-                    lastSyllable.nextSymbolIndex = symbol;
+                    nextSymbolIndex = track.Singer.GetSymbolIndex(track.Notes[j - 1].pitch, label + " ");
+                    lastSyllable.nextSymbolIndex = nextSymbolIndex;
                     lastSyllable.nextSyllable = nextSyllable;
                 } else {
                     if (track[j].pos == track[j - 1].pos + track[j - 1].duration) {
@@ -542,11 +542,11 @@ namespace BrabeVia {
                     if (nextSyllable != null) {
                         lastLabel = nextSyllable.syllable;
                     }
-                    symbol = track.Singer.GetSymbolIndex(track.Notes[j - 1].pitch, label + " " + lastLabel);
-                    lastSyllable.nextSymbolIndex = symbol;
+                    nextSymbolIndex = track.Singer.GetSymbolIndex(track.Notes[j - 1].pitch, label + " " + lastLabel);
+                    lastSyllable.nextSymbolIndex = nextSymbolIndex;
                     lastSyllable.nextSyllable = nextSyllable;
                     if (nextSyllable != null) {
-                        nextSyllable.symbolIndex = symbol;
+                        nextSyllable.symbolIndex = nextSymbolIndex;
                         nextSyllable.lastSyllable = lastSyllable;
                         track.Notes[j].ReCUR(1);
                     }
@@ -606,11 +606,11 @@ namespace BrabeVia {
                 while (index < track.Notes.Count - 1 && track.Notes[index + 1].lyric == "-" && (track.Notes[index + 1].pos == track.Notes[index].pos + track.Notes[index].duration)) {
                     ++index;
                 }
-                List<Syllable> l = Syllables[syllablesIndex];
+                List<Syllable> syllables = Syllables[syllablesIndex];
                 if (index != track.Notes.Count - 1 && track.Notes[index + 1].lyric != "+" && (track.Notes[index + 1].pos == track.Notes[index].pos + track.Notes[index].duration) && track.Notes[index + 1].Syllables.Count != 0) {
-                    l = VSMath.ConnectList(l, track.Notes[index + 1].Syllables[0]);
+                    syllables = VSMath.ConnectList(syllables, track.Notes[index + 1].Syllables[0]);
                 }
-                track.project.ReCUR(l, track.Notes[k].pos, track.Notes[index].pos + track.Notes[index].duration - track.Notes[k].pos);
+                track.project.ReCUR(syllables, track.Notes[k].pos, track.Notes[index].pos + track.Notes[index].duration - track.Notes[k].pos);
             } else if (syllablesIndex == 1) {
                 int index = track.Notes.IndexOf(this);
                 int j = index;

@@ -55,7 +55,7 @@ namespace BrabeVia
             // Same shift for every note, e.g. group starts at 480, pasting at 960 gives d = 480.
             int d = pos - StartPos;
             List<Note> copies = new List<Note>();
-            if ((object)track == (object)Track)
+            if (track == Track)
             {
                 for(int i = 0; i < Notes.Count; i++)
                 {

@@ -543,8 +543,8 @@ namespace BrabeVia
                     // previous note's range. That overwrites the previous note's ramp out with the
                     // same curve. It needs start >= halfLerp, or the index goes negative.
                     int lerpLeft = start - halfLerp;   //前一个渐变的左边界（包含）
-                    int lerpLeft1 = lerpLeft + porLerp.Length;  //前一个渐变的右边界（不含）
-                    for (; index < lerpLeft1; index++)
+                    int lerpRight = lerpLeft + porLerp.Length;  //前一个渐变的右边界（不含）
+                    for (; index < lerpRight; index++)
                     {
                         pitch[index] = (short)(prevPitch + porLerp[index - lerpLeft] * (pitch0 - prevPitch));
                     }
@@ -565,21 +565,21 @@ namespace BrabeVia
                 //颤音音高
                 if (Notes[noteIndex].trill.amplitude != 0)
                 {
-                    int NoteStart = project.Pos2Index(Notes[noteIndex].pos);
-                    int TrillStart = (int)(Notes[noteIndex].trill.pos * project.samplesPerSec);
-                    int TrillStart1 = NoteStart + TrillStart;  //颤音包括的范围
-                    int TrillDur1 = end - TrillStart1;
-                    if (TrillDur1 > 0)
+                    int noteStart = project.Pos2Index(Notes[noteIndex].pos);
+                    int trillOffset = (int)(Notes[noteIndex].trill.pos * project.samplesPerSec);
+                    int trillStart = noteStart + trillOffset;  //颤音包括的范围
+                    int trillLength = end - trillStart;
+                    if (trillLength > 0)
                     {
                         // A vibrato shorter than two table lengths cannot hold a full fade in and
                         // fade out. Both fades are compressed to meet at the midpoint of the
                         // vibrato span.
-                        if (TrillDur1 < porLerp.Length * 2)  //颤音持续时间在外部过渡区范围内
+                        if (trillLength < porLerp.Length * 2)  //颤音持续时间在外部过渡区范围内
                         {
-                            float trillPos = TrillStart1 + TrillDur1 / 2f;  //余弦过渡区的分界点位置
-                            index = TrillStart1;
+                            float trillPos = trillStart + trillLength / 2f;  //余弦过渡区的分界点位置
+                            index = trillStart;
                             float w = Mathf.PI * 2 * Notes[noteIndex].trill.frequency / project.samplesPerSec;
-                            float inv = (float)porLerp.Length / TrillDur1;
+                            float inv = (float)porLerp.Length / trillLength;
                             // The phase is stored in units of pi. For example, 0.5 starts the sine
                             // at its peak.
                             float phase = Notes[noteIndex].trill.phase * (float)Math.PI;
@@ -587,33 +587,33 @@ namespace BrabeVia
                             {
                                 // Amplitude is in semitones, scaled by 100 into cents, and faded
                                 // by the cosine envelope.
-                                pitch[index] += (short)(porLerp[Math.Min(porLerp.Length - 1, (int)((index - TrillStart1) * inv))] * 100 * Notes[noteIndex].trill.amplitude * Mathf.Sin(w * (index - TrillStart1) + phase));
+                                pitch[index] += (short)(porLerp[Math.Min(porLerp.Length - 1, (int)((index - trillStart) * inv))] * 100 * Notes[noteIndex].trill.amplitude * Mathf.Sin(w * (index - trillStart) + phase));
                             }
                             for (; index < end; index++)
                             {
-                                pitch[index] += (short)(porLerp[Math.Min(porLerp.Length - 1, (int)((end - index) * inv))] * 100 * Notes[noteIndex].trill.amplitude * Mathf.Sin(w * (index - TrillStart1) + phase));
+                                pitch[index] += (short)(porLerp[Math.Min(porLerp.Length - 1, (int)((end - index) * inv))] * 100 * Notes[noteIndex].trill.amplitude * Mathf.Sin(w * (index - trillStart) + phase));
                             }
                         }
                         else
                         {
-                            int TrillStart2 = TrillStart1 + porLerp.Length;  //颤音开始处余弦渐变过渡区的右边界（不含）
-                            int TrillStart3 = end - porLerp.Length;   //当前音符范围内的余弦渐变过渡区的左边界（包含）
-                            index = TrillStart1;
+                            int fadeInEnd = trillStart + porLerp.Length;  //颤音开始处余弦渐变过渡区的右边界（不含）
+                            int fadeOutStart = end - porLerp.Length;   //当前音符范围内的余弦渐变过渡区的左边界（包含）
+                            index = trillStart;
                             float w = Mathf.PI * 2 * Notes[noteIndex].trill.frequency / project.samplesPerSec;
                             float phase = Notes[noteIndex].trill.phase * (float)Math.PI;
-                            for (; index < TrillStart2; index++)
+                            for (; index < fadeInEnd; index++)
                             {
-                                pitch[index] += (short)(porLerp[index - TrillStart1] * 100 * Notes[noteIndex].trill.amplitude * Mathf.Sin(w * (index - TrillStart1) + phase));
+                                pitch[index] += (short)(porLerp[index - trillStart] * 100 * Notes[noteIndex].trill.amplitude * Mathf.Sin(w * (index - trillStart) + phase));
                             }
-                            for (; index < TrillStart3; index++)
+                            for (; index < fadeOutStart; index++)
                             {
-                                pitch[index] += (short)(100 * Notes[noteIndex].trill.amplitude * Mathf.Sin(w * (index - TrillStart1) + phase));
+                                pitch[index] += (short)(100 * Notes[noteIndex].trill.amplitude * Mathf.Sin(w * (index - trillStart) + phase));
                             }
-                            for (; index < end; index++)  //此时的index=TrillStart3
+                            for (; index < end; index++)  //此时的index=fadeOutStart
                             {
                                 // end - index - 1 runs the table backwards, so the vibrato fades
                                 // to zero at end.
-                                pitch[index] += (short)(porLerp[end - index - 1] * 100 * Notes[noteIndex].trill.amplitude * Mathf.Sin(w * (index - TrillStart1) + phase));
+                                pitch[index] += (short)(porLerp[end - index - 1] * 100 * Notes[noteIndex].trill.amplitude * Mathf.Sin(w * (index - trillStart) + phase));
                             }
                         }
                     }
@@ -739,9 +739,9 @@ namespace BrabeVia
             {
                 foreach (var group in note.Syllables)
                 {
-                    foreach (var sy in group)
+                    foreach (var syllable in group)
                     {
-                        sy.isRendered = false;
+                        syllable.isRendered = false;
                     }
                 }
             }
@@ -998,11 +998,11 @@ namespace BrabeVia
         {
             float[] data = new float[2 * num];
             // Gain is in dB. For example, -6 dB gives about 0.5.
-            float MUTC = Mathf.Pow(10, Gain / 20f);  //由分贝到线性倍率
+            float linearGain = Mathf.Pow(10, Gain / 20f);  //由分贝到线性倍率
             // Pan runs from -1 to 1. At the centre, both channels are multiplied by 1, so hard pan
             // doubles one side rather than keeping power constant.
-            float L = (1 - Pan) * MUTC;
-            float R = (1 + Pan) * MUTC;
+            float L = (1 - Pan) * linearGain;
+            float R = (1 + Pan) * linearGain;
             float[] voiceds = new float[2 * num];
             float[] voicelesses = new float[2 * num];
             for (int i = 0; i < Notes.Count; i++)
@@ -1047,7 +1047,7 @@ namespace BrabeVia
                 }
             }
             float[] dynArray = new float[num];
-            float[] voidSArray = new float[num];
+            float[] vocArray = new float[num];
             float[] breArray = new float[num];
             for (int i = 0; i < num; i++)
             {
@@ -1060,14 +1060,14 @@ namespace BrabeVia
                 breArray[i] = VSMath.LineLerp(VSMath.BRE(BRE[l]), VSMath.BRE(BRE[l + 1]), r1);
                 // The voiced gain combines VOC, with breath taken into account, and the GWL air
                 // term. Unvoiced noise uses only BRE.
-                voidSArray[i] = VSMath.LineLerp(VSMath.VOC(VOC[l], BRE[l]), VSMath.VOC(VOC[l + 1], BRE[l + 1]), r1)
+                vocArray[i] = VSMath.LineLerp(VSMath.VOC(VOC[l], BRE[l]), VSMath.VOC(VOC[l + 1], BRE[l + 1]), r1)
                     * VSMath.LineLerp(VSMath.AIR(GWL[l], index + i), VSMath.AIR(GWL[l + 1], index + i), r1);
             }
 
             for (int i = 0; i < num; i++)
             {
-                voiceds[2 * i] *= voidSArray[i];
-                voiceds[2 * i + 1] *= voidSArray[i];
+                voiceds[2 * i] *= vocArray[i];
+                voiceds[2 * i + 1] *= vocArray[i];
                 voicelesses[2 * i] *= breArray[i];
                 voicelesses[2 * i + 1] *= breArray[i];
                 data[2 * i] = (voiceds[2 * i] + voicelesses[2 * i]) * dynArray[i] * L;
@@ -1136,7 +1136,7 @@ namespace BrabeVia
             progress = progress1;
             index = (int)(total * progress);
             float[] dynArray = new float[duration];
-            float[] voidSArray = new float[duration];
+            float[] vocArray = new float[duration];
             float[] breArray = new float[duration];
             for (int i = 0; i < duration; i++)
             {
@@ -1145,20 +1145,20 @@ namespace BrabeVia
                 float r1 = indexf - l;
                 dynArray[i] = VSMath.LineLerp(VSMath.DYN(DYN[l]), VSMath.DYN(DYN[l + 1]), r1);
                 breArray[i] = VSMath.LineLerp(VSMath.BRE(BRE[l]), VSMath.BRE(BRE[l + 1]), r1);
-                voidSArray[i] = VSMath.LineLerp(VSMath.VOC(VOC[l], BRE[l]), VSMath.VOC(VOC[l + 1], BRE[l + 1]), r1)
+                vocArray[i] = VSMath.LineLerp(VSMath.VOC(VOC[l], BRE[l]), VSMath.VOC(VOC[l + 1], BRE[l + 1]), r1)
                     * VSMath.LineLerp(VSMath.AIR(GWL[l], i), VSMath.AIR(GWL[l + 1], i), r1);
             }
             info = "正在应用参数……";
             total = 100;
             progress = progress1 + progress2;
             index = (int)(total * progress);
-            float MUTC = Mathf.Pow(10, Gain / 20f);    //由分贝到线性倍率
+            float linearGain = Mathf.Pow(10, Gain / 20f);    //由分贝到线性倍率
             for (int i = 0; i < duration; i++)
             {
-                voiceds[i] *= voidSArray[i];
+                voiceds[i] *= vocArray[i];
                 voicelesses[i] *= breArray[i];
                 // The file is mono, so Pan is not applied here.
-                data[i] = (voiceds[i] + voicelesses[i]) * dynArray[i] * MUTC;
+                data[i] = (voiceds[i] + voicelesses[i]) * dynArray[i] * linearGain;
             }
             info = "正在写入文件……";
             MonoAudio audio = new MonoAudio(project.samplesPerSec, VSEditor.BitPerSample, data);
@@ -1213,25 +1213,25 @@ namespace BrabeVia
             progress = progress1;
             index = (int)(total * progress);
             float[] dynArray = new float[duration];
-            float[] voidSArray = new float[duration];
+            float[] vocArray = new float[duration];
             for (int i = 0; i < duration; i++)
             {
                 float indexf = (float)VSEditor.EditProject.Index2Pos(i);
                 int l = (int)indexf;
                 float r1 = indexf - l;
                 dynArray[i] = VSMath.LineLerp(VSMath.DYN(DYN[l]), VSMath.DYN(DYN[l + 1]), r1);
-                voidSArray[i] = VSMath.LineLerp(VSMath.VOC(VOC[l], BRE[l]), VSMath.VOC(VOC[l + 1], BRE[l + 1]), r1)
+                vocArray[i] = VSMath.LineLerp(VSMath.VOC(VOC[l], BRE[l]), VSMath.VOC(VOC[l + 1], BRE[l + 1]), r1)
                     * VSMath.LineLerp(VSMath.AIR(GWL[l], i), VSMath.AIR(GWL[l + 1], i), r1);
             }
             info = "正在应用参数……";
             total = 100;
             progress = progress1 + progress2;
             index = (int)(total * progress);
-            float MUTC = Mathf.Pow(10, Gain / 20f);    //由分贝到线性倍率
+            float linearGain = Mathf.Pow(10, Gain / 20f);    //由分贝到线性倍率
             for (int i = 0; i < duration; i++)
             {
-                voiceds[i] *= voidSArray[i];
-                data[i] = voiceds[i] * dynArray[i] * MUTC;
+                voiceds[i] *= vocArray[i];
+                data[i] = voiceds[i] * dynArray[i] * linearGain;
             }
             info = "正在写入文件……";
             MonoAudio audio = new MonoAudio(project.samplesPerSec, VSEditor.BitPerSample, data);
@@ -1299,11 +1299,11 @@ namespace BrabeVia
             total = 100;
             progress = progress1 + progress2;
             index = (int)(total * progress);
-            float MUTC = Mathf.Pow(10, Gain / 20f);    //由分贝到线性倍率
+            float linearGain = Mathf.Pow(10, Gain / 20f);    //由分贝到线性倍率
             for (int i = 0; i < duration; i++)
             {
                 voicelesses[i] *= breArray[i];
-                data[i] = voicelesses[i] * dynArray[i] * MUTC;
+                data[i] = voicelesses[i] * dynArray[i] * linearGain;
             }
             info = "正在写入文件……";
             MonoAudio audio = new MonoAudio(project.samplesPerSec, VSEditor.BitPerSample, data);
