@@ -18,7 +18,7 @@ namespace BrabeVia {
         System.Action Stop;
         System.Action End;
         GetText Text;
-        Thread Main;
+        Thread Worker;
 
         void Start() {
         }
@@ -34,7 +34,7 @@ namespace BrabeVia {
             Fill.sizeDelta = Vector2.zero;
             // The worker is polled once per frame, so a final draw happens before hiding; End runs
             // on the main thread after the panel is deactivated, which stops further Update calls.
-            if (!Main.IsAlive) {
+            if (!Worker.IsAlive) {
                 gameObject.SetActive(false);
                 End();
             }
@@ -43,21 +43,21 @@ namespace BrabeVia {
         public void OnStop() {
             // Stop runs before Abort, so task-side cleanup happens while the thread still exists.
             Stop();
-            Main.Abort();
+            Worker.Abort();
         }
         /// <summary>
         /// Show must be called before the panel's first Update, since every delegate is invoked
         /// unconditionally each frame.
         /// </summary>
-        public void Show(Thread main, GetText text,GetIndex index, GetIndex total, GetIndex progress, System.Action stop, System.Action end) {
-            Main = main;
+        public void Show(Thread worker, GetText text,GetIndex index, GetIndex total, GetIndex progress, System.Action stop, System.Action end) {
+            Worker = worker;
             Text = text;
             Index = index;
             Total = total;
             Progress = progress;
             Stop = stop;
             End = end;
-            Main.Start();
+            Worker.Start();
             gameObject.SetActive(true);
         }
     }

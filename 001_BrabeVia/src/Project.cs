@@ -237,17 +237,17 @@ namespace BrabeVia
                 // Otherwise each unit is scaled to fit: timeline length per 512 units =
                 // Duration*512/total. Example: total 2048 and Duration 480 give 120 per syllable
                 // unit.
-                float BPMConst = 512f / total * Duration;
+                float posPer512 = 512f / total * Duration;
                 for (int i = syllables.Count - 1; i > 0; i--)
                 {
                     float pos2;
                     if(syllables[i].symbolIndex == SymbolIndex.DefaultSymbolIndex || syllables[i].nextSymbolIndex == SymbolIndex.DefaultSymbolIndex)
                     {
-                        pos2 = pos1 - BPMConst;
+                        pos2 = pos1 - posPer512;
                     }
                     else
                     {
-                        pos2 = pos1 - BPMConst * (syllables[i].nextSymbolIndex.PP - syllables[i].nextSymbolIndex.Overlap + syllables[i].symbolIndex.EP - syllables[i].symbolIndex.PP);
+                        pos2 = pos1 - posPer512 * (syllables[i].nextSymbolIndex.PP - syllables[i].nextSymbolIndex.Overlap + syllables[i].symbolIndex.EP - syllables[i].symbolIndex.PP);
                     }
                     syllables[i].ReCUR(pos2, pos1);
                     pos1 = pos2;
@@ -1188,13 +1188,13 @@ namespace BrabeVia
                         notes.Add(noteObj);
                     }
                     gp.Add(new JProperty("notes", notes));
-                    JObject m_params = new JObject();
-                    m_params.Add(new JProperty("pitchDelta", ThinParamCurve<short>(nt.PIT, pit => pit)));
+                    JObject parameters = new JObject();
+                    parameters.Add(new JProperty("pitchDelta", ThinParamCurve<short>(nt.PIT, pit => pit)));
                     // Only the pitch curve is exported; the other curves a reader expects are left
                     // empty.
                     foreach (string curve in new[] { "vibratoEnv", "loudness", "tension", "breathiness", "voicing", "gender" })
-                        m_params.Add(new JProperty(curve, new JObject(new JProperty("mode", "linear"), new JProperty("points", new JArray()))));
-                    gp.Add(new JProperty("parameters", m_params));
+                        parameters.Add(new JProperty(curve, new JObject(new JProperty("mode", "linear"), new JProperty("points", new JArray()))));
+                    gp.Add(new JProperty("parameters", parameters));
                     track.Add(new JProperty("mainGroup", gp));
                     JObject mainRef = new JObject();
                     mainRef.Add(new JProperty("groupID", gid));
@@ -1233,18 +1233,18 @@ namespace BrabeVia
 
         internal static JObject ThinParamCurve<T>(IList<T> param, Func<T, double> convert)
         {
-            JObject dpo = new JObject();
-            dpo.Add(new JProperty("mode", "linear"));
-            JArray dpoa = new JArray();
+            JObject curve = new JObject();
+            curve.Add(new JProperty("mode", "linear"));
+            JArray points = new JArray();
             // The curve is sampled at every 15th element and written as flat time/value pairs,
             // with time i*1470000. Values between samples are dropped.
             for (int i = 0; i < param.Count; i += 15)
             {
-                dpoa.Add(i * 1470000L);
-                dpoa.Add(convert(param[i]));
+                points.Add(i * 1470000L);
+                points.Add(convert(param[i]));
             }
-            dpo.Add(new JProperty("points", dpoa));
-            return dpo;
+            curve.Add(new JProperty("points", points));
+            return curve;
         }
 
         internal void WriteWAV(string path, out string info, out int index, out int total, out float progress)
@@ -1262,10 +1262,10 @@ namespace BrabeVia
                 }
             }
             // Two floats per sample for interleaved stereo. Every track's data is requested for
-            // maxData samples, and indexing up to total2 assumes each returned array has that
+            // maxData samples, and indexing up to floatCount assumes each returned array has that
             // length.
-            int total2 = maxData * 2;
-            float[] outData = new float[total2];
+            int floatCount = maxData * 2;
+            float[] outData = new float[floatCount];
             List<float[]> inData = new List<float[]>();
 			total = Tracks.Count;
             for (int i = 0; i < Tracks.Count; i++)
@@ -1295,7 +1295,7 @@ namespace BrabeVia
 			progress = 1;
 			info = "正在写入文件……";
 
-			for (int i = 0; i < total2; i++)
+			for (int i = 0; i < floatCount; i++)
             {
                 // 每个轨道的数据相加
                 for (int j = 0; j < inData.Count; j++)

@@ -1114,9 +1114,9 @@ namespace BrabeVia
             BeatInput.gameObject.SetActive(false);
             try
             {
-                string[] strs = BeatInput.text.Split('/');
-                int beatPerBar = Convert.ToInt32(strs[0].Trim());
-                int barDivide = Convert.ToInt32(strs[1].Trim());
+                string[] parts = BeatInput.text.Split('/');
+                int beatPerBar = Convert.ToInt32(parts[0].Trim());
+                int barDivide = Convert.ToInt32(parts[1].Trim());
                 if (beatPerBar > 0 && barDivide > 0)
                 {
                     EditBEAT.Beat.beatPerBar = beatPerBar;
@@ -1189,7 +1189,7 @@ namespace BrabeVia
             foreach (Transform t in Tempo)
             {
                 RectTransform rect = t.GetComponent<RectTransform>();
-                rect.anchoredPosition = new Vector2(Pos2TrackX((float)t.GetComponent<BPM>().Tempo.pos), rect.anchoredPosition.y);
+                rect.anchoredPosition = new Vector2(Pos2TrackX(t.GetComponent<BPM>().Tempo.pos), rect.anchoredPosition.y);
             }
             foreach (Transform t in Beat)
             {
@@ -1241,8 +1241,8 @@ namespace BrabeVia
             {
                 return;
             }
-            int num = Math.Min(data.Length / channels, EditProject.Pos2Index(Duration) - PlayIndex);
-            if (num <= 0)
+            int count = Math.Min(data.Length / channels, EditProject.Pos2Index(Duration) - PlayIndex);
+            if (count <= 0)
             {
                 IsPlay = false;
                 return;
@@ -1252,8 +1252,8 @@ namespace BrabeVia
             {
                 if (track.HasVoice)
                 {
-                    float[] floats = track.GetFloatData(PlayIndex, num);
-                    for (int i = 0; i < num; i++)
+                    float[] floats = track.GetFloatData(PlayIndex, count);
+                    for (int i = 0; i < count; i++)
                     {
                         for (int c = 0; c < channels; c++)
                         {
@@ -1262,7 +1262,7 @@ namespace BrabeVia
                     }
                 }
             }
-            PlayIndex += num;
+            PlayIndex += count;
         }
 
         private delegate void WriteWAVHandle(string path, out string info, out int index, out int total, out float progress);
