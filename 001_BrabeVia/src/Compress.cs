@@ -22,7 +22,7 @@ namespace BrabeVia
                 threshold = value;
                 // Converts dB to a 16-bit sample level, e.g. -6 dB gives about 32768 × 0.501 ≈
                 // 16422.
-                thresholdValue = 32768 * Mathf.Pow(10, threshold / 20);
+                thresholdValue = PCM.Max16BitData * Mathf.Pow(10, threshold / 20);
                 nthresholdValue = -thresholdValue;
             }
         }

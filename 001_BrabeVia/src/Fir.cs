@@ -29,7 +29,7 @@ namespace BrabeVia
         static Dictionary<string, Fir> firs = new Dictionary<string, Fir>();
         const int HalfWinLen = 512;
 
-        byte[,] sceptrum;
+        byte[,] spectrogram;
         List<float> frequency;
         List<float> zEnd;
 
@@ -52,9 +52,9 @@ namespace BrabeVia
             }
         }
 
-        Fir(byte[,] sceptrum, List<float> frequency, List<float> zEnd)
+        Fir(byte[,] spectrogram, List<float> frequency, List<float> zEnd)
         {
-            this.sceptrum = sceptrum;
+            this.spectrogram = spectrogram;
             this.frequency = frequency;
             this.zEnd = zEnd;
         }
@@ -175,9 +175,9 @@ namespace BrabeVia
             window.AddRange(VSMath.BlackmanWin(1024));
             window.AddRange(new float[512]);
 
-            byte[,] sceptrum = new byte[frames, HalfWinLen];
+            byte[,] spectrogram = new byte[frames, HalfWinLen];
             float[] mean = new float[HalfWinLen + 1];
-            float lim = VSMath.maxSin / 32768f;
+            float lim = VSMath.maxSin / PCM.Max16BitData;
             for (int k = 0; k < frames; k++)
             {
                 Complex[] spectrum = VSMath.FFT2048(VSMath.Multiply(window, VSMath.GetRange(data, 512 * k + 256 - 1024, 2048)));
@@ -188,7 +188,7 @@ namespace BrabeVia
                     // As Spectrum: -32·log10 of the scaled magnitude, clamped to 0..255. A zero
                     // magnitude (silence, padding) is the quietest value.
                     float norm = spectrum[2 * j].Norm * lim;
-                    sceptrum[k, j - 1] = norm > 0 ? (byte)VSMath.LimitRange(-(int)(Mathf.Log10(norm) * 32), 0, 255) : (byte)255;
+                    spectrogram[k, j - 1] = norm > 0 ? (byte)VSMath.LimitRange(-(int)(Mathf.Log10(norm) * 32), 0, 255) : (byte)255;
                 }
             }
 
@@ -209,7 +209,7 @@ namespace BrabeVia
             // The pad element: index k is sample 512k.
             frequency.Insert(0, 0);
             zEnd.Insert(0, 0);
-            return new Fir(sceptrum, frequency, zEnd);
+            return new Fir(spectrogram, frequency, zEnd);
         }
 
         /// <summary>
@@ -260,8 +260,8 @@ namespace BrabeVia
                 else
                     palette[b] = Color.Lerp(VSDXTool.MiddleColor, VSDXTool.MaxColor, (l - middle) / (1 - middle));
             }
-            int width = sceptrum.GetLength(0);
-            int bins = sceptrum.GetLength(1);
+            int width = spectrogram.GetLength(0);
+            int bins = spectrogram.GetLength(1);
             Texture2D texture = new Texture2D(width, HalfWinLen);
             for (int y = 0; y < HalfWinLen; y++)
             {
@@ -271,7 +271,7 @@ namespace BrabeVia
                 float t = r - r0;
                 for (int x = 0; x < width; x++)
                 {
-                    float b = sceptrum[x, r0] * (1 - t) + sceptrum[x, r1] * t;
+                    float b = spectrogram[x, r0] * (1 - t) + spectrogram[x, r1] * t;
                     texture.SetPixel(x, y, palette[(int)(b + 0.5f)]);
                 }
             }

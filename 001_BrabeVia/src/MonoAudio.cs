@@ -88,22 +88,22 @@ namespace BrabeVia
                         int sampleBytes = bitsPerSample / 8;
                         if (sampleBytes <= 0) { return null; }
                         // Byte length divided by the sample size gives the sample count.
-                        int Size = binReader.ReadInt32() / sampleBytes;
+                        int count = binReader.ReadInt32() / sampleBytes;
                         // Stops a corrupt length from allocating more than the file holds.
-                        if (Size < 0 || Size > (fs.Length - fs.Position) / sampleBytes) { return null; }
-                        float[] data = new float[Size];
+                        if (count < 0 || count > (fs.Length - fs.Position) / sampleBytes) { return null; }
+                        float[] data = new float[count];
                         if (bitsPerSample == 16)
                         {
-                            for (int j = 0; j < Size; j++) { data[j] = binReader.ReadInt16(); }
+                            for (int j = 0; j < count; j++) { data[j] = binReader.ReadInt16(); }
                         }
                         else if (bitsPerSample == 32)
                         {
-                            if (AudioFormat == 1) { for (int j = 0; j < Size; j++) { data[j] = binReader.ReadInt32() / 65536f; } }
-                            else { for (int j = 0; j < Size; j++) { data[j] = binReader.ReadSingle() * 32768f; } }
+                            if (AudioFormat == 1) { for (int j = 0; j < count; j++) { data[j] = binReader.ReadInt32() / 65536f; } }
+                            else { for (int j = 0; j < count; j++) { data[j] = binReader.ReadSingle() * PCM.Max16BitData; } }
                         }
                         else if (bitsPerSample == 8)
                         {
-                            for (int j = 0; j < Size; j++) { data[j] = (binReader.ReadByte() - 128) * 256; }
+                            for (int j = 0; j < count; j++) { data[j] = (binReader.ReadByte() - 128) * 256; }
                         }
                         return new MonoAudio(SampleRate, bitsPerSample, data);
                     }
@@ -135,17 +135,14 @@ namespace BrabeVia
                     binWriter.Write(Size);//Subchunk2Size
                     if (bitsPerSample == 16)
                     {
-                        int Length = data.Length;
                         for (int i = 0; i < Length; i++) { binWriter.Write((short)data[i]); }
                     }
                     else if (bitsPerSample == 32)
                     {
-                        int Length = data.Length;
-                        for (int i = 0; i < Length; i++) { binWriter.Write(data[i] / 32768f); }
+                        for (int i = 0; i < Length; i++) { binWriter.Write(data[i] / PCM.Max16BitData); }
                     }
                     else if (bitsPerSample == 8)
                     {
-                        int Length = data.Length;
                         for (int i = 0; i < Length; i++) { binWriter.Write((byte)(data[i] / 256 + 128)); }
                     }
                 }
@@ -174,7 +171,7 @@ namespace BrabeVia
                                 // GetData fills the buffer from the clip start; the size is
                                 // samples per channel.
                                 myClip.GetData(clipData, 0);
-                                for (int i = 0; i < clipData.Length; i++) { clipData[i] *= 32768f; }
+                                for (int i = 0; i < clipData.Length; i++) { clipData[i] *= PCM.Max16BitData; }
                                 Result = new MonoAudio(myClip.frequency, 16, clipData);
                                 break;
                             }
@@ -189,8 +186,8 @@ namespace BrabeVia
                                 float[] rightdata = new float[len];
                                 for (int i = 0; i < len; i++)
                                 {
-                                    leftdata[i] = clipData[2 * i] * 32768f;
-                                    rightdata[i] = clipData[2 * i + 1] * 32768f;
+                                    leftdata[i] = clipData[2 * i] * PCM.Max16BitData;
+                                    rightdata[i] = clipData[2 * i + 1] * PCM.Max16BitData;
                                 }
                                 Result = new StereoAudio(myClip.frequency, 16, leftdata, rightdata);
                                 break;

@@ -58,24 +58,24 @@ namespace BrabeVia
                         int sampleBytes = bitsPerSample / 8;
                         if (sampleBytes <= 0) { return null; }
                         // Converts the data chunk byte length into a sample count.
-                        int Size = binReader.ReadInt32() / sampleBytes;
+                        int count = binReader.ReadInt32() / sampleBytes;
                         // Refuses counts that are negative or exceed the remaining file bytes.
-                        if (Size < 0 || Size > (fs.Length - fs.Position) / sampleBytes) { return null; }
+                        if (count < 0 || count > (fs.Length - fs.Position) / sampleBytes) { return null; }
                         List<float> data = new List<float>();
                         if (bitsPerSample == 16)
                         {
-                            for (int j = 0; j < Size; j++) { data.Add(binReader.ReadInt16()); }
+                            for (int j = 0; j < count; j++) { data.Add(binReader.ReadInt16()); }
                         }
                         else if (bitsPerSample == 32)
                         {
                             // AudioFormat 1 means integer PCM; any other value at 32 bits is read
                             // as float.
-                            if (AudioFormat == 1) { for (int j = 0; j < Size; j++) { data.Add(binReader.ReadInt32() / 65536f); } }
-                            else { for (int j = 0; j < Size; j++) { data.Add(binReader.ReadSingle() * 32768f); } }
+                            if (AudioFormat == 1) { for (int j = 0; j < count; j++) { data.Add(binReader.ReadInt32() / 65536f); } }
+                            else { for (int j = 0; j < count; j++) { data.Add(binReader.ReadSingle() * PCM.Max16BitData); } }
                         }
                         else if (bitsPerSample == 8)
                         {
-                            for (int j = 0; j < Size; j++) { data.Add((binReader.ReadByte() - 128) * 256); }
+                            for (int j = 0; j < count; j++) { data.Add((binReader.ReadByte() - 128) * 256); }
                         }
                         return new MonoStream(SampleRate, bitsPerSample, data);
                     }
@@ -105,14 +105,13 @@ namespace BrabeVia
                     binWriter.Write(Encoding.UTF8.GetBytes("data"));//Subchunk2ID
                     binWriter.Write(Size);//Subchunk2Size
                     // Bit depths other than 8, 16 and 32 write a header with no samples.
-                    int Length = data.Count;
                     if (bitsPerSample == 16)
                     {
                         for (int i = 0; i < Length; i++) { binWriter.Write((short)data[i]); }
                     }
                     else if (bitsPerSample == 32)
                     {
-                        for (int i = 0; i < Length; i++) { binWriter.Write(data[i] / 32768f); }
+                        for (int i = 0; i < Length; i++) { binWriter.Write(data[i] / PCM.Max16BitData); }
                     }
                     else if (bitsPerSample == 8)
                     {

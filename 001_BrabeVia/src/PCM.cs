@@ -87,14 +87,14 @@ namespace BrabeVia {
                     short ChannelNum = aReader.ReadInt16();
                     int samplesPerSec = aReader.ReadInt32(); //采样率
                     aReader.ReadBytes(6);
-                    short BitRate = aReader.ReadInt16(); //采样bit
+                    short bitsPerSample = aReader.ReadInt16(); //采样bit
                     do {
                     } while (aReader.ReadByte() != 'd' ||
                              Encoding.UTF8.GetString(aReader.ReadBytes(3)) != "ata");
                     int Count = aReader.ReadInt32();
                     // Data bytes over bytes per sample over channels gives frames; e.g. 176400
                     // bytes, 16-bit stereo, 44100 Hz is 1 second.
-                    return Count / (BitRate / 8) / ChannelNum / (float)samplesPerSec;
+                    return Count / (bitsPerSample / 8) / ChannelNum / (float)samplesPerSec;
                 }
             }
         }
@@ -110,11 +110,11 @@ namespace BrabeVia {
                     short ChannelNum = aReader.ReadInt16();
                     samplesPerSec = aReader.ReadInt32(); //采样率
                     aReader.ReadBytes(6);
-                    short BitRate = aReader.ReadInt16(); //采样bit
+                    short bitsPerSample = aReader.ReadInt16(); //采样bit
                     do {
                     } while (aReader.ReadByte() != 'd' ||
                              Encoding.UTF8.GetString(aReader.ReadBytes(3)) != "ata");
-                    return aReader.ReadInt32() / (BitRate / 8) / ChannelNum;
+                    return aReader.ReadInt32() / (bitsPerSample / 8) / ChannelNum;
                 }
             }
         }
@@ -169,7 +169,7 @@ namespace BrabeVia {
                         }
                     } else if (bitsPerSample == 32) {
                         for (int i = 0; i < data.Length; i++) {
-                            aWriter.Write(data[i] / 32768f);
+                            aWriter.Write(data[i] / Max16BitData);
                         }
                     } else if (bitsPerSample == 8) {
                         for (int i = 0; i < data.Length; i++) {

@@ -27,7 +27,7 @@ namespace BrabeVia
                     //写入帧数
                     sw.Write(stft.Count);
                     byte[,] write = new byte[stft.Count, halfWinLen];
-                    float lim = VSMath.maxSin / 32768f;
+                    float lim = VSMath.maxSin / PCM.Max16BitData;
                     //小于窗长度的一半（因为有一半是和另一半对称的，只需要记录一半即可）
                     for (int i = 0; i < stft.Count; i++)
                         for (int j = 1; j <= halfWinLen; j++)
@@ -35,10 +35,10 @@ namespace BrabeVia
                             // Loudness as -32·log10 of the scaled magnitude, clamped to 0..255;
                             // louder gives smaller bytes. A scaled 0.1 gives 32, and anything at
                             // or below 1e-8 gives 255.
-                            var write_out = (byte)VSMath.LimitRange(-Mathf.Log10(stft[i][j].Norm * lim) * 32, 0f, 255f);
+                            var level = (byte)VSMath.LimitRange(-Mathf.Log10(stft[i][j].Norm * lim) * 32, 0f, 255f);
                             //倒谱图(分贝)
-                            sw.Write(write_out);
-                            write[i, j - 1] = write_out;
+                            sw.Write(level);
+                            write[i, j - 1] = level;
                         }
                     return write;
                 }

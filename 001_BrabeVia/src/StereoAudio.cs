@@ -55,14 +55,14 @@ namespace BrabeVia
                         // A frame holds both channels, so its size is twice bitsPerSample/8.
                         int frameBytes = bitsPerSample / 4;
                         if (frameBytes <= 0) { return null; }
-                        int Size = binReader.ReadInt32() / frameBytes;
+                        int count = binReader.ReadInt32() / frameBytes;
                         // Guards the array allocation against a header length that the file cannot
                         // back.
-                        if (Size < 0 || Size > (fs.Length - fs.Position) / frameBytes) { return null; }
-                        float[] left = new float[Size], right = new float[Size];
+                        if (count < 0 || count > (fs.Length - fs.Position) / frameBytes) { return null; }
+                        float[] left = new float[count], right = new float[count];
                         if (bitsPerSample == 8)
                         {
-                            for (int j = 0; j < Size; j++)
+                            for (int j = 0; j < count; j++)
                             {
                                 left[j] = (binReader.ReadByte() - 128) * 256;
                                 right[j] = (binReader.ReadByte() - 128) * 256;
@@ -70,7 +70,7 @@ namespace BrabeVia
                         }
                         else if (bitsPerSample == 16)
                         {
-                            for (int j = 0; j < Size; j++)
+                            for (int j = 0; j < count; j++)
                             {
                                 left[j] = binReader.ReadInt16();
                                 right[j] = binReader.ReadInt16();
@@ -80,7 +80,7 @@ namespace BrabeVia
                         {
                             if (AudioFormat == 1)
                             {
-                                for (int j = 0; j < Size; j++)
+                                for (int j = 0; j < count; j++)
                                 {
                                     left[j] = binReader.ReadInt32() / 65536f;
                                     right[j] = binReader.ReadInt32() / 65536f;
@@ -88,12 +88,12 @@ namespace BrabeVia
                             }
                             else
                             {
-                                for (int j = 0; j < Size; j++)
+                                for (int j = 0; j < count; j++)
                                 {
                                     // Float samples are scaled by 32768 onto the same range as
                                     // 16-bit input.
-                                    left[j] = binReader.ReadSingle() * 32768f;
-                                    right[j] = binReader.ReadSingle() * 32768f;
+                                    left[j] = binReader.ReadSingle() * PCM.Max16BitData;
+                                    right[j] = binReader.ReadSingle() * PCM.Max16BitData;
                                 }
                             }
                         }
@@ -132,7 +132,7 @@ namespace BrabeVia
                     }
                     else if (bitsPerSample == 32)
                     {
-                        for (int i = 0; i < Length; i++) { binWriter.Write(leftData[i] / 32768f); binWriter.Write(rightData[i] / 32768f); }
+                        for (int i = 0; i < Length; i++) { binWriter.Write(leftData[i] / PCM.Max16BitData); binWriter.Write(rightData[i] / PCM.Max16BitData); }
                     }
                     else if (bitsPerSample == 8)
                     {

@@ -60,14 +60,14 @@ namespace BrabeVia
                         if (frameBytes <= 0) { return null; }
                         // The data chunk length is in bytes, so dividing by the frame size gives
                         // the frame count, e.g. 4000 / 4 = 1000.
-                        int Size = binReader.ReadInt32() / frameBytes;
+                        int count = binReader.ReadInt32() / frameBytes;
                         // Rejects a negative count, or a count larger than the bytes left in the
                         // file can hold.
-                        if (Size < 0 || Size > (fs.Length - fs.Position) / frameBytes) { return null; }
+                        if (count < 0 || count > (fs.Length - fs.Position) / frameBytes) { return null; }
                         List<float> left = new List<float>(), right = new List<float>();
                         if (bitsPerSample == 8)
                         {
-                            for (int j = 0; j < Size; j++)
+                            for (int j = 0; j < count; j++)
                             {
                                 // 8-bit samples are stored unsigned; centred on zero and brought
                                 // to the 16-bit scale.
@@ -77,7 +77,7 @@ namespace BrabeVia
                         }
                         else if (bitsPerSample == 16)
                         {
-                            for (int j = 0; j < Size; j++)
+                            for (int j = 0; j < count; j++)
                             {
                                 left.Add(binReader.ReadInt16());
                                 right.Add(binReader.ReadInt16());
@@ -87,7 +87,7 @@ namespace BrabeVia
                         {
                             if (AudioFormat == 1)
                             {
-                                for (int j = 0; j < Size; j++)
+                                for (int j = 0; j < count; j++)
                                 {
                                     left.Add(binReader.ReadInt32() / 65536f);
                                     right.Add(binReader.ReadInt32() / 65536f);
@@ -95,12 +95,12 @@ namespace BrabeVia
                             }
                             else
                             {
-                                for (int j = 0; j < Size; j++)
+                                for (int j = 0; j < count; j++)
                                 {
                                     // Float samples in the -1..1 range are scaled to the 16-bit
                                     // integer range, so all formats share one scale.
-                                    left.Add(binReader.ReadSingle() * 32768f);
-                                    right.Add(binReader.ReadSingle() * 32768f);
+                                    left.Add(binReader.ReadSingle() * PCM.Max16BitData);
+                                    right.Add(binReader.ReadSingle() * PCM.Max16BitData);
                                 }
                             }
                         }
@@ -135,14 +135,13 @@ namespace BrabeVia
                     binWriter.Write(bitsPerSample);//BitsPerSample
                     binWriter.Write(Encoding.UTF8.GetBytes("data"));//Subchunk2ID
                     binWriter.Write(Size);//Subchunk2Size
-                    int Length = this.Length;
                     if (bitsPerSample == 16)
                     {
                         for (int i = 0; i < Length; i++) { binWriter.Write((short)leftData[i]); binWriter.Write((short)rightData[i]); }
                     }
                     else if (bitsPerSample == 32)
                     {
-                        for (int i = 0; i < Length; i++) { binWriter.Write(leftData[i] / 32768f); binWriter.Write(rightData[i] / 32768f); }
+                        for (int i = 0; i < Length; i++) { binWriter.Write(leftData[i] / PCM.Max16BitData); binWriter.Write(rightData[i] / PCM.Max16BitData); }
                     }
                     else if (bitsPerSample == 8)
                     {

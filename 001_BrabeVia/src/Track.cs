@@ -62,12 +62,12 @@ namespace BrabeVia
         public override void OnColorChange(Color color)
         {
             Color = color;
-            foreach (Track track1 in VSEditor.EditProject.Tracks)
+            foreach (Track track in VSEditor.EditProject.Tracks)
             {
-                if (track1 is MonoTrack)
+                if (track is MonoTrack)
                 {
-                    track1.TrackPanel.Back.color = color;
-                    track1.TrackBox.Draw();
+                    track.TrackPanel.Back.color = color;
+                    track.TrackBox.Draw();
                 }
             }
         }
@@ -90,11 +90,11 @@ namespace BrabeVia
         public override void OnSelectedColorChange(Color color)
         {
             SelectedColor = color;
-            foreach (Track track1 in VSEditor.EditProject.Tracks)
+            foreach (Track track in VSEditor.EditProject.Tracks)
             {
-                if (track1 is MonoTrack)
+                if (track is MonoTrack)
                 {
-                    track1.TrackPanel.GainFill.color = color;
+                    track.TrackPanel.GainFill.color = color;
                 }
             }
         }
@@ -181,7 +181,7 @@ namespace BrabeVia
             const float bottom = 40;
             // Sample index at the left edge of the view; clips that end at or before it are
             // skipped.
-            int floatingIndex = project.Pos2Index(VSEditor.TrackX2Pos(left));
+            int leftIndex = project.Pos2Index(VSEditor.TrackX2Pos(left));
             List<int> indexes = new List<int>();
             // One entry per pixel column: the sample index at the right edge of that column. For
             // example, left 0 and right 3 give three indexes for x = 1, 2, 3.
@@ -191,10 +191,10 @@ namespace BrabeVia
             }
             // Sample index at the right edge of the view; clips starting at or after it are
             // skipped. With right <= left the list is empty and this line throws.
-            int ffi = indexes[indexes.Count - 1];
+            int rightIndex = indexes[indexes.Count - 1];
             for (int i = 0; i < Sequences.Count; i++)
             {
-                if (Sequences[i].EI > floatingIndex && Sequences[i].Index < ffi)
+                if (Sequences[i].EI > leftIndex && Sequences[i].Index < rightIndex)
                 {
                     int j = 0;
                     for (; j < indexes.Count; j++)
@@ -233,7 +233,7 @@ namespace BrabeVia
                     // Sample offset into the clip for the first drawn column. When the clip starts
                     // inside the visible area this is the clip's first sample; when it starts
                     // before the left edge (j is 0), it is the sample at the left edge.
-                    int m = j == 0 ? System.Math.Max(0, floatingIndex - Sequences[i].Index) : 0;
+                    int m = j == 0 ? System.Math.Max(0, leftIndex - Sequences[i].Index) : 0;
                     for (; j < indexes.Count; j++)
                     {
                         // Stop once a column's end index passes the clip's end index, so e never
@@ -241,32 +241,32 @@ namespace BrabeVia
                         // column holds fewer than AudioViewStep samples; the last one is read then.
                         if (Sequences[i].EI < indexes[j])
                             break;
-                        float data0 = data[System.Math.Min(m, data.Length - 1)];
-                        float data1 = data0;
+                        float max = data[System.Math.Min(m, data.Length - 1)];
+                        float min = max;
                         int e = indexes[j] - Sequences[i].Index;
                         // Min and max are sampled every AudioViewStep samples instead of every
                         // sample, which trades accuracy for speed on long clips; m carries over so
                         // the next column continues from where this one stopped.
                         for (; m < e; m += VSEditor.AudioViewStep)
                         {
-                            if (data[m] > data0)
+                            if (data[m] > max)
                             {
-                                data0 = data[m];
+                                max = data[m];
                             }
-                            if (data[m] < data1)
+                            if (data[m] < min)
                             {
-                                data1 = data[m];
+                                min = data[m];
                             }
                         }
-                        float trackStartPos = (float)j + left;
+                        float trackStartPos = j + left;
                         float trackEndPos = trackStartPos + 1;
-                        float trackPos1 = (float)data1 * vol + bottom;
-                        float trackPos0 = (float)data0 * vol + bottom;
+                        float minY = min * vol + bottom;
+                        float maxY = max * vol + bottom;
                         UIVertex[] vertex = new UIVertex[4];
-                        vertex[0].position = new Vector3(trackStartPos, trackPos1);
-                        vertex[1].position = new Vector3(trackEndPos, trackPos1);
-                        vertex[2].position = new Vector3(trackEndPos, trackPos0);
-                        vertex[3].position = new Vector3(trackStartPos, trackPos0);
+                        vertex[0].position = new Vector3(trackStartPos, minY);
+                        vertex[1].position = new Vector3(trackEndPos, minY);
+                        vertex[2].position = new Vector3(trackEndPos, maxY);
+                        vertex[3].position = new Vector3(trackStartPos, maxY);
                         for (int k = 0; k < 4; k++)
                         {
                             vertex[k].color = color;
@@ -391,12 +391,12 @@ namespace BrabeVia
         public override void OnColorChange(Color color)
         {
             Color = color;
-            foreach (Track track1 in VSEditor.EditProject.Tracks)
+            foreach (Track track in VSEditor.EditProject.Tracks)
             {
-                if (track1 is StereoTrack)
+                if (track is StereoTrack)
                 {
-                    track1.TrackPanel.Back.color = color;
-                    track1.TrackBox.Draw();
+                    track.TrackPanel.Back.color = color;
+                    track.TrackBox.Draw();
                 }
             }
         }
@@ -415,11 +415,11 @@ namespace BrabeVia
         public override void OnSelectedColorChange(Color color)
         {
             SelectedColor = color;
-            foreach (Track track1 in VSEditor.EditProject.Tracks)
+            foreach (Track track in VSEditor.EditProject.Tracks)
             {
-                if (track1 is StereoTrack)
+                if (track is StereoTrack)
                 {
-                    track1.TrackPanel.GainFill.color = color;
+                    track.TrackPanel.GainFill.color = color;
                 }
             }
         }
@@ -487,16 +487,16 @@ namespace BrabeVia
             float vol = 0.000610351562f;
             // Right-channel waveform baseline at 20, left-channel baseline at 60.
             float bottom = 20, center = 3 * bottom;
-            int floatingIndex = project.Pos2Index(VSEditor.TrackX2Pos(left));
+            int leftIndex = project.Pos2Index(VSEditor.TrackX2Pos(left));
             List<int> indexes = new List<int>();
             for (float pos = left; pos < right; pos++)
             {
                 indexes.Add(project.Pos2Index(VSEditor.TrackX2Pos(pos + 1)));
             }
-            int ffi = indexes[indexes.Count - 1];
+            int rightIndex = indexes[indexes.Count - 1];
             for (int i = 0; i < Sequences.Count; i++)
             {
-                if (Sequences[i].EI > floatingIndex && Sequences[i].Index < ffi)
+                if (Sequences[i].EI > leftIndex && Sequences[i].Index < rightIndex)
                 {
                     int j = 0;
                     for (; j < indexes.Count; j++)
@@ -527,52 +527,52 @@ namespace BrabeVia
                     {
                         color = StereoTrack.color;
                     }
-                    float[] left0 = Sequences[i].pcm.leftData;
-                    float[] right0 = Sequences[i].pcm.rightData;
+                    float[] leftData = Sequences[i].pcm.leftData;
+                    float[] rightData = Sequences[i].pcm.rightData;
                     // Same start-offset rule as in the mono waveform: the clip's first sample, or the
                     // sample at the left edge when the clip starts before it.
-                    int m = j == 0 ? System.Math.Max(0, floatingIndex - Sequences[i].Index) : 0;
+                    int m = j == 0 ? System.Math.Max(0, leftIndex - Sequences[i].Index) : 0;
                     for (; j < indexes.Count; j++)
                     {
                         if (Sequences[i].EI < indexes[j])
                             break;
-                        float left1 = left0[System.Math.Min(m, left0.Length - 1)];
-                        float right1 = right0[System.Math.Min(m, right0.Length - 1)];
-                        float left2 = left1;
-                        float right2 = right1;
+                        float leftMax = leftData[System.Math.Min(m, leftData.Length - 1)];
+                        float rightMax = rightData[System.Math.Min(m, rightData.Length - 1)];
+                        float leftMin = leftMax;
+                        float rightMin = rightMax;
                         int e = indexes[j] - Sequences[i].Index;
                         // Left and right min/max are gathered in the same pass over the stepped
                         // samples.
                         for (; m < e; m += VSEditor.AudioViewStep)
                         {
-                            if (left0[m] > left1)
+                            if (leftData[m] > leftMax)
                             {
-                                left1 = left0[m];
+                                leftMax = leftData[m];
                             }
-                            if (right0[m] > right1)
+                            if (rightData[m] > rightMax)
                             {
-                                right1 = right0[m];
+                                rightMax = rightData[m];
                             }
-                            if (left0[m] < left2)
+                            if (leftData[m] < leftMin)
                             {
-                                left2 = left0[m];
+                                leftMin = leftData[m];
                             }
-                            if (right0[m] < right2)
+                            if (rightData[m] < rightMin)
                             {
-                                right2 = right0[m];
+                                rightMin = rightData[m];
                             }
                         }
-                        float trackStartPos = (float)j + left;
+                        float trackStartPos = j + left;
                         float trackEndPos = trackStartPos + 1;
-                        float trackPos11 = (float)left2 * vol + center;
-                        float trackPos21 = (float)right2 * vol + bottom;
-                        float trackPos12 = (float)left1 * vol + center;
-                        float trackPos22 = (float)right1 * vol + bottom;
+                        float leftMinY = leftMin * vol + center;
+                        float rightMinY = rightMin * vol + bottom;
+                        float leftMaxY = leftMax * vol + center;
+                        float rightMaxY = rightMax * vol + bottom;
                         UIVertex[] vertex = new UIVertex[4];
-                        vertex[0].position = new Vector3(trackStartPos, trackPos11);
-                        vertex[1].position = new Vector3(trackEndPos, trackPos11);
-                        vertex[2].position = new Vector3(trackEndPos, trackPos12);
-                        vertex[3].position = new Vector3(trackStartPos, trackPos12);
+                        vertex[0].position = new Vector3(trackStartPos, leftMinY);
+                        vertex[1].position = new Vector3(trackEndPos, leftMinY);
+                        vertex[2].position = new Vector3(trackEndPos, leftMaxY);
+                        vertex[3].position = new Vector3(trackStartPos, leftMaxY);
                         for (int k = 0; k < 4; k++)
                         {
                             vertex[k].color = color;
@@ -580,10 +580,10 @@ namespace BrabeVia
                         vertices.Add(vertex);
                         // A second quad draws the right channel in the lower half of the row.
                         vertex = new UIVertex[4];
-                        vertex[0].position = new Vector3(trackStartPos, trackPos21);
-                        vertex[1].position = new Vector3(trackEndPos, trackPos21);
-                        vertex[2].position = new Vector3(trackEndPos, trackPos22);
-                        vertex[3].position = new Vector3(trackStartPos, trackPos22);
+                        vertex[0].position = new Vector3(trackStartPos, rightMinY);
+                        vertex[1].position = new Vector3(trackEndPos, rightMinY);
+                        vertex[2].position = new Vector3(trackEndPos, rightMaxY);
+                        vertex[3].position = new Vector3(trackStartPos, rightMaxY);
                         for (int k = 0; k < 4; k++)
                         {
                             vertex[k].color = color;
@@ -784,10 +784,10 @@ namespace BrabeVia
                 }
                 // Trims the list when points run past count, so the output has exactly count
                 // entries.
-                int reserve = result.Count - count;
-                if (reserve > 0)
+                int excess = result.Count - count;
+                if (excess > 0)
                 {
-                    result.RemoveRange(count, reserve);
+                    result.RemoveRange(count, excess);
                 }
                 return result;
             }
@@ -801,7 +801,7 @@ namespace BrabeVia
                 List<byte> result = new List<byte>();
                 // Before the first point the value is 128. Each y is doubled and clamped, so y 64
                 // becomes 128 and y 200 becomes 255.
-                int i = 0; byte val = (byte)128;
+                int i = 0; byte val = 128;
                 for (int j = 0; j < DYN.Count; j++)
                 {
                     int n = DYN[j].x;
@@ -843,7 +843,7 @@ namespace BrabeVia
             /// <summary>
             /// Copies the library's curve references.
             /// </summary>
-            public Parameter(long blickOffset, global::SynthesizerV.Library library)
+            public Parameter(long blickOffset, SynthesizerV.Library library)
             {
                 PitchDelta = library.PitchDelta;
                 VibratoEnv = library.VibratoEnv;
