@@ -9,7 +9,7 @@ namespace BrabeVia
     public class IndividualTool : MonoBehaviour
     {
         LSD LSD;
-        List<string> ps;
+        List<string> pronunciations;
         public Text LSDPath;
         List<VSDXMF> VSDXMFs;
         List<VSDXMF> ImportMarker;
@@ -28,24 +28,23 @@ namespace BrabeVia
             LSDPath.text = LSDFile;
             LSD = LSD.OpenLSD(LSDFile);
             VSDXMFs = new List<VSDXMF>();
-            ps = LSD.Pronunciations;
+            pronunciations = LSD.Pronunciations;
             // The list is laid out in three blocks. With n pronunciations it is n leading entries,
             // then n*n connection entries ordered by second pronunciation, then n trailing
             // entries. Apply relies on the leading block occupying indices 0..n-1.
-            foreach (var item in ps)
+            foreach (var item in pronunciations)
             {
-                var v = new VSDXMF(" " + item, item + ".wav", 0,0,0,0,0);
-                VSDXMFs.Add(v);
+                VSDXMFs.Add(new VSDXMF(" " + item, item + ".wav", 0,0,0,0,0));
             }
-            foreach (var item in ps)
+            foreach (var item in pronunciations)
             {
-                var s = "# " + item;
-                for (int i = 0;i<ps.Count;i++)
+                var source = "# " + item;
+                for (int i = 0;i<pronunciations.Count;i++)
                 {
-                    VSDXMFs.Add(new VSDXMF(ps[i] + " " + item, s, 0, 0, 0, 0, 0));
+                    VSDXMFs.Add(new VSDXMF(pronunciations[i] + " " + item, source, 0, 0, 0, 0, 0));
                 }
             }
-            foreach (var item in ps)
+            foreach (var item in pronunciations)
             {
                 VSDXMFs.Add(new VSDXMF(item + " ", item + ".wav", 0, 0, 0, 0, 0));
             }
@@ -65,13 +64,13 @@ namespace BrabeVia
             {
                 return;
             }
-            string ex = Path.GetExtension(MfFile);
-            switch (ex)
+            string extension = Path.GetExtension(MfFile);
+            switch (extension)
             {
                 case ".ini":
-                    string path = Path.GetDirectoryName(MfFile);
-                    List<string> ss = new List<string>();
-                    ImportMarker = UTAU.OTO.OTO2VSDXMF(path, UTAU.OTO.ReadOTO(MfFile, ss), ss);
+                    string dir = Path.GetDirectoryName(MfFile);
+                    List<string> samples = new List<string>();
+                    ImportMarker = UTAU.OTO.OTO2VSDXMF(dir, UTAU.OTO.ReadOTO(MfFile, samples), samples);
                     Apply();
                     break;
                 case ".vsdxmf":
@@ -87,7 +86,7 @@ namespace BrabeVia
         {
             foreach (var item in ImportMarker)
             {
-                var i = ps.IndexOf(item.Symbol);
+                var i = pronunciations.IndexOf(item.Symbol);
                 if (i != -1)
                 {
                     item.Symbol = " " + item.Symbol;
@@ -108,10 +107,10 @@ namespace BrabeVia
         }
         public void Save()
         {
-            string s = FileHandle.SaveFile("请选择保存路径", "vsdxmf");
-            if (s != null)
+            string path = FileHandle.SaveFile("请选择保存路径", "vsdxmf");
+            if (path != null)
             {
-                VSDXMF.WriteVSDXMF(VSDXMFs, s);
+                VSDXMF.WriteVSDXMF(VSDXMFs, path);
             }
         }
     }

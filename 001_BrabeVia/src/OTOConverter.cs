@@ -198,13 +198,13 @@ namespace BrabeVia
         /// Walking from the end keeps the last of each duplicate symbol.
         /// </summary>
         public void DeleteRepeat() {
-            List<string> exsitSymbols = new List<string>();
+            List<string> existSymbols = new List<string>();
             for (int i = vsdxmfs.Count - 1; i >= 0; i--) {
                 VSDXMF vsdxmf = vsdxmfs[i];
-                if (exsitSymbols.Contains(vsdxmf.Symbol)) {
+                if (existSymbols.Contains(vsdxmf.Symbol)) {
                     DeleteMarker(Markers[i]);
                 } else {
-                    exsitSymbols.Add(vsdxmf.Symbol);
+                    existSymbols.Add(vsdxmf.Symbol);
                 }
             }
             SendMessage("剔除重复项成功！");

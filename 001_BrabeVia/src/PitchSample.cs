@@ -31,7 +31,7 @@ namespace BrabeVia //名称空间：BrabeVia
             {
                 if (isSelected != value)
                 {
-                    if (value == true)
+                    if (value)
                     {
                         GetComponent<Image>().color = SelectColor;
                         SRDXTool.SelectPitchSample.Add(this);
@@ -78,9 +78,9 @@ namespace BrabeVia //名称空间：BrabeVia
 
             if (IsDown)
             {
-                int Tindex = SRDXTool.Pitchs.IndexOf(this);
-                int max = Math.Max(Tindex, DownIndex);
-                int min = Math.Min(Tindex, DownIndex);
+                int index = SRDXTool.Pitchs.IndexOf(this);
+                int max = Math.Max(index, DownIndex);
+                int min = Math.Min(index, DownIndex);
                 // With Ctrl held, the range from the anchor to the current row is added to the
                 // selection. Without Ctrl, the selection becomes exactly that range.
                 if (SRDXTool.Ctrl)

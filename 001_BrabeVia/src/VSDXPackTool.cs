@@ -22,7 +22,7 @@ namespace BrabeVia
         private bool IsPacking = false;//打包中标记
         private bool IsWriting = false;//写入中标记
         private bool IsSucceed = false;//成功标记
-        private Thread PACK;
+        private Thread packThread;
         public InputField HF;
         public InputField LF;
         private float hf;
@@ -116,13 +116,13 @@ namespace BrabeVia
         //载入VSDXMF文件
         public void Load()
         {
-            string p = FileHandle.OpenFile("请选择VS标记文件", Filter.VSDXMFFILTER);
-            if (p != null)
+            string path = FileHandle.OpenFile("请选择VS标记文件", Filter.VSDXMFFILTER);
+            if (path != null)
             {
-                VSDXMFs = VSDXMF.ReadVSDXMF(p);
-                FileInfo fi = new FileInfo(p);
+                VSDXMFs = VSDXMF.ReadVSDXMF(path);
+                FileInfo fi = new FileInfo(path);
                 FolderPath = fi.Directory.FullName;
-                VSDXMFName.text = p;
+                VSDXMFName.text = path;
             }
             else
             {
@@ -217,10 +217,10 @@ namespace BrabeVia
                             break;
                         }
                     }
-                    int checkTemp = checkSymbols.IndexOf(temp.Symbol);
-                    if (checkTemp != -1)
+                    int duplicateIndex = checkSymbols.IndexOf(temp.Symbol);
+                    if (duplicateIndex != -1)
                     {
-                        InfoTemp += "<color=\"#" + ColorUtility.ToHtmlStringRGB(Color.red) + "\">第" + (i + 1) + "条标记" + temp.Symbol + "与第" + (checkTemp + 1) + "条标记重复！</color>\r\n";
+                        InfoTemp += "<color=\"#" + ColorUtility.ToHtmlStringRGB(Color.red) + "\">第" + (i + 1) + "条标记" + temp.Symbol + "与第" + (duplicateIndex + 1) + "条标记重复！</color>\r\n";
                         ErrorCount += 2;
                         if (ErrorCount > maxError)
                         {
@@ -378,9 +378,9 @@ namespace BrabeVia
                     IsPacking = true;
 
                     //新建线程运行打包程序
-                    PACK = new Thread(Pack);
+                    packThread = new Thread(Pack);
                     PackIndex = 0;
-                    PACK.Start();
+                    packThread.Start();
                 }
             }
             else
@@ -419,7 +419,7 @@ namespace BrabeVia
                 ZEnd = new List<List<float>>();
                 Phases = new List<float[]>();
                 SymbolIndexs = new Dictionary<string, SymbolIndex>();
-                int Index = 0;
+                int dataIndex = 0;
                 int halfLen = 513;
                 List<float> window2048 = VSMath.BlackmanWin(2048);
                 while (PackIndex < VSDXMFs.Count)
@@ -530,10 +530,10 @@ namespace BrabeVia
                         int headLen = (xPhaseLen + 2 + frameCount * (halfLen + 2)) * 4;
                         // Dictionary.Add throws on a duplicate symbol. StartPack's duplicate check
                         // is meant to stop that before the thread starts.
-                        SymbolIndexs.Add(VSDXMFs[PackIndex].Symbol, new SymbolIndex(Index, headLen, stream.SamplesPerSec, marks));
+                        SymbolIndexs.Add(VSDXMFs[PackIndex].Symbol, new SymbolIndex(dataIndex, headLen, stream.SamplesPerSec, marks));
                         // Offsets build up in list order, so the write loops must keep the same
                         // order and skip '#' entries the same way.
-                        Index += headLen;
+                        dataIndex += headLen;
                     }
                     PackIndex++;
                 }
@@ -763,9 +763,9 @@ namespace BrabeVia
                     if (File.Exists(vssfPath))
                     {
                         VSSF vssf = VSSF.Read(vssfPath);
-                        int SamplesPerSec;
-                        int count = PCM.GetCount(path, out SamplesPerSec);
-                        int gotoFrame = (int)(VSDXMFs[i].CP / 1000F * SamplesPerSec / 512);
+                        int samplesPerSec;
+                        int count = PCM.GetCount(path, out samplesPerSec);
+                        int gotoFrame = (int)(VSDXMFs[i].CP / 1000F * samplesPerSec / 512);
                         int gotoSample = gotoFrame * 1024 / 2 - 512;
                         if (gotoSample < 0)
                         {
@@ -780,7 +780,7 @@ namespace BrabeVia
                                 continue;
                             }
                         }
-                        int endFrame = (int)(VSDXMFs[i].EP / 1000F * SamplesPerSec / 512);
+                        int endFrame = (int)(VSDXMFs[i].EP / 1000F * samplesPerSec / 512);
                         int analysisCount = (endFrame - gotoFrame + 1) * 1024 / 2 + 1024;
                         if (gotoSample + analysisCount > count)
                         {
@@ -826,15 +826,15 @@ namespace BrabeVia
                             }
 
                             //调整zEnd
-                            bool cvFlag = VoicelessList.Contains(symbols[0]);
-                            bool vFlag = VoicelessList.Contains(symbols[1]);
+                            bool firstVoiceless = VoicelessList.Contains(symbols[0]);
+                            bool secondVoiceless = VoicelessList.Contains(symbols[1]);
                             // The vssf index runs one frame behind, matching Pack, and is clamped
                             // at 0.
                             int start = Math.Max(0, gotoFrame - 1);
-                            if (cvFlag)
+                            if (firstVoiceless)
                             {
                                 //碰音为清音
-                                if (vFlag)
+                                if (secondVoiceless)
                                 {
                                     //尾音为清音
                                     for (; start <= endFrame; start++)
@@ -848,18 +848,18 @@ namespace BrabeVia
                                 else
                                 {
                                     //尾音为浊音
-                                    float pp = VSDXMFs[i].PP / 1000F * SamplesPerSec / 512 - 1;
+                                    float pp = VSDXMFs[i].PP / 1000F * samplesPerSec / 512 - 1;
                                     // The transition length is converted from seconds to
                                     // 512-sample hops. Example: 0.05 s at 44100 Hz is about 4.3
                                     // hops.
-                                    float _lerp = Lerp * SamplesPerSec / 512;
+                                    float _lerp = Lerp * samplesPerSec / 512;
                                     float ps = pp - _lerp;
                                     // The cutoff is capped at Nyquist. The shown code uses integer
                                     // division here, so 22050 at 44100 Hz.
-                                    float maxCut = Mathf.Min(SamplesPerSec / 2, Cut);
+                                    float maxCut = Mathf.Min(samplesPerSec / 2, Cut);
                                     // Hz per bin for a 1024-point frame, which is the starting
                                     // value of the ramp.
-                                    float per = SamplesPerSec / 1024F;
+                                    float per = samplesPerSec / 1024F;
                                     float perCut = maxCut / per;
                                     // Bounded by ZEnd.Count-1, but the final loop up to endFrame
                                     // has no bound. It relies on the earlier end-position check to
@@ -884,14 +884,14 @@ namespace BrabeVia
                             }
                             else
                             {
-                                if (vFlag)
+                                if (secondVoiceless)
                                 {
                                     //尾音为清音
-                                    float pp = VSDXMFs[i].PP / 1000F * SamplesPerSec / 512 - 1;
-                                    float _lerp = Lerp * SamplesPerSec / 512;
+                                    float pp = VSDXMFs[i].PP / 1000F * samplesPerSec / 512 - 1;
+                                    float _lerp = Lerp * samplesPerSec / 512;
                                     float pe = pp + _lerp;
-                                    float maxCut = Mathf.Min(SamplesPerSec / 2, Cut);
-                                    float per = SamplesPerSec / 1024F;
+                                    float maxCut = Mathf.Min(samplesPerSec / 2, Cut);
+                                    float per = samplesPerSec / 1024F;
                                     float perCut = maxCut / per;
                                     for (; start < Math.Min(vssf.ZEnd.Count - 1, pp); start++)
                                     {
@@ -912,7 +912,7 @@ namespace BrabeVia
                                 else
                                 {
                                     //尾音为浊音
-                                    float maxCut = Mathf.Min(SamplesPerSec / 2, Cut);
+                                    float maxCut = Mathf.Min(samplesPerSec / 2, Cut);
                                     for (; start <= endFrame; start++)
                                     {
                                         vssf.ZEnd[start] = Mathf.Max(vssf.ZEnd[start], maxCut);
@@ -978,11 +978,11 @@ namespace BrabeVia
 
         void OnApplicationQuit()
         {
-            if (PACK != null)
+            if (packThread != null)
             {
                 // Thread.Abort stops packing at any point, which can leave output files half
                 // written.
-                PACK.Abort();
+                packThread.Abort();
             }
         }
     }

@@ -746,12 +746,12 @@ namespace BrabeVia
                     // are written before switching symbol, so no edit is lost. Shift-Tab...
                     // Ctrl+Tab goes back one symbol, and plain Tab goes forward, wrapping to the
                     // first.
-                    float bms = Index2MS(CPIndex);
-                    float vms = Index2MS(PPIndex);
-                    float c1ms = Index2MS(SPIndex);
-                    float c2ms = Index2MS(EPIndex);
-                    float oms = Index2MS(OverlapIndex);
-                    Symbols[SymbolIndex].VSDXMF.ReMarker(bms, vms, c1ms, c2ms, oms);
+                    float cpMS = Index2MS(CPIndex);
+                    float ppMS = Index2MS(PPIndex);
+                    float spMS = Index2MS(SPIndex);
+                    float epMS = Index2MS(EPIndex);
+                    float overlapMS = Index2MS(OverlapIndex);
+                    Symbols[SymbolIndex].VSDXMF.ReMarker(cpMS, ppMS, spMS, epMS, overlapMS);
                     VSDXMF.WriteVSDXMF(VSDXMFs, VSDXMFPath);
                     FirTexture.Save(WavePath);
                     if (Ctrl)
@@ -798,12 +798,12 @@ namespace BrabeVia
                     EPIndex = MouseX2Index(Input.mousePosition.x);
                 if (Input.GetKeyDown(KeyCode.Return))
                 {
-                    float bms = Index2MS(CPIndex);
-                    float vms = Index2MS(PPIndex);
-                    float c1ms = Index2MS(SPIndex);
-                    float c2ms = Index2MS(EPIndex);
-                    float oms = Index2MS(OverlapIndex);
-                    Symbols[SymbolIndex].VSDXMF.ReMarker(bms, vms, c1ms, c2ms, oms);
+                    float cpMS = Index2MS(CPIndex);
+                    float ppMS = Index2MS(PPIndex);
+                    float spMS = Index2MS(SPIndex);
+                    float epMS = Index2MS(EPIndex);
+                    float overlapMS = Index2MS(OverlapIndex);
+                    Symbols[SymbolIndex].VSDXMF.ReMarker(cpMS, ppMS, spMS, epMS, overlapMS);
                     VSDXMF.WriteVSDXMF(VSDXMFs, VSDXMFPath);
                     FirTexture.Save(WavePath);
                 }
@@ -932,10 +932,10 @@ namespace BrabeVia
         {
             (Pitchs[ShowPitchIndex].transform.Find("Text").GetComponent<Text>()).color = Color.white;
             // The selected pitch wraps around within the 128 labels.
-            ShowPitchIndex = VSMath.Mod(index, 128);
+            ShowPitchIndex = VSMath.Mod(index, (int)Pitch.Count);
             // This gives a label's height from its frequency, using the same scale as the pitch
             // curve. Labels at 512 or above are off the panel and are hidden.
-            float h = ((float)Theory.GetFrequency((Pitch)ShowPitchIndex) / UnitFrequency - 1) * FirScaleY;
+            float h = (Theory.GetFrequency((Pitch)ShowPitchIndex) / UnitFrequency - 1) * FirScaleY;
             if (h < 512)
             {
                 (Pitchs[ShowPitchIndex].transform.Find("Text").GetComponent<Text>()).color = HighlightPitchColor;
@@ -949,7 +949,7 @@ namespace BrabeVia
             // PitchIndexGap pixels from the last label shown, so labels never overlap.
             for (int i = ShowPitchIndex + 1; i < Pitchs.Count; i++)
             {
-                float j = ((float)Theory.GetFrequency((Pitch)i) / UnitFrequency - 1) * FirScaleY;
+                float j = (Theory.GetFrequency((Pitch)i) / UnitFrequency - 1) * FirScaleY;
                 if (j < 512)
                     if (j - st >= PitchIndexGap)
                     {
@@ -965,7 +965,7 @@ namespace BrabeVia
             st = h;
             for (int i = ShowPitchIndex - 1; i >= 0; i--)
             {
-                float j = ((float)Theory.GetFrequency((Pitch)i) / UnitFrequency - 1) * FirScaleY;
+                float j = (Theory.GetFrequency((Pitch)i) / UnitFrequency - 1) * FirScaleY;
                 if (j < 512)
                     if (st - j >= PitchIndexGap)
                     {
@@ -1084,7 +1084,7 @@ namespace BrabeVia
         }
         void ShowPitch()
         {
-            for (int i = Pitchs.Count; i < 128; i++)
+            for (int i = Pitchs.Count; i < (int)Pitch.Count; i++)
             {
                 GameObject pitch = Instantiate(P_Pitch, ViewArea);
                 pitch.transform.Find("Text").GetComponent<Text>().text = ((Pitch)i).ToString();
