@@ -32,19 +32,19 @@ namespace BrabeVia
             float offsetX;
             float y;
             float offsetY;
-            float width;
-            float height;
+            float endX;
+            float endY;
 
-            float ofsetWidth;
+            float halfWidth;
 
             switch (LineType)
             {
                 case LineType.Horizontal:
                     x = rectTransform.rect.x;
                     offsetX = x + rectTransform.rect.width;
-                    ofsetWidth = LineWidth / 2;
-                    y = -ofsetWidth;
-                    offsetY = ofsetWidth;
+                    halfWidth = LineWidth / 2;
+                    y = -halfWidth;
+                    offsetY = halfWidth;
 
                     float maxX = offsetX;
                     // Length entries alternate drawn and blank: even ones are dashes, odd ones are
@@ -54,13 +54,13 @@ namespace BrabeVia
                     {
                         for (int i = 0; i < Length.Count; i++)
                         {
-                            width = x + Length[i];
+                            endX = x + Length[i];
                             if (i % 2 == 0)
                             {
                                 UIVertex[] verts = new UIVertex[4];
                                 verts[0].position = new Vector3(x, y);
-                                verts[1].position = new Vector3(width, y);
-                                verts[2].position = new Vector3(width, offsetY);
+                                verts[1].position = new Vector3(endX, y);
+                                verts[2].position = new Vector3(endX, offsetY);
                                 verts[3].position = new Vector3(x, offsetY);
                                 for (int j = 0; j < 4; j++)
                                 {
@@ -68,17 +68,17 @@ namespace BrabeVia
                                 }
                                 vh.AddUIVertexQuad(verts);
                             }
-                            x = width;
+                            x = endX;
                         }
                     }
                     break;
                 case LineType.Vertical:
                     y = rectTransform.rect.y;
                     offsetY = y + rectTransform.rect.height;
-                    ofsetWidth = LineWidth / 2;
+                    halfWidth = LineWidth / 2;
                     // The line is centred on the x axis and spans LineWidth in total.
-                    x = -ofsetWidth;
-                    offsetX = ofsetWidth;
+                    x = -halfWidth;
+                    offsetX = halfWidth;
 
                     float maxY = offsetY;
                     // The same alternating pattern runs bottom to top; the last dash may run past
@@ -87,21 +87,21 @@ namespace BrabeVia
                     {
                         for (int i = 0; i < Length.Count; i++)
                         {
-                            height = y + Length[i];
+                            endY = y + Length[i];
                             if (i % 2 == 0)
                             {
                                 UIVertex[] verts = new UIVertex[4];
                                 verts[0].position = new Vector3(x, y);
                                 verts[1].position = new Vector3(offsetX, y);
-                                verts[2].position = new Vector3(offsetX, height);
-                                verts[3].position = new Vector3(x, height);
+                                verts[2].position = new Vector3(offsetX, endY);
+                                verts[3].position = new Vector3(x, endY);
                                 for (int j = 0; j < 4; j++)
                                 {
                                     verts[j].color = color;
                                 }
                                 vh.AddUIVertexQuad(verts);
                             }
-                            y = height;
+                            y = endY;
                         }
                     }
                     break;

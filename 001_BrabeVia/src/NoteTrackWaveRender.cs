@@ -202,7 +202,7 @@ namespace BrabeVia
             if (VSEditor.EditTrack.Notes.Count == 0) {
                 return;
             }
-            float Right = VSEditor.PianoX2Pos(Left + Width);
+            float RightPos = VSEditor.PianoX2Pos(Left + Width);
 
             int i = VSEditor.EditTrack.GetLeftNote(VSEditor.PianoX2Pos(Left));
 
@@ -234,7 +234,7 @@ namespace BrabeVia
 
                         if (syllable.points.Count > 1) {
                             //判断第一个点
-                            if (syllable.points[0].x > Right) {
+                            if (syllable.points[0].x > RightPos) {
                                 return;
                             }
                             float pos0 = VSEditor.Pos2PianoX(syllable.points[0].x);
@@ -288,8 +288,7 @@ namespace BrabeVia
 
             float Left = -VSEditor.PianoWindowRender.Self.anchoredPosition.x;
             float Right = Left + VSEditor.PianoWindowRender.View.rect.width;
-            float iStart = VSEditor.PianoX2Pos(Left);
-            int start = VSEditor.EditProject.Pos2Index(iStart);
+            int start = VSEditor.EditProject.Pos2Index(VSEditor.PianoX2Pos(Left));
             List<int> point = new List<int>();
 
             // point[p] is the sample offset where pixel column p ends, relative to start; e.g. 3
@@ -298,7 +297,6 @@ namespace BrabeVia
                 point.Add(VSEditor.EditProject.Pos2Index(VSEditor.PianoX2Pos(i + 1)) - start);
             }
 
-            int Start = start;
             // The buffer spans up to the end of the last column.
             int count = point[point.Count - 1];
 
@@ -314,12 +312,12 @@ namespace BrabeVia
                     continue;
                 }
 
-                if (note.EI < Start) {
+                if (note.EI < start) {
                     continue;
                 }
                 // Notes are assumed sorted by start, so the first one past the window ends the
                 // loop.
-                if (note.Index > Start + count) {
+                if (note.Index > start + count) {
                     break;
                 }
                 for (int i0 = 0; i0 < note.Syllables.Count; i0++) {
@@ -334,16 +332,12 @@ namespace BrabeVia
 
                         // Clips the syllable's voiced range to the window before adding;
                         // overlapping syllables mix by addition.
-                        for (int j = Math.Max(Start, syllable.Start); j < Math.Min(Start + count, syllable.Start + syllable.Voiced.Count); j++) {
-                            float v = syllable.Voiced[j - syllable.Start];
-
-                            sampleVoiced[j - Start] += v;
+                        for (int j = Math.Max(start, syllable.Start); j < Math.Min(start + count, syllable.Start + syllable.Voiced.Count); j++) {
+                            sampleVoiced[j - start] += syllable.Voiced[j - syllable.Start];
                         }
 
-                        for (int k = Math.Max(Start, syllable.VoicelessStart); k < Math.Min(Start + count, syllable.VoicelessStart + syllable.Voiceless.Count); k++) {
-                            float v = syllable.Voiceless[k - syllable.VoicelessStart];
-
-                            sampleVoiceless[k - Start] += v;
+                        for (int k = Math.Max(start, syllable.VoicelessStart); k < Math.Min(start + count, syllable.VoicelessStart + syllable.Voiceless.Count); k++) {
+                            sampleVoiceless[k - start] += syllable.Voiceless[k - syllable.VoicelessStart];
                         }
                     }
                 }
@@ -355,20 +349,20 @@ namespace BrabeVia
             for (int i = 0; i < count; i++) {
                 // Curves are indexed by whole position and blended with the next entry, so index
                 // i0 + 1 must exist in the curve arrays.
-                float pos = (float)VSEditor.EditProject.Index2Pos(Start + i);
+                float pos = (float)VSEditor.EditProject.Index2Pos(start + i);
                 int i0 = (int)pos;
                 float offset = pos - i0;
                 dyn[i] = VSMath.LineLerp(VSMath.DYN(VSEditor.EditTrack.DYN[i0]), VSMath.DYN(VSEditor.EditTrack.DYN[i0 + 1]), offset);
                 bre[i] = VSMath.LineLerp(VSMath.BRE(VSEditor.EditTrack.BRE[i0]), VSMath.BRE(VSEditor.EditTrack.BRE[i0 + 1]), offset);
-                vol[i] = VSMath.LineLerp(VSMath.VOC(VSEditor.EditTrack.VOC[i0], VSEditor.EditTrack.BRE[i0]), VSMath.VOC(VSEditor.EditTrack.VOC[i0 + 1], VSEditor.EditTrack.BRE[i0 + 1]), offset) * VSMath.LineLerp(VSMath.AIR(VSEditor.EditTrack.GWL[i0], Start + i), VSMath.AIR(VSEditor.EditTrack.GWL[i0 + 1], Start + i), offset);
+                vol[i] = VSMath.LineLerp(VSMath.VOC(VSEditor.EditTrack.VOC[i0], VSEditor.EditTrack.BRE[i0]), VSMath.VOC(VSEditor.EditTrack.VOC[i0 + 1], VSEditor.EditTrack.BRE[i0 + 1]), offset) * VSMath.LineLerp(VSMath.AIR(VSEditor.EditTrack.GWL[i0], start + i), VSMath.AIR(VSEditor.EditTrack.GWL[i0 + 1], start + i), offset);
             }
 
             // Track gain is in decibels: 6 dB gives about 2x amplitude, 0 dB gives 1.
-            float Gain = Mathf.Pow(10, VSEditor.EditTrack.Gain / 20f);
+            float gainScale = Mathf.Pow(10, VSEditor.EditTrack.Gain / 20f);
             for (int i = 0; i < count; i++) {
                 sampleVoiced[i] *= vol[i];
                 sampleVoiceless[i] *= bre[i];
-                data[i] = (sampleVoiced[i] + sampleVoiceless[i]) * dyn[i] * Gain;
+                data[i] = (sampleVoiced[i] + sampleVoiceless[i]) * dyn[i] * gainScale;
             }
 
             int index = 0;

@@ -137,7 +137,7 @@ namespace BrabeVia //名称空间：BrabeVia
             float top = bottom + View.rect.height;
             // Key index 0 sits at y = 0, and each key is PianoKeyHeight tall.
             float lowNote = bottom / VSEditor.PianoKeyHeight;
-            float hightNote = top / VSEditor.PianoKeyHeight;
+            float highNote = top / VSEditor.PianoKeyHeight;
 
             UIVertex[] uIVertices = new UIVertex[4];
             uIVertices[0].position = new Vector3(left, bottom);
@@ -150,10 +150,10 @@ namespace BrabeVia //名称空间：BrabeVia
             }
             v.AddUIVertexQuad(uIVertices);
             int iLow = (int)lowNote;
-            int iHight = Mathf.CeilToInt(hightNote);
+            int iHigh = Mathf.CeilToInt(highNote);
             // Pitch classes 1, 3, 6, 8 and 10 within each octave of 12 get a black stripe; every
             // other key keeps the white fill.
-            for (int a = iLow; a < iHight; a++)
+            for (int a = iLow; a < iHigh; a++)
             {
                 switch (a % 12)
                 {
@@ -171,12 +171,12 @@ namespace BrabeVia //名称空间：BrabeVia
                         continue;
                 }
                 uIVertices = new UIVertex[4];
-                float bottom2 = a * VSEditor.PianoKeyHeight;
-                float top2 = bottom2 + VSEditor.PianoKeyHeight;
-                uIVertices[0].position = new Vector3(left, bottom2);
-                uIVertices[1].position = new Vector3(right, bottom2);
-                uIVertices[2].position = new Vector3(right, top2);
-                uIVertices[3].position = new Vector3(left, top2);
+                float keyBottom = a * VSEditor.PianoKeyHeight;
+                float keyTop = keyBottom + VSEditor.PianoKeyHeight;
+                uIVertices[0].position = new Vector3(left, keyBottom);
+                uIVertices[1].position = new Vector3(right, keyBottom);
+                uIVertices[2].position = new Vector3(right, keyTop);
+                uIVertices[3].position = new Vector3(left, keyTop);
                 for (int i = 0; i < 4; i++)
                 {
                     uIVertices[i].color = BlackKey;
@@ -186,16 +186,16 @@ namespace BrabeVia //名称空间：BrabeVia
             // The bound is inclusive (<=) because both the bottom and the top boundary of the last
             // visible key need a line. Every multiple of 12 is drawn as an octave (group) line;
             // all other boundaries use KeyLine.
-            for (int a = iLow; a <= iHight; a++)
+            for (int a = iLow; a <= iHigh; a++)
             {
                 int b = a % 12;
                 uIVertices = new UIVertex[4];
-                float bottom3 = a * VSEditor.PianoKeyHeight-roughLineOffset;
-                float top3 = bottom3+roughLineWidth;
-                uIVertices[0].position = new Vector3(left, bottom3);
-                uIVertices[1].position = new Vector3(right, bottom3);
-                uIVertices[2].position = new Vector3(right, top3);
-                uIVertices[3].position = new Vector3(left, top3);
+                float lineBottom = a * VSEditor.PianoKeyHeight-roughLineOffset;
+                float lineTop = lineBottom+roughLineWidth;
+                uIVertices[0].position = new Vector3(left, lineBottom);
+                uIVertices[1].position = new Vector3(right, lineBottom);
+                uIVertices[2].position = new Vector3(right, lineTop);
+                uIVertices[3].position = new Vector3(left, lineTop);
                 if (b == 0)
                 {
                     for (int i = 0; i < 4; i++)
@@ -239,8 +239,8 @@ namespace BrabeVia //名称空间：BrabeVia
             // Ticks are counted at the finer of the quantisation level and the segment's note
             // division. 1920 position units make one whole note, so a tick is 1920 / level units
             // long.
-            int quantim = VSEditor.PianoQuantificationLevel;
-            int level = Math.Max(quantim, VSEditor.EditProject.Beats[a2].barDivide);
+            int quantLevel = VSEditor.PianoQuantificationLevel;
+            int level = Math.Max(quantLevel, VSEditor.EditProject.Beats[a2].barDivide);
             // Starts at the first tick at or after the left edge, measured from the start of the
             // current segment.
             int z = (int)Math.Ceiling((leftPos - VSEditor.EditProject.Beats[a2].Pos) * level / 1920D);
@@ -252,49 +252,49 @@ namespace BrabeVia //名称空间：BrabeVia
                 int end = level * VSEditor.EditProject.Beats[a2].beatPerBar * (VSEditor.EditProject.Beats[a2 + 1].barIndex - VSEditor.EditProject.Beats[a2].barIndex) / VSEditor.EditProject.Beats[a2].barDivide;
                 while (z < end)
                 {
-                    // Note is the ticks per beat and Beat is the ticks per bar. A tick that falls
+                    // beatSteps is the ticks per beat and barSteps is the ticks per bar. A tick that falls
                     // on a bar boundary takes the bar colour before the beat test, and a beat tick
                     // takes the beat colour before the grid test, so each position gets exactly
                     // one line.
-                    int Note = level / VSEditor.EditProject.Beats[a2].barDivide; //音符
-                    int Beat = Note * VSEditor.EditProject.Beats[a2].beatPerBar; //拍
-                    int quantim2 = level / quantim; //量化
-                    if (z % Beat == 0)
+                    int beatSteps = level / VSEditor.EditProject.Beats[a2].barDivide; //音符
+                    int barSteps = beatSteps * VSEditor.EditProject.Beats[a2].beatPerBar; //拍
+                    int quantSteps = level / quantLevel; //量化
+                    if (z % barSteps == 0)
                     {
                         uIVertices = new UIVertex[4];
-                        float Pos = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a2].Pos + z * 1920 / level);
-                        uIVertices[0].position = new Vector3(Pos - lineOffset, bottom);
-                        uIVertices[1].position = new Vector3(Pos + lineOffset, bottom);
-                        uIVertices[2].position = new Vector3(Pos + lineOffset, top);
-                        uIVertices[3].position = new Vector3(Pos - lineOffset, top);
+                        float x = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a2].Pos + z * 1920 / level);
+                        uIVertices[0].position = new Vector3(x - lineOffset, bottom);
+                        uIVertices[1].position = new Vector3(x + lineOffset, bottom);
+                        uIVertices[2].position = new Vector3(x + lineOffset, top);
+                        uIVertices[3].position = new Vector3(x - lineOffset, top);
                         for (int i = 0; i < 4; i++)
                         {
                             uIVertices[i].color = BarLine;
                         }
                         v.AddUIVertexQuad(uIVertices);
                     }
-                    else if (z % Note == 0)
+                    else if (z % beatSteps == 0)
                     {
                         uIVertices = new UIVertex[4];
-                        float Pos = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a2].Pos + z * 1920 / level);
-                        uIVertices[0].position = new Vector3(Pos - lineOffset, bottom);
-                        uIVertices[1].position = new Vector3(Pos + lineOffset, bottom);
-                        uIVertices[2].position = new Vector3(Pos + lineOffset, top);
-                        uIVertices[3].position = new Vector3(Pos - lineOffset, top);
+                        float x = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a2].Pos + z * 1920 / level);
+                        uIVertices[0].position = new Vector3(x - lineOffset, bottom);
+                        uIVertices[1].position = new Vector3(x + lineOffset, bottom);
+                        uIVertices[2].position = new Vector3(x + lineOffset, top);
+                        uIVertices[3].position = new Vector3(x - lineOffset, top);
                         for (int i = 0; i < 4; i++)
                         {
                             uIVertices[i].color = BeatLine;
                         }
                         v.AddUIVertexQuad(uIVertices);
                     }
-                    else if (z % quantim2 == 0)
+                    else if (z % quantSteps == 0)
                     {
                         uIVertices = new UIVertex[4];
-                        float Pos = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a2].Pos + z * 1920 / level);
-                        uIVertices[0].position = new Vector3(Pos - lineOffset, bottom);
-                        uIVertices[1].position = new Vector3(Pos + lineOffset, bottom);
-                        uIVertices[2].position = new Vector3(Pos + lineOffset, top);
-                        uIVertices[3].position = new Vector3(Pos - lineOffset, top);
+                        float x = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a2].Pos + z * 1920 / level);
+                        uIVertices[0].position = new Vector3(x - lineOffset, bottom);
+                        uIVertices[1].position = new Vector3(x + lineOffset, bottom);
+                        uIVertices[2].position = new Vector3(x + lineOffset, top);
+                        uIVertices[3].position = new Vector3(x - lineOffset, top);
                         for (int i = 0; i < 4; i++)
                         {
                             uIVertices[i].color = QuantificationLine;
@@ -305,7 +305,7 @@ namespace BrabeVia //名称空间：BrabeVia
                 }
                 // Each following segment restarts its tick count from its own start, using its own
                 // division.
-                level = Math.Max(quantim, VSEditor.EditProject.Beats[a2 + 1].barDivide);
+                level = Math.Max(quantLevel, VSEditor.EditProject.Beats[a2 + 1].barDivide);
                 z = 0;
             }
             // After the last beat change, ticks continue until they pass the right edge. PianoX
@@ -314,10 +314,10 @@ namespace BrabeVia //名称空间：BrabeVia
             float PianoX = 0;
             while (PianoX < right)
             {
-                int Note = level / VSEditor.EditProject.Beats[a2].barDivide; //音符
-                int Beat = Note * VSEditor.EditProject.Beats[a2].beatPerBar; //拍
-                int quantim2 = level / quantim; //量化
-                if (z % Beat == 0)
+                int beatSteps = level / VSEditor.EditProject.Beats[a2].barDivide; //音符
+                int barSteps = beatSteps * VSEditor.EditProject.Beats[a2].beatPerBar; //拍
+                int quantSteps = level / quantLevel; //量化
+                if (z % barSteps == 0)
                 {
                     uIVertices = new UIVertex[4];
                     PianoX = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a2].Pos + z * 1920 / level);
@@ -331,7 +331,7 @@ namespace BrabeVia //名称空间：BrabeVia
                     }
                     v.AddUIVertexQuad(uIVertices);
                 }
-                else if (z % Note == 0)
+                else if (z % beatSteps == 0)
                 {
                     uIVertices = new UIVertex[4];
                     PianoX = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a2].Pos + z * 1920 / level);
@@ -345,7 +345,7 @@ namespace BrabeVia //名称空间：BrabeVia
                     }
                     v.AddUIVertexQuad(uIVertices);
                 }
-                else if (z % quantim2 == 0)
+                else if (z % quantSteps == 0)
                 {
                     uIVertices = new UIVertex[4];
                     PianoX = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a2].Pos + z * 1920 / level);
@@ -432,20 +432,19 @@ namespace BrabeVia //名称空间：BrabeVia
                 int l = VSEditor.EditProject.Beats[a + 1].barIndex - VSEditor.EditProject.Beats[a].barIndex;
                 for (; z < l; z++)
                 {
-                    float barPositionX = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a].Pos + z * 1920 / levelRate);
-                    positionX.Add(barPositionX);
+                    positionX.Add(VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a].Pos + z * 1920 / levelRate));
                     numberIndex.Add(VSEditor.EditProject.Beats[a].barIndex + z);
                 }
                 levelRate = (float)VSEditor.EditProject.Beats[a + 1].barDivide / VSEditor.EditProject.Beats[a + 1].beatPerBar;
                 z = 0;
             }
-            float positionXx = 0;
+            float markerX = 0;
             // Like the grid, this extends past the last beat change up to the right edge, and
             // includes the first marker beyond it.
-            while (positionXx < right)
+            while (markerX < right)
             {
-                positionXx = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a].Pos + z * 1920 / levelRate);
-                positionX.Add(positionXx);
+                markerX = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a].Pos + z * 1920 / levelRate);
+                positionX.Add(markerX);
                 numberIndex.Add(VSEditor.EditProject.Beats[a].barIndex + z);
                 z++;
             }
@@ -453,10 +452,10 @@ namespace BrabeVia //名称空间：BrabeVia
             // grow.
             while (PianoWindowRender.BarIndex.Count < positionX.Count)
             {
-                RectTransform NoteLineX = UnityEngine.Object.Instantiate(VSEditor.P_BarIndex, VSEditor.PianoTimeAxisInterface).GetComponent<RectTransform>();
-                NoteLineX.GetComponent<Image>().color = VSEditor.TrackAxisRender.BarLine;
-                PianoWindowRender.BarIndex.Add(NoteLineX);
-                Text text = NoteLineX.transform.Find("Text").GetComponent<Text>();
+                RectTransform marker = UnityEngine.Object.Instantiate(VSEditor.P_BarIndex, VSEditor.PianoTimeAxisInterface).GetComponent<RectTransform>();
+                marker.GetComponent<Image>().color = VSEditor.TrackAxisRender.BarLine;
+                PianoWindowRender.BarIndex.Add(marker);
+                Text text = marker.transform.Find("Text").GetComponent<Text>();
                 text.color = VSEditor.TrackAxisRender.Text[0].color; 
                 PianoWindowRender.BarText.Add(text);
 
@@ -522,7 +521,7 @@ namespace BrabeVia //名称空间：BrabeVia
                 }
                 a--;
             }
-            int num = count - a;//绘制数量
+            int drawCount = count - a;//绘制数量
             if (a > 0 && !VSEditor.EditTrack.Notes[a - 1].getFrq)//获取音高
             {
                 VSEditor.EditTrack.GetFrequency(a - 1);
@@ -530,19 +529,17 @@ namespace BrabeVia //名称空间：BrabeVia
             }
             // Note views are pooled and reused in visible order, so a pooled object does not stay
             // tied to the same note between draws.
-            while (Notes.Count < num)
+            while (Notes.Count < drawCount)
             {
-                RectTransform Noteself = UnityEngine.Object.Instantiate(VSEditor.P_Note, NotesContent.transform).GetComponent<RectTransform>();
-                Notes.Add(Noteself);
-                Text NoteLyric = Noteself.transform.Find("Text").GetComponent<Text>();
-                NoteLyrics.Add(NoteLyric);
+                RectTransform noteRect = UnityEngine.Object.Instantiate(VSEditor.P_Note, NotesContent.transform).GetComponent<RectTransform>();
+                Notes.Add(noteRect);
+                NoteLyrics.Add(noteRect.transform.Find("Text").GetComponent<Text>());
 
             }
             int i = 0;
-            for (; i < num; i++)
+            for (; i < drawCount; i++)
             {
-                int t = i + a;
-                Note note = VSEditor.EditTrack.Notes[t];
+                Note note = VSEditor.EditTrack.Notes[i + a];
                 if (!note.getFrq)//获取Frq
                 {
                     note.track.GetFrequency(note.track.Notes.IndexOf(note));
@@ -620,19 +617,17 @@ namespace BrabeVia //名称空间：BrabeVia
                 }
                 a--;
             }
-            int num = count - a;//绘制数量
-            while (PreviewNotes.Count < num)
+            int drawCount = count - a;//绘制数量
+            while (PreviewNotes.Count < drawCount)
             {
-                RectTransform Noteself = UnityEngine.Object.Instantiate(VSEditor.P_Note, NotesContent.transform).GetComponent<RectTransform>();
-                PreviewNotes.Add(Noteself);
-                Text NoteLyric = Noteself.transform.Find("Text").GetComponent<Text>();
-                PreviewNoteLyrics.Add(NoteLyric);
+                RectTransform noteRect = UnityEngine.Object.Instantiate(VSEditor.P_Note, NotesContent.transform).GetComponent<RectTransform>();
+                PreviewNotes.Add(noteRect);
+                PreviewNoteLyrics.Add(noteRect.transform.Find("Text").GetComponent<Text>());
             }
             int i = 0;
-            for (; i < num; i++)
+            for (; i < drawCount; i++)
             {
-                int t = i + a;
-                NoteView note = PianoWindow.PreviewNotes[t];
+                NoteView note = PianoWindow.PreviewNotes[i + a];
                 PreviewNotes[i].GetComponent<NoteSelf>().Back.color = VSEditor.EditTrack.Singer.SelectedColor;
                 PreviewNotes[i].GetComponent<NoteSelf>().Alpha = 0.5f;
                 PreviewNotes[i].sizeDelta = new Vector2(VSEditor.Pos2PianoX(note.duration), VSEditor.PianoKeyHeight);

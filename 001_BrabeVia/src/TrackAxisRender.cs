@@ -310,19 +310,19 @@ namespace BrabeVia
                     // ticks, checked in that priority so a bar position never also draws a tick.
                     if (step % barSteps == 0)
                     {
-                        UIVertex[] verts2 = new UIVertex[4];
+                        UIVertex[] barQuad = new UIVertex[4];
                         // step * 1920 / divide is integer arithmetic, so positions are floored to
                         // whole units when 1920 is not a multiple of divide.
                         float x = VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[j].Pos + step * 1920 / divide);
-                        verts2[0].position = new Vector3(x - halfWidth, 0);
-                        verts2[1].position = new Vector3(x + halfWidth, 0);
-                        verts2[2].position = new Vector3(x + halfWidth, up);
-                        verts2[3].position = new Vector3(x - halfWidth, up);
+                        barQuad[0].position = new Vector3(x - halfWidth, 0);
+                        barQuad[1].position = new Vector3(x + halfWidth, 0);
+                        barQuad[2].position = new Vector3(x + halfWidth, up);
+                        barQuad[3].position = new Vector3(x - halfWidth, up);
                         for (int k = 0; k < 4; k++)
                         {
-                            verts2[k].color = BarLine;
+                            barQuad[k].color = BarLine;
                         }
-                        v.AddUIVertexQuad(verts2);
+                        v.AddUIVertexQuad(barQuad);
                     }
                     else if (step % beatSteps == 0)
                     {
@@ -332,17 +332,17 @@ namespace BrabeVia
                         {
                             float bottom = k * 20;
                             float top = bottom + BeatLineHeight;
-                            UIVertex[] verts3 = new UIVertex[4];
+                            UIVertex[] beatQuad = new UIVertex[4];
                             float x = VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[j].Pos + step * 1920 / divide);
-                            verts3[0].position = new Vector3(x - halfWidth, bottom);
-                            verts3[1].position = new Vector3(x + halfWidth, bottom);
-                            verts3[2].position = new Vector3(x + halfWidth, top);
-                            verts3[3].position = new Vector3(x - halfWidth, top);
+                            beatQuad[0].position = new Vector3(x - halfWidth, bottom);
+                            beatQuad[1].position = new Vector3(x + halfWidth, bottom);
+                            beatQuad[2].position = new Vector3(x + halfWidth, top);
+                            beatQuad[3].position = new Vector3(x - halfWidth, top);
                             for (int i = 0; i < 4; i++)
                             {
-                                verts3[i].color = BeatLine;
+                                beatQuad[i].color = BeatLine;
                             }
-                            v.AddUIVertexQuad(verts3);
+                            v.AddUIVertexQuad(beatQuad);
                         }
                     }
                     else if (step % quantSteps == 0)
@@ -351,17 +351,17 @@ namespace BrabeVia
                         {
                             float bottom = k * 20;
                             float top = bottom + QuantificationLineHeight;
-                            UIVertex[] verts4 = new UIVertex[4];
+                            UIVertex[] quantQuad = new UIVertex[4];
                             float x = VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[j].Pos + step * 1920 / divide);
-                            verts4[0].position = new Vector3(x - halfWidth, bottom);
-                            verts4[1].position = new Vector3(x + halfWidth, bottom);
-                            verts4[2].position = new Vector3(x + halfWidth, top);
-                            verts4[3].position = new Vector3(x - halfWidth, top);
+                            quantQuad[0].position = new Vector3(x - halfWidth, bottom);
+                            quantQuad[1].position = new Vector3(x + halfWidth, bottom);
+                            quantQuad[2].position = new Vector3(x + halfWidth, top);
+                            quantQuad[3].position = new Vector3(x - halfWidth, top);
                             for (int i = 0; i < 4; i++)
                             {
-                                verts4[i].color = QuantificationLine;
+                                quantQuad[i].color = QuantificationLine;
                             }
-                            v.AddUIVertexQuad(verts4);
+                            v.AddUIVertexQuad(quantQuad);
                         }
                     }
                     step++;
@@ -383,17 +383,17 @@ namespace BrabeVia
                 int quantSteps = divide / VSEditor.TrackQuantificationLevel;
                 if (step % barSteps == 0)
                 {
-                    UIVertex[] verts5 = new UIVertex[4];
+                    UIVertex[] barQuad = new UIVertex[4];
                     lineX = VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[j].Pos + step * 1920 / divide);
-                    verts5[0].position = new Vector3(lineX - halfWidth, 0);
-                    verts5[1].position = new Vector3(lineX + halfWidth, 0);
-                    verts5[2].position = new Vector3(lineX + halfWidth, up);
-                    verts5[3].position = new Vector3(lineX - halfWidth, up);
+                    barQuad[0].position = new Vector3(lineX - halfWidth, 0);
+                    barQuad[1].position = new Vector3(lineX + halfWidth, 0);
+                    barQuad[2].position = new Vector3(lineX + halfWidth, up);
+                    barQuad[3].position = new Vector3(lineX - halfWidth, up);
                     for (int i = 0; i < 4; i++)
                     {
-                        verts5[i].color = BarLine;
+                        barQuad[i].color = BarLine;
                     }
-                    v.AddUIVertexQuad(verts5);
+                    v.AddUIVertexQuad(barQuad);
                 }
                 else if (step % beatSteps == 0)
                 {
@@ -401,17 +401,17 @@ namespace BrabeVia
                     {
                         float bottom = k * 20;
                         float top = bottom + BeatLineHeight;
-                        UIVertex[] verts6 = new UIVertex[4];
+                        UIVertex[] beatQuad = new UIVertex[4];
                         lineX = VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[j].Pos + step * 1920 / divide);
-                        verts6[0].position = new Vector3(lineX - halfWidth, bottom);
-                        verts6[1].position = new Vector3(lineX + halfWidth, bottom);
-                        verts6[2].position = new Vector3(lineX + halfWidth, top);
-                        verts6[3].position = new Vector3(lineX - halfWidth, top);
+                        beatQuad[0].position = new Vector3(lineX - halfWidth, bottom);
+                        beatQuad[1].position = new Vector3(lineX + halfWidth, bottom);
+                        beatQuad[2].position = new Vector3(lineX + halfWidth, top);
+                        beatQuad[3].position = new Vector3(lineX - halfWidth, top);
                         for (int i = 0; i < 4; i++)
                         {
-                            verts6[i].color = BeatLine;
+                            beatQuad[i].color = BeatLine;
                         }
-                        v.AddUIVertexQuad(verts6);
+                        v.AddUIVertexQuad(beatQuad);
                     }
                 }
                 else if (step % quantSteps == 0)
@@ -420,17 +420,17 @@ namespace BrabeVia
                     {
                         float bottom = k * 20;
                         float top = bottom + QuantificationLineHeight;
-                        UIVertex[] verts7 = new UIVertex[4];
+                        UIVertex[] quantQuad = new UIVertex[4];
                         lineX = VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[j].Pos + step * 1920 / divide);
-                        verts7[0].position = new Vector3(lineX - halfWidth, bottom);
-                        verts7[1].position = new Vector3(lineX + halfWidth, bottom);
-                        verts7[2].position = new Vector3(lineX + halfWidth, top);
-                        verts7[3].position = new Vector3(lineX - halfWidth, top);
+                        quantQuad[0].position = new Vector3(lineX - halfWidth, bottom);
+                        quantQuad[1].position = new Vector3(lineX + halfWidth, bottom);
+                        quantQuad[2].position = new Vector3(lineX + halfWidth, top);
+                        quantQuad[3].position = new Vector3(lineX - halfWidth, top);
                         for (int i = 0; i < 4; i++)
                         {
-                            verts7[i].color = QuantificationLine;
+                            quantQuad[i].color = QuantificationLine;
                         }
-                        v.AddUIVertexQuad(verts7);
+                        v.AddUIVertexQuad(quantQuad);
                     }
                 }
                 step++;

@@ -29,7 +29,7 @@ namespace BrabeVia
         /// Starting half a second in the past keeps the first click from counting as a
         /// double-click.
         /// </summary>
-        private float LastClickNoteTime = -0.5f;
+        private float LastClickTime = -0.5f;
 
         private void Update()
         {
@@ -146,7 +146,7 @@ namespace BrabeVia
                         DownPos = VSEditor.TrackMouseX2Pos(Input.mousePosition.x);
                         // Two presses under half a second apart count as a double-click; a single
                         // click time is stored below for both cases.
-                        if (Time.realtimeSinceStartup - LastClickNoteTime < 0.5f)
+                        if (Time.realtimeSinceStartup - LastClickTime < 0.5f)
                         {
                             if (Track is NoteTrack)
                             {
@@ -176,18 +176,18 @@ namespace BrabeVia
                             }
                             else
                             {
-                                float pos2 = BrabeVia.VSEditor.Alt ? DownPos : VSEditor.Pos2TrackQuantificationPos(DownPos);
+                                float pos = BrabeVia.VSEditor.Alt ? DownPos : VSEditor.Pos2TrackQuantificationPos(DownPos);
                                 int j;
                                 for (j = ((MonoTrack)Track).Sequences.Count - 1; j >= 0; j--)
                                 {
-                                    if (pos2 > ((MonoTrack)Track).Sequences[j].StartPos && pos2 < ((MonoTrack)Track).Sequences[j].EndPos)
+                                    if (pos > ((MonoTrack)Track).Sequences[j].StartPos && pos < ((MonoTrack)Track).Sequences[j].EndPos)
                                     {
                                         break;
                                     }
                                 }
                                 if (j == -1)
                                 {
-                                    ((MonoTrack)Track).AddAudio(pos2);
+                                    ((MonoTrack)Track).AddAudio(pos);
                                 }
                             }
                         }
@@ -312,7 +312,7 @@ namespace BrabeVia
                             }
                             Draw();
                         }
-                        LastClickNoteTime = Time.realtimeSinceStartup;
+                        LastClickTime = Time.realtimeSinceStartup;
                         return;
                     }
                 case PointerEventData.InputButton.Right:

@@ -26,7 +26,7 @@ namespace BrabeVia
         public Image GainFill;
         public Toggle Mute;
         public Toggle Solo;
-        private float LastClickNoteTime = -0.5f;
+        private float LastClickTime = -0.5f;
 
         public void OnNameInputEnd()
         {
@@ -103,7 +103,7 @@ namespace BrabeVia
             }
             // The second of two clicks under half a second apart opens the editor for whichever of
             // name, gain or pan text the pointer is over.
-            if (Time.realtimeSinceStartup - LastClickNoteTime < 0.5f)
+            if (Time.realtimeSinceStartup - LastClickTime < 0.5f)
             {
                 if (BrabeVia.Track.VSEditor.IsIn(Input.mousePosition, TrackName.GetComponent<RectTransform>()))
                 {
@@ -124,7 +124,7 @@ namespace BrabeVia
                     PanInput.ActivateInputField();
                 }
             }
-            LastClickNoteTime = Time.realtimeSinceStartup;
+            LastClickTime = Time.realtimeSinceStartup;
         }
 
         private void Start()

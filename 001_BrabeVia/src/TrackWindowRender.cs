@@ -334,10 +334,10 @@ namespace BrabeVia
          {
             RectTransform rect = Instantiate(VSEditor.P_BarIndex, BarIndexRect).GetComponent<RectTransform>();
             BarIndex.Add(rect);
-            Text text_C = rect.Find("Text").GetComponent<Text>();
+            Text label = rect.Find("Text").GetComponent<Text>();
             // A new bar number takes the same text colour as the first axis label.
-            text_C.color = VSEditor.TrackAxisRender.Text[0].color;
-            BarText.Add(text_C);
+            label.color = VSEditor.TrackAxisRender.Text[0].color;
+            BarText.Add(label);
          }
 
          // 设置节标的位置和文本。
@@ -629,12 +629,12 @@ namespace BrabeVia
             // drawn point to point through every position in the view.
             if (VSEditor.PianoScaleX >= 1)
             {
-               int max = (int)VSEditor.PianoX2Pos(left);
-               int min = (int)VSEditor.PianoX2Pos(right);
+               int startPos = (int)VSEditor.PianoX2Pos(left);
+               int endPos = (int)VSEditor.PianoX2Pos(right);
                List<Vector2> top = new List<Vector2>();
 
                // 每个位置绘制一条线。
-               for (int i = max; i < min; i++)
+               for (int i = startPos; i < endPos; i++)
                {
                   // 记录坐标用于绘制曲线。
                   top.Add(new(VSEditor.Pos2PianoX(i) - left, VSEditor.EditTrack.VOC[i] * scale));
@@ -650,49 +650,49 @@ namespace BrabeVia
             {
                // Below a scale of 1, many positions fall within one line-wide column, so each
                // column is drawn as a bar running from the lowest to the highest value in it.
-               float width2 = line / 2;
+               float halfLine = line / 2;
 
                // 一个像素点内有多个位置点，要求取最大值和最小值，来绘制条块。
-               int max = (int)VSEditor.PianoX2Pos(left);
-               int maxnew = max + 1;
+               int endPos = (int)VSEditor.PianoX2Pos(left);
+               int pos = endPos + 1;
 
                // 界面左坐标。
-               float min = left;
-               byte k = VSEditor.EditTrack.VOC[maxnew], l = k;
+               float x = left;
+               byte low = VSEditor.EditTrack.VOC[pos], high = low;
 
                // 循环绘制吧。
-               for (; min < right - line; min += line)
+               for (; x < right - line; x += line)
                {
                   // Steps back one so that the last position of the previous column seeds the min
                   // and max of this column, which keeps neighbouring bars joined.
-                  maxnew--;
-                  max = (int)VSEditor.PianoX2Pos(min + line);
-                  k = VSEditor.EditTrack.VOC[maxnew];
-                  l = k;
+                  pos--;
+                  endPos = (int)VSEditor.PianoX2Pos(x + line);
+                  low = VSEditor.EditTrack.VOC[pos];
+                  high = low;
 
                   // 取上一个像素点结束到这一个像素点范围内的最值
-                  for (maxnew++; maxnew <= max; maxnew++)
+                  for (pos++; pos <= endPos; pos++)
                   {
-                     if (VSEditor.EditTrack.VOC[maxnew] < k)
-                        k = VSEditor.EditTrack.VOC[maxnew];
-                     if (VSEditor.EditTrack.VOC[maxnew] > l)
-                        l = VSEditor.EditTrack.VOC[maxnew];
+                     if (VSEditor.EditTrack.VOC[pos] < low)
+                        low = VSEditor.EditTrack.VOC[pos];
+                     if (VSEditor.EditTrack.VOC[pos] > high)
+                        high = VSEditor.EditTrack.VOC[pos];
                   }
 
-                  vh.AddUIVertexQuad(VSMath.GetQuad(min - left, min + line - left, l * scale + width2, k * scale - width2, Color));
+                  vh.AddUIVertexQuad(VSMath.GetQuad(x - left, x + line - left, high * scale + halfLine, low * scale - halfLine, Color));
                }
 
                // 绘制最后那一点...
-               for (int i = (int)VSEditor.PianoX2Pos((int)right); maxnew <= i; maxnew++)
+               for (int i = (int)VSEditor.PianoX2Pos((int)right); pos <= i; pos++)
                {
-                  if (VSEditor.EditTrack.VOC[maxnew] < k)
-                     k = VSEditor.EditTrack.VOC[maxnew];
-                  if (VSEditor.EditTrack.VOC[maxnew] > l)
-                     l = VSEditor.EditTrack.VOC[maxnew];
+                  if (VSEditor.EditTrack.VOC[pos] < low)
+                     low = VSEditor.EditTrack.VOC[pos];
+                  if (VSEditor.EditTrack.VOC[pos] > high)
+                     high = VSEditor.EditTrack.VOC[pos];
                }
-               // The last column runs from the final min up to the right edge, which covers the
+               // The last column runs from the final x up to the right edge, which covers the
                // part narrower than one line width.
-               vh.AddUIVertexQuad(VSMath.GetQuad(min - left, right - left, l * scale + width2, k * scale - width2, Color));
+               vh.AddUIVertexQuad(VSMath.GetQuad(x - left, right - left, high * scale + halfLine, low * scale - halfLine, Color));
             }
          }
       }
@@ -834,12 +834,12 @@ namespace BrabeVia
                // floats of markers; a cut-off record throws an end-of-stream error.
                while (fs.Position != fs.Length)
                {
-                  string tmp = br.ReadString();
+                  string symbol = br.ReadString();
                   br.ReadInt32();
                   SymbolIndex index = new SymbolIndex(br.ReadInt32(), br.ReadInt32(), br.ReadInt32(), new float[] { br.ReadSingle(), br.ReadSingle(), br.ReadSingle(), br.ReadSingle(), br.ReadSingle() });
                   index.sample = sample;
                   // Dictionary.Add throws if a symbol appears twice in the file.
-                  vSDXIndex.SymbolIndexs.Add(tmp, index);
+                  vSDXIndex.SymbolIndexs.Add(symbol, index);
                }
 
                return vSDXIndex;
@@ -1037,9 +1037,9 @@ namespace BrabeVia
             {
                // Each line needs at least seven fields; a short line or a bad number throws, and
                // the whole read then returns null.
-               string[] tmpString = allLines[i].Split(',');
-               vsdxmfs.Add(new VSDXMF(tmpString[0], tmpString[1], Convert.ToSingle(tmpString[2], CultureInfo.InvariantCulture), Convert.ToSingle(tmpString[3], CultureInfo.InvariantCulture),
-                                                      Convert.ToSingle(tmpString[4], CultureInfo.InvariantCulture), Convert.ToSingle(tmpString[5], CultureInfo.InvariantCulture), Convert.ToSingle(tmpString[6], CultureInfo.InvariantCulture)));
+               string[] fields = allLines[i].Split(',');
+               vsdxmfs.Add(new VSDXMF(fields[0], fields[1], Convert.ToSingle(fields[2], CultureInfo.InvariantCulture), Convert.ToSingle(fields[3], CultureInfo.InvariantCulture),
+                                                      Convert.ToSingle(fields[4], CultureInfo.InvariantCulture), Convert.ToSingle(fields[5], CultureInfo.InvariantCulture), Convert.ToSingle(fields[6], CultureInfo.InvariantCulture)));
             }
 
             return vsdxmfs;
