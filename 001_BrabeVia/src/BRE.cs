@@ -79,7 +79,7 @@ namespace BrabeVia
                 {
                     // When zoomed out, each column size pixels wide becomes one bar running from
                     // the minimum to the maximum of the samples it covers, so peaks stay visible.
-                    float size2 = size / 2;
+                    float halfSize = size / 2;
                     int i0 = (int)VSEditor.PianoX2Pos(pianoX);
                     int i1 = i0 + 1;
                     float x0 = pianoX;
@@ -106,7 +106,7 @@ namespace BrabeVia
                             }
                             i1++;
                         }
-                        vh.AddUIVertexQuad(VSMath.GetQuad(x0 - pianoX, x0 + size - pianoX, max * r + size2, min * r - size2, Color));
+                        vh.AddUIVertexQuad(VSMath.GetQuad(x0 - pianoX, x0 + size - pianoX, max * r + halfSize, min * r - halfSize, Color));
                         x0 += size;
                     }
                     // The last partial column picks up the rest of the samples up to the right
@@ -124,7 +124,7 @@ namespace BrabeVia
                         }
                         i1++;
                     }
-                    vh.AddUIVertexQuad(VSMath.GetQuad(x0 - pianoX, pianoMaxX - pianoX, max * r + size2, min * r - size2, Color));
+                    vh.AddUIVertexQuad(VSMath.GetQuad(x0 - pianoX, pianoMaxX - pianoX, max * r + halfSize, min * r - halfSize, Color));
                 }
             }
         }

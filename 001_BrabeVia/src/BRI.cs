@@ -74,7 +74,7 @@ namespace BrabeVia
                 }
                 else
                 {
-                    float size2 = size / 2;
+                    float halfSize = size / 2;
                     int i0 = (int)VSEditor.PianoX2Pos(pianoX);
                     int i1 = i0 + 1;
                     float x0 = pianoX;
@@ -101,7 +101,7 @@ namespace BrabeVia
                             }
                             i1++;
                         }
-                        vh.AddUIVertexQuad(VSMath.GetQuad(x0 - pianoX, x0 + size - pianoX, max * r + size2, min * r - size2, Color));
+                        vh.AddUIVertexQuad(VSMath.GetQuad(x0 - pianoX, x0 + size - pianoX, max * r + halfSize, min * r - halfSize, Color));
                         x0 += size;
                     }
                     // The last narrower column takes the samples that remain up to the right edge.
@@ -118,7 +118,7 @@ namespace BrabeVia
                         }
                         i1++;
                     }
-                    vh.AddUIVertexQuad(VSMath.GetQuad(x0 - pianoX, pianoMaxX - pianoX, max * r + size2, min * r - size2, Color));
+                    vh.AddUIVertexQuad(VSMath.GetQuad(x0 - pianoX, pianoMaxX - pianoX, max * r + halfSize, min * r - halfSize, Color));
                 }
             }
         }

@@ -81,18 +81,18 @@ namespace BrabeVia
             // If the grandparent is a Toggle, the menu is closed by turning the Toggle off.
             // Otherwise the parent panel is hidden and, when the grandparent is a Button, the
             // close continues upward through each level of nested submenu.
-            GameObject go0 = transform.parent.gameObject;
-            GameObject go1 = go0.transform.parent.gameObject;
-            if (go1.GetComponent<Toggle>())
+            GameObject panel = transform.parent.gameObject;
+            GameObject grandparent = panel.transform.parent.gameObject;
+            if (grandparent.GetComponent<Toggle>())
             {
-                go1.GetComponent<Toggle>().isOn = false;
+                grandparent.GetComponent<Toggle>().isOn = false;
             }
             else
             {
-                go0.SetActive(false);
-                if (go1.GetComponent<Button>())
+                panel.SetActive(false);
+                if (grandparent.GetComponent<Button>())
                 {
-                    go1.GetComponent<Button>().OnClick(false);
+                    grandparent.GetComponent<Button>().OnClick(false);
                 }
             }
 

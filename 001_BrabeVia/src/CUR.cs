@@ -11,7 +11,7 @@ namespace BrabeVia
         public Toggle Edit;
 
         /// <summary>
-        /// Side of the square drawn at each control point, in line widths; halved by size2 when the
+        /// Side of the square drawn at each control point, in line widths; halved into halfSide when the
         /// square is built.
         /// </summary>
         public static float size = 4;
@@ -98,7 +98,7 @@ namespace BrabeVia
                 // Turned into a position here so the syllable x values can be compared with it
                 // directly.
                 float pianoMaxX = VSEditor.PianoX2Pos(pianoX + width);
-                float size2 = size * CUR.size / 2;
+                float halfSide = size * CUR.size / 2;
                 // Starts from the note at the left edge, so earlier notes are skipped.
                 int i = VSEditor.EditTrack.GetLeftNote(VSEditor.PianoX2Pos(pianoX));
                 for (; i < VSEditor.EditTrack.Notes.Count; i++)
@@ -120,7 +120,7 @@ namespace BrabeVia
                                 for (l = 1; l < syllable.headPoints.Count - 1; l++)
                                 {
                                     x = VSEditor.Pos2PianoX(normalized[l].x) - pianoX;
-                                    vs.Add(VSMath.GetQuad(x - size2, x + size2, normalized[l].y - size2, normalized[l].y + size2, Color));
+                                    vs.Add(VSMath.GetQuad(x - halfSide, x + halfSide, normalized[l].y - halfSide, normalized[l].y + halfSide, Color));
                                     Vector2 curr = new Vector2(x, normalized[l].y);
                                     vs.Add(VSMath.GetQuad(last, curr, Color, size));
                                     last = curr;
@@ -145,7 +145,7 @@ namespace BrabeVia
                                 for (l = 1; l < syllable.points.Count - 1; l++)
                                 {
                                     x = VSEditor.Pos2PianoX(normalized[l].x) - pianoX;
-                                    vs.Add(VSMath.GetQuad(x - size2, x + size2, normalized[l].y - size2, normalized[l].y + size2, Color));
+                                    vs.Add(VSMath.GetQuad(x - halfSide, x + halfSide, normalized[l].y - halfSide, normalized[l].y + halfSide, Color));
                                     Vector2 curr = new Vector2(x, normalized[l].y);
                                     vs.Add(VSMath.GetQuad(last, curr, Color, size));
                                     last = curr;
@@ -162,7 +162,7 @@ namespace BrabeVia
                                 for (l = 1; l < syllable.tailPoints.Count - 1; l++)
                                 {
                                     x = VSEditor.Pos2PianoX(normalized[l].x) - pianoX;
-                                    vs.Add(VSMath.GetQuad(x - size2, x + size2, normalized[l].y - size2, normalized[l].y + size2, Color));
+                                    vs.Add(VSMath.GetQuad(x - halfSide, x + halfSide, normalized[l].y - halfSide, normalized[l].y + halfSide, Color));
                                     Vector2 curr = new Vector2(x, normalized[l].y);
                                     vs.Add(VSMath.GetQuad(last, curr, Color, size));
                                     last = curr;

@@ -106,12 +106,9 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
         int size = 250;
         int MaxR = 120;
         int MinR = 90;
-        // This local shadows the field; the field keeps the squared radius for comparing squared
-        // distances in OnBeginMoveHPoint.
-        int SqrMaxR = MaxR * MaxR;
-        this.SqrMaxR = SqrMaxR;
-        int SqrMinR = MinR * MinR;
-        this.SqrMinR = SqrMinR;
+        // The fields keep the squared radii for comparing squared distances in OnBeginMoveHPoint.
+        SqrMaxR = MaxR * MaxR;
+        SqrMinR = MinR * MinR;
         // Pixel centres sit at half-integer offsets, so for 250 pixels the centre is (124.5,
         // 124.5).
         Vector2 center = new Vector2(size / 2 - 0.5f, size / 2 - 0.5f);
@@ -120,28 +117,27 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
         {
             for (int j = 0; j < size; j++)
             {
-                Vector2 temp = new Vector2(i, j) - center;
-                // Despite the name this is the plain distance, compared against unsquared radii
-                // here.
-                float sqrMagnitude = temp.magnitude;
-                if (sqrMagnitude < MaxR && sqrMagnitude > MinR)
+                Vector2 fromCenter = new Vector2(i, j) - center;
+                // The plain distance, compared against unsquared radii here.
+                float distance = fromCenter.magnitude;
+                if (distance < MaxR && distance > MinR)
                 {
                     // Hue is the angle from the positive x axis mapped to 0..1, for example 90
                     // degrees gives 0.25.
-                    texture.SetPixel(i, j, Color.HSVToRGB(VSMath.Mod(Vector2.SignedAngle(Vector2.right, temp), 360f) / 360, 1, 1));
+                    texture.SetPixel(i, j, Color.HSVToRGB(VSMath.Mod(Vector2.SignedAngle(Vector2.right, fromCenter), 360f) / 360, 1, 1));
                 }
-                else if (Mathf.Abs(sqrMagnitude - MaxR) < 1)
+                else if (Mathf.Abs(distance - MaxR) < 1)
                 {
-                    Color color = Color.HSVToRGB(VSMath.Mod(Vector2.SignedAngle(Vector2.right, temp), 360f) / 360, 1, 1);
+                    Color color = Color.HSVToRGB(VSMath.Mod(Vector2.SignedAngle(Vector2.right, fromCenter), 360f) / 360, 1, 1);
                     // Pixels within one pixel of a ring edge fade linearly, giving an antialiased
                     // rim.
-                    color.a = 1 - Mathf.Abs(sqrMagnitude - MaxR);
+                    color.a = 1 - Mathf.Abs(distance - MaxR);
                     texture.SetPixel(i, j, color);
                 }
-                else if (Mathf.Abs(MinR - sqrMagnitude) < 1)
+                else if (Mathf.Abs(MinR - distance) < 1)
                 {
-                    Color color = Color.HSVToRGB(VSMath.Mod(Vector2.SignedAngle(Vector2.right, temp), 360f) / 360, 1, 1);
-                    color.a = 1 - Mathf.Abs(MinR - sqrMagnitude);
+                    Color color = Color.HSVToRGB(VSMath.Mod(Vector2.SignedAngle(Vector2.right, fromCenter), 360f) / 360, 1, 1);
+                    color.a = 1 - Mathf.Abs(MinR - distance);
                     texture.SetPixel(i, j, color);
                 }
                 else
@@ -163,19 +159,19 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
         {
             for (int j = 0; j < size; j++)
             {
-                Vector2 temp = new Vector2(i, j) - center;
-                float sqrMagnitude = temp.magnitude;
-                if (sqrMagnitude < MaxR && sqrMagnitude > MinR)
+                Vector2 fromCenter = new Vector2(i, j) - center;
+                float distance = fromCenter.magnitude;
+                if (distance < MaxR && distance > MinR)
                 {
                     texture.SetPixel(i, j, Color.black);
                 }
-                else if (Mathf.Abs(sqrMagnitude - MaxR) < 1)
+                else if (Mathf.Abs(distance - MaxR) < 1)
                 {
-                    texture.SetPixel(i, j, new Color(0, 0, 0, 1 - Mathf.Abs(sqrMagnitude - MaxR)));
+                    texture.SetPixel(i, j, new Color(0, 0, 0, 1 - Mathf.Abs(distance - MaxR)));
                 }
-                else if (Mathf.Abs(MinR - sqrMagnitude) < 1)
+                else if (Mathf.Abs(MinR - distance) < 1)
                 {
-                    texture.SetPixel(i, j, new Color(0, 0, 0, 1 - Mathf.Abs(MinR - sqrMagnitude)));
+                    texture.SetPixel(i, j, new Color(0, 0, 0, 1 - Mathf.Abs(MinR - distance)));
                 }
                 else
                 {
@@ -195,19 +191,19 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
         {
             for (int j = 0; j < size; j++)
             {
-                Vector2 temp = new Vector2(i, j) - center;
-                float sqrMagnitude = temp.magnitude;
-                if (sqrMagnitude < MaxR && sqrMagnitude > MinR)
+                Vector2 fromCenter = new Vector2(i, j) - center;
+                float distance = fromCenter.magnitude;
+                if (distance < MaxR && distance > MinR)
                 {
                     texture.SetPixel(i, j, Color.black);
                 }
-                else if (Mathf.Abs(sqrMagnitude - MaxR) < 1)
+                else if (Mathf.Abs(distance - MaxR) < 1)
                 {
-                    texture.SetPixel(i, j, new Color(0, 0, 0, 1 - Mathf.Abs(sqrMagnitude - MaxR)));
+                    texture.SetPixel(i, j, new Color(0, 0, 0, 1 - Mathf.Abs(distance - MaxR)));
                 }
-                else if (Mathf.Abs(MinR - sqrMagnitude) < 1)
+                else if (Mathf.Abs(MinR - distance) < 1)
                 {
-                    texture.SetPixel(i, j, new Color(0, 0, 0, 1 - Mathf.Abs(MinR - sqrMagnitude)));
+                    texture.SetPixel(i, j, new Color(0, 0, 0, 1 - Mathf.Abs(MinR - distance)));
                 }
                 else
                 {
@@ -833,9 +829,9 @@ public class ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler
         }
         else
         {
-            Transform Temp = Root(transform.parent);
-            if (Temp != null)
-                return Temp;
+            Transform root = Root(transform.parent);
+            if (root != null)
+                return root;
             else if (transform.GetComponent<CanvasScaler>() != null)
                 return transform;
             else

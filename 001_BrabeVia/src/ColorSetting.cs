@@ -19,121 +19,121 @@ namespace BrabeVia
         /// </summary>
         public static void SetColor(string name)
         {
-            string[] strs = File.ReadAllLines(VSEditor.ColorSettingPath + "\\" + name + ".ini");
-            string[] strs2;
-            foreach (string s in strs)
+            string[] lines = File.ReadAllLines(VSEditor.ColorSettingPath + "\\" + name + ".ini");
+            string[] keyValue;
+            foreach (string s in lines)
             {
                 // A known key without '=' throws here.
-                strs2 = s.Split('=');
-                switch (strs2[0])
+                keyValue = s.Split('=');
+                switch (keyValue[0])
                 {
                     case "PianoWriteKey":
-                        VSEditor.PianoWindowRender.SetWriteKey(GetColor(strs2[1]));
+                        VSEditor.PianoWindowRender.SetWriteKey(GetColor(keyValue[1]));
                         break;
                     case "PianoBlackKey":
-                        VSEditor.PianoWindowRender.SetBlackKey(GetColor(strs2[1]));
+                        VSEditor.PianoWindowRender.SetBlackKey(GetColor(keyValue[1]));
                         break;
                     case "PianoKeyLine":
-                        VSEditor.PianoWindowRender.SetKeyLine(GetColor(strs2[1]));
+                        VSEditor.PianoWindowRender.SetKeyLine(GetColor(keyValue[1]));
                         break;
                     case "PianoGroupLine":
-                        VSEditor.PianoWindowRender.SetGroupLine(GetColor(strs2[1]));
+                        VSEditor.PianoWindowRender.SetGroupLine(GetColor(keyValue[1]));
                         break;
                     case "PianoBarLine":
-                        VSEditor.PianoWindowRender.SetBarLine(GetColor(strs2[1]));
+                        VSEditor.PianoWindowRender.SetBarLine(GetColor(keyValue[1]));
                         break;
                     case "PianoBeatLine":
-                        VSEditor.PianoWindowRender.SetBeatLine(GetColor(strs2[1]));
+                        VSEditor.PianoWindowRender.SetBeatLine(GetColor(keyValue[1]));
                         break;
                     case "PianoQuantificationLine":
-                        VSEditor.PianoWindowRender.SetQuantificationLine(GetColor(strs2[1]));
+                        VSEditor.PianoWindowRender.SetQuantificationLine(GetColor(keyValue[1]));
                         break;
                     case "PianoImage":
-                        VSEditor.PianoWindowRender.SetImage(GetColor(strs2[1]));
+                        VSEditor.PianoWindowRender.SetImage(GetColor(keyValue[1]));
                         break;
                     case "TrackBack":
-                        VSEditor.TrackWindowRender.SetLine(GetColor(strs2[1]));
+                        VSEditor.TrackWindowRender.SetLine(GetColor(keyValue[1]));
                         break;
                     case "TrackWindow":
-                        VSEditor.TrackWindowRender.SetTrackWindow(GetColor(strs2[1]));
+                        VSEditor.TrackWindowRender.SetTrackWindow(GetColor(keyValue[1]));
                         break;
                     case "TrackBarLine":
-                        VSEditor.TrackWindowRender.SetBarLine(GetColor(strs2[1]));
+                        VSEditor.TrackWindowRender.SetBarLine(GetColor(keyValue[1]));
                         break;
                     case "TrackBeatLine":
-                        VSEditor.TrackWindowRender.SetBeatLine(GetColor(strs2[1]));
+                        VSEditor.TrackWindowRender.SetBeatLine(GetColor(keyValue[1]));
                         break;
                     case "TrackAxisBack":
-                        VSEditor.TrackAxisRender.SetBack(GetColor(strs2[1]));
+                        VSEditor.TrackAxisRender.SetBack(GetColor(keyValue[1]));
                         break;
                     case "TrackAxisBarLine":
-                        VSEditor.TrackAxisRender.SetBarLine(GetColor(strs2[1]));
+                        VSEditor.TrackAxisRender.SetBarLine(GetColor(keyValue[1]));
                         break;
                     case "TrackAxisBeatLine":
-                        VSEditor.TrackAxisRender.SetBeatLine(GetColor(strs2[1]));
+                        VSEditor.TrackAxisRender.SetBeatLine(GetColor(keyValue[1]));
                         break;
                     case "TrackAxisQuantificationLine":
-                        VSEditor.TrackAxisRender.SetQuantificationLine(GetColor(strs2[1]));
+                        VSEditor.TrackAxisRender.SetQuantificationLine(GetColor(keyValue[1]));
                         break;
                     case "TrackAxisHLine":
-                        VSEditor.TrackAxisRender.SetHLine(GetColor(strs2[1]));
+                        VSEditor.TrackAxisRender.SetHLine(GetColor(keyValue[1]));
                         break;
                     case "TrackAxisSideHLine":
-                        VSEditor.TrackAxisRender.SetSideHLine(GetColor(strs2[1]));
+                        VSEditor.TrackAxisRender.SetSideHLine(GetColor(keyValue[1]));
                         break;
                     case "TrackAxisSideVLine":
-                        VSEditor.TrackAxisRender.SetSideVLine(GetColor(strs2[1]));
+                        VSEditor.TrackAxisRender.SetSideVLine(GetColor(keyValue[1]));
                         break;
                     case "TrackAxisText":
-                        VSEditor.TrackAxisRender.SetText(GetColor(strs2[1]));
+                        VSEditor.TrackAxisRender.SetText(GetColor(keyValue[1]));
                         break;
                     case "TrackAxisTBBack":
-                        VSEditor.TrackAxisRender.SetTBBack(GetColor(strs2[1]));
+                        VSEditor.TrackAxisRender.SetTBBack(GetColor(keyValue[1]));
                         break;
                     case "TrackAxisTBText":
-                        VSEditor.TrackAxisRender.SetTBText(GetColor(strs2[1]));
+                        VSEditor.TrackAxisRender.SetTBText(GetColor(keyValue[1]));
                         break;
                     case "TrackAxisCursor":
-                        VSEditor.TrackAxisRender.SetCursor(GetColor(strs2[1]));
+                        VSEditor.TrackAxisRender.SetCursor(GetColor(keyValue[1]));
                         break;
                     case "TrackAxisCursorHead":
-                        VSEditor.TrackAxisRender.SetCursorHead(GetColor(strs2[1]));
+                        VSEditor.TrackAxisRender.SetCursorHead(GetColor(keyValue[1]));
                         break;
                     case "TrackAxisStartAndEnd":
-                        VSEditor.TrackAxisRender.SetStartAndEnd(GetColor(strs2[1]));
+                        VSEditor.TrackAxisRender.SetStartAndEnd(GetColor(keyValue[1]));
                         break;
                     case "FunctionLine":
-                        VSEditor.Function.SetLine(GetColor(strs2[1]));
+                        VSEditor.Function.SetLine(GetColor(keyValue[1]));
                         break;
                     case "FunctionBack":
-                        VSEditor.Function.SetBack(GetColor(strs2[1]));
+                        VSEditor.Function.SetBack(GetColor(keyValue[1]));
                         break;
                     case "FunctionText":
-                        VSEditor.Function.SetText(GetColor(strs2[1]));
+                        VSEditor.Function.SetText(GetColor(keyValue[1]));
                         break;
                     case "FunctionButton":
-                        VSEditor.Function.SetButton(GetColor(strs2[1]));
+                        VSEditor.Function.SetButton(GetColor(keyValue[1]));
                         break;
                     case "FunctionButtonHighLight":
-                        VSEditor.Function.SetButtonHighLight(GetColor(strs2[1]));
+                        VSEditor.Function.SetButtonHighLight(GetColor(keyValue[1]));
                         break;
                     case "FunctionButtonBack":
-                        VSEditor.Function.SetButtonBack(GetColor(strs2[1]));
+                        VSEditor.Function.SetButtonBack(GetColor(keyValue[1]));
                         break;
                     case "FunctionParameterButton":
-                        VSEditor.Function.SetParameterButton(GetColor(strs2[1]));
+                        VSEditor.Function.SetParameterButton(GetColor(keyValue[1]));
                         break;
                     case "FunctionParameterText":
-                        VSEditor.Function.SetParameterText(GetColor(strs2[1]));
+                        VSEditor.Function.SetParameterText(GetColor(keyValue[1]));
                         break;
                     case "FunctionSliderBack":
-                        VSEditor.Function.SetSliderBack(GetColor(strs2[1]));
+                        VSEditor.Function.SetSliderBack(GetColor(keyValue[1]));
                         break;
                     case "FunctionSliderFrame":
-                        VSEditor.Function.SetSliderFrame(GetColor(strs2[1]));
+                        VSEditor.Function.SetSliderFrame(GetColor(keyValue[1]));
                         break;
                     case "FunctionSliderHandle":
-                        VSEditor.Function.SetSliderHandle(GetColor(strs2[1]));
+                        VSEditor.Function.SetSliderHandle(GetColor(keyValue[1]));
                         break;
                     default:
                         break;

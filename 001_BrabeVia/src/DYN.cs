@@ -82,7 +82,7 @@ namespace BrabeVia
                 }
                 else
                 {
-                    float size2 = size / 2;
+                    float halfSize = size / 2;
                     int i0 = (int)VSEditor.PianoX2Pos(pianoX);
                     int i1 = i0 + 1;
                     float x0 = pianoX;
@@ -109,7 +109,7 @@ namespace BrabeVia
                             }
                             i1++;
                         }
-                        vh.AddUIVertexQuad(VSMath.GetQuad(x0 - pianoX, x0 + size - pianoX, max * r + size2, min * r - size2, Color));
+                        vh.AddUIVertexQuad(VSMath.GetQuad(x0 - pianoX, x0 + size - pianoX, max * r + halfSize, min * r - halfSize, Color));
                         x0 += size;
                     }
                     // The last partial column takes the rest of the samples up to the right edge,
@@ -129,7 +129,7 @@ namespace BrabeVia
                         }
                         i1++;
                     }
-                    vh.AddUIVertexQuad(VSMath.GetQuad(x0 - pianoX, pianoMaxX - pianoX, max * r + size2, min * r - size2, Color));
+                    vh.AddUIVertexQuad(VSMath.GetQuad(x0 - pianoX, pianoMaxX - pianoX, max * r + halfSize, min * r - halfSize, Color));
                 }
             }
         }

@@ -38,17 +38,16 @@ public class DragInputValue : MonoBehaviour, IPointerDownHandler, IDragHandler, 
 		// from it; otherwise it is reported as an absolute value. Parse failures are ignored, but
 		// submit still fires.
 		try {
-			var f = Convert.ToSingle(Text.text);
+			var shown = Convert.ToSingle(Text.text);
 			try {
-				var f1 = (WholeNumber ? Convert.ToInt32(InputField.text) : Convert.ToSingle(InputField.text)) - f;
-				onOffsetSet.Invoke(f1);
+				onOffsetSet.Invoke((WholeNumber ? Convert.ToInt32(InputField.text) : Convert.ToSingle(InputField.text)) - shown);
 			} catch {
 			}
 		} catch {
 			try {
-				var f2 = (WholeNumber ? Convert.ToInt32(InputField.text) : Convert.ToSingle(InputField.text));
-				onValueSet.Invoke(f2);
-				Text.text = f2.ToString();
+				var value = (WholeNumber ? Convert.ToInt32(InputField.text) : Convert.ToSingle(InputField.text));
+				onValueSet.Invoke(value);
+				Text.text = value.ToString();
 			} catch {
 			}
 		}

@@ -22,10 +22,10 @@ namespace BrabeVia {
             {
                 // A new edit discards the redo tail. For example, with 5 handles and CurrentHandle
                 // 3, handles 3 and 4 are removed before this one is added.
-                int temp = Handles.Count - CurrentHandle;
-                if (temp > 0)
+                int redoCount = Handles.Count - CurrentHandle;
+                if (redoCount > 0)
                 {
-                    Handles.RemoveRange(CurrentHandle, temp);
+                    Handles.RemoveRange(CurrentHandle, redoCount);
                 }
                 Handles.Add(this);
                 // Oldest edits are dropped once the stack exceeds MaxHandles. Because

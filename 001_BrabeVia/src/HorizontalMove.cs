@@ -21,9 +21,8 @@ namespace BrabeVia
             get { return WaveFileWindow.rect.width; }
             set
             {
-                float width = value;
-                WaveFileWindow.sizeDelta = new Vector2(width, 0);
-                WaveEidtWindow.sizeDelta = new Vector2(-width, 0);
+                WaveFileWindow.sizeDelta = new Vector2(value, 0);
+                WaveEidtWindow.sizeDelta = new Vector2(-value, 0);
             }
         }
 

@@ -44,30 +44,30 @@ namespace BrabeVia
                     vh.AddUIVertexQuad(VSMath.GetQuad(0, Width, 0, Height, new Color(0, 0, 0, 0.2f)));
                 }
                 else PIT_width = 1;
-                float PIT_height = VSEditor.PianoInterface.anchoredPosition.y;
+                float pianoY = VSEditor.PianoInterface.anchoredPosition.y;
                 // Zoomed in: one point per position, joined by line segments.
                 if (VSEditor.PianoScaleX >= 1)
                 {
                     int StartPos = (int)VSEditor.PianoX2Pos(Left);
                     int EndPos = (int)VSEditor.PianoX2Pos(Right);
-                    var temp = new System.Collections.Generic.List<Vector2>();
+                    var points = new System.Collections.Generic.List<Vector2>();
                     for (int i = StartPos; i < EndPos; i++)
                     {
                         // Pitch and PIT are in cents; times 0.01 gives semitones for Pitch2PianoY.
-                        temp.Add(new Vector2(VSEditor.Pos2PianoX(i) - Left, VSEditor.Pitch2PianoY(0.01f * (VSEditor.EditTrack.pitch[VSEditor.EditProject.Pos2Index(i)] + VSEditor.EditTrack.PIT[i])) + PIT_height));
+                        points.Add(new Vector2(VSEditor.Pos2PianoX(i) - Left, VSEditor.Pitch2PianoY(0.01f * (VSEditor.EditTrack.pitch[VSEditor.EditProject.Pos2Index(i)] + VSEditor.EditTrack.PIT[i])) + pianoY));
                     }
-                    for (int i = 0; i < temp.Count - 1; i++)
+                    for (int i = 0; i < points.Count - 1; i++)
                     {
-                        vh.AddUIVertexQuad(VSMath.GetQuad(temp[i], temp[i + 1], Color, PIT_width));
+                        vh.AddUIVertexQuad(VSMath.GetQuad(points[i], points[i + 1], Color, PIT_width));
                     }
                 }
                 else
                 {
                     // Zoomed out: each PIT_width-wide column is drawn as one bar covering the min
                     // and max pitch of the positions under it.
-                    float Height1 = PIT_width / 2;
-                    float height1 = PIT_height - Height1;
-                    float height2 = PIT_height + Height1;
+                    float halfWidth = PIT_width / 2;
+                    float bottomOffset = pianoY - halfWidth;
+                    float topOffset = pianoY + halfWidth;
                     int i = (int)VSEditor.PianoX2Pos(Left);
                     int j = i + 1;
                     float x = Left;
@@ -88,7 +88,7 @@ namespace BrabeVia
                             if (y < min) { min = y; }
                             if (y > max) { max = y; }
                         }
-                        vh.AddUIVertexQuad(VSMath.GetQuad(x - Left, x + PIT_width - Left, VSEditor.Pitch2PianoY(max) + height2, VSEditor.Pitch2PianoY(min) + height1, Color));
+                        vh.AddUIVertexQuad(VSMath.GetQuad(x - Left, x + PIT_width - Left, VSEditor.Pitch2PianoY(max) + topOffset, VSEditor.Pitch2PianoY(min) + bottomOffset, Color));
                         x += PIT_width;
                     }
                     // Adds the positions before Right that the loop did not reach into the last,
@@ -101,7 +101,7 @@ namespace BrabeVia
                         if (y < min) { min = y; }
                         if (y > max) { max = y; }
                     }
-                    vh.AddUIVertexQuad(VSMath.GetQuad(x - Left, Right - Left, VSEditor.Pitch2PianoY(max) + height2, VSEditor.Pitch2PianoY(min) + height1, Color));
+                    vh.AddUIVertexQuad(VSMath.GetQuad(x - Left, Right - Left, VSEditor.Pitch2PianoY(max) + topOffset, VSEditor.Pitch2PianoY(min) + bottomOffset, Color));
                 }
             }
         }

@@ -34,7 +34,7 @@ namespace BrabeVia
                 float X2 = X1 + width;
                 // Pixels per STR step, so a byte of 255 reaches the full height: with a height of
                 // 510, one step is 2 pixels.
-                float vector = height / 255;//单个方向
+                float unit = height / 255;//单个方向
                 float size;//用来显示STR的线宽
                 // Edit mode draws a thicker line over a translucent dark backdrop, so it reads as
                 // editable.
@@ -59,7 +59,7 @@ namespace BrabeVia
                     {
                         // Positions are converted back to piano X and shifted by X1, so the first
                         // visible point lands at local x 0.
-                        points.Add(new Vector2(VSEditor.Pos2PianoX(i) - X1, VSEditor.EditTrack.STR[i] * vector));
+                        points.Add(new Vector2(VSEditor.Pos2PianoX(i) - X1, VSEditor.EditTrack.STR[i] * unit));
                     }
                     // Fewer than two points draws no segment.
                     for (i = 0; i < points.Count - 1; i++)
@@ -70,46 +70,46 @@ namespace BrabeVia
                 else
                 {
                     float half = size / 2;
-                    int num1 = (int)VSEditor.PianoX2Pos(X1);
-                    // num2 starts one past num1 so the loop below can step back one and seed the
+                    int columnEnd = (int)VSEditor.PianoX2Pos(X1);
+                    // pos starts one past columnEnd so the loop below can step back one and seed the
                     // extremes from it.
-                    int num2 = num1 + 1;//下一像素
+                    int pos = columnEnd + 1;//下一像素
                     float point = X1;
-                    byte max = VSEditor.EditTrack.STR[num2];
-                    byte min = max;
+                    byte min = VSEditor.EditTrack.STR[pos];
+                    byte max = min;
                     while (point < X2 - size)
                     {
                         // Stepping back reuses the last position of the previous column as the
                         // first of this one, so neighbouring bars overlap by one sample and the
                         // curve stays joined.
-                        num2 = num2 - 1;
-                        num1 = (int)VSEditor.PianoX2Pos(point + size);
-                        max = VSEditor.EditTrack.STR[num2];//第一个像素单独拿出来
-                        min = max;
-                        num2 = num2 + 1;
-                        // Here max keeps the smallest value and min the largest; the quad below
-                        // runs between them, inset by half the line width.
-                        for (; num2 <= num1; num2++)
+                        pos = pos - 1;
+                        columnEnd = (int)VSEditor.PianoX2Pos(point + size);
+                        min = VSEditor.EditTrack.STR[pos];//第一个像素单独拿出来
+                        max = min;
+                        pos = pos + 1;
+                        // The quad below runs between the smallest and largest value, inset by half
+                        // the line width.
+                        for (; pos <= columnEnd; pos++)
                         {
-                            if (VSEditor.EditTrack.STR[num2] < max)
-                                max = VSEditor.EditTrack.STR[num2];
-                            if (VSEditor.EditTrack.STR[num2] > min)
-                                min = VSEditor.EditTrack.STR[num2];
+                            if (VSEditor.EditTrack.STR[pos] < min)
+                                min = VSEditor.EditTrack.STR[pos];
+                            if (VSEditor.EditTrack.STR[pos] > max)
+                                max = VSEditor.EditTrack.STR[pos];
                         }//求区间最值
-                        vh.AddUIVertexQuad(VSMath.GetQuad(point - X1, point + size - X1, min * vector + half, max * vector - half, Color));
+                        vh.AddUIVertexQuad(VSMath.GetQuad(point - X1, point + size - X1, max * unit + half, min * unit - half, Color));
                         point += size;
                     }
                     // The last partial column, narrower than size, picks up the positions left up
                     // to X2 and is drawn out to the right edge.
                     int end = (int)VSEditor.PianoX2Pos((int)X2);
-                    for (; num2 <= end; num2++)
+                    for (; pos <= end; pos++)
                     {
-                        if (VSEditor.EditTrack.STR[num2] < max)
-                            max = VSEditor.EditTrack.STR[num2];
-                        if (VSEditor.EditTrack.STR[num2] > min)
-                            min = VSEditor.EditTrack.STR[num2];
+                        if (VSEditor.EditTrack.STR[pos] < min)
+                            min = VSEditor.EditTrack.STR[pos];
+                        if (VSEditor.EditTrack.STR[pos] > max)
+                            max = VSEditor.EditTrack.STR[pos];
                     }//求区间最值
-                    vh.AddUIVertexQuad(VSMath.GetQuad(point - X1, X2 - X1, min * vector + half, max * vector - half, Color));
+                    vh.AddUIVertexQuad(VSMath.GetQuad(point - X1, X2 - X1, max * unit + half, min * unit - half, Color));
                 }
             }
         }

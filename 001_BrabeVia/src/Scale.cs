@@ -44,20 +44,20 @@ namespace BrabeVia
             }
             if (Back.activeSelf)
             {
-                float s = 0; int count = 0;
+                float sum = 0; int count = 0;
                 // Held digit keys are averaged and taken as the wanted factor: holding 2 and 4
                 // gives 3, and log base 1.125 of 3 is about 9.33.
                 for (int i = (int)KeyCode.Alpha0; i <= (int)KeyCode.Alpha9; i++)
                 {
                     if (Input.GetKey((KeyCode)i))
                     {
-                        s += i - (int)KeyCode.Alpha0;
+                        sum += i - (int)KeyCode.Alpha0;
                         count++;
                     }
                 }
                 if (count != 0)
                 {
-                    ChangeScale(Mathf.Log(s / count, sensitivity));
+                    ChangeScale(Mathf.Log(sum / count, sensitivity));
                 }
             }
         }

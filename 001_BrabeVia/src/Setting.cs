@@ -18,20 +18,20 @@ namespace BrabeVia
         /// </summary>
         public static void SetSetting()
         {
-            string[] strs = File.ReadAllLines(VSEditor.SettingPath);
-            string[] strs2;
-            foreach (string s in strs)
+            string[] lines = File.ReadAllLines(VSEditor.SettingPath);
+            string[] keyValue;
+            foreach (string s in lines)
             {
                 // Only the text between the first and second '=' is used as the value; a known key
                 // with no '=' throws here.
-                strs2 = s.Split('=');
-                switch (strs2[0])
+                keyValue = s.Split('=');
+                switch (keyValue[0])
                 {
                     case "Version":
-                        Version = strs2[1];
+                        Version = keyValue[1];
                         break;
                     case "ColorSetting":
-                        int index = VSEditor.ColorSettings.IndexOf(strs2[1]);
+                        int index = VSEditor.ColorSettings.IndexOf(keyValue[1]);
                         // A theme not in the list falls back to "Default".
                         if (index == -1) //If the file's gone.
                             VSEditor.ColorChoose.value = VSEditor.ColorSettings.IndexOf("Default");
@@ -44,7 +44,7 @@ namespace BrabeVia
                         {
                             // Parsed with the current culture, the same culture that wrote it in
                             // SaveSetting; a bad value becomes scale 0, factor 1.
-                            scale = Convert.ToSingle(strs2[1]);
+                            scale = Convert.ToSingle(keyValue[1]);
                         }
                         catch
                         {
@@ -53,7 +53,7 @@ namespace BrabeVia
                         VSEditor.Scale.Slider.value = scale;
                         break;
                     case "ScaleByUser":
-                        VSEditor.ScaleByUser = Convert.ToBoolean(strs2[1]);
+                        VSEditor.ScaleByUser = Convert.ToBoolean(keyValue[1]);
                         break;
                     case "Scroll.None":
                         // Removed first so Add does not throw on a repeated key; a value that does
@@ -61,7 +61,7 @@ namespace BrabeVia
                         VSEditor.ScrollMatch.Remove("None");
                         try
                         {
-                            VSEditor.ScrollMatch.Add("None", (VSEditor.ScrollType)Enum.Parse(typeof(VSEditor.ScrollType), strs2[1]));
+                            VSEditor.ScrollMatch.Add("None", (VSEditor.ScrollType)Enum.Parse(typeof(VSEditor.ScrollType), keyValue[1]));
                         }
                         catch
                         {
@@ -72,7 +72,7 @@ namespace BrabeVia
                         VSEditor.ScrollMatch.Remove("Ctrl");
                         try
                         {
-                            VSEditor.ScrollMatch.Add("Ctrl", (VSEditor.ScrollType)Enum.Parse(typeof(VSEditor.ScrollType), strs2[1]));
+                            VSEditor.ScrollMatch.Add("Ctrl", (VSEditor.ScrollType)Enum.Parse(typeof(VSEditor.ScrollType), keyValue[1]));
                         }
                         catch
                         {
@@ -83,7 +83,7 @@ namespace BrabeVia
                         VSEditor.ScrollMatch.Remove("Shift");
                         try
                         {
-                            VSEditor.ScrollMatch.Add("Shift", (VSEditor.ScrollType)Enum.Parse(typeof(VSEditor.ScrollType), strs2[1]));
+                            VSEditor.ScrollMatch.Add("Shift", (VSEditor.ScrollType)Enum.Parse(typeof(VSEditor.ScrollType), keyValue[1]));
                         }
                         catch
                         {
@@ -94,7 +94,7 @@ namespace BrabeVia
                         VSEditor.ScrollMatch.Remove("Alt");
                         try
                         {
-                            VSEditor.ScrollMatch.Add("Alt", (VSEditor.ScrollType)Enum.Parse(typeof(VSEditor.ScrollType), strs2[1]));
+                            VSEditor.ScrollMatch.Add("Alt", (VSEditor.ScrollType)Enum.Parse(typeof(VSEditor.ScrollType), keyValue[1]));
                         }
                         catch
                         {
@@ -106,7 +106,7 @@ namespace BrabeVia
                         // choice is kept.
                         for (int i = 0; i < VSEditor.InputDevices.options.Count; i++)
                         {
-                            if (VSEditor.InputDevices.options[i].text == strs2[1])
+                            if (VSEditor.InputDevices.options[i].text == keyValue[1])
                             {
                                 VSEditor.InputDevices.value = i;
                                 break;
@@ -114,7 +114,7 @@ namespace BrabeVia
                         }
                         break;
                     case "SingerPath":
-                        VSEditor.UserSingerPaths.Add(strs2[1]);
+                        VSEditor.UserSingerPaths.Add(keyValue[1]);
                         break;
                     default:
                         break;
@@ -124,9 +124,9 @@ namespace BrabeVia
             // of 1.5, about 3.44 on the slider. An unknown DPI (0) leaves the scale as it is.
             if (!VSEditor.ScaleByUser)
             {
-                float initscale = Screen.dpi;
-                if (initscale != 96 && initscale > 0)
-                    VSEditor.Scale.Slider.value = Mathf.Log(initscale / 96, Scale.sensitivity);
+                float dpi = Screen.dpi;
+                if (dpi != 96 && dpi > 0)
+                    VSEditor.Scale.Slider.value = Mathf.Log(dpi / 96, Scale.sensitivity);
             }
         }
         /// <summary>
