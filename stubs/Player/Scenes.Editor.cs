@@ -59,14 +59,14 @@ namespace Player
             }
 
             /// <summary>
-            /// The singer folder shipped with the program: 001_BrabeVia/Data/Singers/Default,
+            /// The singer folder shipped with the program: BrabeVia/Data/Singers/Default,
             /// found upward from where the host runs.
             /// </summary>
             private static string DefaultSinger()
             {
                 for (DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
                 {
-                    string path = Path.Combine(dir.FullName, "001_BrabeVia", "Data", "Singers", "Default");
+                    string path = Path.Combine(dir.FullName, "BrabeVia", "Data", "Singers", "Default");
                     if (Directory.Exists(path))
                     {
                         return path;
