@@ -994,17 +994,17 @@ namespace BrabeVia
             }
             return vertices;
         }
-        public override float[] GetFloatData(int index, int num)
+        public override float[] GetFloatData(int index, int count)
         {
-            float[] data = new float[2 * num];
+            float[] data = new float[2 * count];
             // Gain is in dB. For example, -6 dB gives about 0.5.
             float linearGain = Mathf.Pow(10, Gain / 20f);  //由分贝到线性倍率
             // Pan runs from -1 to 1. At the centre, both channels are multiplied by 1, so hard pan
             // doubles one side rather than keeping power constant.
             float L = (1 - Pan) * linearGain;
             float R = (1 + Pan) * linearGain;
-            float[] voiceds = new float[2 * num];
-            float[] voicelesses = new float[2 * num];
+            float[] voiceds = new float[2 * count];
+            float[] voicelesses = new float[2 * count];
             for (int i = 0; i < Notes.Count; i++)
             {
                 Note note = Notes[i];
@@ -1016,7 +1016,7 @@ namespace BrabeVia
                     {
                         continue;
                     }
-                    if (note.Index > index + num)      //音符的开始位置比当前位置的结束位置要大（这样的音符后面就没有可渲染的部分）
+                    if (note.Index > index + count)      //音符的开始位置比当前位置的结束位置要大（这样的音符后面就没有可渲染的部分）
                     {
                         break;
                     }
@@ -1028,14 +1028,14 @@ namespace BrabeVia
                             if (syllable.symbolIndex != null && syllable.nextSymbolIndex != null)
                             {
                                 //以下计算普通发声
-                                for (int l = Math.Max(index, syllable.Start); l < Math.Min(index + num, syllable.Start + syllable.Voiced.Count); l++)
+                                for (int l = Math.Max(index, syllable.Start); l < Math.Min(index + count, syllable.Start + syllable.Voiced.Count); l++)
                                 {
                                     float d = syllable.Voiced[l - syllable.Start];
                                     voiceds[2 * (l - index)] += d;
                                     voiceds[2 * (l - index) + 1] += d;
                                 }
                                 //以下计算辅音
-                                for (int l = Math.Max(index, syllable.VoicelessStart); l < Math.Min(index + num, syllable.VoicelessStart + syllable.Voiceless.Count); l++)
+                                for (int l = Math.Max(index, syllable.VoicelessStart); l < Math.Min(index + count, syllable.VoicelessStart + syllable.Voiceless.Count); l++)
                                 {
                                     float d = syllable.Voiceless[l - syllable.VoicelessStart];
                                     voicelesses[2 * (l - index)] += d;
@@ -1046,10 +1046,10 @@ namespace BrabeVia
                     }
                 }
             }
-            float[] dynArray = new float[num];
-            float[] vocArray = new float[num];
-            float[] breArray = new float[num];
-            for (int i = 0; i < num; i++)
+            float[] dynArray = new float[count];
+            float[] vocArray = new float[count];
+            float[] breArray = new float[count];
+            for (int i = 0; i < count; i++)
             {
                 // Curves are read per position and lerped to the sample. DYN[l + 1] relies on the
                 // extra entry at the end of each list.
@@ -1064,7 +1064,7 @@ namespace BrabeVia
                     * VSMath.LineLerp(VSMath.AIR(GWL[l], index + i), VSMath.AIR(GWL[l + 1], index + i), r1);
             }
 
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 voiceds[2 * i] *= vocArray[i];
                 voiceds[2 * i + 1] *= vocArray[i];

@@ -139,16 +139,16 @@ namespace BrabeVia //名称空间：BrabeVia
             float lowNote = bottom / VSEditor.PianoKeyHeight;
             float highNote = top / VSEditor.PianoKeyHeight;
 
-            UIVertex[] uIVertices = new UIVertex[4];
-            uIVertices[0].position = new Vector3(left, bottom);
-            uIVertices[1].position = new Vector3(right, bottom);
-            uIVertices[2].position = new Vector3(right, top);
-            uIVertices[3].position = new Vector3(left, top);
+            UIVertex[] quad = new UIVertex[4];
+            quad[0].position = new Vector3(left, bottom);
+            quad[1].position = new Vector3(right, bottom);
+            quad[2].position = new Vector3(right, top);
+            quad[3].position = new Vector3(left, top);
             for (int i = 0; i < 4; i++)
             {
-                uIVertices[i].color = WriteKey;
+                quad[i].color = WriteKey;
             }
-            v.AddUIVertexQuad(uIVertices);
+            v.AddUIVertexQuad(quad);
             int iLow = (int)lowNote;
             int iHigh = Mathf.CeilToInt(highNote);
             // Pitch classes 1, 3, 6, 8 and 10 within each octave of 12 get a black stripe; every
@@ -170,18 +170,18 @@ namespace BrabeVia //名称空间：BrabeVia
                     default:
                         continue;
                 }
-                uIVertices = new UIVertex[4];
+                quad = new UIVertex[4];
                 float keyBottom = a * VSEditor.PianoKeyHeight;
                 float keyTop = keyBottom + VSEditor.PianoKeyHeight;
-                uIVertices[0].position = new Vector3(left, keyBottom);
-                uIVertices[1].position = new Vector3(right, keyBottom);
-                uIVertices[2].position = new Vector3(right, keyTop);
-                uIVertices[3].position = new Vector3(left, keyTop);
+                quad[0].position = new Vector3(left, keyBottom);
+                quad[1].position = new Vector3(right, keyBottom);
+                quad[2].position = new Vector3(right, keyTop);
+                quad[3].position = new Vector3(left, keyTop);
                 for (int i = 0; i < 4; i++)
                 {
-                    uIVertices[i].color = BlackKey;
+                    quad[i].color = BlackKey;
                 }
-                v.AddUIVertexQuad(uIVertices);
+                v.AddUIVertexQuad(quad);
             }
             // The bound is inclusive (<=) because both the bottom and the top boundary of the last
             // visible key need a line. Every multiple of 12 is drawn as an octave (group) line;
@@ -189,28 +189,28 @@ namespace BrabeVia //名称空间：BrabeVia
             for (int a = iLow; a <= iHigh; a++)
             {
                 int b = a % 12;
-                uIVertices = new UIVertex[4];
+                quad = new UIVertex[4];
                 float lineBottom = a * VSEditor.PianoKeyHeight-roughLineOffset;
                 float lineTop = lineBottom+roughLineWidth;
-                uIVertices[0].position = new Vector3(left, lineBottom);
-                uIVertices[1].position = new Vector3(right, lineBottom);
-                uIVertices[2].position = new Vector3(right, lineTop);
-                uIVertices[3].position = new Vector3(left, lineTop);
+                quad[0].position = new Vector3(left, lineBottom);
+                quad[1].position = new Vector3(right, lineBottom);
+                quad[2].position = new Vector3(right, lineTop);
+                quad[3].position = new Vector3(left, lineTop);
                 if (b == 0)
                 {
                     for (int i = 0; i < 4; i++)
                     {
-                        uIVertices[i].color = GroupLine;
+                        quad[i].color = GroupLine;
                     }
-                    v.AddUIVertexQuad(uIVertices);
+                    v.AddUIVertexQuad(quad);
                 }
                 else
                 {
                     for (int i = 0; i < 4; i++)
                     {
-                        uIVertices[i].color = KeyLine;
+                        quad[i].color = KeyLine;
                     }
-                    v.AddUIVertexQuad(uIVertices);
+                    v.AddUIVertexQuad(quad);
                 }
             }
             double leftPos = VSEditor.PianoX2Pos(left);
@@ -218,94 +218,94 @@ namespace BrabeVia //名称空间：BrabeVia
             // Scans Beats backwards. The first scan finds the last beat segment that starts before
             // the right edge; the second finds the segment containing the left edge. The scans
             // stop at index 0, so Beats must hold at least one entry.
-            int a2 = VSEditor.EditProject.Beats.Count - 1;
-            while (a2 > 0)//获取最后一个小节
+            int beatIndex = VSEditor.EditProject.Beats.Count - 1;
+            while (beatIndex > 0)//获取最后一个小节
             {
-                if (rightPos > VSEditor.EditProject.Beats[a2].Pos)
+                if (rightPos > VSEditor.EditProject.Beats[beatIndex].Pos)
                 {
                     break;
                 }
-                a2--;
+                beatIndex--;
             }
-            int count = a2;
-            while (a2 > 0)//获取当前小节
+            int count = beatIndex;
+            while (beatIndex > 0)//获取当前小节
             {
-                if (leftPos > VSEditor.EditProject.Beats[a2].Pos)
+                if (leftPos > VSEditor.EditProject.Beats[beatIndex].Pos)
                 {
                     break;
                 }
-                a2--;
+                beatIndex--;
             }
             // Ticks are counted at the finer of the quantisation level and the segment's note
             // division. 1920 position units make one whole note, so a tick is 1920 / level units
             // long.
             int quantLevel = VSEditor.PianoQuantificationLevel;
-            int level = Math.Max(quantLevel, VSEditor.EditProject.Beats[a2].barDivide);
+            int level = Math.Max(quantLevel, VSEditor.EditProject.Beats[beatIndex].barDivide);
             // Starts at the first tick at or after the left edge, measured from the start of the
             // current segment.
-            int z = (int)Math.Ceiling((leftPos - VSEditor.EditProject.Beats[a2].Pos) * level / 1920D);
-            for (; a2 < count; a2++)
+            int z = (int)Math.Ceiling((leftPos - VSEditor.EditProject.Beats[beatIndex].Pos) * level / 1920D);
+            for (; beatIndex < count; beatIndex++)
             {
                 // The number of ticks in this segment up to the next segment's start. With level
                 // 16, 4 beats per bar, a divide of 4 and 2 bars, that is 16 * 4 * 2 / 4 = 32
                 // ticks.
-                int end = level * VSEditor.EditProject.Beats[a2].beatPerBar * (VSEditor.EditProject.Beats[a2 + 1].barIndex - VSEditor.EditProject.Beats[a2].barIndex) / VSEditor.EditProject.Beats[a2].barDivide;
+                int end = level * VSEditor.EditProject.Beats[beatIndex].beatPerBar * (VSEditor.EditProject.Beats[beatIndex + 1].barIndex - VSEditor.EditProject.Beats[beatIndex].barIndex) / VSEditor.EditProject.Beats[beatIndex].barDivide;
                 while (z < end)
                 {
                     // beatSteps is the ticks per beat and barSteps is the ticks per bar. A tick that falls
                     // on a bar boundary takes the bar colour before the beat test, and a beat tick
                     // takes the beat colour before the grid test, so each position gets exactly
                     // one line.
-                    int beatSteps = level / VSEditor.EditProject.Beats[a2].barDivide; //音符
-                    int barSteps = beatSteps * VSEditor.EditProject.Beats[a2].beatPerBar; //拍
+                    int beatSteps = level / VSEditor.EditProject.Beats[beatIndex].barDivide; //音符
+                    int barSteps = beatSteps * VSEditor.EditProject.Beats[beatIndex].beatPerBar; //拍
                     int quantSteps = level / quantLevel; //量化
                     if (z % barSteps == 0)
                     {
-                        uIVertices = new UIVertex[4];
-                        float x = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a2].Pos + z * 1920 / level);
-                        uIVertices[0].position = new Vector3(x - lineOffset, bottom);
-                        uIVertices[1].position = new Vector3(x + lineOffset, bottom);
-                        uIVertices[2].position = new Vector3(x + lineOffset, top);
-                        uIVertices[3].position = new Vector3(x - lineOffset, top);
+                        quad = new UIVertex[4];
+                        float x = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[beatIndex].Pos + z * 1920 / level);
+                        quad[0].position = new Vector3(x - lineOffset, bottom);
+                        quad[1].position = new Vector3(x + lineOffset, bottom);
+                        quad[2].position = new Vector3(x + lineOffset, top);
+                        quad[3].position = new Vector3(x - lineOffset, top);
                         for (int i = 0; i < 4; i++)
                         {
-                            uIVertices[i].color = BarLine;
+                            quad[i].color = BarLine;
                         }
-                        v.AddUIVertexQuad(uIVertices);
+                        v.AddUIVertexQuad(quad);
                     }
                     else if (z % beatSteps == 0)
                     {
-                        uIVertices = new UIVertex[4];
-                        float x = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a2].Pos + z * 1920 / level);
-                        uIVertices[0].position = new Vector3(x - lineOffset, bottom);
-                        uIVertices[1].position = new Vector3(x + lineOffset, bottom);
-                        uIVertices[2].position = new Vector3(x + lineOffset, top);
-                        uIVertices[3].position = new Vector3(x - lineOffset, top);
+                        quad = new UIVertex[4];
+                        float x = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[beatIndex].Pos + z * 1920 / level);
+                        quad[0].position = new Vector3(x - lineOffset, bottom);
+                        quad[1].position = new Vector3(x + lineOffset, bottom);
+                        quad[2].position = new Vector3(x + lineOffset, top);
+                        quad[3].position = new Vector3(x - lineOffset, top);
                         for (int i = 0; i < 4; i++)
                         {
-                            uIVertices[i].color = BeatLine;
+                            quad[i].color = BeatLine;
                         }
-                        v.AddUIVertexQuad(uIVertices);
+                        v.AddUIVertexQuad(quad);
                     }
                     else if (z % quantSteps == 0)
                     {
-                        uIVertices = new UIVertex[4];
-                        float x = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a2].Pos + z * 1920 / level);
-                        uIVertices[0].position = new Vector3(x - lineOffset, bottom);
-                        uIVertices[1].position = new Vector3(x + lineOffset, bottom);
-                        uIVertices[2].position = new Vector3(x + lineOffset, top);
-                        uIVertices[3].position = new Vector3(x - lineOffset, top);
+                        quad = new UIVertex[4];
+                        float x = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[beatIndex].Pos + z * 1920 / level);
+                        quad[0].position = new Vector3(x - lineOffset, bottom);
+                        quad[1].position = new Vector3(x + lineOffset, bottom);
+                        quad[2].position = new Vector3(x + lineOffset, top);
+                        quad[3].position = new Vector3(x - lineOffset, top);
                         for (int i = 0; i < 4; i++)
                         {
-                            uIVertices[i].color = QuantificationLine;
+                            quad[i].color = QuantificationLine;
                         }
-                        v.AddUIVertexQuad(uIVertices);
+                        v.AddUIVertexQuad(quad);
                     }
                     z++;
                 }
                 // Each following segment restarts its tick count from its own start, using its own
                 // division.
-                level = Math.Max(quantLevel, VSEditor.EditProject.Beats[a2 + 1].barDivide);
+                level = Math.Max(quantLevel, VSEditor.EditProject.Beats[beatIndex + 1].barDivide);
                 z = 0;
             }
             // After the last beat change, ticks continue until they pass the right edge. PianoX
@@ -314,50 +314,50 @@ namespace BrabeVia //名称空间：BrabeVia
             float PianoX = 0;
             while (PianoX < right)
             {
-                int beatSteps = level / VSEditor.EditProject.Beats[a2].barDivide; //音符
-                int barSteps = beatSteps * VSEditor.EditProject.Beats[a2].beatPerBar; //拍
+                int beatSteps = level / VSEditor.EditProject.Beats[beatIndex].barDivide; //音符
+                int barSteps = beatSteps * VSEditor.EditProject.Beats[beatIndex].beatPerBar; //拍
                 int quantSteps = level / quantLevel; //量化
                 if (z % barSteps == 0)
                 {
-                    uIVertices = new UIVertex[4];
-                    PianoX = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a2].Pos + z * 1920 / level);
-                    uIVertices[0].position = new Vector3(PianoX - lineOffset, bottom);
-                    uIVertices[1].position = new Vector3(PianoX + lineOffset, bottom);
-                    uIVertices[2].position = new Vector3(PianoX + lineOffset, top);
-                    uIVertices[3].position = new Vector3(PianoX - lineOffset, top);
+                    quad = new UIVertex[4];
+                    PianoX = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[beatIndex].Pos + z * 1920 / level);
+                    quad[0].position = new Vector3(PianoX - lineOffset, bottom);
+                    quad[1].position = new Vector3(PianoX + lineOffset, bottom);
+                    quad[2].position = new Vector3(PianoX + lineOffset, top);
+                    quad[3].position = new Vector3(PianoX - lineOffset, top);
                     for (int i = 0; i < 4; i++)
                     {
-                        uIVertices[i].color = BarLine;
+                        quad[i].color = BarLine;
                     }
-                    v.AddUIVertexQuad(uIVertices);
+                    v.AddUIVertexQuad(quad);
                 }
                 else if (z % beatSteps == 0)
                 {
-                    uIVertices = new UIVertex[4];
-                    PianoX = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a2].Pos + z * 1920 / level);
-                    uIVertices[0].position = new Vector3(PianoX - lineOffset, bottom);
-                    uIVertices[1].position = new Vector3(PianoX + lineOffset, bottom);
-                    uIVertices[2].position = new Vector3(PianoX + lineOffset, top);
-                    uIVertices[3].position = new Vector3(PianoX - lineOffset, top);
+                    quad = new UIVertex[4];
+                    PianoX = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[beatIndex].Pos + z * 1920 / level);
+                    quad[0].position = new Vector3(PianoX - lineOffset, bottom);
+                    quad[1].position = new Vector3(PianoX + lineOffset, bottom);
+                    quad[2].position = new Vector3(PianoX + lineOffset, top);
+                    quad[3].position = new Vector3(PianoX - lineOffset, top);
                     for (int i = 0; i < 4; i++)
                     {
-                        uIVertices[i].color = BeatLine;
+                        quad[i].color = BeatLine;
                     }
-                    v.AddUIVertexQuad(uIVertices);
+                    v.AddUIVertexQuad(quad);
                 }
                 else if (z % quantSteps == 0)
                 {
-                    uIVertices = new UIVertex[4];
-                    PianoX = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[a2].Pos + z * 1920 / level);
-                    uIVertices[0].position = new Vector3(PianoX - lineOffset, bottom);
-                    uIVertices[1].position = new Vector3(PianoX + lineOffset, bottom);
-                    uIVertices[2].position = new Vector3(PianoX + lineOffset, top);
-                    uIVertices[3].position = new Vector3(PianoX - lineOffset, top);
+                    quad = new UIVertex[4];
+                    PianoX = VSEditor.Pos2PianoX(VSEditor.EditProject.Beats[beatIndex].Pos + z * 1920 / level);
+                    quad[0].position = new Vector3(PianoX - lineOffset, bottom);
+                    quad[1].position = new Vector3(PianoX + lineOffset, bottom);
+                    quad[2].position = new Vector3(PianoX + lineOffset, top);
+                    quad[3].position = new Vector3(PianoX - lineOffset, top);
                     for (int i = 0; i < 4; i++)
                     {
-                        uIVertices[i].color = QuantificationLine;
+                        quad[i].color = QuantificationLine;
                     }
-                    v.AddUIVertexQuad(uIVertices);
+                    v.AddUIVertexQuad(quad);
                 }
                 z++;
             }

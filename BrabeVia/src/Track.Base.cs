@@ -89,9 +89,9 @@ namespace BrabeVia
         /// </summary>
         public abstract List<UIVertex[]> GetVertices(float left, float right);
         /// <summary>
-        /// Interleaved stereo data (L, R, L, R...) of num samples from sample index, length 2 * num
+        /// Interleaved stereo data (L, R, L, R...) of count samples from sample index, length 2 * count
         /// </summary>
-        public abstract float[] GetFloatData(int index, int num);
+        public abstract float[] GetFloatData(int index, int count);
         /// <summary>
         /// Exports the track as wav; info, index, total, progress report progress
         /// </summary>

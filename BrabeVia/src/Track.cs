@@ -278,19 +278,19 @@ namespace BrabeVia
             return vertices;
         }
         /// <summary>
-        /// Mixes every clip overlapping samples [index, index + num) into an interleaved stereo
-        /// buffer (left, right, left, …) of 2 * num floats. Pan runs from -1 to 1: at 0 both sides
+        /// Mixes every clip overlapping samples [index, index + count) into an interleaved stereo
+        /// buffer (left, right, left, …) of 2 * count floats. Pan runs from -1 to 1: at 0 both sides
         /// get the full gain, and at 1 the left side is silent while the right is doubled.
         /// </summary>
-        public override float[] GetFloatData(int index, int num)
+        public override float[] GetFloatData(int index, int count)
         {
             // new float[] starts at zero, so clips can simply be added; overlapping clips sum and
             // are not clipped here.
-            float[] result = new float[2 * num];
+            float[] result = new float[2 * count];
             float vol = Mathf.Pow(10, Gain / 20);
             float leftVol = (1f - Pan) * vol;
             float rightVol = (1f + Pan) * vol;
-            int endIndex = index + num;
+            int endIndex = index + count;
             for (int i = 0; i < Sequences.Count; i++)
             {
                 if (Sequences[i].EI > index && Sequences[i].Index < endIndex)
@@ -594,13 +594,13 @@ namespace BrabeVia
             }
             return vertices;
         }
-        public override float[] GetFloatData(int index, int num)
+        public override float[] GetFloatData(int index, int count)
         {
-            float[] result = new float[2 * num];
+            float[] result = new float[2 * count];
             float vol = Mathf.Pow(10, Gain / 20);
             float leftVol = (1f - Pan) * vol;
             float rightVol = (1f + Pan) * vol;
-            int endIndex = index + num;
+            int endIndex = index + count;
             for (int i = 0; i < Sequences.Count; i++)
             {
                 if (Sequences[i].EI > index && Sequences[i].Index < endIndex)

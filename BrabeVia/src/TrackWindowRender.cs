@@ -119,43 +119,43 @@ namespace BrabeVia
          // 获取界面内有效节奏数据。
 
          // 获取最后一个在界面内的标记。
-         int maxIndex = VSEditor.EditProject.Beats.Count - 1;
+         int beatIndex = VSEditor.EditProject.Beats.Count - 1;
          // Walks back from the last beat marker to the last one that starts before the right edge;
          // it stops at index 0, so the first marker is used even when every marker lies to the
          // right.
-         for (; maxIndex > 0; maxIndex--)
-            if (posMax > VSEditor.EditProject.Beats[maxIndex].Pos) break;
+         for (; beatIndex > 0; beatIndex--)
+            if (posMax > VSEditor.EditProject.Beats[beatIndex].Pos) break;
 
          // 记录最后一个在界面内的标记。
-         int lastIndex = maxIndex;
+         int lastIndex = beatIndex;
 
          // 获取第一个在界面内的拍数据。
-         for (; maxIndex > 0; maxIndex--)
-            if (posMin > VSEditor.EditProject.Beats[maxIndex].Pos) break;
+         for (; beatIndex > 0; beatIndex--)
+            if (posMin > VSEditor.EditProject.Beats[beatIndex].Pos) break;
 
          // 获取当前拍的单拍细分数。
-         int beatDivide = VSEditor.EditProject.Beats[maxIndex].barDivide;
+         int beatDivide = VSEditor.EditProject.Beats[beatIndex].barDivide;
 
          // 获取拍标记距离当前拍线的偏移。
-         int offset = (int)Math.Ceiling((posMin - VSEditor.EditProject.Beats[maxIndex].Pos) / 1920d * beatDivide);
+         int offset = (int)Math.Ceiling((posMin - VSEditor.EditProject.Beats[beatIndex].Pos) / 1920d * beatDivide);
 
          // 遍历拍数据绘制界面内拍线。
-         for (; maxIndex < lastIndex; maxIndex++)
+         for (; beatIndex < lastIndex; beatIndex++)
          {
             // Draws every beat line between this beat marker and the next; the count is beats per
             // bar times the number of bars the marker spans, and offset keeps counting from the
             // first visible line.
-            for (int i = VSEditor.EditProject.Beats[maxIndex].beatPerBar * (VSEditor.EditProject.Beats[maxIndex + 1].barIndex - VSEditor.EditProject.Beats[maxIndex].barIndex); offset < i; offset++)
+            for (int i = VSEditor.EditProject.Beats[beatIndex].beatPerBar * (VSEditor.EditProject.Beats[beatIndex + 1].barIndex - VSEditor.EditProject.Beats[beatIndex].barIndex); offset < i; offset++)
             {
                // A beat line whose offset is a whole multiple of beatPerBar starts a bar, so it
                // gets the bar colour; every other one gets the beat colour.
-               if (offset % VSEditor.EditProject.Beats[maxIndex].beatPerBar == 0)
+               if (offset % VSEditor.EditProject.Beats[beatIndex].beatPerBar == 0)
                {
                   UIVertex[] uiVertexs = new UIVertex[4];
                   // 1920 position units make one beat span, split into beatDivide steps; for
                   // example, with beatDivide 4 each step is 480 units and offset 5 lands 2400
                   // units after the marker.
-                  float trackX = VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[maxIndex].Pos + offset * 1920 / beatDivide);
+                  float trackX = VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[beatIndex].Pos + offset * 1920 / beatDivide);
                   uiVertexs[0].position = new Vector3(trackX - width, -Self.anchoredPosition.y);
                   uiVertexs[1].position = new Vector3(trackX + width, -Self.anchoredPosition.y);
                   uiVertexs[2].position = new Vector3(trackX + width, up);
@@ -171,7 +171,7 @@ namespace BrabeVia
                else
                {
                   UIVertex[] uiVertexs = new UIVertex[4];
-                  float trackX = VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[maxIndex].Pos + offset * 1920 / beatDivide);
+                  float trackX = VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[beatIndex].Pos + offset * 1920 / beatDivide);
                   uiVertexs[0].position = new Vector3(trackX - width, -Self.anchoredPosition.y);
                   uiVertexs[1].position = new Vector3(trackX + width, -Self.anchoredPosition.y);
                   uiVertexs[2].position = new Vector3(trackX + width, up);
@@ -187,7 +187,7 @@ namespace BrabeVia
             }
 
             // 先记录好移动长度
-            beatDivide = VSEditor.EditProject.Beats[maxIndex + 1].barDivide;
+            beatDivide = VSEditor.EditProject.Beats[beatIndex + 1].barDivide;
             // Lines after the next marker are counted from that marker's own position, so the
             // count restarts at zero.
             offset = 0;
@@ -196,11 +196,11 @@ namespace BrabeVia
          // 绘制最后一个拍数据之后的拍线。
          for (float i = 0; i < right; )
          {
-            int beat = offset % VSEditor.EditProject.Beats[maxIndex].beatPerBar;
+            int beat = offset % VSEditor.EditProject.Beats[beatIndex].beatPerBar;
             if (beat == 0)
             {
                UIVertex[] uiVertexs = new UIVertex[4];
-               i = VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[maxIndex].Pos + offset * 1920 / beatDivide);
+               i = VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[beatIndex].Pos + offset * 1920 / beatDivide);
                uiVertexs[0].position = new Vector3(i - width, -Self.anchoredPosition.y);
                uiVertexs[1].position = new Vector3(i + width, -Self.anchoredPosition.y);
                uiVertexs[2].position = new Vector3(i + width, up);
@@ -216,7 +216,7 @@ namespace BrabeVia
             else
             {
                UIVertex[] uiVertexs = new UIVertex[4];
-               i = VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[maxIndex].Pos + offset * 1920 / beatDivide);
+               i = VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[beatIndex].Pos + offset * 1920 / beatDivide);
                uiVertexs[0].position = new Vector3(i - width, -Self.anchoredPosition.y);
                uiVertexs[1].position = new Vector3(i + width, -Self.anchoredPosition.y);
                uiVertexs[2].position = new Vector3(i + width, up);
@@ -286,44 +286,44 @@ namespace BrabeVia
          double posMax = VSEditor.TrackX2Pos(right);
 
          // 获取最后一个在界面内的标记。
-         int maxIndex = VSEditor.EditProject.Beats.Count - 1;
-         for (; maxIndex > 0; maxIndex--)
-            if (posMax > VSEditor.EditProject.Beats[maxIndex].Pos) break;
+         int beatIndex = VSEditor.EditProject.Beats.Count - 1;
+         for (; beatIndex > 0; beatIndex--)
+            if (posMax > VSEditor.EditProject.Beats[beatIndex].Pos) break;
 
          // 记录最后一个在界面内的标记。
-         int lastIndex = maxIndex;
+         int lastIndex = beatIndex;
 
          // 获取第一个在界面内的拍数据。
-         for (; maxIndex > 0; maxIndex--)
-            if (posMin > VSEditor.EditProject.Beats[maxIndex].Pos) break;
+         for (; beatIndex > 0; beatIndex--)
+            if (posMin > VSEditor.EditProject.Beats[beatIndex].Pos) break;
 
          // 获取当前拍的单拍细分数。
-         float divide = (float)VSEditor.EditProject.Beats[maxIndex].barDivide / VSEditor.EditProject.Beats[maxIndex].beatPerBar;
+         float divide = (float)VSEditor.EditProject.Beats[beatIndex].barDivide / VSEditor.EditProject.Beats[beatIndex].beatPerBar;
 
          // 获取拍标记距离当前拍线的偏移。
-         int offset = (int)Math.Ceiling((posMin - VSEditor.EditProject.Beats[maxIndex].Pos) * divide / 1920);
+         int offset = (int)Math.Ceiling((posMin - VSEditor.EditProject.Beats[beatIndex].Pos) * divide / 1920);
 
          // 遍历拍数据记录界面内节标。
-         for (; maxIndex < lastIndex; maxIndex++)
+         for (; beatIndex < lastIndex; beatIndex++)
          {
             // Records one bar number for each bar from the current marker up to the next one; the
             // number is the marker's barIndex plus the bar offset.
-            for (int i = VSEditor.EditProject.Beats[maxIndex + 1].barIndex - VSEditor.EditProject.Beats[maxIndex].barIndex; offset < i; offset++)
+            for (int i = VSEditor.EditProject.Beats[beatIndex + 1].barIndex - VSEditor.EditProject.Beats[beatIndex].barIndex; offset < i; offset++)
             {
-               index.Add(VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[maxIndex].Pos + offset * 1920 / divide));
-               text.Add(VSEditor.EditProject.Beats[maxIndex].barIndex + offset);
+               index.Add(VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[beatIndex].Pos + offset * 1920 / divide));
+               text.Add(VSEditor.EditProject.Beats[beatIndex].barIndex + offset);
             }
 
-            divide = (float)VSEditor.EditProject.Beats[maxIndex + 1].barDivide / VSEditor.EditProject.Beats[maxIndex + 1].beatPerBar;
+            divide = (float)VSEditor.EditProject.Beats[beatIndex + 1].barDivide / VSEditor.EditProject.Beats[beatIndex + 1].beatPerBar;
             offset = 0;
          }
 
          // 记录最后一个拍数据之后的节标。
          for (float i = 0; i < right; )
          {
-            i = VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[maxIndex].Pos + offset * 1920 / divide);
+            i = VSEditor.Pos2TrackX(VSEditor.EditProject.Beats[beatIndex].Pos + offset * 1920 / divide);
             index.Add(i);
-            text.Add(VSEditor.EditProject.Beats[maxIndex].barIndex + offset);
+            text.Add(VSEditor.EditProject.Beats[beatIndex].barIndex + offset);
 
             offset++;
          }
